@@ -1,0 +1,62 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Microsoft.Windows.Design.Metadata;
+using Microsoft.Windows.Design.Model;
+using Microsoft.Windows.Design.PropertyEditing;
+using Microsoft.Windows.Design.Extensibility;
+using Microsoft.Windows.Design.Services;
+using Microsoft.Windows.Design.Interaction;
+using Microsoft.Windows.Design.ViewModelSupport;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace TallaTor {
+	public class TallaTorDocumentDesigner : TallaTorDesigner {
+		public TallaTorDocumentDesigner(DependencyObject source)
+			: base(source) {
+
+		}
+		/// <summary>
+		/// When a visual is added directly to the document in the designer, it becomes the
+		/// document's Content instead of an extra child.
+		/// </summary>
+		protected override void Designer_ModelChanged(object sender, ModelChangedEventArgs e) {
+			base.Designer_ModelChanged(sender, e);
+			if (e.ItemsAdded != null) {
+				IEnumerator<ModelItem> itr = e.ItemsAdded.GetEnumerator();
+				while (itr.MoveNext()) {
+					ModelItem item = itr.Current;
+					object itemValue = item.GetCurrentValue();
+					if (itemValue is System.Windows.Media.Visual && !(itemValue is System.Windows.Controls.UIElementCollection)) {
+						if (item.Parent != null && item.Parent.GetCurrentValue() == m_Source) {
+							FlexDocument doc = m_Source as FlexDocument;
+							if (doc.IsExternalChild(itemValue as UIElement)) {
+								if (item.Parent.Properties.Find("Children") != null) {
+									ModelItemCollection childCollection = item.Parent.Properties["Children"].Collection;
+									ModelItem oldItem = DesignerUtility.GetModelItem(doc.Content, childCollection);
+									// With no model item for the current content, the old content
+									// is removed and the new element takes its place.
+									if (oldItem == null) {
+										doc.Children.Remove(doc.Content);
+										doc.Content = itemValue as UIElement;
+									} else {
+										// Otherwise the new item leaves the child collection and
+										// is reparented under the existing content's model item
+										// within one editing scope.
+										if (oldItem != item) {
+											childCollection.Remove(item);
+											ModelEditingScope editScope = DesignerUtility.BeginEdit(oldItem);
+											ModelParent.Parent(DesignerView.Context, oldItem, item);
+											DesignerUtility.CompleteAndDispose(editScope);
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+	}
+}
