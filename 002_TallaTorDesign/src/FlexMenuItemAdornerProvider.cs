@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using Microsoft.Windows.Design;
 using Microsoft.Windows.Design.Model;
 using Microsoft.Windows.Design.Metadata;
-using Microsoft.Windows.Design.PropertyEditing;
 using Microsoft.Windows.Design.Interaction;
 
 using TallaTor;

@@ -3,10 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Microsoft.Windows.Design;
-using Microsoft.Windows.Design.Adorners;
 using Microsoft.Windows.Design.Interaction;
 using Microsoft.Windows.Design.Model;
-using Microsoft.Windows.Design.Policies;
 using Microsoft.Windows.Design.Services;
 using TallaTor;
 namespace TallaTor.Design

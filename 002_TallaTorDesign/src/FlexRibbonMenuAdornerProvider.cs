@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using TallaTor.Design.Util;
 using TallaTor;
 using TallaTor.SystemManager;
 

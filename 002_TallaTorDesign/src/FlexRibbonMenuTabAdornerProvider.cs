@@ -11,14 +11,10 @@ using System.Windows.Threading;
 using Microsoft.Windows.Design.Interaction;
 using Microsoft.Windows.Design.Model;
 using Microsoft.Windows.Design.Metadata;
-using Microsoft.Windows.Design.Policy;
 
 using TallaTor;
-using TallaTor.Util;
 using TallaTor.SystemManager;
 
-using TallaTor.Item;
-using TallaTor.Container;
 using TallaTor.Design;
 
 namespace TallaTor.Design

@@ -7,14 +7,11 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using Microsoft.Windows.Design;
-using Microsoft.Windows.Design.Markup;
 using Microsoft.Windows.Design.Interaction;
-using Microsoft.Windows.Design.Documents;
 using Microsoft.Windows.Design.Metadata;
 using Microsoft.Windows.Design.Model;
 using Microsoft.Windows.Design.Features;
 using TallaTor.SystemManager;
-using CLRGlobalDefinition;
 
 namespace TallaTor.Design
 {

@@ -4,7 +4,6 @@ using Microsoft.Windows.Design;
 using Microsoft.Windows.Design.Model;
 using Microsoft.Windows.Design.Interaction;
 using Microsoft.Windows.Design.Metadata;
-using Microsoft.Windows.Design.PropertyEditing;
 using TallaTor;
 
 namespace TallaTor.Design

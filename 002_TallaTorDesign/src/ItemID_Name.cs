@@ -4,7 +4,6 @@ using Microsoft.Windows.Design.Model;
 using TallaTor.SystemManager;
 using Microsoft.Windows.Design.Metadata;
 using System.Windows.Controls;
-using Microsoft.Windows.Design.Policies;
 using Microsoft.Windows.Design.Services;
 using System.Windows.Media.Effects;
 

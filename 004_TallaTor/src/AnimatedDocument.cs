@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Threading;
 using TallaTor.SystemManager;
-using DrawUtil;
 using System.Windows.Media.Imaging;
 using System.Collections.Generic;
 using System.ComponentModel;

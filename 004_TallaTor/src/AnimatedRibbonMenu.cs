@@ -8,7 +8,6 @@ using TallaTor;
 using System.Windows.Threading;
 using System.Threading;
 using System.ComponentModel;
-using UtilLib;
 
 namespace TallaTor
 {	

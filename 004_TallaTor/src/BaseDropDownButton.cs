@@ -11,7 +11,6 @@ using System.Threading;
 using System.Windows.Threading;
 using Microsoft.Windows.Design;
 using Microsoft.Windows.Design.Interaction;
-using UtilLib;
 
 namespace TallaTor
 {

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Collections.Generic;
 using System.Linq;
-using FlexibleDockingFramework;
 
 namespace TallaTor
 {

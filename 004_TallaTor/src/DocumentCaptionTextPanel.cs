@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Globalization;
 using System.Threading;
-using UtilLib;
 
 namespace TallaTor
 {

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Windows.Threading;
 using System.Threading;
 
-using UtilLib;
 
 namespace TallaTor
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using FlexDockControlSpace;
 using System.Windows.Media.Media3D;
 using System.Management;
 using System.Windows.Controls.Primitives;

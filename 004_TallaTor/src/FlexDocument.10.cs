@@ -7,14 +7,12 @@ using System.Windows.Media.Animation;
 using System.ComponentModel;
 using System.Threading;
 
-using UtilLib;
 using System.Linq;
 
 namespace TallaTor
 {
     public partial class FlexDocument : Panel
     {
-        public delegate void ContentChangedEventhandler(Object sender, DependencyPropertyChangedEventArgs e);
 
         internal virtual Rect ClientRectangle
         {

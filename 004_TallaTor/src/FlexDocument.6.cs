@@ -8,12 +8,8 @@ using System.Windows.Threading;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using Microsoft.Windows.Design;
-using Microsoft.Windows.Design.Extensibility;
 using System.Windows.Interop;
 using System.Threading;
-using CommandLibrary;
-using Util;
-using MDIUtility;
  
 namespace TallaTor
 {      

@@ -12,8 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.ComponentModel;
 using TallaTor.MathUtil;
-using TallaTor.DrawUtil;
-using TallaTor.UtilLib;
 
 namespace TallaTor
 {

@@ -17,8 +17,6 @@ using System.Windows.Threading;
 
 namespace TallaTor
 {
-    [ToolboxItem(true)]
-    [Microsoft.Windows.Design.ToolboxBrowsable(true)]
     public partial class FlexDocument : System.Windows.Controls.Panel
     {
         TallaTorDesigner m_Designer;

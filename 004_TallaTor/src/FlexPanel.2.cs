@@ -1,7 +1,5 @@
 using TallaTor.MathUtil;
-using TallaTor.ShadowUtil;
 using TallaTor.SystemManager;
-using TallaTor.XmlUtil;
 using RenderOptions = System.Windows.Media.RenderOptions;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ namespace TallaTor
 {
     using TallaTor.MathUtil;
     using TallaTor.SystemManager;
-    using PresentationUtility;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

@@ -7,8 +7,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Linq;
 using TallaTor.MathUtil;
-using SyronixUtil;
-using SyronixUtil.Window;
 using Microsoft.Windows.Design;
 
 namespace TallaTor

@@ -13,13 +13,11 @@ namespace TallaTor
 	using System.Windows.Threading;
 	using System.Windows.Controls.Primitives;
 
-	using SyronixLib.Windows;
 
 	using Microsoft.Windows.Design.Interaction;
 	using System.Linq;
 
 	using Microsoft.Windows.Design.Metadata;
-	using Microsoft.Windows.Design.PropertyEditing;
 	using Microsoft.Windows.Design.Features;
 	using System.Windows.Markup;
 	

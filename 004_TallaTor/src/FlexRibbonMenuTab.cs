@@ -17,7 +17,6 @@ using System.Timers;
 using System.Windows.Data;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Microsoft.Windows.Design.Extensibility;
 using Microsoft.Windows.Design.Interaction;
 using TallaTor;
 

@@ -1,4 +1,3 @@
-using DrawUtil;
 using TallaTor.MathUtil;
 using TallaTor.SystemManager;
 using TallaTor.ToolContainerCustomizationSettings;

@@ -1,4 +1,3 @@
-using DrawUtil;
 using TallaTor.MathUtil;
 using System;
 using System.Collections.Generic;

@@ -11,9 +11,6 @@ using System.Linq;
 using System.Windows.Interop;
 using Microsoft.Windows.Design.Interaction;
 using TallaTor.MathUtil;
-using TallaTor.DrawingUtil;
-using TallaTor.UtilLib.OS;
-using TallaTor.Syronix_WPF_HighLight_Theme;
 namespace TallaTor
 {
     /// <summary>

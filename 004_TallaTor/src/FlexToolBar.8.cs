@@ -8,7 +8,6 @@ using System.Collections.Specialized;
 using Microsoft.Windows.Design;
 using System.ComponentModel;
 using Microsoft.Windows.Design.Model;
-using Microsoft.Windows.Design.Extensibility;
 using Microsoft.Windows.Design.Interaction;
 using System.Windows.Automation.Peers;
 using TallaTor.MathUtil;

@@ -10,8 +10,6 @@ using System.Windows.Media.Animation;
 using System.ComponentModel;
 using Microsoft.Windows.Design.Interaction;
 using System.Xml.Linq;
-using DrawUtil;
-using Dravifen.SysUtil;
 using TallaTor.MathUtil;
 
 namespace TallaTor

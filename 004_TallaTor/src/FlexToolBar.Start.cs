@@ -7,29 +7,14 @@ using System.Windows.Media.Effects;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Threading;
-using DrawUtility;
 
 namespace TallaTor
 {
-    [System.ComponentModel.ToolboxItem(true)]
-    [Microsoft.Windows.Design.ToolboxBrowsableAttribute(true)]
     public partial class FlexToolBar : Panel
     {
         private NotifyCollectionChangedEventHandler hf = null;
-        private bool m_bSizeChanged = false;
-        private AddRemoveButton m_AddRemoveButton = null;
-        private TabCloseButton m_CloseButton = null;
-        internal FlexBorder m_Border = null;
-        private FlexPopMenu m_DropDownItemsListMenu = null;
-        internal AnimatedToolBar m_AnimateToolBar = null;
-        private Timer m_AnimationTimer = null;
-        protected List<Thread> m_lsThreads = new List<Thread>();
-        private ShaderPanel m_ShaderPanel = null;
-        private List<FlexToolBar> m_lsRelatedToolBars = new List<FlexToolBar>();
-        private Rect m_rectBounds = new Rect();
 
 
-        protected object m_LockRemoveThread = new object();
 
 
         #region Initial Methods

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using TallaTorUtil;
 using System.Windows;
 using System.ComponentModel;
 using System.Windows.Threading;

@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using Microsoft.Windows.Design;
 using System.Runtime.InteropServices;
 
-using TallaTor.CompositeCommand;
 
 namespace TallaTor
 {

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.ComponentModel;
 using System.Windows.Input;
-using DrawUtil;
 using System.Threading;
 using System.Windows.Threading;
 

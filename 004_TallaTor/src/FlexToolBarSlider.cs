@@ -11,8 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 
-using DrawUtil;
-using UtilLib;
 
 namespace TallaTor
 {

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
 
-using XmlHlpLib;
 
 namespace TallaTor
 {

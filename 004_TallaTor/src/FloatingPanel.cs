@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Threading;
 using System.Linq;
 using System.Windows.Threading;
-using DrawUtil;
 
 namespace TallaTor
 {

@@ -15,25 +15,12 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using System.Xml.Serialization;
-using CstmInteraction;
 using TallaTor.SystemManager;
 using Microsoft.Windows.Design;
 using Microsoft.Windows.Design.Interaction;
-using UtilLib;
-using UtilLib.Core.Extensions;
-using UtilLib.UtilOperation;
-using UtilLib.UtilOperation.KeyUtil;
-using UtilLib.VisualTreeHelper;
-using UtilLib.Win32API;
-using UtilLib.XmlTrans;
 using TallaTor;
-using Microsoft.Windows.Design.Extensibility;
-using UtilLib.Win32API.ThumbNail;
-using UtilLib.FileClasses;
 using System.Xml.Linq;
 using System.Windows.Interop;
-using DrawUtil;
-using UtilLib.FileOpenSave;
 
 namespace TallaTor {
     [DesignTimeVisible(false)]

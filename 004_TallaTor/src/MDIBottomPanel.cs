@@ -1,4 +1,3 @@
-using DrawUtil;
 using System;
 using System.Linq;
 using System.Windows;

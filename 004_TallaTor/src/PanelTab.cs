@@ -14,7 +14,6 @@ using Microsoft.Win32;
 using Microsoft.Windows.Design.Interaction;
 
 using TallaTor.SystemManager;
-using TallaTor.Interface;
 using System.Windows.Documents.Serialization;
 
 

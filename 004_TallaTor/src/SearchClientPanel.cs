@@ -7,8 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.ComponentModel;
-using SyronixDrawUtil;
-using SyronixUtil;
 
 namespace TallaTor
 {

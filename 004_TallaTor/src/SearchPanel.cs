@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.ComponentModel;
-using SyronixDrawUtil;
-using SyronixUtil;
 
 namespace TallaTor
 {

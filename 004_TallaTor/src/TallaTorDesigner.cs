@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using Microsoft.Windows.Design.Model;
 using Microsoft.Windows.Design.Interaction;
-using Microsoft.Windows.Design.Extensibility;
 using Microsoft.Windows.Design.Services;
 using System.Collections.Generic;   
 

@@ -127,18 +127,6 @@ namespace TallaTor {
 		static Int64 m_nDraggedSourceToolBarID = -1;
 		static Int64 m_nDroppedTargetToolBarID = -1;
 		#endregion
-		internal static VisualDocument VisualDocument { get { return m_VisualDocument; } }
-		internal static FlexPanel SelecetdAutoHidenPanel { get { return m_SelecetdAutoHidenPanel; } set { m_SelecetdAutoHidenPanel = value; } }
-		public static SyronixMDIWindow MDIParent { get { return m_MdiParent; } }
-		internal static bool MovingControl { get { return m_bMovingControl; } set { m_bMovingControl = value; } }
-		internal static FLEX_DOCKING_SYMBOL_CONTROL_ID DockingID { get { return m_nDockingID; } set { m_nDockingID = value; } }
-		internal static UIElement ForcedActiveControl { get { return m_ForcedActiveControl; } set { m_ForcedActiveControl = value; } }
-		internal static FlexDropDownMenu ActiveDropDownMenu { get { return m_ActiveDropDownMenu; } set { m_ActiveDropDownMenu = value; } }
-		internal static FlexToolBarComboBox ActiveComboBox { get { return m_ActiveComboBox; } set { m_ActiveComboBox = value; } }
-		internal static FlexListBox ActiveListBox { get { return m_ActiveListBox; } set { m_ActiveListBox = value; } }
-		internal static FlexBaseTextBox ActiveTextBox { get { return m_ActiveTextBox; } set { m_ActiveTextBox = value; } }
-		internal static bool DuringSwitchScreen { get { return m_bDuringSwitchScreen; } set { m_bDuringSwitchScreen = value; } }
-		internal static bool DoingAnimation { get { return m_bDoingAnimation; } set { m_bDoingAnimation = value; } }
 		/// <summary>
 		/// Resets the static docking state before a layout import; each collection group is cleared
 		/// only when the matching import flag is set, so parts not being imported keep their

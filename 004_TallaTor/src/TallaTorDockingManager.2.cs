@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DrawUtil;
-using UtilLib;
 
 namespace TallaTor
 {

@@ -1,4 +1,3 @@
-using UtilLib;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
-using Util;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Media3D;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using SyronixDrawUtil;
 using System.ComponentModel;
 using System.Linq;
 using Point = System.Windows.Point;

@@ -10,9 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.Serialization;
 using System.Windows.Markup;
-using SyronixToolkit.Utilities;
 using System.Threading;
-using SyronixDynamic;
 using System.Windows.Threading;
 using System.Timers;
 

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Microsoft.Windows.Design.Metadata;
 using Microsoft.Windows.Design.Model;
-using Microsoft.Windows.Design.PropertyEditing;
-using Microsoft.Windows.Design.Extensibility;
 using Microsoft.Windows.Design.Services;
 using Microsoft.Windows.Design.Interaction;
-using Microsoft.Windows.Design.ViewModelSupport;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -13,8 +13,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Effects;
 using System.Reflection;
 using System.ComponentModel;
-using LibUtil;
-using DrawUtil;
 using TallaTor.SystemManager;
 
 

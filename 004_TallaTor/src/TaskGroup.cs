@@ -11,9 +11,7 @@ using System.Windows.Threading;
 using System.Threading;
 
 using TallaTor.SystemManager;
-using TallaTor.ToolWindow;
 using TallaTor.MathUtil;
-using TallaTor.Util;
 
 namespace TallaTor
 {

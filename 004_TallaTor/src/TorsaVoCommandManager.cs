@@ -1,4 +1,3 @@
-using DrawUtil;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,6 @@ using Microsoft.Win32;
 using System.Windows.Threading;
 using System.Linq;
 using TallaTor;
-using TallaTor.Designers;
 using TallaTor.MathUtil;
 
 namespace TallaTor

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Data;
 using Customization.Models;
 using Customization.Models.General;
-using UtilLib;
 
 namespace Customization.Converters
 {

@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Ink;
 using System.Windows;
-using DrawUtil;
 
 namespace TallaTor.AnimatedControls
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Media;
 using TallaTor;
 using System.Windows;
-using Customization.VisualData;
 
 namespace Customization.Models.TaskGroups
 {
