@@ -179,8 +179,8 @@ namespace TallaTor.Design
             m_AdornerPanel.Children.Add(m_AddMenuItemComboBox);
             this.Adorners.Add(m_AdornerPanel);
 
-            AdornerPanel.SetHorizontalStretch(m_AddMenuItemComboBox, AdornerStretch.Fill);
-            AdornerPanel.SetVerticalStretch(m_AddMenuItemComboBox, AdornerStretch.Fill);
+            AdornerPanel.SetHorizontalStretch(m_AddMenuItemComboBox, AdornerStretch.Stretch);
+            AdornerPanel.SetVerticalStretch(m_AddMenuItemComboBox, AdornerStretch.Stretch);
             // Factors 1.0 with offset 0.0 make the placement size equal the combo box's desired
             // size, which follows its Width, Height and zoom transform.
             m_Placement.SizeRelativeToAdornerDesiredHeight(1.0, 0.0);

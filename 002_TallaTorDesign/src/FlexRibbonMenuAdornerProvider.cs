@@ -453,7 +453,7 @@ namespace TallaTor.Design
                 return;
 
             // 메뉴에 들어있는 것들이 모두 아이콘 전용 버튼이라는 전제 하에서만 작동한다.
-            Size size = baseButtonItem.MeasureSize(false, FLEX_DOCKING_ALIGN.FLEX_LEFT);
+            Size size = baseButtonItem.MeasureSize(false, FLEX_DOCKING_ALIGN.LEFT);
             if (!size.IsEmpty)
             {
                 baseButtonItem.Width = size.Width;

@@ -68,7 +68,7 @@ namespace TallaTor.Design
                     m_AdornedControlModel.Properties["Children"].Collection;
                 
                 oChildrenModelCollection.CollectionChanged +=
-                    new NotifyCollectionChangedEventHandler(Children_CollectionChanged);
+                    new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
             }
             DesignerView view = GetDesignerView();
             view.LayoutUpdated += new EventHandler(DesignView_LayoutUpdated);
@@ -349,7 +349,7 @@ namespace TallaTor.Design
                     m_AdornedControlModel.Properties["Children"].Collection;
                 
                 oChildrenModelCollection.CollectionChanged -=
-                    new NotifyCollectionChangedEventHandler(Children_CollectionChanged);
+                    new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
             }
             DestroyAdornerPanel();
 

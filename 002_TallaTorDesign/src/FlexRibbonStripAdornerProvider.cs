@@ -67,7 +67,7 @@ namespace TallaTor.Design
             // Listens on the parent's content collection, not the strip's own. The Unloaded
             // handler detaches this same collection.
             this.m_AdornedControlModel.Parent.Content.Collection.CollectionChanged +=
-                new NotifyCollectionChangedEventHandler(Children_CollectionChanged);
+                new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
 
             this.m_ParentCategoryModel = this.m_AdornedControlModel.Parent;
 
@@ -389,7 +389,7 @@ namespace TallaTor.Design
         protected void RibbonStrip_Unloaded(Object sender, RoutedEventArgs e)
         {
             this.m_AdornedControlModel.Parent.Content.Collection.CollectionChanged -=
-                new NotifyCollectionChangedEventHandler(Children_CollectionChanged);
+                new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
 
             DestroyAdornerPanel();
 

@@ -188,7 +188,7 @@ namespace TallaTor.Design
         {
             // Assumes the group model has a parent whose Content is a collection; that handler is
             // unhooked here.
-            m_AdornedControlModel.Parent.Content.Collection.CollectionChanged -= new NotifyCollectionChangedEventHandler(Children_CollectionChanged);
+            m_AdornedControlModel.Parent.Content.Collection.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
 
             DestroyAdornerPanel();
             TaskGroup = null;
@@ -283,16 +283,16 @@ namespace TallaTor.Design
             switch (id)
             {
                 case ITEM_TYPE_ID.SMALL_TASKBUTTON:
-                    button.ButtonType = TaskButtonType.SmallButton;
+                    button.ButtonType = TaskButtonType.SMALL;
                     break;
                 case ITEM_TYPE_ID.HORIZONAL_MEDIUM_TASKBUTTON:
-                    button.ButtonType = TaskButtonType.HorizontalMediumButton;
+                    button.ButtonType = TaskButtonType.HORIZONTAL_MEDIUM;
                     break;
                 case ITEM_TYPE_ID.VERTICAL_MEDIUM_TASKBUTTON:
-                    button.ButtonType = TaskButtonType.VerticalMediumButton;
+                    button.ButtonType = TaskButtonType.VERTICAL_MEDIUM;
                     break;
                 case ITEM_TYPE_ID.LARGE_TASKBUTTON:
-                    button.ButtonType = TaskButtonType.LargeButton;
+                    button.ButtonType = TaskButtonType.LARGE;
                     break;
             }
 
