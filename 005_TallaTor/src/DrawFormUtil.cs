@@ -187,14 +187,14 @@ namespace TallaTor
                     }
                     break;
 
-                // Nothing is drawn for a minimized window; COLLAPSED picks the collapse glyph and
-                // any other info value picks the expand glyph.
+                // Nothing is drawn for a minimized window; EXPANDER_BUTTON_SHOW_FEWER (collapsed)
+                // picks the collapse glyph and any other info value picks the expand glyph.
                 case CAPTION_BUTTONS_ID.CAPTION_BUTTON_EXPANDER:    // expander button
                     if (windowstate == WIN32_WINDOWSTATE.MINIMIZE)
                     {
                         return;
                     }
-                    if (buttoninfo == BUTTON_ADDITIONAL_INFO.COLLAPSED)
+                    if (buttoninfo == BUTTON_ADDITIONAL_INFO.EXPANDER_BUTTON_SHOW_FEWER)
                     {
                         switch (buttonstate)
                         {
