@@ -287,11 +287,11 @@ namespace Customization
                 // Toolbars and task groups are recreated as empty shells that carry only the saved
                 // ID. Every other container type is created by the tool item manager and then gets
                 // its own saved settings, if any.
-                if (settings.TypeID == TOOLCONTAINER_TYPEID.TI_TOOLBAR)
+                if (settings.TypeID == TOOLCONTAINER_TYPEID.TOOLBAR)
                 {
                     TallaTorDockingManager.AddToolBar(new FlexToolBar() { ID = settings.ID });
                 }
-                else if (settings.TypeID == TOOLCONTAINER_TYPEID.TI_TASK_GROUP)
+                else if (settings.TypeID == TOOLCONTAINER_TYPEID.TASKGROUP)
                 {
                     TaskGroup pTaskGroup = new TaskGroup();
                     pTaskGroup.ID = settings.ID;
@@ -652,26 +652,26 @@ namespace Customization
         {
             #region
             m_ContainerTypeModels = new FlexCollection<ContainerTypeModel>();
-            // One model per ContainerType value except AllContainer, in enum order. Ribbon menu,
+            // One model per ContainerType value except UNKNOWN, in enum order. Ribbon menu,
             // menu and toolbar get specialised models, and every other type uses the base model.
             System.Collections.IList iList = System.Enum.GetValues(typeof(ContainerType));
             ContainerTypeModel typeModel;
             foreach (ContainerType type in iList)
             {
-                if (type == ContainerType.AllContainer)
+                if (type == ContainerType.UNKNOWN)
                 {
                     continue;
                 }
                 typeModel = null;
                 switch (type)
                 {
-                    case ContainerType.RibbonMenu:
+                    case ContainerType.RIBBONMENU:
                         typeModel = new RibbonMenuContainerTypeModel(type);                        
                         break;
-                    case ContainerType.Menu:
+                    case ContainerType.MENU:
                         typeModel = new MenuContainerTypeModel(type);
                         break;
-                    case ContainerType.ToolBar:
+                    case ContainerType.TOOLBAR:
                         typeModel = new ToolBarContainerTypeModel(type);
                         break;
                     default:
@@ -703,11 +703,11 @@ namespace Customization
             }
             // The placeholder ID is replaced here. After this the toolbar no longer matches
             // NewToolBarID, which the previewer setter relies on.
-            m_NewToolBar.ID = SystemManager.FlexParameters.GetNextToolbarID();
+            m_NewToolBar.ID = TallaTor.SystemManager.FlexParameters.GetNextToolbarID();
             m_NewToolBar.AllowDrop = true;
             CustomizationContainerSettings customizationContainerSettings = new CustomizationContainerSettings();
             customizationContainerSettings.ID = m_NewToolBar.ID;
-            customizationContainerSettings.TypeID = TOOLCONTAINER_TYPEID.TI_TOOLBAR;
+            customizationContainerSettings.TypeID = TOOLCONTAINER_TYPEID.TOOLBAR;
             TorsaVoToolItemManager.AddCustomizationContainerSetting(ref customizationContainerSettings);
             // Toolbar settings, when present, must carry the same new ID so they are saved under
             // it.
@@ -729,7 +729,7 @@ namespace Customization
             }
             // The container entry and the toolbar's own settings are both removed before Destroy,
             // so the deleted toolbar is not recreated on the next load.
-            TorsaVoToolItemManager.RemoveCustomizationContainerSettingByID(toolbar.ID, TOOLCONTAINER_TYPEID.TI_TOOLBAR);
+            TorsaVoToolItemManager.RemoveCustomizationContainerSettingByID(toolbar.ID, TOOLCONTAINER_TYPEID.TOOLBAR);
             TorsaVoToolItemManager.RemoveToolBarCustomizationSettingByID(toolbar.ID);
             
             toolbar.Destroy();
@@ -818,7 +818,7 @@ namespace Customization
             FlexToolBar tempToolBar;
             foreach (CustomizationContainerSettings settings in TorsaVoToolItemManager.Settings.CustomizationContainersSettings)
             {
-                if (settings.TypeID == TOOLCONTAINER_TYPEID.TI_TOOLBAR)
+                if (settings.TypeID == TOOLCONTAINER_TYPEID.TOOLBAR)
                 {
                     tempToolBar = TallaTorDockingManager.GetToolBarFromAllPlacesByID(settings.ID);
                     if (tempToolBar == null)
@@ -837,14 +837,14 @@ namespace Customization
             #region
             // A new task group gets the next task group ID and its settings before it is
             // registered as a customization container.
-            long lNewTaskGroupID = SystemManager.FlexParameters.GetNextTaskGroupID();
+            long lNewTaskGroupID = TallaTor.SystemManager.FlexParameters.GetNextTaskGroupID();
             TaskGroup taskGroup = new TaskGroup();
             taskGroup.ID = lNewTaskGroupID;
             taskGroup.CreateSettings();
 
             CustomizationContainerSettings customizationContainerSettings = new CustomizationContainerSettings();
             customizationContainerSettings.ID = lNewTaskGroupID;
-            customizationContainerSettings.TypeID = TOOLCONTAINER_TYPEID.TI_TASK_GROUP;
+            customizationContainerSettings.TypeID = TOOLCONTAINER_TYPEID.TASKGROUP;
             TorsaVoToolItemManager.AddCustomizationContainerSetting(ref customizationContainerSettings);
             return taskGroup;
             #endregion
@@ -859,7 +859,7 @@ namespace Customization
             }
             // As with toolbars, every stored record of the task group, including the MDI parent's
             // task group setting, is removed before it is destroyed.
-            TorsaVoToolItemManager.RemoveCustomizationContainerSettingByID(taskGroup.ID, TOOLCONTAINER_TYPEID.TI_TASK_GROUP);
+            TorsaVoToolItemManager.RemoveCustomizationContainerSettingByID(taskGroup.ID, TOOLCONTAINER_TYPEID.TASKGROUP);
             TorsaVoToolItemManager.RemoveTaskGroupCustomizationSettingByID(taskGroup.ID);
 
             TallaTorDockingManager.MDIParent.Settings.RemoveTaskGroupSettingByID(taskGroup.ID);

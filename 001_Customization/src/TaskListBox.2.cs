@@ -41,7 +41,7 @@ namespace Customization
         protected static readonly DependencyProperty ItemsSourceProperty;
         protected static readonly DependencyProperty SelectedItemProperty;
 
-        protected double m_dItemWidth = SystemManager.FlexParameters.SmallTaskButtonWidth;
+        protected double m_dItemWidth = TallaTor.SystemManager.FlexParameters.SmallTaskButtonWidth;
         private double m_dBorderThickness = 1.0;
 
         private System.Windows.Media.Geometry m_Geometry = null;
@@ -215,7 +215,7 @@ namespace Customization
         {
             get
             {
-                return SystemManager.FlexParameters.DefaultFontFamily;
+                return TallaTor.SystemManager.FlexParameters.ToolItemFont;
             }
         }
 
@@ -606,7 +606,7 @@ namespace Customization
             {
                 m_VerticalScrollBar.InvalidateMeasure();
 
-                m_VerticalScrollBar.Width = SystemManager.FlexParameters.ScrollBarThickness;
+                m_VerticalScrollBar.Width = TallaTor.SystemManager.FlexParameters.ScrollBarThickness;
                 m_VerticalScrollBar.Height = Math.Max(0, Height - BorderThickness * 2);
 
                 m_VerticalScrollBar.Margin = new Thickness(0);
@@ -1320,7 +1320,7 @@ namespace Customization
                 {
                     Children.Add(m_VerticalScrollBar);
                 }
-                double dThickness = SystemManager.FlexParameters.ScrollBarThickness;
+                double dThickness = TallaTor.SystemManager.FlexParameters.ScrollBarThickness;
             }
             else
             {
@@ -1495,7 +1495,7 @@ namespace Customization
             // finished.
             DuringResorting = true;
 
-            Items.Sort(new ImageListSorter(SortType.Name));
+            Items.Sort(new ImageListSorter(SortType.ASCENDING));
 
             RelayoutAllItems();
 

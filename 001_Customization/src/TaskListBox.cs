@@ -455,9 +455,9 @@ namespace Customization
             gradientBrush.StartPoint = new Point(0.5, 0);
             gradientBrush.EndPoint = new Point(0.5, 1);
 
-            gradientBrush.GradientStops.Add(new GradientStop(SystemManager.FlexColors.ToolStripGradientBegin, 0));
-            gradientBrush.GradientStops.Add(new GradientStop(SystemManager.FlexColors.ToolStripGradientMiddle, 0.5));
-            gradientBrush.GradientStops.Add(new GradientStop(SystemManager.FlexColors.ToolStripGradientEnd, 1));
+            gradientBrush.GradientStops.Add(new GradientStop(TallaTor.SystemManager.FlexColors.ToolStripGradientBegin, 0));
+            gradientBrush.GradientStops.Add(new GradientStop(TallaTor.SystemManager.FlexColors.ToolStripGradientMiddle, 0.5));
+            gradientBrush.GradientStops.Add(new GradientStop(TallaTor.SystemManager.FlexColors.ToolStripGradientEnd, 1));
 
             gradientBrush.Opacity = 1;
 
@@ -484,7 +484,7 @@ namespace Customization
 
     internal class ImageListSorter : IComparer<TaskListItem>
     {
-        private SortType m_nSortType = SortType.None;
+        private SortType m_nSortType = SortType.NONE;
 
         public ImageListSorter()
         {
@@ -505,12 +505,12 @@ namespace Customization
 
             switch (m_nSortType)
             {
-                case SortType.Ascending:
+                case SortType.ASCENDING:
                     {
                         return nCompareResult;                        
                     }
 
-                case SortType.Descending:
+                case SortType.DESCENDING:
                     {
                         return -nCompareResult;                        
                     }                

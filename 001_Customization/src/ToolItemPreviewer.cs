@@ -721,8 +721,8 @@ namespace Customization
         {
             if (PreviewItem != null)
             {
-                PreviewItem.DisConnectFromParent();
-                PreviewItem.Destroy();
+                TallaTorUtil.DisConnectFromParent(PreviewItem);
+                PreviewItem.Destroy(true);
                 PreviewItem = null;
             }
 
@@ -845,7 +845,7 @@ namespace Customization
             if (!IsInitialized || !IsLoaded)
                 return;
 
-            Size sz = PreviewItem.MeasureSize();
+            Size sz = PreviewItem.MeasureSize(false, FLEX_DOCKING_ALIGN.NONE);
             // An empty size means the item could not measure itself yet; leaving the current
             // layout alone avoids arranging with meaningless dimensions.
             if (sz.IsEmpty)
@@ -983,9 +983,9 @@ namespace Customization
                     return;
                 if (m_PreviewItem != null)
                 {
-                    m_PreviewItem.DisConnectFromParent();
+                    TallaTorUtil.DisConnectFromParent(m_PreviewItem);
                     m_PreviewItem.Loaded -= PreviewItem_Loaded;
-                    m_PreviewItem.Destroy();
+                    m_PreviewItem.Destroy(true);
                 }
                 m_PreviewItem = value;
                 if (m_PreviewItem != null)                

@@ -64,7 +64,7 @@ namespace Customization.Commands
             panel.ShowPanel(true);
         }
 
-        [TallaTor.CommandEventAttribute(TallaTor.COMMAND_EVENT.HELP)]
+        [TallaTor.CommandEventAttribute(TallaTor.COMMAND_EVENT.HELPBUTTON_CLICK)]
 		protected void HelpClick(object sender, EventArgs e)
 		{
 

@@ -24,11 +24,11 @@ namespace Customization.Converters
             System.ComponentModel.DescriptionAttribute[] attributes = null;
 
             // Null or a value of another type is shown as the description of
-            // ContainerType.Invalid; if Invalid has no description, the input value is passed
+            // ContainerType.UNKNOWN; if UNKNOWN has no description, the input value is passed
             // through unchanged.
             if( value == null || value is ContainerType == false )
             {
-                fi = typeof(ContainerType).GetField(ContainerType.Invalid.ToString());
+                fi = typeof(ContainerType).GetField(ContainerType.UNKNOWN.ToString());
                 attributes = (System.ComponentModel.DescriptionAttribute[])fi.GetCustomAttributes(
                     typeof(System.ComponentModel.DescriptionAttribute), false);
                 if( attributes != null && attributes.Length > 0 )

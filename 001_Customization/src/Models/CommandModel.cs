@@ -114,7 +114,7 @@ namespace Customization.Models
 
             // An item with no stored settings has no custom icon file, so the name is cleared.
             ToolItemCustomizationSettings toolItemCustomizationSettings = null;
-            if (TorsaVoToolItemManager.GetToolItemSettingByID(m_ToolItem.ID, out toolItemCustomizationSettings))
+            if (TorsaVoToolItemManager.GetToolItemSettingByID(m_ToolItem.ID, ref toolItemCustomizationSettings))
             {
                 IconFileName = toolItemCustomizationSettings.IconFileName;
             }
@@ -162,7 +162,7 @@ namespace Customization.Models
             ToolItemCustomizationSettings toolItemCustomizationSettings = null;
             // The lookup result is not checked; a missing entry leaves the settings null, and that
             // case is handled below.
-            TorsaVoToolItemManager.GetToolItemSettingByID(button.ID, out toolItemCustomizationSettings);
+            TorsaVoToolItemManager.GetToolItemSettingByID(button.ID, ref toolItemCustomizationSettings);
             m_szCommandName = button.Text;
             m_szToolTipText = button.ToolTipText;
             m_szHelpContext = button.HelpContext;
@@ -774,7 +774,7 @@ namespace Customization.Models
             // The final argument here is true, while UpdateToolItemInfo reads the item's existing
             // stored entry with false. From this code that difference appears to select the entry
             // that is written to versus the current saved one.
-            CustomizationManager.GetToolItemSettingByID(m_ToolItem.ID, out sourceToolItemCustomizationSettings, true);
+            CustomizationManager.GetToolItemSettingByID(m_ToolItem.ID, ref sourceToolItemCustomizationSettings, true);
             // The same button is passed as source and target, so each value is compared with the
             // item's current state and copied only when it differs.
             UpdateToolItemInfo(m_ToolItem, m_ToolItem, sourceToolItemCustomizationSettings);
@@ -793,7 +793,7 @@ namespace Customization.Models
             ToolItemCustomizationSettings toolItemCustomizationSettings)
         {
             ToolItemCustomizationSettings originalToolItemCustomizationSettings = null;
-            CustomizationManager.GetToolItemSettingByID(sourceButton.ID, out originalToolItemCustomizationSettings, false);
+            CustomizationManager.GetToolItemSettingByID(sourceButton.ID, ref originalToolItemCustomizationSettings, false);
 
             if (CommandName != sourceButton.Text)
             {

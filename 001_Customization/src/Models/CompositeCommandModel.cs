@@ -45,12 +45,12 @@ namespace Customization.Models
             // child's values.
             ToolItemCustomizationSettings s = null;
             if (ToolItem != null)
-                CustomizationManager.GetToolItemSettingByID(ToolItem.ID, out  s, false);
+                CustomizationManager.GetToolItemSettingByID(ToolItem.ID, ref s, false);
 
-            ToolItemCustomizationSettings system_settings;
+            ToolItemCustomizationSettings system_settings = null;
             // The first child's own settings are looked up by the child's ID, not by this
             // composite's ID, and are used only for the icon file name.
-            TorsaVoToolItemManager.GetToolItemSettingByID(firstButton.ID, out system_settings);
+            TorsaVoToolItemManager.GetToolItemSettingByID(firstButton.ID, ref system_settings);
 
             if (s != null && s.FontSize != null)
                 FontSize = s.FontSize;
@@ -229,8 +229,8 @@ namespace Customization.Models
             // Cleared before saving, so the model counts as clean even if the composite lookup
             // below fails.
             IsDirty = false;
-            CompositeCommandsSettings s;
-            if (TorsaVoToolItemManager.GetCompositeCommandSettingByID(ToolItem.ID, out s))
+            CompositeCommandsSettings s = null;
+            if (TorsaVoToolItemManager.GetCompositeCommandSettingByID(ToolItem.ID, ref s))
             {
                 // Keeps the order of CompositeChildren, so the saved array and the ToolItem list
                 // match the list shown in the editor. CompositeChildren must be non-null here.
@@ -244,7 +244,7 @@ namespace Customization.Models
             }
 
             ToolItemCustomizationSettings s2 = null;
-            CustomizationManager.GetToolItemSettingByID(ToolItem.ID, out  s2, true);
+            CustomizationManager.GetToolItemSettingByID(ToolItem.ID, ref s2, true);
             UpdateToolItemInfo(ToolItem, ToolItem, s2);
         }
     }

@@ -21,6 +21,23 @@ namespace Customization.Panels
 
             // Prescribe Unique panel identifier.  
             ID = 5;  // Composite Command Panel
+
+            compositeChildren.SelectedIndexChanged += CompositeChildren_SelectedIndexChanged;
+        }
+
+        /// <summary>
+        /// The children list selects one row at a time. The view model removes the rows held in
+        /// SelectedCompositeChildren, so that collection is kept equal to the selected row.
+        /// </summary>
+        protected void CompositeChildren_SelectedIndexChanged(object sender, TallaTor.SelectedIndexChangedEventArgs e)
+        {
+            ViewModels.CompositeCommandPanelViewModel viewModel = DataContext as ViewModels.CompositeCommandPanelViewModel;
+            if (viewModel == null || viewModel.SelectedCompositeChildren == null)
+                return;
+
+            viewModel.SelectedCompositeChildren.Clear();
+            if (compositeChildren.SelectedItem != null)
+                viewModel.SelectedCompositeChildren.Add(compositeChildren.SelectedItem);
         }
 
         /// <summary>

@@ -31,42 +31,42 @@ namespace Customization.Panels
             if (m_GeneralPanel == null)
             {
                 m_GeneralPanel = new GeneralPanel();
-                m_GeneralPanel.PanelStyle = FLEX_PANELSTYLE.CONTAINER;
+                m_GeneralPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
             m_CommandPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 4L);
             if (m_CommandPanel == null)
             {
                 m_CommandPanel = new CommandsPanel();
-                m_CommandPanel.PanelStyle = FLEX_PANELSTYLE.CONTAINER;
+                m_CommandPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
             m_CompositecommandPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 5L);
             if (m_CompositecommandPanel == null)
             {
                 m_CompositecommandPanel = new CompositeCommandsPanel();
-                m_CompositecommandPanel.PanelStyle = FLEX_PANELSTYLE.CONTAINER;
+                m_CompositecommandPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
             m_ToolContainerPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 6L);
             if (m_ToolContainerPanel == null)
             {
                 m_ToolContainerPanel = new ToolContainerPanel();
-                m_ToolContainerPanel.PanelStyle = FLEX_PANELSTYLE.CONTAINER;
+                m_ToolContainerPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
             m_TaskPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 7L);
             if (m_TaskPanel == null)
             {
                 m_TaskPanel = new TaskEditorPanel();
-                m_TaskPanel.PanelStyle = FLEX_PANELSTYLE.CONTAINER;
+                m_TaskPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
             m_TaskGroupPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 8L);
             if (m_TaskGroupPanel == null)
             {
                 m_TaskGroupPanel = new TaskGroupEditorPanel();
-                m_TaskGroupPanel.PanelStyle = FLEX_PANELSTYLE.CONTAINER;
+                m_TaskGroupPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
             // Animation stays off while the six pages are added and shown, and is turned back on
@@ -114,12 +114,12 @@ namespace Customization.Panels
                 // Keeps the index of the task tabs before they are hidden, then brings back the
                 // index last used in this mode.
                 m_nSelectedIndex_NonSurfaceSliderMode = SelectedIndex;
-                SetTabsAttribute(m_TaskPanel.ID, TABATTRIBUTE.ATTR_HIDDEN);
-                SetTabsAttribute(m_TaskGroupPanel.ID, TABATTRIBUTE.ATTR_HIDDEN);
-                SetTabsAttribute(m_GeneralPanel.ID, TABATTRIBUTE.ATTR_VISIBLE);
-                SetTabsAttribute(m_CommandPanel.ID, TABATTRIBUTE.ATTR_VISIBLE);
-                SetTabsAttribute(m_CompositecommandPanel.ID, TABATTRIBUTE.ATTR_VISIBLE);
-                SetTabsAttribute(m_ToolContainerPanel.ID, TABATTRIBUTE.ATTR_VISIBLE);
+                SetTabsAttribute(m_TaskPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
+                SetTabsAttribute(m_TaskGroupPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
+                SetTabsAttribute(m_GeneralPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
+                SetTabsAttribute(m_CommandPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
+                SetTabsAttribute(m_CompositecommandPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
+                SetTabsAttribute(m_ToolContainerPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
                 SelectedIndex = m_nSelectedIndex_SurfaceSliderMode;
             }
             else
@@ -127,12 +127,12 @@ namespace Customization.Panels
                 // Same as above, but for the other mode. Each mode shows only its own group of
                 // tabs.
                 m_nSelectedIndex_SurfaceSliderMode = SelectedIndex;
-                SetTabsAttribute(m_GeneralPanel.ID, TABATTRIBUTE.ATTR_HIDDEN);
-                SetTabsAttribute(m_CommandPanel.ID, TABATTRIBUTE.ATTR_HIDDEN);
-                SetTabsAttribute(m_CompositecommandPanel.ID, TABATTRIBUTE.ATTR_HIDDEN);
-                SetTabsAttribute(m_ToolContainerPanel.ID, TABATTRIBUTE.ATTR_HIDDEN);
-                SetTabsAttribute(m_TaskPanel.ID, TABATTRIBUTE.ATTR_VISIBLE);
-                SetTabsAttribute(m_TaskGroupPanel.ID, TABATTRIBUTE.ATTR_VISIBLE);
+                SetTabsAttribute(m_GeneralPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
+                SetTabsAttribute(m_CommandPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
+                SetTabsAttribute(m_CompositecommandPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
+                SetTabsAttribute(m_ToolContainerPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
+                SetTabsAttribute(m_TaskPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
+                SetTabsAttribute(m_TaskGroupPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
                 SelectedIndex = m_nSelectedIndex_NonSurfaceSliderMode;
             }
         }

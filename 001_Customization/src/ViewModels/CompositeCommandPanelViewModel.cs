@@ -24,7 +24,7 @@ namespace Customization.ViewModels
         public CompositeCommandPanelViewModel()
         {
             m_CompositeToolItems = new FlexCollection<FlexListItem>();
-            CustomizationManager.CreateCompositeToolItemsList(ref m_CompositeToolItems);
+            CustomizationManager.CreateCompositeToolItemsList(ref m_CompositeToolItems, true);
 
             ResourceDictionary dict = new ResourceDictionary();
             dict.Source = new Uri("pack://application:,,,/Customization;component/IDsDefinition/CommandIDsDefinition.xaml",
@@ -33,19 +33,19 @@ namespace Customization.ViewModels
             // Each command ID is read from the resource dictionary and cast straight to long, so a
             // missing key or a value of another type throws here and the panel is never built.
             long nID = (long)dict["CUSTOMIZATION_ADDITEM_COMMAND_ID"];
-            m_AddToolItemCommand = new AddItemCommand(nID, this);
+            m_AddToolItemCommand = new AddItemCommand(nID, this, true);
 
             nID = (long)dict["CUSTOMIZATION_REMOVEITEM_COMMAND_ID"];
-            m_RemoveToolItemCommand = new RemoveItemCommand(nID, this);
+            m_RemoveToolItemCommand = new RemoveItemCommand(nID, this, true);
 
             nID = (long)dict["CUSTOMIZATION_CREATECOMPOSITECOMMAND_COMMAND_ID"];
-            m_CreateCompositeCommand = new CreateCompositeCommand(nID, this);
+            m_CreateCompositeCommand = new CreateCompositeCommand(nID, this, true);
 
             nID = (long)dict["CUSTOMIZATION_DELETECOMPOSITECOMMAND_COMMAND_ID"];
-            m_DeleteCompositeCommand = new DeleteCompositeCommand(nID, this);
+            m_DeleteCompositeCommand = new DeleteCompositeCommand(nID, this, true);
 
             nID = (long)dict["CUSTOMIZATION_APPLYCHANGEDCOMPOSITECOMMANDINFO_COMMAND_ID"];
-            m_ApplyChangedCompositeCommandInfoCommand = new ApplyChangedCompositeCommandInfoCommand(nID, this);
+            m_ApplyChangedCompositeCommandInfoCommand = new ApplyChangedCompositeCommandInfoCommand(nID, this, true);
 
             TorsaVoToolItemManager.SelectedItemChangedEvent += new SelectedItemChangedEventHandler(TorsaVoToolItemManager_SelectedItemChangedEvent);
 
@@ -444,7 +444,7 @@ namespace Customization.ViewModels
             SelectedCommandModel.IsDirty = false;
             //Create customization settings
             CompositeCommandsSettings settings = new CompositeCommandsSettings();
-            settings.ID = SystemManager.FlexParameters.GetNextCustomizationCommandID();
+            settings.ID = TallaTor.SystemManager.FlexParameters.GetNextCustomizationCommandID();
             List<long> ChildrenIDs = new List<long>();
             foreach (FlexListItem item in CompositeChildren)
             {
@@ -502,7 +502,7 @@ namespace Customization.ViewModels
             // The child IDs are cleared and set to null before Destroy.
             SelectedCommandModel.ToolItem.CompositeChildrenIds.Clear();
             SelectedCommandModel.ToolItem.CompositeChildrenIds = null;
-            SelectedCommandModel.ToolItem.Destroy(); 
+            SelectedCommandModel.ToolItem.Destroy(true); 
 
             FlexListItem newItem = null;
             if (CompositeToolItems.Count() > 0)

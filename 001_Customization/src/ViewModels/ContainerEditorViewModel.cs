@@ -34,7 +34,7 @@ namespace Customization.ViewModels
 
 		private List<TextImageRelation> m_RelationList;
 
-		private ContainerType m_nSelectedContainerType = ContainerType.undefined;
+		private ContainerType m_nSelectedContainerType = ContainerType.UNKNOWN;
 
 		private FlexCollection<FlexListItem> m_ContainersList;
 
@@ -118,8 +118,8 @@ namespace Customization.ViewModels
 			m_AlignmentList = new List<ALIGNMENT>();
 			foreach (var alignment in alignments)
 			{
-				// INVALID is excluded from the alignment choices.
-				if (alignment != ALIGNMENT.INVALID)
+				// UNDEFINED is excluded from the alignment choices.
+				if (alignment != ALIGNMENT.UNDEFINED)
 				{
 					m_AlignmentList.Add(alignment);
 				}
@@ -130,7 +130,7 @@ namespace Customization.ViewModels
 			foreach (var appearence in appearences)
 			{
 				// The style that shows neither image nor text is not offered.
-				if (appearence != ToolBarItemDisplayStyle.noImageNoText)
+				if (appearence != ToolBarItemDisplayStyle.None)
 				{
 					m_AppearenceList.Add(appearence);
 				}
@@ -140,15 +140,15 @@ namespace Customization.ViewModels
 			m_RelationList = new List<TextImageRelation>();
 			foreach (var relation in relations)
 			{
-				if (relation != TextImageRelation.undefined)
+				if (relation != (TextImageRelation)(-1))
 				{
 					m_RelationList.Add(relation);
 				}
 			}
 
-			// The field already holds undefined, so this assignment returns early and builds no
+			// The field already holds UNKNOWN, so this assignment returns early and builds no
 			// list. Containers stays null until a type is chosen.
-			SelectedContainerType = ContainerType.undefined;
+			SelectedContainerType = ContainerType.UNKNOWN;
 
 			// Subscriptions are made last, after both tool lists exist, because the handlers
 			// update those lists.
@@ -165,7 +165,7 @@ namespace Customization.ViewModels
                 // A container
                 switch (m_nSelectedContainerType)
                 {
-                    case ContainerType.toolbar:
+                    case ContainerType.TOOLBAR:
                         // The new-toolbar placeholder ID has no docked toolbar behind it, so the
                         // pending NewToolBar object is edited instead.
                         var toolBar = (SelectedContainerID == CustomizationManager.NewToolBarID) ? CustomizationManager.NewToolBar : (TallaTorDockingManager.GetToolBarFromAllPlacesByID(SelectedContainerID));
@@ -174,31 +174,31 @@ namespace Customization.ViewModels
                         // edits made to the current model are kept.
                         if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != toolBar)
                         {
-                            SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ToolBarContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.TOOLBARS_OI, toolBar);
+                            SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ToolBarContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.TOOLBAR, toolBar);
                         }
                         break;
 
-                    case ContainerType.contextmenu:
+                    case ContainerType.CONTEXTMENU:
                         var contextMenu = TallaTorDockingManager.GetContextMenuFromAllPlacesByID(SelectedContainerID);
                         if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != contextMenu)
                         {
-                            SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ContextMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.CONTEXTMENUS_I, contextMenu);
+                            SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ContextMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.CONTEXTMENU, contextMenu);
                         }
                         break;
 
-                    case ContainerType.menu:
+                    case ContainerType.MENU:
                         var menu = TallaTorDockingManager.GetMenuFromAllPlacesByID(SelectedContainerID);
                         if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != menu)
                         {
-                            SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.FlexMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.MENUS_I, menu);
+                            SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.FlexMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.FLEXMENU, menu);
                         }
                         break;
 
-                    case ContainerType.ribbon:
+                    case ContainerType.RIBBONMENU:
                         var ribbon = TallaTorDockingManager.GetRibbonMenuFromAllPalcesByID(SelectedContainerID);
                         if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != ribbon)
                         {
-                            SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.RibbonMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.RIBBONS_I, ribbon);
+                            SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.RibbonMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.RIBBONMENU, ribbon);
                         }
                         break;
                 }
@@ -213,7 +213,7 @@ namespace Customization.ViewModels
                     var orignalButton = TorsaVoToolItemManager.GetOriginalButton((FlexToolBarBaseButton)selectedItem);
                     if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != orignalButton)
                     {
-                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.SPLITBUTTONS_I, orignalButton);
+                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.SPLITBUTTON, orignalButton);
                     }
                 }
                 else if (selectedItem is FlexToolBarDropDownButton)
@@ -221,7 +221,7 @@ namespace Customization.ViewModels
                     var orignalButton = TorsaVoToolItemManager.GetOriginalButton((FlexToolBarBaseButton)selectedItem);
                     if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != orignalButton)
                     {
-                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.DROPDOWNBUTTONS_I, orignalButton);
+                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.DROPDOWNBUTTON, orignalButton);
                     }
                 }
                 else if (selectedItem is FlexMenuItem)
@@ -229,7 +229,7 @@ namespace Customization.ViewModels
                     var orignalButton = TorsaVoToolItemManager.GetOriginalButton((FlexToolBarBaseButton)selectedItem);
                     if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != orignalButton)
                     {
-                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.SUBMENUS_I, orignalButton);
+                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.SUBMENU, orignalButton);
                     }
                 }
                 else if (selectedItem is FlexRibbonMenuTab)
@@ -237,7 +237,7 @@ namespace Customization.ViewModels
                     var orignalButton = TorsaVoToolItemManager.GetOriginalButton((FlexToolBarBaseButton)selectedItem);
                     if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != orignalButton)
                     {
-                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.TABS_I, orignalButton);
+                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.RIBBONMENUTAB, orignalButton);
                     }
                 }
                 else if (selectedItem is FlexRibbonCategory)
@@ -245,7 +245,7 @@ namespace Customization.ViewModels
                     var obj = selectedItem as FlexRibbonCategory;
                     if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != obj)
                     {
-                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.CategoryContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.CATEGORIES_I, obj);
+                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.CategoryContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.RIBBONMENUCATEGORY, obj);
                     }
                 }
                 else if (selectedItem is FlexRibbonStrip)
@@ -253,7 +253,7 @@ namespace Customization.ViewModels
                     var obj = selectedItem as FlexRibbonStrip;
                     if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != obj)
                     {
-                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.StripContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.STRIPS_I, obj);
+                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.StripContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.RIBBONMENUCATEGORYSTRIP, obj);
                     }
                 }
                 else if (selectedItem is FlexSeparator)
@@ -267,7 +267,7 @@ namespace Customization.ViewModels
                     var orignalButton = TorsaVoToolItemManager.GetOriginalButton((FlexToolBarBaseButton)selectedItem);
                     if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != orignalButton)
                     {
-                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.BUTTONS_I, orignalButton);
+                        SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ButtonContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.UNKNOWN, orignalButton);
                     }
                 }
             }
@@ -495,7 +495,7 @@ namespace Customization.ViewModels
 				m_ContainersList.Clear();
 				m_ContainersList = null;
 			}
-			if (m_nSelectedContainerType == ContainerType.undefined)
+			if (m_nSelectedContainerType == ContainerType.UNKNOWN)
 			{
 				return;
 			}
@@ -504,7 +504,7 @@ namespace Customization.ViewModels
 			m_ContainersList = new FlexCollection<FlexListItem>();
 			switch (m_nSelectedContainerType)
 			{
-				case ContainerType.toolbar:
+				case ContainerType.TOOLBAR:
 					// The placeholder row for a new toolbar always comes first, so it carries the
 					// ID that Create and the selection logic compare against.
 					var newToolBarItem = new FlexListItem();
@@ -524,7 +524,7 @@ namespace Customization.ViewModels
 					}
 					break;
 
-				case ContainerType.contextmenu:
+				case ContainerType.CONTEXTMENU:
 					List<ContextMenuDropDown> allContextMenus = new List<ContextMenuDropDown>();
 					TallaTorDockingManager.GetAllContextMenus(ref allContextMenus);
 					foreach (ContextMenuDropDown menu in allContextMenus)
@@ -536,7 +536,7 @@ namespace Customization.ViewModels
 					}
 					break;
 
-				case ContainerType.menu:
+				case ContainerType.MENU:
 					List<FlexMenu> allMenus = new List<FlexMenu>();
 					TallaTorDockingManager.GetAllMenus(ref allMenus);
 					foreach (FlexMenu menu in allMenus)
@@ -548,7 +548,7 @@ namespace Customization.ViewModels
 					}
 					break;
 
-				case ContainerType.ribbon:
+				case ContainerType.RIBBONMENU:
 					List<FlexRibbonMenu> allRibbons = new List<FlexRibbonMenu>();
 					TallaTorDockingManager.GetAllRibbonMenus(ref allRibbons);
 					foreach (FlexRibbonMenu menu in allRibbons)
@@ -561,7 +561,7 @@ namespace Customization.ViewModels
 					break;
 
 				default:
-					// Any type without a case here leaves the list null, just as undefined does.
+					// Any type without a case here leaves the list null, just as UNKNOWN does.
 					m_ContainersList = null;
 					break;
 			}
@@ -591,13 +591,13 @@ namespace Customization.ViewModels
 				{
 					switch (SelectedContainerType)
 					{
-						case ContainerType.toolbar:
+						case ContainerType.TOOLBAR:
 							var toolBar = TallaTorDockingManager.GetToolBarFromAllPlacesByID(SelectedContainerID);
 							if (toolBar != null)
 							{
 								if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != toolBar)
 								{
-									SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ToolBarContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.TOOLBARS_OI, toolBar);
+									SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ToolBarContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.TOOLBAR, toolBar);
 									// Breaking here leaves the switch and skips the new-toolbar
 									// check below. An existing toolbar whose editor model is
 									// already loaded falls through to that check, which only
@@ -608,31 +608,31 @@ namespace Customization.ViewModels
 							// New tool bar
 							if (m_SelectedContainerID == CustomizationManager.NewToolBarID)
 							{
-								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ToolBarContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.TOOLBARS_OI, CustomizationManager.NewToolBar);
+								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ToolBarContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.TOOLBAR, CustomizationManager.NewToolBar);
 							}
 							break;
 
-						case ContainerType.contextmenu:
+						case ContainerType.CONTEXTMENU:
 							var contextMenu = TallaTorDockingManager.GetContextMenuFromAllPlacesByID(SelectedContainerID);
 							if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != contextMenu)
 							{
-								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ContextMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.CONTEXTMENUS_I, contextMenu);
+								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ContextMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.CONTEXTMENU, contextMenu);
 							}
 							break;
 
-						case ContainerType.menu:
+						case ContainerType.MENU:
 							var menu = TallaTorDockingManager.GetMenuFromAllPlacesByID(SelectedContainerID);
 							if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != menu)
 							{
-								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.FlexMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.MENUS_I, menu);
+								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.FlexMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.FLEXMENU, menu);
 							}
 							break;
 
-						case ContainerType.ribbon:
+						case ContainerType.RIBBONMENU:
 							var ribbon = TallaTorDockingManager.GetRibbonMenuFromAllPalcesByID(SelectedContainerID);
 							if (SelectedContainerPropertiesEditorModel == null || SelectedContainerPropertiesEditorModel.SelectedContainer != ribbon)
 							{
-								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.RibbonMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.RIBBONS_I, ribbon);
+								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.RibbonMenuContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.RIBBONMENU, ribbon);
 							}
 							break;
 					}
@@ -676,7 +676,7 @@ namespace Customization.ViewModels
 		{
 			get
 			{
-				return m_nSelectedContainerType != ContainerType.undefined;
+				return m_nSelectedContainerType != ContainerType.UNKNOWN;
 			}
 		}
 
@@ -709,7 +709,7 @@ namespace Customization.ViewModels
 
 				// Toolbars offer drop-down, split and submenu entries. The IDs must exist in
 				// m_lsItemID_Name, or the text is null.
-				case ContainerType.toolbar:
+				case ContainerType.TOOLBAR:
 					FlexListItem item = new FlexListItem();
 					item.ID = 1;
 					item.Text = GetItemName(item.ID);
@@ -726,8 +726,8 @@ namespace Customization.ViewModels
 					m_SubContainersList.Add(item);
 					break;
 
-				case ContainerType.contextmenu:
-				case ContainerType.menu:
+				case ContainerType.CONTEXTMENU:
+				case ContainerType.MENU:
 
 					FlexListItem item2 = new FlexListItem();
 					item2.ID = 8;
@@ -736,7 +736,7 @@ namespace Customization.ViewModels
 					break;
 
 				// Ribbons add category, strip and tab entries to the toolbar set.
-				case ContainerType.ribbon:
+				case ContainerType.RIBBONMENU:
 					FlexListItem item3 = new FlexListItem();
 					item3.ID = 1;
 					item3.Text = GetItemName(item3.ID);
@@ -906,22 +906,22 @@ namespace Customization.ViewModels
             string newText = string.Empty;
             switch (m_nSelectedContainerType)
 			{
-				case ContainerType.toolbar:
+				case ContainerType.TOOLBAR:
 					var toolBar = (SelectedContainerID == CustomizationManager.NewToolBarID) ? CustomizationManager.NewToolBar : (TallaTorDockingManager.GetToolBarFromAllPlacesByID(SelectedContainerID));
                     newText = toolBar.Text;
                     needUpdate = true;
 					break;
-				case ContainerType.contextmenu:
+				case ContainerType.CONTEXTMENU:
 					var contextMenu = TallaTorDockingManager.GetContextMenuFromAllPlacesByID(SelectedContainerID);
                     newText = contextMenu.Text;
                     needUpdate = true;
 					break;
-				case ContainerType.menu:
+				case ContainerType.MENU:
 					var menu = TallaTorDockingManager.GetMenuFromAllPlacesByID(SelectedContainerID);
                     newText = menu.Text;
                     needUpdate = true;
 					break;
-				case ContainerType.ribbon:
+				case ContainerType.RIBBONMENU:
 					var ribbon = TallaTorDockingManager.GetRibbonMenuFromAllPalcesByID(SelectedContainerID);
                     newText = ribbon.Text;
                     needUpdate = true;
@@ -954,7 +954,7 @@ namespace Customization.ViewModels
 
 			// Only toolbars can be created or deleted here. Any other container type, or a model
 			// of another kind, returns false without touching state.
-			if (m_nSelectedContainerType != ContainerType.toolbar || !(SelectedContainerPropertiesEditorModel is Customization.Models.Editor.ToolBarContainerPropertiesEditorModel))
+			if (m_nSelectedContainerType != ContainerType.TOOLBAR || !(SelectedContainerPropertiesEditorModel is Customization.Models.Editor.ToolBarContainerPropertiesEditorModel))
 				return false;
 
 			SelectedContainerPropertiesEditorModel.IsDirty = false;
@@ -982,7 +982,7 @@ namespace Customization.ViewModels
 			if (SelectedContainerPropertiesEditorModel == null)
 				return false;
 
-			if (m_nSelectedContainerType != ContainerType.toolbar || !(SelectedContainerPropertiesEditorModel is Customization.Models.Editor.ToolBarContainerPropertiesEditorModel))
+			if (m_nSelectedContainerType != ContainerType.TOOLBAR || !(SelectedContainerPropertiesEditorModel is Customization.Models.Editor.ToolBarContainerPropertiesEditorModel))
 				return false;
 
 			SelectedContainerPropertiesEditorModel.IsDirty = false;

@@ -40,10 +40,10 @@ namespace Customization.ViewModels
 			System.Collections.Generic.IList<ContainerType> xValuesList = (IList<ContainerType>)System.Enum.GetValues(typeof(ContainerType));
 			foreach (ContainerType xValue in xValuesList)
 			{
-				// Invalid is a sentinel and never offered as a choice. Values without a
+				// UNKNOWN is a sentinel and never offered as a choice. Values without a
 				// DescriptionAttribute are also left out, so the list holds descriptions, not enum
 				// names.
-				if (xValue == ContainerType.Invalid)
+				if (xValue == ContainerType.UNKNOWN)
 					continue;
 				System.Reflection.FieldInfo xFieldInfo = xValue.GetType().GetField(xValue.ToString());
 				System.ComponentModel.DescriptionAttribute[] xAttributes = (DescriptionAttribute[])xFieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false);
@@ -74,11 +74,11 @@ namespace Customization.ViewModels
 			foreach (System.Reflection.PropertyInfo xProperty in xPropertyInfoArray)
 				m_FontStylesList.Add(xProperty.Name);
 
-			// The Main container is selected at start. Find returns null when no model has that
+			// The menu container is selected at start. Find returns null when no model has that
 			// type, and the selection is then empty.
 			SelectedContainerTypeModel = CustomizationManager.ContainerTypeModels.Find(delegate(Models.General.ContainerTypeModel x)
 			{
-				return x.ContainerType == ContainerType.Main;
+				return x.ContainerType == ContainerType.MENU;
 			});
 		}
 		#endregion

@@ -61,9 +61,9 @@ namespace Customization.ViewModels
 			IList<CONTENT_HORIZONTAL_ALIGNMENT> xValuesList = (IList<CONTENT_HORIZONTAL_ALIGNMENT>)System.Enum.GetValues(typeof(CONTENT_HORIZONTAL_ALIGNMENT));
 			foreach (CONTENT_HORIZONTAL_ALIGNMENT xValue in xValuesList)
 			{
-				// Invalid is skipped. Values without a DescriptionAttribute are dropped, so the
+				// UNDEFINED is skipped. Values without a DescriptionAttribute are dropped, so the
 				// alignment list holds descriptions only.
-				if (xValue == CONTENT_HORIZONTAL_ALIGNMENT.Invalid)
+				if (xValue == CONTENT_HORIZONTAL_ALIGNMENT.UNDEFINED)
 					continue;
 				System.Reflection.FieldInfo xFieldInfo = xValue.GetType().GetField(xValue.ToString());
 				System.ComponentModel.DescriptionAttribute[] xAttributes = (DescriptionAttribute[])xFieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false);

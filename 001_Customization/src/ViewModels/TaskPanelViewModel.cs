@@ -42,7 +42,7 @@ namespace Customization.ViewModels
 			IList<TaskButtonType> xValuesList = (IList<TaskButtonType>)System.Enum.GetValues(typeof(TaskButtonType));
 			foreach (TaskButtonType xValue in xValuesList)
 			{
-				if (xValue == TaskButtonType.Invalid)
+				if (xValue == TaskButtonType.UNKNOWN)
 					continue;
 				System.Reflection.FieldInfo xFieldInfo = xValue.GetType().GetField(xValue.ToString());
 				System.ComponentModel.DescriptionAttribute[] xAttributes = (DescriptionAttribute[])xFieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false);

@@ -20,12 +20,12 @@ namespace Customization.Converters.TaskGroup
             System.Reflection.FieldInfo fi = null;
             System.ComponentModel.DescriptionAttribute[] attributes = null;
 
-            // Null or a value of another type is shown as the description of INVALID, or passed
-            // through if INVALID has none.
+            // Null or a value of another type is shown as the description of UNDEFINED, or passed
+            // through if UNDEFINED has none.
             if (value == null || value is CONTENT_HORIZONTAL_ALIGNMENT == false)
             {
                 fi = typeof(CONTENT_HORIZONTAL_ALIGNMENT).GetField(
-                    CONTENT_HORIZONTAL_ALIGNMENT.INVALID.ToString());
+                    CONTENT_HORIZONTAL_ALIGNMENT.UNDEFINED.ToString());
                 attributes = (System.ComponentModel.DescriptionAttribute[])fi.GetCustomAttributes(
                     typeof(System.ComponentModel.DescriptionAttribute), false);
                 if (attributes != null && attributes.Length > 0)

@@ -56,7 +56,7 @@ namespace Customization.Models.Editor
             TallaTor.ToolItemCustomizationSettings settings = null;
             // The stored settings may be missing, in which case settings stays null and
             // IconFileName keeps its previous value.
-            TallaTor.TorsaVoToolItemManager.GetToolItemSettingByID(container.ID, out settings);
+            TallaTor.TorsaVoToolItemManager.GetToolItemSettingByID(container.ID, ref settings);
 
             this.Text = container.Text;
             this.FontSize = container.FontSize;
@@ -113,7 +113,7 @@ namespace Customization.Models.Editor
                     return;
                 }
                 TallaTor.ToolItemCustomizationSettings settings = null;
-                if (TallaTor.TorsaVoToolItemManager.GetToolItemSettingByID(container.ID, out settings))
+                if (TallaTor.TorsaVoToolItemManager.GetToolItemSettingByID(container.ID, ref settings))
                 {
                     this.IconFileName = settings.IconFileName;
                 }
@@ -441,7 +441,7 @@ namespace Customization.Models.Editor
             TallaTor.ToolItemCustomizationSettings settings = null;
             // The trailing true is passed on the assumption that it creates a missing setting,
             // because settings is used below without a null check.
-            CustomizationManager.GetToolItemSettingByID(container.ID, out settings, true);
+            CustomizationManager.GetToolItemSettingByID(container.ID, ref settings, true);
 
             // Each value is written to both the stored settings and the live button, and only when
             // it differs from what the button currently shows.

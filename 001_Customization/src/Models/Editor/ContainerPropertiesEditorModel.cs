@@ -166,7 +166,7 @@ namespace Customization.Models.Editor
         /// just copied from the category. Any field left at its default is later saved as that
         /// default.
         /// </summary>
-        ALIGNMENT? m_Alignment = ALIGNMENT.UNKNOWN;
+        ALIGNMENT? m_Alignment = ALIGNMENT.UNDEFINED;
         public ALIGNMENT? Alignment
         {
             get { return m_Alignment; }
@@ -179,7 +179,7 @@ namespace Customization.Models.Editor
                 IsDirty = true;
             }
         }
-        double? m_dFontSize = SystemManager.FlexParameters.DefaultToolBarFontSize;
+        double? m_dFontSize = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontSize;
 
         public double? FontSize
         {
@@ -194,7 +194,7 @@ namespace Customization.Models.Editor
             }
         }
 
-        FontFamily m_Font = SystemManager.FlexParameters.DefaultToolBarFont;
+        FontFamily m_Font = TallaTor.SystemManager.FlexParameters.DefaultToolBarFont;
         public FontFamily Font
         {
             get { return m_Font; }
@@ -208,7 +208,7 @@ namespace Customization.Models.Editor
             }
         }
 
-        FontStyle? m_FontStyle = SystemManager.FlexParameters.DefaultToolBarFontStyle;
+        FontStyle? m_FontStyle = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontStyle;
         public FontStyle? FontStyle
         {
             get { return m_FontStyle; }
@@ -221,7 +221,7 @@ namespace Customization.Models.Editor
                 IsDirty = true;
             }
         }
-        FontWeight? m_FontWeight = SystemManager.FlexParameters.DefaultToolBarFontWeight;
+        FontWeight? m_FontWeight = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontWeight;
         public FontWeight? FontWeight
         {
             get { return m_FontWeight; }
@@ -235,7 +235,7 @@ namespace Customization.Models.Editor
             }
         }
 
-        string m_szFontColor = TallaTorUtil.GetNameByColor(SystemManager.FlexParameters.DefaultToolBarFontColor);
+        string m_szFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.DefaultToolBarFontColor);
         public string FontColor
         {
             get { return m_szFontColor; }
@@ -274,12 +274,12 @@ namespace Customization.Models.Editor
             FlexRibbonCategory category = m_SelectedContainer as FlexRibbonCategory;
             if (category == null)
                 return false;
-            ToolContainerCustomizationSettings.CategoryCustomizationSettings s;
-            if (!TorsaVoToolItemManager.GetCategoryCustomizationSettingByID(category.ID, out s))
+            TallaTor.ToolContainerCustomizationSettings.CategoryCustomizationSettings s = null;
+            if (!TorsaVoToolItemManager.GetCategoryCustomizationSettingByID(category.ID, ref s))
             {
                 // The new entry is registered by ref before any field is set, so the field
                 // assignments below are made on the registered object.
-                s = new ToolContainerCustomizationSettings.CategoryCustomizationSettings();
+                s = new TallaTor.ToolContainerCustomizationSettings.CategoryCustomizationSettings();
                 s.ID = category.ID;
                 TorsaVoToolItemManager.AddCategoryCustomizationSetting(ref s);
             }

@@ -67,7 +67,7 @@ namespace Customization.Models.Editor
             }
 
             TallaTor.ToolContainerCustomizationSettings.ContextMenuCustomizationSettings settings = null;
-            if (!TallaTor.TorsaVoToolItemManager.GetContextMenuCustomizationSettingByID(container.ID, out settings))
+            if (!TallaTor.TorsaVoToolItemManager.GetContextMenuCustomizationSettingByID(container.ID, ref settings))
             {
                 settings = new TallaTor.ToolContainerCustomizationSettings.ContextMenuCustomizationSettings();
                 settings.ID = container.ID;

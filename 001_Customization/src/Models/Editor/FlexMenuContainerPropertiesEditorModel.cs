@@ -67,7 +67,7 @@ namespace Customization.Models.Editor
             }
 
             TallaTor.ToolContainerCustomizationSettings.FlexMenuCustomizationSettings settings = null;
-            if (!TallaTor.TorsaVoToolItemManager.GetFlexMenuCustomizationSettingByID(container.ID, out settings))
+            if (!TallaTor.TorsaVoToolItemManager.GetFlexMenuCustomizationSettingByID(container.ID, ref settings))
             {
                 settings = new TallaTor.ToolContainerCustomizationSettings.FlexMenuCustomizationSettings();
                 settings.ID = container.ID;

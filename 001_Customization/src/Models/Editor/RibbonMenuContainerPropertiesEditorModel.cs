@@ -67,7 +67,7 @@ namespace Customization.Models.Editor
             }
 
             TallaTor.ToolContainerCustomizationSettings.RibbonMenuCustomizationSettings settings = null;
-            if (!TallaTor.TorsaVoToolItemManager.GetRibbonMenuCustomizationSettingByID(container.ID, out settings))
+            if (!TallaTor.TorsaVoToolItemManager.GetRibbonMenuCustomizationSettingByID(container.ID, ref settings))
             {
                 settings = new TallaTor.ToolContainerCustomizationSettings.RibbonMenuCustomizationSettings();
                 settings.ID = container.ID;

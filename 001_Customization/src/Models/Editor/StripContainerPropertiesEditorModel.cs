@@ -4,12 +4,12 @@ using System.Windows;
 namespace Customization.Models.Editor
 {
     /// <summary>
-    /// Editor for a ribbon strip. Only its Alignment can be edited. It starts as ALIGNMENT.INVALID
+    /// Editor for a ribbon strip. Only its Alignment can be edited. It starts as ALIGNMENT.UNDEFINED
     /// until Initialize loads the strip's own value.
     /// </summary>
     public class StripContainerPropertiesEditorModel : ContainerPropertiesEditorModel
     {
-        private ALIGNMENT? m_Alignment = TallaTor.ALIGNMENT.INVALID;
+        private ALIGNMENT? m_Alignment = TallaTor.ALIGNMENT.UNDEFINED;
 
         public StripContainerPropertiesEditorModel(TallaTor.TOOLCONTAINER_TYPEID nSelectedToolContainerTypeID, UIElement selectedContainer)
             : base(nSelectedToolContainerTypeID, selectedContainer)
@@ -72,7 +72,7 @@ namespace Customization.Models.Editor
 
             // create a new one if not existed.
             TallaTor.ToolContainerCustomizationSettings.StripCustomizationSettings settings = null;
-            if (!TallaTor.TorsaVoToolItemManager.GetStripCustomizationSettingByID(container.ID, out settings))
+            if (!TallaTor.TorsaVoToolItemManager.GetStripCustomizationSettingByID(container.ID, ref settings))
             {
                 settings = new TallaTor.ToolContainerCustomizationSettings.StripCustomizationSettings();
                 settings.ID = container.ID;

@@ -231,7 +231,7 @@ namespace Customization.Models.Editor
 
             // new one will be created if not existed.
             TallaTor.ToolContainerCustomizationSettings.ToolBarCustomizationSettings settings = null;
-            if (!TallaTor.TorsaVoToolItemManager.GetToolBarCustomizationSettingByID(container.ID, out settings))
+            if (!TallaTor.TorsaVoToolItemManager.GetToolBarCustomizationSettingByID(container.ID, ref settings))
             {
                 settings = new TallaTor.ToolContainerCustomizationSettings.ToolBarCustomizationSettings();
                 settings.ID = container.ID;

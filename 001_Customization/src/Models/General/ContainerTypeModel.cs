@@ -69,16 +69,16 @@ namespace Customization.Models.General
         //====================PROPERTY========================//
         #region "Property"       
         
-        private System.Windows.Media.FontFamily m_Font = SystemManager.FlexParameters.DefaultToolItemFont;
+        private System.Windows.Media.FontFamily m_Font = TallaTor.SystemManager.FlexParameters.ToolItemFont;
         /// <summary>
         /// All nullable values start from the system defaults. Initialize overwrites them only when
         /// a stored setting exists.
         /// </summary>
-        private FontStyle? m_FontStyle = SystemManager.FlexParameters.DefaultToolItemFontStyle;
-        private FontWeight? m_FontWeight = SystemManager.FlexParameters.DefaultToolItemFontWeight;
-        private string m_szFontColor = TallaTorUtil.GetNameByColor( SystemManager.FlexParameters.DefaultToolItemFontColor );
-        private double? m_dFontSize = SystemManager.FlexParameters.DefaultToolItemFontSize;
-        private double? m_dIconSize = SystemManager.FlexParameters.DefaultToolItemIconSize;
+        private FontStyle? m_FontStyle = TallaTor.SystemManager.FlexParameters.ToolItemFontStyle;
+        private FontWeight? m_FontWeight = TallaTor.SystemManager.FlexParameters.ToolItemFontWeight;
+        private string m_szFontColor = TallaTorUtil.GetNameByColor( TallaTor.SystemManager.FlexParameters.ToolItemFontColor );
+        private double? m_dFontSize = TallaTor.SystemManager.FlexParameters.ToolItemFontSize;
+        private double? m_dIconSize = TallaTor.SystemManager.FlexParameters.ToolItemIconSize;
 
         private bool m_bUseDefaultSetting = true;
         /// <summary>
@@ -89,7 +89,7 @@ namespace Customization.Models.General
         /// <summary>
         /// Default container type when the parameterless constructor is used.
         /// </summary>
-        private ContainerType m_nContainerType = ContainerType.ToolBar;
+        private ContainerType m_nContainerType = ContainerType.TOOLBAR;
         public ContainerType ContainerType
         {
             get { return m_nContainerType; }
@@ -312,15 +312,15 @@ namespace Customization.Models.General
                     // values.
                     switch( ContainerType )
                     {
-                        case ContainerType.MenuBar:
+                        case ContainerType.MENU:
                             Setting = new MenuContainersSettings();
                             break;
 
-                        case ContainerType.RibbonMenu:
+                        case ContainerType.RIBBONMENU:
                             Setting = new RibbonMenuContainersSettings();
                             break;
 
-                        case ContainerType.ToolBar:
+                        case ContainerType.TOOLBAR:
                             Setting = new ToolBarContainersSettings();
                             break;
 
@@ -391,12 +391,12 @@ namespace Customization.Models.General
                     // but no menus are redrawn by this method.
                     switch( ContainerType )
                     {
-                        case TallaTor.ContainerType.ToolBar:
+                        case TallaTor.ContainerType.TOOLBAR:
 
                             TallaTorDockingManager.UpdateAllToolBars();
                             break;
 
-                        case TallaTor.ContainerType.RibbonMenu:
+                        case TallaTor.ContainerType.RIBBONMENU:
 
                             TallaTorDockingManager.UpdateAllRibbonMenus();
                             break;

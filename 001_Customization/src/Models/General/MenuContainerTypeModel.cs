@@ -58,12 +58,12 @@ namespace Customization.Models.General
         /// <summary>
         /// Defaults for the tab values. They remain whenever no menu setting is stored.
         /// </summary>
-        private System.Windows.Media.FontFamily m_TabFont = SystemManager.FlexParameters.DefaultTabFont;
-        private FontStyle? m_TabFontStyle = SystemManager.FlexParameters.DefaultTabFontStyle;
-        private FontWeight? m_TabFontWeight = SystemManager.FlexParameters.DefaultTabFontWeight;
-        private string m_szTabFontColor = TallaTorUtil.GetNameByColor( SystemManager.FlexParameters.DefaultTabFontColor );
-        private double? m_dTabFontSize = SystemManager.FlexParameters.DefaultTabFontSize;
-        private double? m_dTabIconSize = SystemManager.FlexParameters.DefaultTabIconSize;
+        private System.Windows.Media.FontFamily m_TabFont = TallaTor.SystemManager.FlexParameters.ToolItemFont;
+        private FontStyle? m_TabFontStyle = TallaTor.SystemManager.FlexParameters.ToolItemFontStyle;
+        private FontWeight? m_TabFontWeight = TallaTor.SystemManager.FlexParameters.ToolItemFontWeight;
+        private string m_szTabFontColor = TallaTorUtil.GetNameByColor( TallaTor.SystemManager.FlexParameters.ToolItemFontColor );
+        private double? m_dTabFontSize = TallaTor.SystemManager.FlexParameters.ToolItemFontSize;
+        private double? m_dTabIconSize = TallaTor.SystemManager.FlexParameters.ToolItemIconSize;
 
         /// <summary>
         /// View state only, so it is not marked dirty.
@@ -247,17 +247,17 @@ namespace Customization.Models.General
                     // right away.
                     switch( ContainerType )
                     {
-                        case TallaTor.ContainerType.ToolBar:
+                        case TallaTor.ContainerType.TOOLBAR:
 
                             TallaTorDockingManager.UpdateAllToolBars();
                             break;
 
-                        case TallaTor.ContainerType.RibbonMenu:
+                        case TallaTor.ContainerType.RIBBONMENU:
 
                             TallaTorDockingManager.UpdateAllRibbonMenus();
                             break;
 
-                        case TallaTor.ContainerType.MenuBar:
+                        case TallaTor.ContainerType.MENU:
 
                             TallaTorDockingManager.UpdateAllMenus();
                             break;

@@ -23,57 +23,57 @@ namespace Customization.Models.General
         /// <summary>
         /// Font of menu tabs
         /// </summary>
-        private FontFamily m_TabFont = SystemManager.FlexParameters.DefaultTabFont;
+        private FontFamily m_TabFont = TallaTor.SystemManager.FlexParameters.ToolItemFont;
 
         /// <summary>
         /// Font style of menu tabs
         /// </summary>
-        private FontStyle? m_TabFontStyle = SystemManager.FlexParameters.DefaultTabFontStyle;
+        private FontStyle? m_TabFontStyle = TallaTor.SystemManager.FlexParameters.ToolItemFontStyle;
 
         /// <summary>
         /// Font weight of menu tabs
         /// </summary>
-        private FontWeight? m_TabFontWeight = SystemManager.FlexParameters.DefaultTabFontWeight;
+        private FontWeight? m_TabFontWeight = TallaTor.SystemManager.FlexParameters.ToolItemFontWeight;
 
         /// <summary>
         /// Font color of menu tabs
         /// </summary>
-        private string m_szTabFontColor = TallaTorUtil.GetNameByColor(SystemManager.FlexParameters.DefaultTabFontColor);
+        private string m_szTabFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.ToolItemFontColor);
 
         /// <summary>
         /// Font size of menu tabs
         /// </summary>
-        private double? m_dTabFontSize = SystemManager.FlexParameters.DefaultTabFontSize;
+        private double? m_dTabFontSize = TallaTor.SystemManager.FlexParameters.ToolItemFontSize;
 
         /// <summary>
         /// Icon size of menu tabs
         /// </summary>
-        private double? m_dTabIconSize = SystemManager.FlexParameters.DefaultTabIconSize;
+        private double? m_dTabIconSize = TallaTor.SystemManager.FlexParameters.ToolItemIconSize;
 
         /// <summary>
         /// Font of Categories
         /// </summary>
-        private FontFamily m_CategoryFont = SystemManager.FlexParameters.DefaultCategoryFont;
+        private FontFamily m_CategoryFont = TallaTor.SystemManager.FlexParameters.RibbonCategoryFont;
 
         /// <summary>
         /// Font style of Categories
         /// </summary>
-        private FontStyle? m_CategoryFontStyle = SystemManager.FlexParameters.DefaultCategoryFontStyle;
+        private FontStyle? m_CategoryFontStyle = TallaTor.SystemManager.FlexParameters.RibbonCategoryFontStyle;
 
         /// <summary>
         /// Font weight of Categories
         /// </summary>
-        private FontWeight? m_CategoryFontWeight = SystemManager.FlexParameters.DefaultCategoryFontWeight;
+        private FontWeight? m_CategoryFontWeight = TallaTor.SystemManager.FlexParameters.RibbonCategoryFontWeight;
 
         /// <summary>
         /// Font color of Categories
         /// </summary>
-        private string m_szCategoryFontColor = TallaTorUtil.GetNameByColor(SystemManager.FlexParameters.DefaultCategoryFontColor);
+        private string m_szCategoryFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.RibbonCategoryFontColor);
 
         /// <summary>
         /// Font size of Categories
         /// </summary>
-        private double? m_dCategoryFontSize = SystemManager.FlexParameters.DefaultCategoryFontSize;
+        private double? m_dCategoryFontSize = TallaTor.SystemManager.FlexParameters.RibbonCategoryFontSize;
 
 
         /// <summary>
@@ -491,11 +491,11 @@ namespace Customization.Models.General
                     // types get no refresh.
                     switch (ContainerType)
                     {
-                        case ContainerType.ToolBarsMenu:
+                        case ContainerType.TOOLBAR:
                             TallaTorDockingManager.UpdateAllToolBars();
                             break;
 
-                        case ContainerType.RibbonMenu:
+                        case ContainerType.RIBBONMENU:
                             TallaTorDockingManager.UpdateAllRibbonMenus();
                             break;
                     }

@@ -18,27 +18,27 @@ namespace Customization.Models.General
         /// <summary>
         /// Font of Toolbars
         /// </summary>
-        private FontFamily m_ToolBarFont = SystemManager.FlexParameters.DefaultToolBarFont;
+        private FontFamily m_ToolBarFont = TallaTor.SystemManager.FlexParameters.DefaultToolBarFont;
 
         /// <summary>
         /// Font style of Toolbars
         /// </summary>
-        private FontStyle? m_ToolBarFontStyle = SystemManager.FlexParameters.DefaultToolBarFontStyle;
+        private FontStyle? m_ToolBarFontStyle = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontStyle;
 
         /// <summary>
         /// Font weight of Toolbars
         /// </summary>
-        private FontWeight? m_ToolBarFontWeight = SystemManager.FlexParameters.DefaultToolBarFontWeight;
+        private FontWeight? m_ToolBarFontWeight = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontWeight;
 
         /// <summary>
         /// Font color of Toolbars
         /// </summary>
-        private string m_szToolBarFontColor = TallaTorUtil.GetNameByColor(SystemManager.FlexParameters.DefaultToolBarFontColor);
+        private string m_szToolBarFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.DefaultToolBarFontColor);
 
         /// <summary>
         /// Font size of Toolbars
         /// </summary>
-        private double? m_dToolBarFontSize = SystemManager.FlexParameters.DefaultToolBarFontSize;
+        private double? m_dToolBarFontSize = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontSize;
 
 
         /// <summary>
@@ -273,11 +273,11 @@ namespace Customization.Models.General
                     // type is RibbonMenu.
                     switch (ContainerType)
                     {
-                        case ContainerType.ToolBarsMenu:
+                        case ContainerType.TOOLBAR:
                             TallaTorDockingManager.UpdateAllToolBars();
                             break;
 
-                        case ContainerType.RibbonMenu:
+                        case ContainerType.RIBBONMENU:
                             TallaTorDockingManager.UpdateAllRibbonMenus();
                             break;
                     }

@@ -318,12 +318,12 @@ namespace Customization.Models.TaskGroups
                 return false;
             }
 
-            ToolContainerCustomizationSettings.TaskGroupCustomizationSettings settings = null;
+            TallaTor.ToolContainerCustomizationSettings.TaskGroupCustomizationSettings settings = null;
             // Looks for the stored settings for this group and registers a new settings entry with
             // this ID if none exists, so the code below always has an entry to write to.
             if( !TorsaVoToolItemManager.GetTaskGroupCustomizationSettingByID(m_TaskGroup.ID, ref settings))
             {
-                settings = new ToolContainerCustomizationSettings.TaskGroupCustomizationSettings();
+                settings = new TallaTor.ToolContainerCustomizationSettings.TaskGroupCustomizationSettings();
                 settings.ID = m_TaskGroup.ID;
                 TorsaVoToolItemManager.AddTaskGroupCustomizationSetting(ref settings);
             }

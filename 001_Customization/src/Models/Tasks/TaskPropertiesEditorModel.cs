@@ -19,7 +19,7 @@ namespace Customization.Models.Tasks
 
         private bool m_bIsDirty = false;
 
-        private TaskButtonType? m_nButtonType = TaskButtonType.None;
+        private TaskButtonType? m_nButtonType = TaskButtonType.UNKNOWN;
 
         public TaskPropertiesEditorModel(TaskButton button)
         {
