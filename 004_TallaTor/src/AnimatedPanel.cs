@@ -386,7 +386,7 @@ namespace TallaTor
             {
                 // The target is moved down by the frame's screen split position unless the panel
                 // is undocked or that position is NaN.
-                double dHeightAdjustedPos = (this.m_AssociatedPanel.FlexDock == FLEX_DOCKING_ALIGN.FLEX_DOCKING_ALIGN_NONE) ? 0 : double.IsNaN(TallaTorDockingManager.MDIParent.MDIFrame.ScreenSplitPos) ? 0 : TallaTorDockingManager.MDIParent.MDIFrame.ScreenSplitPos;
+                double dHeightAdjustedPos = (this.m_AssociatedPanel.FlexDock == FLEX_DOCKING_ALIGN.NONE) ? 0 : double.IsNaN(TallaTorDockingManager.MDIParent.MDIFrame.ScreenSplitPos) ? 0 : TallaTorDockingManager.MDIParent.MDIFrame.ScreenSplitPos;
                 m_rectTargetBoundsAtMDIFrame.Y += dHeightAdjustedPos;
 
                 //For set max animation steps'
@@ -560,7 +560,7 @@ namespace TallaTor
         /// </summary>
         internal void UpdateClipRegion() // Avoid full view catpion(top) and sidepane(left, right) to occlude the panel been animated.
         {
-            if (this.FlexDock == FLEX_DOCKING_ALIGN.FLEX_DOCKING_ALIGN_NONE || this.AssociatedPanel.AutoHide ||
+            if (this.FlexDock == FLEX_DOCKING_ALIGN.NONE || this.AssociatedPanel.AutoHide ||
                 this.AssociatedPanel.Closing || !this.AssociatedPanel.FirstLayoutDone || !TallaTorDockingManager.Settings.FullView)
             {
                 ResetClipRegion();
@@ -680,7 +680,7 @@ namespace TallaTor
         }
         private RenderTargetBitmap m_ContentImageSource = null;
         private FlexPanel m_AssociatedPanel = null;
-        private FLEX_DOCKING_ALIGN m_nFlexDock = FLEX_DOCKING_ALIGN.FLEX_DOCKING_ALIGN_NONE;
+        private FLEX_DOCKING_ALIGN m_nFlexDock = FLEX_DOCKING_ALIGN.NONE;
         private RectangleGeometry m_Geometry = null;
         private Timer m_AnimationTimer = null;
         private int m_nAnimationStep = 0, m_nMaxAnimationSteps = FlexParameters.MaxAnimationSteps;

@@ -14,7 +14,7 @@ namespace TallaTor
 		{
 			// The constructor argument is replaced, so this button always reports the backward
 			// identity whatever ID the caller passed.
-			m_nButtonID = CAPTION_BUTTONS_ID.TOGGLE_TO_BACKWARD;
+			m_nButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD;
 
 			ClickEvent += new ClickEventhandler(this.BackwardButton_ClickEvent);
 		}

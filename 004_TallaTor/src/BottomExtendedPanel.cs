@@ -348,37 +348,37 @@ namespace TallaTor
 
         protected void CreateCaptionButtons()
         {
-            MDICaptionButton captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CLOSE_BUTTON);
+            MDICaptionButton captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (captionButton == null)
             {
-                captionButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CLOSE_BUTTON);
+                captionButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
                 m_lsMDICaptionButtons.Add(captionButton);
 
                 Children.Add(captionButton);
             }
 
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.MINIMIZE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
             if (captionButton == null)
             {
-                captionButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.MINIMIZE_BUTTON);
+                captionButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
                 m_lsMDICaptionButtons.Add(captionButton);
 
                 Children.Add(captionButton);
             }
 
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.MAXIMIZE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
             if (captionButton == null)
             {
-                captionButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.MAXIMIZE_BUTTON);
+                captionButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
                 m_lsMDICaptionButtons.Add(captionButton);
 
                 Children.Add(captionButton);
             }
 
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.BACKWARD_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD);
             if (captionButton == null)
             {
-                captionButton = new BackwardButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.BACKWARD_BUTTON);
+                captionButton = new BackwardButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD);
                 m_lsMDICaptionButtons.Add(captionButton);
 
                 // In overview mode the navigation buttons are created and listed but not added as
@@ -387,20 +387,20 @@ namespace TallaTor
                     Children.Add(captionButton);
             }
 
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.FORWARD_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD);
             if (captionButton == null)
             {
-                captionButton = new ForwardButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.FORWARD_BUTTON);
+                captionButton = new ForwardButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD);
                 m_lsMDICaptionButtons.Add(captionButton);
 
                 if (!TallaTorDockingManager.ShowSurfaceSlider)
                     Children.Add(captionButton);
             }
 
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.BROWSE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_TASKBROWSE);
             if (captionButton == null)
             {
-                captionButton = new TaskBrowseButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.BROWSE_BUTTON);
+                captionButton = new TaskBrowseButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_TASKBROWSE);
                 m_lsMDICaptionButtons.Add(captionButton);
 
                 Children.Add(captionButton);
@@ -562,7 +562,7 @@ namespace TallaTor
             }
 
             // Backward button
-            MDICaptionButton captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.BACKWARD_BUTTON);
+            MDICaptionButton captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD);
             if (captionButton != null)
             {
                 captionButton.InvalidateMeasure();
@@ -572,7 +572,7 @@ namespace TallaTor
             }
 
             // Forward button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.FORWARD_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD);
             if (captionButton != null)
             {
                 captionButton.InvalidateMeasure();
@@ -592,7 +592,7 @@ namespace TallaTor
             }
 
             // Browse button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.BROWSE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_TASKBROWSE);
             if (captionButton != null)
             {
                 captionButton.InvalidateMeasure();
@@ -604,7 +604,7 @@ namespace TallaTor
             buttonSize = SystemInformation.LargeCaptionButtonSize;
             buttonSize.Height -= 3;
             // Close button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CLOSE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (captionButton != null)
             {
                 captionButton.InvalidateMeasure();
@@ -614,7 +614,7 @@ namespace TallaTor
             }
 
             // Minimize button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.MINIMIZE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
             if (captionButton != null)
             {
                 captionButton.InvalidateMeasure();
@@ -624,7 +624,7 @@ namespace TallaTor
             }
 
             // Maximize button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.MAXIMIZE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
             if (captionButton != null)
             {
                 captionButton.InvalidateMeasure();
@@ -653,7 +653,7 @@ namespace TallaTor
             double captionButtonOffset = Height / 3;
 
             // TaskBrowse button
-            MDICaptionButton captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.BROWSE_BUTTON);
+            MDICaptionButton captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_TASKBROWSE);
             if (captionButton != null && captionButton.Parent != null)
             {
                 Rect rect = new Rect(captionButtonOffset, 3, captionButton.Width, captionButton.Height);
@@ -664,7 +664,7 @@ namespace TallaTor
             }
 
             // Backward button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.BACKWARD_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD);
             if (captionButton != null && captionButton.Parent != null)
             {
                 Rect rect = new Rect(captionButtonOffset, 3, captionButton.Width, captionButton.Height);
@@ -675,7 +675,7 @@ namespace TallaTor
             }
 
             // Forward button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.FORWARD_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD);
             if (captionButton != null && captionButton.Parent != null)
             {
                 Rect rect = new Rect(captionButtonOffset, 3, captionButton.Width, captionButton.Height);
@@ -710,7 +710,7 @@ namespace TallaTor
             buttonSize.Height -= 3;
             double startPos = Width - Height / 3;
             // Close button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CLOSE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (captionButton != null && captionButton.Parent != null)
             {
                 startPos = startPos - captionButton.Width;
@@ -720,7 +720,7 @@ namespace TallaTor
             }
 
             // Minimize button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.MINIMIZE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
             if (captionButton != null && captionButton.Parent != null)
             {
                 startPos = startPos - captionButton.Width;
@@ -730,7 +730,7 @@ namespace TallaTor
             }
 
             // Maximize button
-            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.MAXIMIZE_BUTTON);
+            captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
             if (captionButton != null && captionButton.Parent != null)
             {
                 startPos = startPos - captionButton.Width;
@@ -755,8 +755,8 @@ namespace TallaTor
 
         internal void RefreshCaptionButtons()
         {
-            InvalidateCaptionButton(CAPTION_BUTTONS_ID.MAXIMIZE_BUTTON);
-            InvalidateCaptionButton(CAPTION_BUTTONS_ID.MINIMIZE_BUTTON);
+            InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
+            InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
         }
 
         internal void InvalidateCaptionButton(CAPTION_BUTTONS_ID nButtonID)
@@ -813,7 +813,7 @@ namespace TallaTor
             // to an arrow and keeps the hit from starting a panel drag.
             if (TallaTorUtil.GetBoundsAtMDIFrame(m_ScrollBar, DesignMode).Contains(ptMousePosAtMDIFrame))
             {
-                nHitButtonID = CAPTION_BUTTONS_ID.COLLECTION_DOCUMENTS_BUTTON;
+                nHitButtonID = CAPTION_BUTTONS_ID.CAPTION_EXTENDED_SCROLLBAR;
                 return true;
             }
 
@@ -871,11 +871,11 @@ namespace TallaTor
             if (TallaTorDockingManager.ShowSurfaceSlider)
             {
                 // Hide backward and forward button
-                MDICaptionButton captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.BACKWARD_BUTTON);
+                MDICaptionButton captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD);
                 if (captionButton.Parent != null)
                     Children.Remove(captionButton);
 
-                captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.FORWARD_BUTTON);
+                captionButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD);
                 if (captionButton.Parent != null)
                     Children.Remove(captionButton);
 
@@ -884,12 +884,12 @@ namespace TallaTor
 
             if (TallaTorDockingManager.MDIParent.FitIntoScreen)
             {
-                MDICaptionButton backwardButton = GetCaptionButton(CAPTION_BUTTONS_ID.BACKWARD_BUTTON);
+                MDICaptionButton backwardButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD);
                 if (backwardButton.Parent == null)
                 {
                     Children.Add(backwardButton);
                 }
-                MDICaptionButton forwardButton = GetCaptionButton(CAPTION_BUTTONS_ID.FORWARD_BUTTON);
+                MDICaptionButton forwardButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD);
                 if (forwardButton.Parent == null)
                 {
                     Children.Add(forwardButton);
@@ -897,12 +897,12 @@ namespace TallaTor
             }
             else
             {
-                MDICaptionButton backwardButton = GetCaptionButton(CAPTION_BUTTONS_ID.BACKWARD_BUTTON);
+                MDICaptionButton backwardButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD);
                 if (backwardButton.Parent != null)
                 {
                     Children.Remove(backwardButton);
                 }
-                MDICaptionButton forwardButton = GetCaptionButton(CAPTION_BUTTONS_ID.FORWARD_BUTTON);
+                MDICaptionButton forwardButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD);
                 if (forwardButton.Parent != null)
                 {
                     Children.Remove(forwardButton);

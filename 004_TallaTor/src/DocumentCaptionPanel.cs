@@ -158,15 +158,15 @@ namespace TallaTor
 
             // Buttons are built with the document field as it is when this runs, which may still
             // be null during OnInitialized.
-            MDICaptionButton closeButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.MDI_CLOSE_BUTTON_ID);
+            MDICaptionButton closeButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             m_lsMDICaptionButtons.Add(closeButton);
             Children.Add(closeButton);
 
-            MDICaptionButton restoreButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.MDI_RESTORE_BUTTON_ID);
+            MDICaptionButton restoreButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             m_lsMDICaptionButtons.Add(restoreButton);
             Children.Add(restoreButton);
 
-            MDICaptionButton minimizeButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.MDI_MINIMIZE_BUTTON_ID);
+            MDICaptionButton minimizeButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             m_lsMDICaptionButtons.Add(minimizeButton);
             Children.Add(minimizeButton);
 
@@ -174,11 +174,11 @@ namespace TallaTor
             // for those IDs return null.
             if (DocumentStyle == FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_TABSHEET)
             {
-                MDICaptionButton menuButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.TABSHEET_MENU_BUTTON_ID);
+                MDICaptionButton menuButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
                 m_lsMDICaptionButtons.Add(menuButton);
                 Children.Add(menuButton);
 
-                MDICaptionButton groupButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.TABSHEET_GROUP_BUTTON_ID);
+                MDICaptionButton groupButton = new MDICaptionButton(m_Document, CAPTION_BUTTONS_ID.CAPTION_BUTTON_GROUP);
                 m_lsMDICaptionButtons.Add(groupButton);
                 Children.Add(groupButton);
             }
@@ -288,7 +288,7 @@ namespace TallaTor
             theButtonSize.Height -= 3;
 
             /// close button
-            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_CLOSE_BUTTON_ID);
+            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             if (theButton != null && !bMaximized && theButton.Parent != null)
             {
                 theButton.InvalidateMeasure();
@@ -298,7 +298,7 @@ namespace TallaTor
             }
 
             /// restore button
-            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_RESTORE_BUTTON_ID);
+            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             if (theButton != null)
             {
                 // In full view, the restore button is not sized. UpdateFullView takes it off the
@@ -316,7 +316,7 @@ namespace TallaTor
             }
 
             /// minimize button
-            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_MINIMIZE_BUTTON_ID);
+            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (theButton != null && !bMaximized && theButton.Parent != null)
             {
                 theButton.InvalidateMeasure();
@@ -330,7 +330,7 @@ namespace TallaTor
             {
                 /// drop down button
                 bool bShowDropDown = ShowDropDownButton;
-                MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_MENU_BUTTON_ID);
+                MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
                 if (bShowDropDown && dropDownButton != null )
                 {
                     dropDownButton.InvalidateMeasure();
@@ -340,7 +340,7 @@ namespace TallaTor
                 }
 
                 /// group button
-                MDICaptionButton groupButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_GROUP_BUTTON_ID);
+                MDICaptionButton groupButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_GROUP);
                 // The group button is sized only when more than one tab sheet exists. The same
                 // count decides whether it is arranged and attached.
                 if ( TallaTorDockingManager.GetDocumentTabSheetCount() > 1 && groupButton != null )
@@ -437,7 +437,7 @@ namespace TallaTor
             double nCaptionWidth = Width;
 
             /// close button
-            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_CLOSE_BUTTON_ID);
+            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             // When the document is maximized, none of the three window buttons is arranged and the
             // running edge is not moved.
             if (theButton != null && theButton.Parent != null && !bMaximized)
@@ -451,7 +451,7 @@ namespace TallaTor
             }
 
             /// restore button
-            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_RESTORE_BUTTON_ID);
+            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             if (theButton != null && theButton.Parent != null && !bMaximized)
             {
                 nCaptionWidth -= theButton.Width;
@@ -461,7 +461,7 @@ namespace TallaTor
             }
 
             /// minimize button
-            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_MINIMIZE_BUTTON_ID);
+            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (theButton != null && theButton.Parent != null && !bMaximized)
             {
                 nCaptionWidth -= theButton.Width;
@@ -474,7 +474,7 @@ namespace TallaTor
             {
                 // drop down button
                 bool bShowDropDown = ShowDropDownButton;
-                MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_MENU_BUTTON_ID);
+                MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
                 if (bShowDropDown && dropDownButton != null && dropDownButton.Parent != null)
                 {
                     nCaptionWidth -= dropDownButton.Width;
@@ -484,7 +484,7 @@ namespace TallaTor
                 }
 
                 // group button
-                MDICaptionButton groupButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_GROUP_BUTTON_ID);
+                MDICaptionButton groupButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_GROUP);
                 if (TallaTorDockingManager.GetDocumentTabSheetCount() > 1 && groupButton != null && groupButton.Parent != null)
                 {
                     nCaptionWidth -= groupButton.Width;
@@ -839,7 +839,7 @@ namespace TallaTor
         internal double GetMaxTabWidth()
         {
             /// group button
-            MDICaptionButton groupButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_GROUP_BUTTON_ID);
+            MDICaptionButton groupButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_GROUP);
             if (groupButton != null && groupButton.Parent != null)
             {
                 Rect rcButton = groupButton.Bounds;
@@ -847,7 +847,7 @@ namespace TallaTor
             }
 
             /// drop down button
-            MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_MENU_BUTTON_ID);
+            MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (dropDownButton != null && dropDownButton.Parent != null)
             {
                 Rect rcButton = dropDownButton.Bounds;
@@ -855,7 +855,7 @@ namespace TallaTor
             }
 
             /// minimize button
-            MDICaptionButton minimizeButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_MINIMIZE_BUTTON_ID);
+            MDICaptionButton minimizeButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (minimizeButton != null)
             {
                 return minimizeButton.Bounds.Left;
@@ -920,7 +920,7 @@ namespace TallaTor
             // matches whether it should be shown.
             bool bNeedRefresh = false;
 
-            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_GROUP_BUTTON_ID);
+            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_GROUP);
             if (theButton != null)
             {
                 bool bShowGroup = TallaTorDockingManager.GetDocumentTabSheetCount() > 1;
@@ -933,7 +933,7 @@ namespace TallaTor
                     bNeedRefresh = true;
             }
 
-            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_MENU_BUTTON_ID);
+            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (theButton != null)
             {
                 bool bShowDropDown2 = ShowDropDownButton;
@@ -1610,7 +1610,7 @@ namespace TallaTor
         //
         internal void UpdateFullView()
         {
-            var theFullViewButtons = from button in m_lsMDICaptionButtons where button.ButtonID == CAPTION_BUTTONS_ID.MDI_RESTORE_BUTTON_ID select button;
+            var theFullViewButtons = from button in m_lsMDICaptionButtons where button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE select button;
             if (theFullViewButtons.Count() > 0)
             {
                 // In full view, the restore button is detached. Otherwise it is re-added only if
@@ -1695,7 +1695,7 @@ namespace TallaTor
             bool bNotMaximized = DocumentState == WindowState.Maximized;
 
             /// close button
-            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_CLOSE_BUTTON_ID);
+            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             if (theButton != null)
             {
                 if (bNotMaximized)
@@ -1711,7 +1711,7 @@ namespace TallaTor
             }
 
             /// restore button
-            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_RESTORE_BUTTON_ID);
+            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             if (theButton != null)
             {
                 // In full view, the restore button's parent is left alone, because UpdateFullView
@@ -1732,7 +1732,7 @@ namespace TallaTor
             }
 
             /// minimize button
-            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.MDI_MINIMIZE_BUTTON_ID);
+            theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (theButton != null)
             {
                 if (bNotMaximized)
@@ -1773,7 +1773,7 @@ namespace TallaTor
                 return;
 
             bool bShowDropDown = ShowDropDownButton;
-            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_MENU_BUTTON_ID);
+            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             // The drop-down button's parent follows the tab sheet's ShowDropDownButton setting
             // every time this runs.
             if (bShowDropDown)
@@ -1795,7 +1795,7 @@ namespace TallaTor
             if (DocumentStyle != FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_TABSHEET)
                 return;
 
-            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.TABSHEET_GROUP_BUTTON_ID);
+            MDICaptionButton theButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_GROUP);
             // The group button is attached only when more than one tab sheet exists.
             if (TallaTorDockingManager.GetDocumentTabSheetCount() > 1)
             {

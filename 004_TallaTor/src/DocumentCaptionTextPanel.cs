@@ -209,7 +209,7 @@ namespace TallaTor
             DocumentCaptionPanel captionPanel = this.Parent as DocumentCaptionPanel;
             if (captionPanel == null || captionPanel.Title == null) return;
 
-            MDICaptionButton btnClose = captionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CLOSE_BUTTON);
+            MDICaptionButton btnClose = captionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             if (btnClose == null) return;
 
             Rect rcBtnClose = btnClose.Bounds;

@@ -477,7 +477,7 @@ namespace TallaTor
                     {
                         case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE:
                         case CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE:
-                        case CAPTION_BUTTONS_ID.CAPTION_BUTTON_HELP:
+                        case CAPTION_BUTTONS_ID.HELP_BUTTON:
                             nHitButtonID = button.ButtonID;
                             return true;
                     }
@@ -1001,7 +1001,7 @@ namespace TallaTor
                     {
                         case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE:
                         case CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE:
-                        case CAPTION_BUTTONS_ID.CAPTION_BUTTON_HELP:
+                        case CAPTION_BUTTONS_ID.HELP_BUTTON:
                             continue;
                     }
                     nHitButtonID = button.ButtonID;
@@ -1014,7 +1014,7 @@ namespace TallaTor
         {
             // The expander's text depends on the dock edge and flips between show and hide with
             // its expanded state. Other buttons supply their own text. An unknown ID yields null.
-            if (nCaptionButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_EXPANDBUTTON)
+            if (nCaptionButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_EXPANDER)
             {
                 switch (m_nDockStyle)
                 {

@@ -101,7 +101,7 @@ namespace TallaTor
                                         DropDownMenu_DescendantClick);
                     DropDownMenuSettings dmSettings = null;
                     // Defaults are saved first, so menus without stored settings start from them.
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDropDownMenuSettingsByID(m_DropDownMenu.ID, out dmSettings) == false)
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDropDownMenuSettingsByID(m_DropDownMenu.ID, ref dmSettings) == false)
                     {
                         m_DropDownMenu.CreateSettings();
                         m_DropDownMenu.SaveSettings();

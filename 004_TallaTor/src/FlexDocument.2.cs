@@ -62,8 +62,8 @@ namespace TallaTor
 
             // Only a double-click on the caption or a caption button restores the document.
             // Double-clicks elsewhere fall through to the caller.
-            if (HitResult != FLEX_HIT_RESULT.HTCAPTION &&
-                HitResult != FLEX_HIT_RESULT.HTCAPTIONBUTTON)
+            if (HitResult != HitTestValues.HTCAPTION &&
+                HitResult != HitTestValues.HTCAPTIONBUTTON)
                 return false;
             
             // Takes a copy of the docked order before anything changes it. The animation and the
@@ -410,7 +410,7 @@ namespace TallaTor
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {            
             if (LeftButtonDown &&
-                LastHitButtonID != CAPTION_BUTTONS_ID.UNDEFINED)
+                LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
             {
                 // Repaints the pressed caption button so it does not stay drawn as pressed.
                 m_CaptionPanel.InvalidateCaptionButton(LastHitButtonID);
@@ -445,11 +445,11 @@ namespace TallaTor
             // button stays highlighted.
             DestroyMouseHoverTimer();
 
-            if (LastHitButtonID != CAPTION_BUTTONS_ID.UNDEFINED)
+            if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
             {
-                LastHitButtonID = CAPTION_BUTTONS_ID.UNDEFINED;
+                LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
             }
-            HitResult = FLEX_HIT_RESULT.HTNOWHERE;
+            HitResult = HitTestValues.HTNOWHERE;
 
             base.OnMouseLeave(e);
         }

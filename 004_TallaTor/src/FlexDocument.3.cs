@@ -262,17 +262,17 @@ namespace TallaTor
 
             // Caption buttons may be absent; only the buttons that exist are wired to their
             // handlers.
-            MDICaptionButton mDICaptionCloseButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.BUTTON_CLOSE);
+            MDICaptionButton mDICaptionCloseButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             if (mDICaptionCloseButton != null)
             {
                 mDICaptionCloseButton.ClickEvent += new ClickEventhandler(CloseButton_Click);
             }
-            MDICaptionButton mDICaptionMaximizedButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.BUTTON_MAXIMIZE);
+            MDICaptionButton mDICaptionMaximizedButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             if (mDICaptionMaximizedButton != null)
             {
                 mDICaptionMaximizedButton.ClickEvent += new ClickEventhandler(MaxButton_Click);
             }
-            MDICaptionButton mDICaptionMinimizedButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.BUTTON_MINIMIZE);
+            MDICaptionButton mDICaptionMinimizedButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (mDICaptionMinimizedButton != null)
             {
                 mDICaptionMinimizedButton.ClickEvent += new ClickEventhandler(MinButton_Click);

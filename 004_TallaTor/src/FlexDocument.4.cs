@@ -448,7 +448,7 @@ namespace TallaTor
             if (TallaTorDockingManager.DockingID == FLEX_DOCKING_SYMBOL_CONTROL_ID.FLEX_DOCKING_SYMBOL_UNKNOWN)
             {
                 FlexDocument hitDoc = TallaTorDockingManager.GetHitDocument();
-                if (hitDoc != null && hitDoc is FlexDocumentTabSheet && this.DocumentStyle == FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_DOCKABLE)
+                if (hitDoc != null && hitDoc is FlexDocumentTabSheet && this.DocumentStyle == FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_REGULAR)
                 {
                     FlexDocumentTabSheet sheet = hitDoc as FlexDocumentTabSheet;
                     if (TryInsertIntoSheet(sheet) == true)

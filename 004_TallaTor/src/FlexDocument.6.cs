@@ -462,7 +462,7 @@ namespace TallaTor
         {
             DraggingOutSheet = true;
 
-            HitResult = CaptionHitTestResult.Caption;
+            HitResult = HitTestValues.HTCAPTION;
 
             // Remember the old dock before clearing it, so PreviousFlexDock can restore it later.
             m_nPreviousFlexDock = m_nFlexDock;
@@ -1012,7 +1012,7 @@ namespace TallaTor
                 return;
 
             // A tooltip is shown only over a caption button and only while the left button is up.
-            if (FLEX_DOCUMENT_CAPTIONBUTTON.NONE != LastHitButtonID &&
+            if (CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE != LastHitButtonID &&
                 Mouse.LeftButton != MouseButtonState.Pressed)
             {
                 PopupToolTip();

@@ -638,9 +638,9 @@ namespace TallaTor
                 m_nLastHitButtonID = value;
                 // Both the previously hovered and the newly hovered button are redrawn; a shorter
                 // interval is used when a tooltip is already showing.
-                if (nPreHitButtonID != CAPTION_BUTTONS_ID.NONE)
+                if (nPreHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
                     m_CaptionPanel.InvalidateCaptionButton(nPreHitButtonID);
-                if (LastHitButtonID != CAPTION_BUTTONS_ID.NONE)
+                if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
                 {
                     m_CaptionPanel.InvalidateCaptionButton(LastHitButtonID);
                     CreateMouseHoverTimer(ToolTipControl.Parent != null ? m_nChangeToolTipTimerInterval : m_nHoverTimerInterval);
@@ -872,7 +872,7 @@ namespace TallaTor
                 return false;
             if (TallaTorDockingManager.MovingControl && TallaTorDockingManager.ForcedActiveControl == this)
                 return true;
-            if (LastHitButtonID != CAPTION_BUTTONS_ID.NONE)
+            if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
                 return false;
             if (m_AnimateDoc != null && m_AnimateDoc.IsAnimating)
                 return false;

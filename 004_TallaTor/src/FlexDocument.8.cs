@@ -27,14 +27,14 @@ namespace TallaTor
             if (DocumentState != WindowState.Normal)
                 return false;
 
-            if (HitResult != (int)EventResult.LEFT &&
-                HitResult != (int)EventResult.BOTTOM &&
-                HitResult != (int)EventResult.RIGHT &&
-                HitResult != (int)EventResult.TOP &&
-                HitResult != (int)EventResult.TOPLEFT &&
-                HitResult != (int)EventResult.BOTTOMRIGHT &&
-                HitResult != (int)EventResult.TOPRIGHT &&
-                HitResult != (int)EventResult.BOTTOMLEFT)
+            if (HitResult != (int)HitTestValues.HTLEFT &&
+                HitResult != (int)HitTestValues.HTBOTTOM &&
+                HitResult != (int)HitTestValues.HTRIGHT &&
+                HitResult != (int)HitTestValues.HTTOP &&
+                HitResult != (int)HitTestValues.HTTOPLEFT &&
+                HitResult != (int)HitTestValues.HTBOTTOMRIGHT &&
+                HitResult != (int)HitTestValues.HTTOPRIGHT &&
+                HitResult != (int)HitTestValues.HTBOTTOMLEFT)
                 return false;
 
 
@@ -46,7 +46,7 @@ namespace TallaTor
                 case FLEX_DOCKING_ALIGN.LEFT:
                     switch(HitResult)
                     {
-                        case (int)EventResult.RIGHT:
+                        case (int)HitTestValues.HTRIGHT:
                             // The splitter's vertical span is tested against the mouse Y position
                             // in MDI frame coordinates. If the mouse falls inside it, the resize
                             // is left to the splitter.
@@ -64,7 +64,7 @@ namespace TallaTor
                 case FLEX_DOCKING_ALIGN.RIGHT:
                     switch(HitResult)
                     {
-                        case (int)EventResult.LEFT:
+                        case (int)HitTestValues.HTLEFT:
                             foreach(FlexSplitter splitter in m_lsLeftDividers)
                             {
                             Rect rectBoundaryed = splitter.BoundsAtMDIFrame;
@@ -79,7 +79,7 @@ namespace TallaTor
                 case FLEX_DOCKING_ALIGN.TOP:
                     switch(HitResult)
                     {
-                        case (int)EventResult.BOTTOM:
+                        case (int)HitTestValues.HTBOTTOM:
                             // For the top and bottom edges, the splitters' horizontal span is
                             // compared with the mouse X position instead.
                             foreach(FlexSplitter splitter in m_lsBottomDividers)
@@ -96,7 +96,7 @@ namespace TallaTor
                 case FLEX_DOCKING_ALIGN.BOTTOM:
                     switch(HitResult)
                     {
-                        case (int)EventResult.TOP:
+                        case (int)HitTestValues.HTTOP:
                             foreach(FlexSplitter splitter in m_lsTopDividers)
                             {
                             Rect rectBoundaryed = splitter.BoundsAtMDIFrame;

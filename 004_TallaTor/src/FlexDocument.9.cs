@@ -50,7 +50,7 @@ namespace TallaTor
 			{
 				// Ignored unless the document is floating, so a docked resize never overwrites the
 				// floating size.
-				if (double.IsNaN(value) || DocumentState != DOCUMENTSTATE.UNDOCKED)
+				if (double.IsNaN(value) || DocumentState != WindowState.Normal)
 				{
 					return;
 				}
@@ -168,7 +168,7 @@ namespace TallaTor
 			set
 			{
 				// Only a floating document takes a new height.
-				if (double.IsNaN(value) || DocumentState != DOCUMENTSTATE.UNDOCKED)
+				if (double.IsNaN(value) || DocumentState != WindowState.Normal)
 				{
 					return;
 				}
@@ -272,7 +272,7 @@ namespace TallaTor
 			{
 				// Only a floating document changes, and an equal value returns here so group
 				// propagation terminates.
-				if (double.IsNaN(value) || DocumentState != DOCUMENTSTATE.UNDOCKED || value == m_dUndockedWidth_FullView)
+				if (double.IsNaN(value) || DocumentState != WindowState.Normal || value == m_dUndockedWidth_FullView)
 				{
 					return;
 				}
@@ -359,7 +359,7 @@ namespace TallaTor
 			set
 			{
 				// Only floating documents change; an equal value stops the propagation.
-				if (double.IsNaN(value) || DocumentState != DOCUMENTSTATE.UNDOCKED || value == m_dUndockedHeight_FullView)
+				if (double.IsNaN(value) || DocumentState != WindowState.Normal || value == m_dUndockedHeight_FullView)
 				{
 					return;
 				}

@@ -48,7 +48,7 @@ namespace TallaTor
         private bool m_bClosing = false;
         private bool m_bDiscarded = false;
 
-        protected CAPTION_BUTTONS_ID m_nLastHitButtonID = CAPTION_BUTTONS_ID.UNKNOWN;
+        protected CAPTION_BUTTONS_ID m_nLastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
         protected bool m_bIsFocused = false;
 
@@ -57,7 +57,7 @@ namespace TallaTor
         protected Point m_ptPreCursorPosAtMDIFrame = new Point(double.NaN, double.NaN);
         private Point m_ptPreviousMousePos = new Point(double.NaN, double.NaN);
         protected Size m_szLeftButtonDownDocumentSize = new Size(double.NaN, double.NaN);
-        protected CAPTION_BUTTONS_ID m_nHitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.UNKNOWN;
+        protected CAPTION_BUTTONS_ID m_nHitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
         protected bool m_bResizeMode = false;
 
         protected bool m_bFirstLayoutDone = false;
@@ -76,7 +76,7 @@ namespace TallaTor
         protected FLEX_DOCKING_ALIGN m_nPreviousFlexDock = FLEX_DOCKING_ALIGN.UNDEFINED;
         protected int m_nXOffset = 0;
         protected int m_nYOffset = 0;
-        protected FLEX_DOCUMENTSTYLE m_nDocumentStyle = FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT;
+        protected FLEX_DOCUMENTSTYLE m_nDocumentStyle = FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_REGULAR;
         internal List<FlexSplitter> m_lsLeftDividers = new List<FlexSplitter>();
         internal List<FlexSplitter> m_lsRightDividers = new List<FlexSplitter>();
         internal List<FlexSplitter> m_lsTopDividers = new List<FlexSplitter>();
@@ -548,7 +548,7 @@ namespace TallaTor
             FirstLayoutDoneEvent.Reset();
             ReleaseAllThreads();
 
-            LastHitButtonID = CAPTION_BUTTONS_ID.UNKNOWN;
+            LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
             if (this.m_ToolTip != null)
             {
@@ -775,7 +775,7 @@ namespace TallaTor
             Rect rectLeft = new Rect(0d, dBorderThickness * 2d, dBorderThickness, Height - 4 * dBorderThickness);
             if (rectLeft.Contains(ptHit))
             {
-                HitResult = (int)HIT_RESULT.Left;
+                HitResult = (int)HitTestValues.HTLEFT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -791,7 +791,7 @@ namespace TallaTor
             Rect rectRight = new Rect(Width - dBorderThickness, dBorderThickness * 2d, dBorderThickness, Height - 4 * dBorderThickness);
             if (rectRight.Contains(ptHit))
             {
-                HitResult = (int)HIT_RESULT.Right;
+                HitResult = (int)HitTestValues.HTRIGHT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -806,7 +806,7 @@ namespace TallaTor
             Rect rectTop = new Rect(dBorderThickness * 2d, 0d, Width - 4 * dBorderThickness, dBorderThickness);
             if (rectTop.Contains(ptHit))
             {
-                HitResult = (int)HIT_RESULT.Top;
+                HitResult = (int)HitTestValues.HTTOP;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -821,7 +821,7 @@ namespace TallaTor
             Rect rectBottom = new Rect(dBorderThickness * 2d, Height - dBorderThickness, Width - 4 * dBorderThickness, dBorderThickness);
             if (rectBottom.Contains(ptHit))
             {
-                HitResult = (int)HIT_RESULT.Bottom;
+                HitResult = (int)HitTestValues.HTBOTTOM;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -838,7 +838,7 @@ namespace TallaTor
             Rect rectLeftTop = new Rect(0d, 0d, dBorderThickness * 2d, dBorderThickness * 2d);
             if (rectLeftTop.Contains(ptHit))
             {
-                HitResult = (int)HIT_RESULT.LeftTop;
+                HitResult = (int)HitTestValues.HTTOPLEFT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -853,7 +853,7 @@ namespace TallaTor
             Rect rectRight_Top = new Rect(Width - dBorderThickness * 2d, 0d, dBorderThickness * 2d, dBorderThickness * 2d);
             if (rectRight_Top.Contains(ptHit))
             {
-                HitResult = (int)HIT_RESULT.RightTop;
+                HitResult = (int)HitTestValues.HTTOPRIGHT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -868,7 +868,7 @@ namespace TallaTor
             Rect rectLeftBottom = new Rect(0d, Height - dBorderThickness * 2d, dBorderThickness * 2d, dBorderThickness * 2d);
             if (rectLeftBottom.Contains(ptHit))
             {
-                HitResult = (int)HIT_RESULT.LeftBottom;
+                HitResult = (int)HitTestValues.HTBOTTOMLEFT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -883,7 +883,7 @@ namespace TallaTor
             Rect rectRight_Bottom = new Rect(Width - dBorderThickness * 2d, Height - dBorderThickness * 2d, dBorderThickness * 2d, dBorderThickness * 2d);
             if (rectRight_Bottom.Contains(ptHit))
             {
-                HitResult = (int)HIT_RESULT.RightBottom;
+                HitResult = (int)HitTestValues.HTBOTTOMRIGHT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -895,14 +895,14 @@ namespace TallaTor
                 return;
             }
 
-            CAPTION_BUTTONS_ID idButton = CAPTION_BUTTONS_ID.UNKNOWN;
+            CAPTION_BUTTONS_ID idButton = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
             Point ptMousePosAtMDIFrame = TallaTorUtil.GetMousePosAtMDIFrame();
             if (m_CaptionPanel.HitTest(ptMousePosAtMDIFrame, ref idButton))
             {
                 LastHitButtonID = idButton;
                 // Only the free caption area of a normal-state document shows the move cursor.
                 // Over a caption button, or when maximised, the arrow cursor is kept.
-                if (LastHitButtonID == CAPTION_BUTTONS_ID.UNKNOWN && DocumentState == WindowState.Normal)
+                if (LastHitButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE && DocumentState == WindowState.Normal)
                 {
                     this.Cursor = System.Windows.Input.Cursors.SizeAll;
                 }
@@ -911,7 +911,7 @@ namespace TallaTor
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
                 }
 
-                HitResult = (int)HIT_RESULT.Caption;
+                HitResult = (int)HitTestValues.HTCAPTION;
                 return;
             }
 
@@ -934,7 +934,7 @@ namespace TallaTor
 
             // Dragging is decided from the zone just computed. A resize continues only while the
             // left button stays down after a press that entered resize mode.
-            if (this.HitResult == (int)HIT_RESULT.Caption)
+            if (this.HitResult == (int)HitTestValues.HTCAPTION)
             {
                 if (CanMove(e))
                 {
@@ -965,7 +965,7 @@ namespace TallaTor
 
             // This redraws the pressed caption button, but not when the press starts or continues
             // a move or resize.
-            if (!TallaTorDockingManager.MovingControl && !TallaTorDockingManager.ResizingControl && LastHitButtonID != CAPTION_BUTTONS_ID.UNKNOWN)
+            if (!TallaTorDockingManager.MovingControl && !TallaTorDockingManager.ResizingControl && LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
             {
                 m_CaptionPanel.InvalidateCaptionButton(LastHitButtonID);
             }

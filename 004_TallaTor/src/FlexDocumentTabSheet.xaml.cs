@@ -36,8 +36,8 @@ namespace TallaTor
         private FlexCollection<FlexDocument> m_lsTabPages = new FlexCollection<FlexDocument>();
         private List<AddPageInfo> m_lsAddingPages = new List<AddPageInfo>();
 
-        private FlexPopMenu m_DropDownDocumentsListMenu;
-        private FlexPopMenu m_DropDownSheetsListMenu;
+        private FlexDropDownMenu m_DropDownDocumentsListMenu;
+        private FlexDropDownMenu m_DropDownSheetsListMenu;
 
         protected int m_nSelectedTabIndex = -1;
 
@@ -120,12 +120,12 @@ namespace TallaTor
         protected override void OnInitialized(EventArgs e)
         {
             base.OnInitialized(e);
-            MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWN_BUTTON);
+            MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (DropDownButton != null)
             {
                 DropDownButton.ClickEvent += new ClickEventhandler(DropDownButton_Click);
             }
-            MDICaptionButton GroupButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.GROUP_BUTTON);
+            MDICaptionButton GroupButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_GROUP);
             if (GroupButton != null)
             {
                 GroupButton.ClickEvent += new ClickEventhandler(GroupButton_Click);
@@ -163,11 +163,11 @@ namespace TallaTor
                 return;
             }
 
-            m_lsTabPages.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(TabPages_CollectionChanged);
+            m_lsTabPages.CollectionChanged += new TallaTor.NotifyCollectionChangedEventHandler(TabPages_CollectionChanged);
 
             DocumentStyle = FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_TABSHEET;
-            m_DropDownDocumentsListMenu = new FlexPopMenu();
-            m_DropDownSheetsListMenu = new FlexPopMenu();
+            m_DropDownDocumentsListMenu = new FlexDropDownMenu();
+            m_DropDownSheetsListMenu = new FlexDropDownMenu();
             m_DropDownSheetsListMenu.IsCheckable = true;
             m_DropDownDocumentsListMenu.Closed += new FlexDropDownMenu.CloseEventhandler(DropDownDocumentsListMenu_Closed);
             m_DropDownDocumentsListMenu.DescendantItemClicked += new FlexDropDownMenu.DescendantItemClickedEventhandler(DropDownDocumentsListMenu_DescendantItemClicked);
@@ -592,7 +592,7 @@ namespace TallaTor
                 return;
             }
 
-            if (!TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, out m_DocumentSettings) && DocumentSettings == null)
+            if (!TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, ref m_DocumentSettings) && DocumentSettings == null)
             {
                 DocumentSettings = new DocTSSettings();
                 TallaTorDockingManager.MDIParent.Settings.AddDocSetting(ref m_DocumentSettings);
@@ -651,7 +651,7 @@ namespace TallaTor
             settings.Loaded = true;
 
             DocSettings CurSettings = null;
-            TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, out CurSettings);
+            TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, ref CurSettings);
         }
 
         /// <summary>
@@ -675,7 +675,7 @@ namespace TallaTor
                 }
             }
 
-            if (!TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, out m_DocumentSettings))
+            if (!TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, ref m_DocumentSettings))
             {
                 if (bCreated)
                 {
@@ -1138,7 +1138,7 @@ namespace TallaTor
         /// <summary>
         /// drop down menu of the pages
         /// </summary>
-        internal FlexPopMenu DropDownDocumentsListMenu
+        internal FlexDropDownMenu DropDownDocumentsListMenu
         {
             get
             {
@@ -1149,7 +1149,7 @@ namespace TallaTor
         /// <summary>
         /// drop down menu of the sheets
         /// </summary>
-        internal FlexPopMenu DropDownSheetsListMenu
+        internal FlexDropDownMenu DropDownSheetsListMenu
         {
             get
             {
@@ -1264,7 +1264,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.DocumentState = value;
                     }
@@ -1324,7 +1324,7 @@ namespace TallaTor
                 DocSettings settings = DocumentSettings;
                 if (settings == null)
                 {
-                    TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, out settings);
+                    TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, ref settings);
                 }
 
                 if (settings == null || !settings.Loaded)
@@ -1344,7 +1344,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.Dock = value;
                     }
@@ -1393,7 +1393,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.PreviousFlexDock = value;
                     }
@@ -1449,7 +1449,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.DWidthRatio = m_dDockedWidthRatio;
                     }
@@ -1499,7 +1499,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.DHeightRatio = m_dDockedHeightRatio;
                     }
@@ -1558,7 +1558,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.UDWidthRatio = m_dUndockedWidthRatio;
                     }
@@ -1622,7 +1622,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.UDHeightRatio = m_dUndockedHeightRatio;
                     }
@@ -1665,7 +1665,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.DWidth_FullView = m_dDockedWidth_FullView;
                     }
@@ -1708,7 +1708,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.UDWidth_FullView = m_dUndockedWidth_FullView;
                     }
@@ -1756,7 +1756,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.UDHeight_FullView = value;
                     }
@@ -1819,7 +1819,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.UDLocRatio = m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoordRatio;
                     }
@@ -1869,7 +1869,7 @@ namespace TallaTor
                     }
 
                     DocSettings PageSettings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, out PageSettings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(nPageID, ref PageSettings))
                     {
                         PageSettings.UDLoc_FullView = value;
                     }
@@ -1895,7 +1895,7 @@ namespace TallaTor
             if (HitDocumentWhenLButtonDown != null && Mouse.LeftButton == MouseButtonState.Pressed
                 && !TallaTorDockingManager.MovingControl && !TallaTorDockingManager.ResizingControl)
             {
-                HitDocumentWhenLButtonDown.HitResult = HIT_RESULT.HITCAPTION;
+                HitDocumentWhenLButtonDown.HitResult = HitTestValues.HTCAPTION;
                 if (HitDocumentWhenLButtonDown.CanMove(e))
                 {
                     FlexDocument doc = HitDocument;
@@ -1913,7 +1913,7 @@ namespace TallaTor
                         {
                             HitDocumentWhenLButtonDown.CaptureMouse();
                         }
-                        HitDocumentWhenLButtonDown.HitResult = HIT_RESULT.HITCAPTION;
+                        HitDocumentWhenLButtonDown.HitResult = HitTestValues.HTCAPTION;
 
                         DragOutPage(HitDocumentWhenLButtonDown);
                         HitDocumentWhenLButtonDown = null;
@@ -1941,7 +1941,7 @@ namespace TallaTor
             if (doc != null)
             {
                 HitDocumentWhenLButtonDown = doc;
-                HitDocumentWhenLButtonDown.HitResult = HIT_RESULT.HITCAPTION;
+                HitDocumentWhenLButtonDown.HitResult = HitTestValues.HTCAPTION;
                 HitDocumentWhenLButtonDown.SaveStartInformation();
 
             }
@@ -1958,7 +1958,7 @@ namespace TallaTor
         {
             if (HitDocumentWhenLButtonDown != null)
             {
-                HitDocumentWhenLButtonDown.HitResult = HIT_RESULT.HITNOTHING;
+                HitDocumentWhenLButtonDown.HitResult = HitTestValues.HTNOWHERE;
             }
             HitDocumentWhenLButtonDown = null;
 
@@ -1994,7 +1994,7 @@ namespace TallaTor
 
             if (m_CaptionPanel.HitOnTab(e))
             {
-                HitResult = HIT_RESULT.HITNOTHING;
+                HitResult = HitTestValues.HTNOWHERE;
                 return false;
             }
 
@@ -2043,7 +2043,7 @@ namespace TallaTor
             if (!bForced)
             {
                 DocSettings CurDocSettings = null;
-                TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(doc.ID, out CurDocSettings);
+                TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(doc.ID, ref CurDocSettings);
                 FlexDocumentTabSheet CurParentTabSheet = TallaTorDockingManager.GetParentDocumentTabSheet(doc);
                 if (CurParentTabSheet != null && CurParentTabSheet.ID == ID)
                 {
@@ -2068,7 +2068,7 @@ namespace TallaTor
                 FLEX_DOCKING_ALIGN nDock = FlexDock;
                 WindowState nState = DocumentState;
                 DocSettings settings = null;
-                if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, out settings))
+                if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, ref settings))
                 {
                     nState = settings.DocumentState;
                     nDock = settings.Dock;
@@ -2380,7 +2380,7 @@ namespace TallaTor
             if (!bForced)
             {
                 DocSettings CurDocSettings = null;
-                TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(doc.ID, out CurDocSettings);
+                TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(doc.ID, ref CurDocSettings);
                 FlexDocumentTabSheet CurParentTabSheet = TallaTorDockingManager.GetParentDocumentTabSheet(doc);
                 if (CurParentTabSheet != null && CurParentTabSheet.ID == ID)
                 {
@@ -2406,7 +2406,7 @@ namespace TallaTor
                 WindowState nState = DocumentState;
 
                 DocSettings settings = null;
-                if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, out settings))
+                if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, ref settings))
                 {
                     nState = settings.DocumentState;
                     nDock = settings.Dock;
@@ -2727,7 +2727,7 @@ namespace TallaTor
                 WindowState state = tabSheet.DocumentState;
                 {
                     DocSettings settings = null;
-                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, out settings))
+                    if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, ref settings))
                     {
                         state = settings.DocumentState;
                     }
@@ -3113,7 +3113,7 @@ namespace TallaTor
 
                 if (ShowDropDownButton)
                 {
-                    MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWN_BUTTON);
+                    MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
                     if (DropDownButton != null && DropDownButton.Parent == null)
                     {
                         m_CaptionPanel.Refresh();
@@ -3121,7 +3121,7 @@ namespace TallaTor
                 }
                 else
                 {
-                    MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWN_BUTTON);
+                    MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
                     if (DropDownButton != null && DropDownButton.Parent != null)
                     {
                         m_CaptionPanel.Refresh();
@@ -3493,7 +3493,7 @@ namespace TallaTor
                 return;
             }
 
-            MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWN_BUTTON);
+            MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (DropDownButton != null)
             {
                 // initial menu
@@ -3542,7 +3542,7 @@ namespace TallaTor
             LastHitButtonID = (CAPTION_BUTTONS_ID)(-1);
 
             DropDownDocumentsListMenu.Items.Clear();
-            MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWN_BUTTON);
+            MDICaptionButton DropDownButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (DropDownButton != null)
             {
                 DropDownButton.AssociatedElement = null;
@@ -3560,7 +3560,7 @@ namespace TallaTor
                 return;
             }
 
-            MDICaptionButton GroupButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.GROUP_BUTTON);
+            MDICaptionButton GroupButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_GROUP);
             if (GroupButton != null)
             {
                 List<FlexDocumentTabSheet> RealSheets = TallaTorDockingManager.GetDocumentTabSheetsList();
@@ -3605,7 +3605,7 @@ namespace TallaTor
             LastHitButtonID = (CAPTION_BUTTONS_ID)(-1);
 
             DropDownSheetsListMenu.Items.Clear();
-            MDICaptionButton GroupButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.GROUP_BUTTON);
+            MDICaptionButton GroupButton = m_CaptionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_GROUP);
             if (GroupButton != null)
             {
                 GroupButton.AssociatedElement = null;
@@ -3624,7 +3624,7 @@ namespace TallaTor
             }
 
             DocSettings settings = null;
-            if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(doc.ParentTabSheetID, out settings))
+            if (TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(doc.ParentTabSheetID, ref settings))
             {
                 settings.RemoveChildPageID(doc.ID);
 

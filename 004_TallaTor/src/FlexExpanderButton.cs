@@ -16,7 +16,7 @@ namespace TallaTor
 
         public FlexExpanderButton()
         {
-            m_nButtonID = CAPTION_BUTTONS_ID.EXPANDER_BUTTON;
+            m_nButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_EXPANDER;
         }
 
         /// <summary>

@@ -324,7 +324,7 @@ namespace TallaTor
         {
             // A search result item is drawn in the top-bar style; any other parent, including
             // none, gets the drop-down style.
-            if (this.Parent is FlexMenu || this.Parent is SyronixSearchSystem.SearchResultItem)
+            if (this.Parent is FlexMenu || this.Parent is SearchResultItem)
                 DrawNormalMenuItem(drawingContext);
             else
                 DrawDropDownMenuItem(drawingContext);
@@ -337,7 +337,7 @@ namespace TallaTor
             // Outside design mode the item draws nothing unless it sits directly in a top menu bar
             // or a search result item.
             if (!DesignMode && (this.Parent == null || !(
-                    this.Parent is FlexMenu || this.Parent is SyronixSearchSystem.SearchResultItem
+                    this.Parent is FlexMenu || this.Parent is SearchResultItem
                     )))
                 return;
 

@@ -814,9 +814,9 @@ namespace TallaTor
                 {
                     FirstLayoutDoneEvent.Reset();
                 }
-                if (ll != null)
+                if (FirstLayoutDoneEventCallback != null)
                 {
-                    ll(this, new EventArgs());
+                    FirstLayoutDoneEventCallback(this, new EventArgs());
                 }
             }
         }

@@ -332,7 +332,7 @@ namespace TallaTor
                 }
 
                 TallaTorDockingManager.UpdateNormalDockedPanelsList(null);
-				m_CaptionPanel.InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_AUTOHIDE);
+				m_CaptionPanel.InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_PIN);
 
 				// A panel that is being disposed still records its new state and updates its
 				// caption button. It skips the animation and layout work that follows.
@@ -627,11 +627,11 @@ namespace TallaTor
                     TallaTorDockingManager.LayoutAllPanels(FlexDock);
                 }
 
-				if (lm != null)
+				if (AutoHideChangedEvent != null)
 				{
 					AutoHideChangedEventArgs e = new AutoHideChangedEventArgs();
 					e.NewValue = value;
-					lm(this, e);
+					AutoHideChangedEvent(this, e);
 				}
             }
         }

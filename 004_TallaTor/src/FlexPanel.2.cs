@@ -657,7 +657,7 @@ namespace TallaTor
 			// sheets go on.
 			if (DuringShowPanel)
 			{
-				if (PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_GENERAL || PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE)
+				if (PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR || PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE)
 				{
 					return true;
 				}

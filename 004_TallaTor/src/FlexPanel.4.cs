@@ -149,7 +149,7 @@ namespace TallaTor
                 // Window-style panels refresh their edge panels later. A thread posts the work to
                 // the UI thread at Input priority, after the attach has finished.
                 if (DesignMode == false
-                    && this.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_WINDOW)
+                    && this.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR)
                 {
                     Thread xThread;
                     xThread = new Thread(UpdateParentThreadProc);
@@ -1038,7 +1038,7 @@ namespace TallaTor
 
             if (TallaTorDockingManager.MovingControl == false
                 && TallaTorDockingManager.ResizingControl == false
-                && this.LastHitButtonID != CAPTION_BUTTONS_ID.FLEX_CAPTION_BUTTON_UNDEFINED)
+                && this.LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
             {
                 m_CaptionPanel.InvalidateCaptionButton(this.LastHitButtonID);
             }
@@ -1069,7 +1069,7 @@ namespace TallaTor
             MyUtil.SetPointToInvalid(ref xInvalidPoint);
             LeftButtonDownCursorPosAtMDIFrame = xInvalidPoint;
 
-            HitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.FLEX_CAPTION_BUTTON_UNDEFINED;
+            HitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
             ResizeMode = false;
 

@@ -19,10 +19,10 @@ namespace TallaTor {
             m_Border.BorderThickness = new Thickness (BorderThickness);
             m_ClientAreaBorder.Background = Brushes.Transparent;
             m_ClientAreaBorder.BorderThickness = new Thickness (ClientBorderThickness);
-            // Only an OPEN style panel gets a default Grid as content; other styles may stay
+            // Only a regular panel gets a default Grid as content; other styles may stay
             // without content, and the measure and arrange passes then stop after laying out the
             // frame.
-            if (Content == null && PanelStyle == FlexPanelStyle.OPEN) {
+            if (Content == null && PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR) {
                 Content = new Grid ();
             }
             if (Content != null && !Children.Contains (Content)) {
@@ -40,11 +40,11 @@ namespace TallaTor {
 
             // A caption button may be absent, so each click handler is attached only when the
             // button exists.
-            MDICaptionButton btnClose = m_CaptionPanel.GetCaptionButton (CAPTION_BUTTONS_ID.CLOSE_BUTTON_ID);
+            MDICaptionButton btnClose = m_CaptionPanel.GetCaptionButton (CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (btnClose != null) {
                 btnClose.ClickEvent += CloseButton_Click;
             }
-            MDICaptionButton btnPin = m_CaptionPanel.GetCaptionButton (CAPTION_BUTTONS_ID.PIN_BUTTON_ID);
+            MDICaptionButton btnPin = m_CaptionPanel.GetCaptionButton (CAPTION_BUTTONS_ID.CAPTION_BUTTON_PIN);
             if (btnPin != null) {
                 btnPin.ClickEvent += PinButton_Click;
             }
@@ -556,12 +556,12 @@ namespace TallaTor {
                 TallaTorDockingManager.LayoutAllPanels (TallaTorDockingManager.MovingCtrlDockingAlign);
             }
 
-            // Tab insertion is only tried when no docking symbol is hit, and only for OPEN style
+            // Tab insertion is only tried when no docking symbol is hit, and only for regular
             // panels over a tab sheet. Half opacity signals a pending insert; a hit symbol resets
             // opacity and clears the target tab.
             if (TallaTorDockingManager.DockingID == FLEX_DOCKING_SYMBOL_CONTROL_ID.FLEX_DOCKING_SYMBOL_UNKNOWN) {
                 FlexPanel uHitPanel = TallaTorDockingManager.MDIParent.GetHitPanel ();
-                if (uHitPanel != null && uHitPanel is FlexPanelTabSheet && PanelStyle == FlexPanelStyle.OPEN) {
+                if (uHitPanel != null && uHitPanel is FlexPanelTabSheet && PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR) {
                     FlexPanelTabSheet hitSheet = uHitPanel as FlexPanelTabSheet;
                     
                     if (TryInsertIntoSheet (hitSheet)) {

@@ -188,7 +188,7 @@ namespace TallaTor
                 // rather than started anew.
                 if (m_AnimatePanel.IsAnimating)
                 {
-                    m_AnimatePanel.ReverseAnimate(startBounds, endBounds);
+                    m_AnimatePanel.ReverseAnimate(startBounds, endBounds, true);
                 }
                 else
                 {
@@ -284,7 +284,7 @@ namespace TallaTor
 
                         // Panels behind this one are passed in only when no sibling inside a sheet
                         // is being resized. Otherwise the siblings carry the change.
-                        m_AnimatePanel.Animated(m_lsRelatedPanels.Count == 0 ? lsIDs : null, null, startBounds, endBounds);
+                        m_AnimatePanel.Animated(m_lsRelatedPanels.Count == 0 ? lsIDs : null, null, startBounds, endBounds, true);
                         m_AnimatePanel.FlexDock = TallaTorDockingManager.MovingCtrlDockingAlign;
 
                         if (m_lsRelatedPanels.Count == 0)
@@ -310,13 +310,13 @@ namespace TallaTor
                                     }
                             }
 
-                            TranslateBehindPanels(lsIDs, hostDimensionAfterScale);
+                            TranslateBehindPanels(lsIDs, hostDimensionAfterScale, true);
                         }
                     }
                     else
                     {
                         var lsIDs = TallaTorUtil.GetAllIDsRightAfter(ID, TallaTorDockingManager.MovingCtrlDockingAlign, lsHistDockedPanelOrderByIDs);
-                        m_AnimatePanel.Animated(lsIDs, null, startBounds, endBounds);
+                        m_AnimatePanel.Animated(lsIDs, null, startBounds, endBounds, true);
 
                         // Panels behind are shifted only in full view, and only when the target
                         // came from the docking order rather than a former parent.
@@ -341,7 +341,7 @@ namespace TallaTor
                                     }
                             }
 
-                            TranslateBehindPanels(lsIDs, hostDimensionAfterScale);
+                            TranslateBehindPanels(lsIDs, hostDimensionAfterScale, true);
                         }               
                     }
                 }
@@ -425,7 +425,7 @@ namespace TallaTor
                     // NoAnimate is switched on around the insert because the transition already
                     // played before this point.
                     tabSheetHost.NoAnimate = true;
-                    tabSheetHost.InsertPage(nPreviousSheetPageIndex, this, true, false);
+                    tabSheetHost.InsertPage(nPreviousSheetPageIndex, this, true, false, true);
                     tabSheetHost.NoAnimate = false;
                     bInserted = true;
                 }
@@ -441,7 +441,7 @@ namespace TallaTor
                         tabSheetHost.ID = lPreviousParentTabSheetID;
                         tabSheetHost.NoAnimate = true;
                         tabSheetHost.AddPage(theOldParentPanel, true, true, true);
-                        tabSheetHost.InsertPage(nPreviousSheetPageIndex, this, true, false);
+                        tabSheetHost.InsertPage(nPreviousSheetPageIndex, this, true, false, true);
                         tabSheetHost.ShowPanel(true);
                         tabSheetHost.NoAnimate = false;
                         bInserted = true;
@@ -455,7 +455,7 @@ namespace TallaTor
                 if (virtualSheetHost != null)
                 {
                     virtualSheetHost.NoAnimate = true;
-                    virtualSheetHost.InsertPage(nPreviousVirtualPageIndex, this, true, false);
+                    virtualSheetHost.InsertPage(nPreviousVirtualPageIndex, this, true, false, true);
                     virtualSheetHost.NoAnimate = false;
                     bInserted = true;
                 }
@@ -470,7 +470,7 @@ namespace TallaTor
                         virtualSheetHost.ID = lPreviousParentVirtualSheetID;
                         virtualSheetHost.NoAnimate = true;
                         virtualSheetHost.AddPage(theOldParentPanel, true, true, true);
-                        virtualSheetHost.InsertPage(nPreviousVirtualPageIndex, this, true, false);
+                        virtualSheetHost.InsertPage(nPreviousVirtualPageIndex, this, true, false, true);
                         virtualSheetHost.ShowPanel(true);
                         virtualSheetHost.NoAnimate = false;
                         bInserted = true;
@@ -794,11 +794,11 @@ namespace TallaTor
                                     }
                             }
 
-                            TranslateBehindPanels(lsIDs, hostDimensionAfterScale);
+                            TranslateBehindPanels(lsIDs, hostDimensionAfterScale, true);
                         }
                     }
 
-                    m_AnimatePanel.Animated(lsIDs, null, fromBounds, endBounds);
+                    m_AnimatePanel.Animated(lsIDs, null, fromBounds, endBounds, true);
                 }
 
                 TallaTorDockingManager.HideDockingSymbolControls();

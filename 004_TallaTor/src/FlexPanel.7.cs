@@ -620,7 +620,7 @@ namespace TallaTor
                     {
                         if (PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR)
                         {
-                            LFlexDockingSymbolControl symbolControl = TallaTorDockingManager.GetDockingSymbolControl(
+                            BaseDockingSiteControl symbolControl = TallaTorDockingManager.GetDockingSymbolControl(
                                 FLEX_DOCKING_SYMBOL_CONTROL_ID.FLEX_DOCKING_SYMBOL_STACK);
                             FlexPanelTabSheet tab = m_DragHitPanel as FlexPanelTabSheet;
                             page = tab.GetPageIndex(TallaTorDockingManager.HitPanelTab);

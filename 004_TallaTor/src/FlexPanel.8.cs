@@ -360,7 +360,7 @@ namespace TallaTor
 				return;
 
 			// -1 means no button was hit.
-			if ( LastHitButtonID != -1 && Mouse.LeftButton != MouseButtonState.Pressed ) // qDebug 处理拖动菜单项时如果出现悬停帮助也不是我们想要的
+			if ( LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE && Mouse.LeftButton != MouseButtonState.Pressed ) // qDebug 处理拖动菜单项时如果出现悬停帮助也不是我们想要的
 			{
 				PopupToolTip ();
 			}

@@ -388,7 +388,7 @@ namespace TallaTor
             // The border is added only once, only when there is a parent, and only for MDI and
             // tab-sheet styles.
             if (Parent != null && m_Border.Parent == null)
-                if (PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_MDI ||
+                if (PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR ||
                     PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET)
                 {
                     Children.Add(m_Border);
@@ -781,10 +781,10 @@ namespace TallaTor
                 CAPTION_BUTTONS_ID nOldButtonID = LastHitButtonID;
                 m_nLastHitButtonID = value;
 
-                if (nOldButtonID != CAPTION_BUTTONS_ID.UNKNOWN)
+                if (nOldButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
                     m_CaptionPanel.InvalidateCaptionButton(nOldButtonID);
 
-                if (LastHitButtonID != CAPTION_BUTTONS_ID.UNKNOWN)
+                if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
                 {
                     m_CaptionPanel.InvalidateCaptionButton(LastHitButtonID);
                     CreateMouseHoverTimer(ToolTipControl.Parent == null ? m_nHoverTimerInterval :
@@ -923,7 +923,7 @@ namespace TallaTor
             if( TallaTorDockingManager.MovingControl && TallaTorDockingManager.ForcedActiveControl == this )
                 return true;
 
-            if (LastHitButtonID != CAPTION_BUTTONS_ID.UNKNOWN)
+            if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
                 return false;
 
             if (m_AnimatePanel != null && m_AnimatePanel.IsAnimating)
@@ -933,7 +933,7 @@ namespace TallaTor
 
             bool bMouseDownInvalid = MyUtil.IsPointInvalid(ptMouseDown);
 
-            if (bMouseDownInvalid || LastHitButtonID != CAPTION_BUTTONS_ID.UNKNOWN)
+            if (bMouseDownInvalid || LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
                 return false;
 
             Point ptCur = TallaTorUtil.GetMousePosAtMDIFrame();
@@ -942,7 +942,7 @@ namespace TallaTor
             double dYDiff = Math.Abs(ptCur.Y - ptMouseDown.Y);
 
             if (e.LeftButton == MouseButtonState.Pressed &&
-                HitResult == (int)FlexButtonState.FLEXBUTTON_STATE_CAPTION &&
+                HitResult == (int)HitTestValues.HTCAPTION &&
                 !bMouseDownInvalid)
             {
                 if (dXDiff >= 5 || dYDiff >= 5)
@@ -964,14 +964,14 @@ namespace TallaTor
         /// </summary>
         internal virtual bool DoesAllowResize()
         {
-            if (HitResult != (int)FlexButtonState.FLEXBUTTON_STATE_LEFT_DIVIDER &&
-                HitResult != (int)FlexButtonState.FLEXBUTTON_STATE_RIGHT_DIVIDER &&
-                HitResult != (int)FlexButtonState.FLEXBUTTON_STATE_TOP_EDGE &&
-                HitResult != (int)FlexButtonState.FLEXBUTTON_STATE_BOTTOM_EDGE &&
-                HitResult != (int)FlexButtonState.FLEXBUTTON_STATE_BOTTOM_LEFT_CORNER &&
-                HitResult != (int)FlexButtonState.FLEXBUTTON_STATE_BOTTOM_RIGHT_CORNER &&
-                HitResult != (int)FlexButtonState.FLEXBUTTON_STATE_LEFT_EDGE &&
-                HitResult != (int)FlexButtonState.FLEXBUTTON_STATE_RIGHT_EDGE
+            if (HitResult != (int)HitTestValues.HTLEFT &&
+                HitResult != (int)HitTestValues.HTRIGHT &&
+                HitResult != (int)HitTestValues.HTTOP &&
+                HitResult != (int)HitTestValues.HTBOTTOM &&
+                HitResult != (int)HitTestValues.HTBOTTOMLEFT &&
+                HitResult != (int)HitTestValues.HTBOTTOMRIGHT &&
+                HitResult != (int)HitTestValues.HTLEFT &&
+                HitResult != (int)HitTestValues.HTRIGHT
                 )
                 return false;
 
@@ -986,7 +986,7 @@ namespace TallaTor
             switch (FlexDock)
             {
                 case FLEX_DOCKING_ALIGN.LEFT:
-                    if (HitResult == (int)FlexButtonState.FLEXBUTTON_STATE_RIGHT_DIVIDER)
+                    if (HitResult == (int)HitTestValues.HTRIGHT)
                     {
                         foreach (FlexSplitter divider in m_lsRightDividers)
                         {
@@ -1001,7 +1001,7 @@ namespace TallaTor
 
                     break;
                 case FLEX_DOCKING_ALIGN.RIGHT:
-                    if (HitResult == (int)FlexButtonState.FLEXBUTTON_STATE_LEFT_DIVIDER)
+                    if (HitResult == (int)HitTestValues.HTLEFT)
                     {
                         foreach (FlexSplitter divider in m_lsLeftDividers)
                         {
@@ -1016,7 +1016,7 @@ namespace TallaTor
 
                     break;
                 case FLEX_DOCKING_ALIGN.TOP:
-                    if (HitResult == (int)FlexButtonState.FLEXBUTTON_STATE_BOTTOM_EDGE)
+                    if (HitResult == (int)HitTestValues.HTBOTTOM)
                     {
                         foreach (FlexSplitter divider in m_lsBottomDividers)
                         {
@@ -1031,7 +1031,7 @@ namespace TallaTor
 
                     break;
                 case FLEX_DOCKING_ALIGN.BOTTOM:
-                    if (HitResult == (int)FlexButtonState.FLEXBUTTON_STATE_TOP_EDGE)
+                    if (HitResult == (int)HitTestValues.HTTOP)
                     {
                         foreach (FlexSplitter divider in m_lsTopDividers)
                         {

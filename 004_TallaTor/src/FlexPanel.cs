@@ -48,8 +48,8 @@ namespace TallaTor
         //captio frame
         protected int m_nHitResult = -1;
         private long m_nID = -1;
-        protected CAPTION_BUTTONS_ID m_nLastHitButtonID = CAPTION_BUTTONS_ID.UNDEFINED;
-        protected CAPTION_BUTTONS_ID m_nHitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.UNDEFINED;
+        protected CAPTION_BUTTONS_ID m_nLastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
+        protected CAPTION_BUTTONS_ID m_nHitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
         protected Point m_ptLeftButtonDownCursorPosAtMDIFrame = new Point(double.NaN, double.NaN);
         protected Point m_ptLeftButtonDownPanelPosAtMDIFrame = new Point(double.NaN, double.NaN);
         protected Point m_ptPreCursorPosAtMDIFrame = new Point(double.NaN, double.NaN);
@@ -96,7 +96,7 @@ namespace TallaTor
         protected int m_nXOffset = 0;
         protected int m_nYOffset = 0;
 
-        protected FLEX_PANELSTYLE m_nPanelStyle = FLEX_PANELSTYLE.FLEX_PANEL;
+        protected FLEX_PANELSTYLE m_nPanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_REGULAR;
 
         private bool m_bTemporary = false;
         private bool m_bDuringMoving = false;
@@ -367,8 +367,8 @@ namespace TallaTor
 
             m_bDoneFirstPanelMove = false;
 
-            m_nLastHitButtonID = CAPTION_BUTTONS_ID.UNDEFINED;
-            m_nHitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.UNDEFINED;
+            m_nLastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
+            m_nHitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
             m_nFlexDock = FLEX_DOCKING_ALIGN.NONE;
             m_nPreviousFlexDock = FLEX_DOCKING_ALIGN.UNDEFINED;
@@ -520,7 +520,7 @@ namespace TallaTor
             if (bRemoveSettings)
             {
                 if (this.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE ||
-                    this.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL)
+                    this.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR)
                 {
                     TallaTorDockingManager.RemovePanelSettingByID(ID);
 
@@ -601,7 +601,7 @@ namespace TallaTor
             FirstLayoutDoneEvent.Set();
             ReleaseAllThreads();
 
-            LastHitButtonID = CAPTION_BUTTONS_ID.UNDEFINED;
+            LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
             if (ToolTipControl != null)
             {
@@ -936,7 +936,7 @@ namespace TallaTor
             else
             {
                 if (this.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE ||
-                    this.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL)
+                    this.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR)
                 {
                     this.Destroy();                    
                 }

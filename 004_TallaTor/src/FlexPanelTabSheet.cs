@@ -21,7 +21,7 @@ namespace TallaTor
 
         private PanelTabsPanel m_TabsPanel;
 
-        private FlexPopMenu m_DropDownPanelsListMenu;
+        private FlexDropDownMenu m_DropDownPanelsListMenu;
 
         private FlexPanel m_HitPanelWhenLButtonDown;
 
@@ -139,7 +139,7 @@ namespace TallaTor
 
             Title = null;
 
-            m_DropDownPanelsListMenu = new FlexPopMenu();
+            m_DropDownPanelsListMenu = new FlexDropDownMenu();
             m_DropDownPanelsListMenu.Closed += DropDownPanelsListMenu_Closed;
             m_DropDownPanelsListMenu.DescendantItemClicked += DropDownPanelsListMenu_DescendantItemClicked;
         }
@@ -183,7 +183,7 @@ namespace TallaTor
                 return;
             }
 
-            MDICaptionButton btn = m_TabsPanel.GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWNTABLISTBUTTON);
+            MDICaptionButton btn = m_TabsPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (btn != null)
             {
                 int nTabPanelCount = m_lsTabPages.Count();
@@ -227,11 +227,11 @@ namespace TallaTor
 
         internal void ClosePanelsList()
         {
-            LastHitButtonID = CAPTION_BUTTONS_ID.NONE;
+            LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
             DropDownPanelsListMenu.Items.Clear();
 
-            MDICaptionButton btn = m_TabsPanel.GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWNTABLISTBUTTON);
+            MDICaptionButton btn = m_TabsPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (btn != null)
             {
                 btn.AssociatedElement = null;
@@ -518,7 +518,7 @@ namespace TallaTor
         {
             TallaTorDockingManager.ForcedActiveControl = panel;
 
-            LastHitButtonID = CAPTION_BUTTONS_ID.NONE;
+            LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
             int nCurrentSelectedIndex = SelectedIndex;
             int nPageIndex = GetPageIndex(panel);
@@ -1881,24 +1881,24 @@ namespace TallaTor
         }
         protected override bool HitTestCaption(MouseEventArgs e)
         {
-            CAPTION_BUTTONS_ID id = CAPTION_BUTTONS_ID.NONE;
+            CAPTION_BUTTONS_ID id = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
             Point pt = TallaTorUtil.GetMousePosAtMDIFrame();
 
             if (m_CaptionPanel.HitTest(pt, ref id) == true)
             {
                 LastHitButtonID = id;
-                if (LastHitButtonID == CAPTION_BUTTONS_ID.NONE)
+                if (LastHitButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
                 {
                     if (m_CaptionPanel.HitTestCaptionTextPanel(e))
                     {
                         Cursor = Cursors.SizeAll;
-                        HitResult = FLEX_HIT_RESULT.CAPTION;
+                        HitResult = HitTestValues.HTCAPTION;
                     }
                     else
                     {
                         Cursor = Cursors.Arrow;
-                        HitResult = FLEX_HIT_RESULT.NONE;
+                        HitResult = HitTestValues.HTNOWHERE;
                     }
                 }
                 else
@@ -1911,7 +1911,7 @@ namespace TallaTor
             else if (m_TabsPanel.HitTest(pt, ref id) == true)
             {
                 LastHitButtonID = id;
-                HitResult = FLEX_HIT_RESULT.NONE;
+                HitResult = HitTestValues.HTNOWHERE;
                 Cursor = Cursors.Arrow;
                 return true;
             }
@@ -2825,7 +2825,7 @@ namespace TallaTor
             base.OnVisualParentChanged(oldParent);
 
             UpdateTabsPanel();
-            MDICaptionButton dropDown = m_TabsPanel.GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWNTABLISTBUTTON);
+            MDICaptionButton dropDown = m_TabsPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (oldParent == null)
             {
                 if (dropDown != null)
@@ -2869,7 +2869,7 @@ namespace TallaTor
                 if (!TallaTorDockingManager.MovingControl    &&
                     !TallaTorDockingManager.ResizingControl)
                 {
-                    HitPanelWhenLButtonDown.HitResult = FLEX_HIT_RESULT.CAPTION;
+                    HitPanelWhenLButtonDown.HitResult = HitTestValues.HTCAPTION;
                     if (HitPanelWhenLButtonDown.CanMove(e))
                     {
                         FlexPanel panel = HitPanel;
@@ -2889,7 +2889,7 @@ namespace TallaTor
                             {
                                 HitPanelWhenLButtonDown.CaptureMouse();
                             }
-                            HitPanelWhenLButtonDown.HitResult = FLEX_HIT_RESULT.CAPTION;
+                            HitPanelWhenLButtonDown.HitResult = HitTestValues.HTCAPTION;
 
                             PSSettings settings = PanelSettings as PSSettings;
                             // With only two saved pages, the other page is detached from this
@@ -2934,7 +2934,7 @@ namespace TallaTor
             if (panel != null)
             {
                 HitPanelWhenLButtonDown = panel;
-                HitPanelWhenLButtonDown.HitResult = FLEX_HIT_RESULT.CAPTION;
+                HitPanelWhenLButtonDown.HitResult = HitTestValues.HTCAPTION;
                 HitPanelWhenLButtonDown.SaveStartInformation();
             }
             HitButtonIDWhenLeftButtonPressed = LastHitButtonID;
@@ -2945,7 +2945,7 @@ namespace TallaTor
         {
             if (HitPanelWhenLButtonDown != null)
             {
-                HitPanelWhenLButtonDown.HitResult = FLEX_HIT_RESULT.NONE;
+                HitPanelWhenLButtonDown.HitResult = HitTestValues.HTNOWHERE;
             }
             HitPanelWhenLButtonDown = null;
 
@@ -3997,7 +3997,7 @@ namespace TallaTor
             }
         }
 
-        internal FlexPopMenu DropDownPanelsListMenu
+        internal FlexDropDownMenu DropDownPanelsListMenu
         {
             get
             {

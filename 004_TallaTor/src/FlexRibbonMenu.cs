@@ -2180,7 +2180,7 @@ namespace TallaTor {
 			if (m_PinButton != null || DesignMode)
 				return;		
 
-			m_PinButton = new MDICaptionButton(this, CAPTION_BUTTONS_ID.CAPTION_BUTTON_ID_PIN );
+			m_PinButton = new MDICaptionButton(this, CAPTION_BUTTONS_ID.CAPTION_BUTTON_PIN );
 			m_PinButton.ClickEvent += new ClickEventhandler(PinButton_Click);
 		}
 

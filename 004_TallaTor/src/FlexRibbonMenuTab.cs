@@ -865,13 +865,13 @@ namespace TallaTor
                                                         (Hit || ( RibbonPanel != null && RibbonPanel.AnimationStep > 0) ) && IsEnabled ? tfa : tfb, dFontSize, FontBrush );
 
 
-            ft.TextAlignment = HorizontalTextAlignment == ToolBarTextHorizontalAlignment.Left ? TextAlignment.Left : TextAlignment.Center;
+            ft.TextAlignment = HorizontalTextAlignment == HorizontalAlignment.Left ? TextAlignment.Left : TextAlignment.Center;
             ft.Trimming = System.Windows.TextTrimming.WordEllipsis;  
 
             double x = 0;
             double y = 0;
 
-            if (HorizontalTextAlignment == ToolBarTextHorizontalAlignment.Left)
+            if (HorizontalTextAlignment == HorizontalAlignment.Left)
             {
                 drawingContext.DrawText(ft, r.TopLeft);
             }

@@ -90,7 +90,7 @@ namespace TallaTor
         {
           if (TallaTorUtil.IsCustomCreated(m_nCreatedMode))
           {
-            TallaTorSettings settings = TallaTorDockingManager.MDIParent.Settings;
+            FlexUISettings settings = TallaTorDockingManager.MDIParent.Settings;
           }
         }
       }

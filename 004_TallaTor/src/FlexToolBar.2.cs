@@ -610,12 +610,12 @@ namespace TallaTor
             m_nFlexDock = FLEX_DOCKING_ALIGN.NONE;
             VisibleArea = Rect.Empty;
 
-            if (hg != null)
+            if (DockStyleChanged != null)
             {
                 DockStyleChangedEventArgs args = new DockStyleChangedEventArgs(ID);
                 args.PreDockStyle = predock;
                 args.NewDockStyle = m_nFlexDock;
-                hg(this, args);
+                DockStyleChanged(this, args);
             }
 
             CreateBackgroundBrush();

@@ -32,11 +32,11 @@ namespace TallaTor
                 return false;
             // only when the mouse pointer is inside the toolbar itself
             // other places should just pass the double-click action to its base
-            ToolBarHitTestResult _durResult = (ToolBarHitTestResult)HitResult;
+            int _durResult = HitResult;
             // Only the title or pin area restores the toolbar. Double-clicks on items return
             // false, so the caller can give them their normal handling.
-            if (_durResult == ToolBarHitTestResult.THRESULT_TITLEAREA ||
-                _durResult == ToolBarHitTestResult.THRESULT_PINAREA) {
+            if (_durResult == HitTestValues.HTCAPTION ||
+                _durResult == HitTestValues.HTPINAREA) {
                 // Button animations and mouse capture are stopped first, because the toolbar is
                 // made invisible and detached below and must not keep receiving mouse input.
                 StopAllButtonAnimation();
@@ -47,7 +47,7 @@ namespace TallaTor
                 // This clears every piece of drag state that OnMouseMove and SaveStartInformation
                 // set up. A later press then starts from a clean state and does not continue a
                 // half-finished move.
-                HitResult = (int)ToolBarHitTestResult.THRESULT_NONE;
+                HitResult = (int)HitTestValues.HTNOWHERE;
                 TallaTorDockingManager.ForcedActiveControl = null;
                 TallaTorDockingManager.MovingControl = false;
                 Point emptyPoint = new Point();
@@ -550,7 +550,7 @@ namespace TallaTor
             SaveStartInformation();
             // The mouse is captured only on the title, so dragging the bar keeps its events even
             // when the cursor leaves it. Presses on items are left to the items.
-            if (HitResult == (int)ToolBarHitTestResult.THRESULT_TITLEAREA) {
+            if (HitResult == (int)HitTestValues.HTCAPTION) {
                 // let the captionarea always get the mouse messages continuely
                 CaptureMouse();
             }

@@ -344,7 +344,7 @@ namespace TallaTor
                     // This branch covers a visible toolbar leaving a floating panel in full-view
                     // mode, where neighbours must close the gap it leaves.
                     if (TallaTorDockingManager.Settings.FullView
-                    && _ParentType == TOOLBAR_PARENT_TYPE.FLOATINGPANEL
+                    && _ParentType == TOOLBAR_PARENT_TYPE.PANEL
                     && TallaTorUtil.IsToolBarHiden(this, FlexDock) == false)
                     {
 
@@ -447,7 +447,7 @@ namespace TallaTor
                         UpdateParentFloatingPanel(ParentElement);
 
                         TallaTorDockingManager.MDIParent.MDIFrame.Children.Add(this);
-                        ((FlexMDIFrame)TallaTorDockingManager.MDIParent.MDIFrame).Refresh();
+                        ((SyronixMDIFrame)TallaTorDockingManager.MDIParent.MDIFrame).Refresh();
                     }
                     else
                     {
@@ -472,7 +472,7 @@ namespace TallaTor
                                     _ParentDoc.Refresh();
                                     break;
                                 default:
-                                    ((FlexMDIFrame)TallaTorDockingManager.MDIParent.MDIFrame).Refresh();
+                                    ((SyronixMDIFrame)TallaTorDockingManager.MDIParent.MDIFrame).Refresh();
                                     break;
 
                             }
@@ -503,7 +503,7 @@ namespace TallaTor
                 FlexPanel panel = targetObject as FlexPanel;
                 bounds = panel.BoundsExcludeAllMarginsAtMDIFrame;
                 anchorPos = panel.GetDockedToolBarAnchorPos(this);
-                panel.GetToolBarInsertPosition(FlexDock, out toolbarInsertPos, out dstVirtualToolbar, out position);
+                panel.GetToolBarInsertPosition(FlexDock, ref toolbarInsertPos, ref dstVirtualToolbar, ref position);
                 virtualShapeBounds = panel.GetChildToolBarBoundsAtMDIFrame(this, dstVirtualToolbar, position, true);
 
             }
@@ -512,13 +512,13 @@ namespace TallaTor
                 FlexDocument flexDoc = targetObject as FlexDocument;
                 bounds = flexDoc.BoundsExcludeAllMarginsAtMDIFrame;
                 anchorPos = flexDoc.GetDockedToolBarAnchorPos(this);
-                flexDoc.GetToolBarInsertPosition(FlexDock, out toolbarInsertPos, out dstVirtualToolbar, out position);
+                flexDoc.GetToolBarInsertPosition(FlexDock, ref toolbarInsertPos, ref dstVirtualToolbar, ref position);
                 virtualShapeBounds = flexDoc.GetChildToolBarBoundsAtMDIFrame(this, dstVirtualToolbar, position, true);
             }
             else
             {
                 anchorPos = TallaTorDockingManager.MDIParent.GetDockedToolBarAnchorPos(this);
-                TallaTorDockingManager.MDIParent.GetToolBarInsertPosition(FlexDock, out toolbarInsertPos, out dstVirtualToolbar, out position);
+                TallaTorDockingManager.MDIParent.GetToolBarInsertPosition(FlexDock, ref toolbarInsertPos, ref dstVirtualToolbar, ref position);
                 // Inserting into an existing strip on the main frame previews the toolbar at the
                 // strip's top-left at its measured size.
                 if (toolbarInsertPos == ToolBarInsertPos.INSERT && dstVirtualToolbar is VirtualToolStrip)
@@ -528,7 +528,7 @@ namespace TallaTor
                 }
                 else
                 {
-                    virtualShapeBounds = TallaTorDockingManager.MDIParent.GetChildToolBarBoundsAtMDIFrame(this, dstVirtualToolbar, position);
+                    virtualShapeBounds = TallaTorDockingManager.MDIParent.GetChildToolBarBoundsAtMDIFrame(this, dstVirtualToolbar, position, true);
                 }
             }
 

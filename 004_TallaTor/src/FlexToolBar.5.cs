@@ -23,7 +23,7 @@ namespace TallaTor
         /// </summary>
         protected virtual void FinishMovingToolBar()
         {
-            HitResult = HitTestResult.None;
+            HitResult = HitTestValues.HTNOWHERE;
             if (m_VirtualShape.Parent != null)
             { 
                 TallaTorUtil.DisConnectFromParent(m_VirtualShape);
@@ -58,7 +58,7 @@ namespace TallaTor
                         FlexPanel panel = (FlexPanel)m_DragHitObject;
                         m_DragHitVirtualToolStrip = null;
                         m_nDragHitToolStripIndex = -1;
-                        panel.GetToolBarInsertPosition(FlexDock, out m_nInsertPos, out m_DragHitVirtualToolStrip, out m_nDragHitToolStripIndex);
+                        panel.GetToolBarInsertPosition(FlexDock, ref m_nInsertPos, ref m_DragHitVirtualToolStrip, ref m_nDragHitToolStripIndex);
                         rcScreen = panel.GetChildToolBarBoundsAtMDIFrame(this, m_DragHitVirtualToolStrip, m_nDragHitToolStripIndex, false);
                     }
                     else if (m_DragHitObject is FlexDocument)
@@ -66,7 +66,7 @@ namespace TallaTor
                         FlexDocument document = (FlexDocument)m_DragHitObject;
                         m_DragHitVirtualToolStrip = null;
                         m_nDragHitToolStripIndex = -1;
-                        document.GetToolBarInsertPosition(FlexDock, out m_nInsertPos, out m_DragHitVirtualToolStrip, out m_nDragHitToolStripIndex);
+                        document.GetToolBarInsertPosition(FlexDock, ref m_nInsertPos, ref m_DragHitVirtualToolStrip, ref m_nDragHitToolStripIndex);
                         rcScreen = document.GetChildToolBarBoundsAtMDIFrame(this, m_DragHitVirtualToolStrip, m_nDragHitToolStripIndex, false);
                     }
                 }
@@ -74,7 +74,7 @@ namespace TallaTor
                 { //dock to screen.
                     m_DragHitVirtualToolStrip = null;
                     m_nDragHitToolStripIndex = -1;
-                    TallaTorDockingManager.MDIParent.GetToolBarInsertPosition(FlexDock, out m_nInsertPos, out m_DragHitVirtualToolStrip, out m_nDragHitToolStripIndex);
+                    TallaTorDockingManager.MDIParent.GetToolBarInsertPosition(FlexDock, ref m_nInsertPos, ref m_DragHitVirtualToolStrip, ref m_nDragHitToolStripIndex);
                     rcScreen = TallaTorDockingManager.MDIParent.GetChildToolBarBoundsAtMDIFrame(this, m_DragHitVirtualToolStrip, m_nDragHitToolStripIndex, false);
                 }
 
@@ -342,7 +342,7 @@ namespace TallaTor
                 long nPID = -1;
                 int nPVTSIndex = -1;
                 int nTIndex = TallaTorDockingManager.GetPreviousToolBarIndex(ID);
-                if (TallaTorDockingManager.MDIParent.Settings.GetVirtualToolStripSettingsByID(VirtualID, out vss))
+                if (TallaTorDockingManager.MDIParent.Settings.GetVirtualToolStripSettingsByID(VirtualID, ref vss))
                 {
                     nPID = vss.PID;
                     nPVTSIndex = TallaTorDockingManager.GetPreviousVirtualToolStripIndex(VirtualID);
@@ -712,7 +712,7 @@ namespace TallaTor
 
             // Settings are created when none are found or they never loaded; otherwise only the
             // title is restored.
-            if (!TallaTorDockingManager.MDIParent.Settings.GetToolBarSettingsByID(ID, out m_ToolBarSettings)
+            if (!TallaTorDockingManager.MDIParent.Settings.GetToolBarSettingsByID(ID, ref m_ToolBarSettings)
                 || !ToolBarSettings.Loaded
                 || ToolBarSettings == null)
             {
@@ -732,7 +732,7 @@ namespace TallaTor
             
             if (!FirstLayoutDone)
             {
-                DoFirstLayoutInit();
+                DoFirstLayoutInit(null, null, null);
             }
         }
         /// <summary>
@@ -844,7 +844,7 @@ namespace TallaTor
         /// </summary>
         internal virtual void CreateSettings()
         {
-            if (!TallaTorDockingManager.MDIParent.Settings.GetToolBarSettingsByID(ID, out m_ToolBarSettings)
+            if (!TallaTorDockingManager.MDIParent.Settings.GetToolBarSettingsByID(ID, ref m_ToolBarSettings)
                 && ToolBarSettings == null)
             {
                 ToolBarSettings = new TSSettings();
@@ -942,7 +942,7 @@ namespace TallaTor
             // settings, so the toolbar is not left pointing at a missing strip.
             if (VirtualID != -1)
             {
-                if (!TallaTorDockingManager.MDIParent.Settings.GetVirtualToolStripSettingsByID(VirtualID, out vitual))
+                if (!TallaTorDockingManager.MDIParent.Settings.GetVirtualToolStripSettingsByID(VirtualID, ref vitual))
                 {
                     VirtualID = -1;
                     ToolBarSettings.VID = -1;

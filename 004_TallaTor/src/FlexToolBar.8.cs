@@ -1135,8 +1135,8 @@ namespace TallaTor
             // null customized title falls back.
             get
             {
-                if (TorsaVoToolItemManager.GetToolBarCustomizationSettingByID(ID, out
-                    ToolContainerCustomizationSettings.ToolBarCustomizationSettings barsett))
+                ToolContainerCustomizationSettings.ToolBarCustomizationSettings barsett = null;
+                if (TorsaVoToolItemManager.GetToolBarCustomizationSettingByID(ID, ref barsett))
                 {
                     string csTitle = barsett.Text;
                     if (csTitle != null)

@@ -118,7 +118,7 @@ namespace TallaTor
             // A drag can only start from a recorded left-button-down point that did not land on
             // the add/remove or close button.
             Point pt = LeftButtonDownCursorPosAtMDIFrameCoord;
-            if (pt.IsPointInvalid() || m_AddRemoveButton.Hit || m_CloseButton.Hit)
+            if (MyUtil.IsPointInvalid(pt) || m_AddRemoveButton.Hit || m_CloseButton.Hit)
                 return false;
 
             Point ptCurCursorPosAtMDIFrame = TallaTorUtil.GetMousePosAtMDIFrame();
@@ -130,7 +130,7 @@ namespace TallaTor
 
             // A move needs the left button still held and HitResult equal to 2, and the thresholds
             // below are measured against the same down point checked above.
-            if (e.LeftButton == MouseButtonState.Pressed && HitResult == 2 && !ptLeftButtonDownCursorPosAtMDIFrameCoord.IsPointInvalid())
+            if (e.LeftButton == MouseButtonState.Pressed && HitResult == 2 && !MyUtil.IsPointInvalid(ptLeftButtonDownCursorPosAtMDIFrameCoord))
             {
                 if (dx >= 5.0 || dy >= 5.0)
                     return true;
@@ -194,7 +194,7 @@ namespace TallaTor
             {
                 // A NaN point means there are no valid bounds yet. Callers test for it with
                 // IsPointInvalid-style checks.
-                if (!this.IsBoundsValid())
+                if (!TallaTorUtil.IsBoundsValid(this))
                     return new Point(Double.NaN, Double.NaN);
 
                 Visual vParent = Parent as Visual;
@@ -226,7 +226,7 @@ namespace TallaTor
             }
             get
             {
-                if (!this.IsBoundsValid())
+                if (!TallaTorUtil.IsBoundsValid(this))
                     return new Point(Double.NaN, Double.NaN);
 
                 Point pt = TallaTorUtil.ConvertPointToScreenCoord(this, new Point(0, 0));
@@ -548,7 +548,7 @@ namespace TallaTor
             get 
             {
                 // Falls back to PendingLocation until a real undocked position has been stored.
-                if (m_ptToolBarLocation_UnDockedAtMDIFrameCoord.IsPointInvalid())
+                if (MyUtil.IsPointInvalid(m_ptToolBarLocation_UnDockedAtMDIFrameCoord))
                     return PendingLocation;
 
                 return m_ptToolBarLocation_UnDockedAtMDIFrameCoord;
@@ -588,7 +588,7 @@ namespace TallaTor
         #region Internal Propeties
 
         [Browsable(false)]
-        internal FlexPopMenu DropDownItemsListMenu
+        internal FlexDropDownMenu DropDownItemsListMenu
         {
             get
             {

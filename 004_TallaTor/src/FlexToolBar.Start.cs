@@ -12,10 +12,6 @@ namespace TallaTor
 {
     public partial class FlexToolBar : Panel
     {
-        private NotifyCollectionChangedEventHandler hf = null;
-
-
-
 
         #region Initial Methods
 
@@ -290,7 +286,7 @@ namespace TallaTor
 
                 // In full view a toolbar docked directly on the MDI frame and not hidden makes
                 // room by shifting the bars already in its strip and the containers after it.
-                if (TallaTorDockingManager.Settings.FullView && (nParentType == TOOLBAR_PARENT_TYPE.MDIFRAME) && (FlexDock != FLEX_DOCKING_ALIGN.FLOATING) && !TallaTorUtil.IsToolBarHiden(this, FlexDock))
+                if (TallaTorDockingManager.Settings.FullView && (nParentType == TOOLBAR_PARENT_TYPE.MDIFRAME) && (FlexDock != FLEX_DOCKING_ALIGN.NONE) && !TallaTorUtil.IsToolBarHiden(this, FlexDock))
                 {
                     UpdateParentFloatingPanel(this.Parent as FrameworkElement);
                     long lVTSID = VirtualID != -1 ? VirtualID : TallaTorUtil.GetVirtualID(parent, nBand, FlexDock);
@@ -1022,7 +1018,7 @@ namespace TallaTor
                 }
             }
 
-            if (hf != null)
+            if (VisualChildrenChanged != null)
             {
                 NotifyCollectionChangedEventArgs ncea;
                 // A single add or remove is reported; when both are given only the add is raised.
@@ -1034,7 +1030,7 @@ namespace TallaTor
                 {
                     ncea = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, visualRemoved);
                 }
-                hf(this, ncea);
+                VisualChildrenChanged(this, ncea);
             }
             DuringChildrenChanged = false;
             if (DesignMode)

@@ -161,7 +161,7 @@ namespace TallaTor
         private TabCloseButton m_CloseButton;
         internal FlexBorder m_Border;
 
-        private FlexPopMenu m_DropDownItemsListMenu;
+        private FlexDropDownMenu m_DropDownItemsListMenu;
         internal AnimatedToolBar m_AnimateToolBar;
 
         // ~Drag & Drop toolItem support ~ // > STARTS <
@@ -274,7 +274,7 @@ namespace TallaTor
             m_CloseButton = new TabCloseButton();
             m_CloseButton.Click += new ClickEventhandler(CloseButton_Click);
             
-            m_DropDownItemsListMenu = new FlexPopMenu();
+            m_DropDownItemsListMenu = new FlexDropDownMenu();
             m_DropDownItemsListMenu.DescendantItemClicked += new FlexDropDownMenu.DescendantItemClickedEventhandler(DropDownItemsListMenu_DescendantItemClicked);
             m_DropDownItemsListMenu.Closed += new FlexDropDownMenu.CloseEventhandler(DropDownItemsListMenu_Closed);
 
@@ -290,7 +290,7 @@ namespace TallaTor
             Initialized += new EventHandler(FlexToolBar_Initialized);
             IsEnabledChanged += new System.Windows.DependencyPropertyChangedEventHandler(FlexToolBar_IsEnabledChanged);
             Loaded += new System.Windows.RoutedEventHandler(FlexToolBar_Loaded);
-            Items.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Items_CollectionChanged);
+            Items.CollectionChanged += new TallaTor.NotifyCollectionChangedEventHandler(Items_CollectionChanged);
 
             // This is a static event, so the toolbar stays referenced by ResourcesManager until
             // the handler is removed.

@@ -795,7 +795,7 @@ namespace TallaTor
             DestroyAnimationTimer();
 
             // Disconnect item from parent
-            TallaTorUtil.TallaTorUtil.DisConnectFromParent(this);
+            TallaTorUtil.DisConnectFromParent(this);
 
             // Detach event handlers
             if (m_OriginalButton != null)
@@ -1487,7 +1487,7 @@ namespace TallaTor
             }
             else if (this.Parent is FlexDropDownMenu)
             {
-                TallaTorUtil.TallaTorUtil.MoveCursorToTheCenter(this);
+                TallaTorUtil.MoveCursorToTheCenter(this);
             }
         }
 
@@ -2676,10 +2676,10 @@ namespace TallaTor
                 csToSearch = csToSearch.ToUpper();
 
                 // Remove & because they're noise.
-                TallaTorUtil.TallaTorUtil.RemoveAmpersand(ref csToSearch);
+                TallaTorUtil.RemoveAmpersand(ref csToSearch);
 
                 // Remove \n because they're noise.
-                TallaTorUtil.TallaTorUtil.RemoveNewLine(ref csToSearch);
+                TallaTorUtil.RemoveNewLine(ref csToSearch);
 
                 index = csToSearch.IndexOf(csSearchContent);
 

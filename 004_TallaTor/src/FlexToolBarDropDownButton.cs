@@ -240,7 +240,7 @@ namespace TallaTor
         {
             // A click is raised only when the press also started on this button.
             if (HitWhenLeftButtonDown)
-                RaiseClickEvent();
+                RaiseClickEvent(null);
             base.OnMouseLeftButtonUp(e);  
         }
 
@@ -288,7 +288,7 @@ namespace TallaTor
         {
             if (e.Key == System.Windows.Input.Key.Enter)
 			{
-                this.RaiseClickEvent();
+                this.RaiseClickEvent(null);
                 Refresh();
             }
             TallaTorUtil.ExecuteCommand(this, CommandID, COMMAND_EVENT.KEY_DOWN, e);

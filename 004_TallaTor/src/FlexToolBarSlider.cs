@@ -2208,7 +2208,7 @@ namespace TallaTor
                     return ToolBarItemDisplayStyle.Text;
 
                 ToolBarItemDisplayStyle style = (ToolBarItemDisplayStyle)GetValue(FlexToolBarBaseButton.AppearenceProperty);
-                if (style == ToolBarItemDisplayStyle.Default)
+                if (style == ToolBarItemDisplayStyle.None)
                     return ToolBarItemDisplayStyle.Text;
 
                 if (style == ToolBarItemDisplayStyle.Image)

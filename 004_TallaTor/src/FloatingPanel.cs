@@ -34,7 +34,7 @@ namespace TallaTor
 
         protected bool							m_bSizeChanged = false;
 
-        private FLEX_DOCKING_ALIGN              m_nFlexDock = FLEX_DOCKING_ALIGN.UNKNOWN;
+        private FLEX_DOCKING_ALIGN              m_nFlexDock = FLEX_DOCKING_ALIGN.UNDEFINED;
         #region CONSTRUCTOR
         public FloatingPanel()
         {

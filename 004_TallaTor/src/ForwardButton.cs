@@ -16,7 +16,7 @@ namespace TallaTor
            : base(owner, nButtonID)
         {
            // The ID passed in is overwritten, so this button always acts as go-to-next-window.
-           m_nButtonID = CAPTION_BUTTONS_ID.CABI_GoToNextWindow;
+           m_nButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD;
            ClickEvent += new ClickEventhandler(ForwardButton_ClickEvent);
         }
 

@@ -37,7 +37,7 @@ namespace TallaTor
         private Point m_ptCenterPositionAtMDIFrame = new Point(double.NaN, double.NaN);
         private UIElement m_DragOverButton = null;
 
-        private SymbolType m_nSymbolType = SymbolType.NORMAL;
+        private SymbolType m_nSymbolType = SymbolType.INSERT;
 
         public InsertedItemSymbolControl()
         {
@@ -735,9 +735,9 @@ namespace TallaTor
                     return;
 
                 m_nSymbolType = value;
-                // Returning to NORMAL restores the default width. Other types keep whatever width
+                // Returning to INSERT restores the default width. Other types keep whatever width
                 // the caller set. Bounds are recomputed even when the width is unchanged.
-                if (m_nSymbolType == SymbolType.NORMAL)
+                if (m_nSymbolType == SymbolType.INSERT)
                     SymbolWidth = SystemManager.FlexParameters.DefaultInsertedItemSymbolWidth;
 
                 UpdateBounds();

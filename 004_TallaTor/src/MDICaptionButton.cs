@@ -21,13 +21,13 @@ namespace TallaTor
     [Microsoft.Windows.Design.ToolboxBrowsable(false)]
     public class MDICaptionButton : Panel
     {
-        protected CAPTION_BUTTONS_ID m_nButtonID = CAPTION_BUTTONS_ID.CBI_UNKNOWN;
+        protected CAPTION_BUTTONS_ID m_nButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
         private BaseButtonDecorator m_Decorator = new BaseButtonDecorator();
 
-        private WIN32_WINDOWSTATE m_nWindowState = WIN32_WINDOWSTATE.WWA_ERROR;
+        private WIN32_WINDOWSTATE m_nWindowState = WIN32_WINDOWSTATE.ERROR;
 
-        private WIN32_BUTTONSTATE m_nButtonState = WIN32_BUTTONSTATE.WBA_ERROR;
+        private WIN32_BUTTONSTATE m_nButtonState = WIN32_BUTTONSTATE.ERROR;
 
         private BUTTON_ADDITIONAL_INFO m_nAdditionalInfo = BUTTON_ADDITIONAL_INFO.BAI_ERROR;
 
@@ -85,34 +85,34 @@ namespace TallaTor
             m_nButtonID = nButtonID;
             m_Owner = owner;
 
-            if (m_nButtonID == CAPTION_BUTTONS_ID.CBI_BUTTON_BACKWARD)
+            if (m_nButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD)
             {
                 Uri _iconUri = TallaTorUtil.GetBackwardIcon();
                 // BitmapFrame.Create loads the image from the resource URI. A bad URI throws here,
                 // inside the constructor.
                 this.Icon = BitmapFrame.Create(_iconUri);
             }
-            else if (m_nButtonID == CAPTION_BUTTONS_ID.CBI_BUTTON_FORWARD)
+            else if (m_nButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD)
             {
                 Uri _iconUri = TallaTorUtil.GetForwardIcon();
                 this.Icon = BitmapFrame.Create(_iconUri);
             }
-            else if (m_nButtonID == CAPTION_BUTTONS_ID.CBI_BUTTON_FITINTOSCREEN)
+            else if (m_nButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_FITINTOSCREEN)
             {
                 Uri _iconUri = TallaTorUtil.GetFitIntoScreenIcon();
                 this.Icon = BitmapFrame.Create(_iconUri);
             }
-            else if (m_nButtonID == CAPTION_BUTTONS_ID.CBI_BUTTON_BROWSETASK)
+            else if (m_nButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_TASKBROWSE)
             {
                 Uri _iconUri = TallaTorUtil.GetTaskBrowserIcon();
                 this.Icon = BitmapFrame.Create(_iconUri);
             }
-            else if (m_nButtonID == CAPTION_BUTTONS_ID.CBI_BUTTON_PAGESCOUNT)
+            else if (m_nButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_PAGESCOUNTINVIEW)
             {
                 Uri _iconUri = TallaTorUtil.GetPagesCountIcon();
                 this.Icon = BitmapFrame.Create(_iconUri);
             }
-            else if (m_nButtonID == CAPTION_BUTTONS_ID.CBI_BUTTON_MDI_SYSTEM)
+            else if (m_nButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM)
             {
                 m_InnerColor = Colors.Gold;
                 m_MiddleColor = Colors.LightGoldenrodYellow;
@@ -224,7 +224,7 @@ namespace TallaTor
                 // else is drawn.
                 dc.DrawRectangle(Brushes.Transparent, null, new Rect(0, 0, Width, Height));
                 CAPTION_BUTTONS_ID nButtonID = ButtonID;
-                if (nButtonID == CAPTION_BUTTONS_ID.CBI_BUTTON_MDI_SYSTEM)
+                if (nButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM)
                 {
                     DrawSystemButton(dc);
                 }
@@ -424,8 +424,9 @@ namespace TallaTor
         }
 
         /// <summary>
-        /// Only panel and ribbon-menu owners give extra info; every other owner gives BAI_ERROR. A
-        /// pinned menu maps to UNPINNED, so the bitmap shows the action the click would take.
+        /// Only panel and ribbon-menu owners give extra info; every other owner gives BAI_ERROR. An
+        /// auto-hidden panel maps to UNPINNED. A pinned menu maps to UNPINNED, so the bitmap shows
+        /// the action the click would take.
         /// </summary>
         internal virtual BUTTON_ADDITIONAL_INFO GetAdditionalInformation()
         {
@@ -438,7 +439,7 @@ namespace TallaTor
             if (m_Owner is FlexPanel)
             {
                 FlexPanel _panel = m_Owner as FlexPanel;
-                nAdditionalInformation = _panel.AutoHide ? BUTTON_ADDITIONAL_INFO.AUTOHIDE : BUTTON_ADDITIONAL_INFO.NOAUTOHIDE;
+                nAdditionalInformation = _panel.AutoHide ? BUTTON_ADDITIONAL_INFO.UNPINNED : BUTTON_ADDITIONAL_INFO.PINNED;
             }
             else if (m_Owner is FlexRibbonMenu)
             {
@@ -673,7 +674,7 @@ namespace TallaTor
             BUTTON_ADDITIONAL_INFO nAdditionalInformation = GetAdditionalInformation();
             switch (ButtonID)
             {
-                case CAPTION_BUTTONS_ID.CBI_MAXIMIZE:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE:
                     if (WindowState == WindowState.Maximized)
                     {
                         csToolTipText = ("Restore");
@@ -683,11 +684,11 @@ namespace TallaTor
                         csToolTipText = ("Maximize");
                     }
                     break;
-                case CAPTION_BUTTONS_ID.CBI_MDI_MAXIMIZE:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE:
                     csToolTipText = ("Restore");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_MINIMIZE:
-                case CAPTION_BUTTONS_ID.CBI_MDI_MINIMIZE:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE:
                     if (WindowState == WindowState.Minimized)
                     {
                         csToolTipText = ("Restore");
@@ -697,38 +698,38 @@ namespace TallaTor
                         csToolTipText = ("Minimize");
                     }
                     break;
-                case CAPTION_BUTTONS_ID.CBI_CLOSE:
-                case CAPTION_BUTTONS_ID.CBI_MDI_CLOSE:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE:
                     csToolTipText = ("Close");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_HIDE:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_PIN when m_Owner is FlexPanel:
                     csToolTipText = ("Auto hide");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_SYNCHRONIZE:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYNCHRONIZE:
                     csToolTipText = ("Synchronize");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_ACTIVE:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_ACTIVATE:
                     csToolTipText = ("Activate");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_BUTTON_MDI_SYSTEM:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM:
                     csToolTipText = ("System");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_BUTTON_BACKWARD:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_BACKWARD:
                     csToolTipText = ("Go to previous window");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_BUTTON_FORWARD:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_FORWARD:
                     csToolTipText = ("Go to next window");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_BUTTON_FITINTOSCREEN:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_FITINTOSCREEN:
                     csToolTipText = ("Make window fit into view");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_BUTTON_BROWSETASK:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_TASKBROWSE:
                     csToolTipText = ("Tasks browse");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_BUTTON_PAGESCOUNT:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_PAGESCOUNTINVIEW:
                     csToolTipText = ("Please choose the number of documents to fit into view");
                     break;
-                case CAPTION_BUTTONS_ID.CBI_BUTTON_RIBBONMENU:
+                case CAPTION_BUTTONS_ID.CAPTION_BUTTON_PIN:
                     if (nAdditionalInformation == BUTTON_ADDITIONAL_INFO.PINNED)
                     {
                         csToolTipText = ("Expand ribbon menu");
@@ -875,7 +876,7 @@ namespace TallaTor
 
             // At design time the button always draws as normal and unpressed, because no owner or
             // mouse state is used.
-            WIN32_WINDOWSTATE nWindowState = WIN32_WINDOWSTATE.WWA_NORMAL;
+            WIN32_WINDOWSTATE nWindowState = WIN32_WINDOWSTATE.NORMAL;
 
             if (!DesignMode)
             {
@@ -883,39 +884,39 @@ namespace TallaTor
                 {
                     case WindowState.Maximized:
                         {
-                            nWindowState = WIN32_WINDOWSTATE.WWA_MAXIMIZED;
+                            nWindowState = WIN32_WINDOWSTATE.MAXIMIZE;
                         }
                         break;
                     case WindowState.Minimized:
                         {
-                            nWindowState = WIN32_WINDOWSTATE.WWA_MINIMIZED;
+                            nWindowState = WIN32_WINDOWSTATE.MINIMIZE;
                         }
                         break;
                     default:
                         {
-                            nWindowState = WIN32_WINDOWSTATE.WWA_NORMAL;
+                            nWindowState = WIN32_WINDOWSTATE.NORMAL;
                         }
                         break;
                 }
             }
 
-            WIN32_BUTTONSTATE nButtonState = WIN32_BUTTONSTATE.WBA_NORMAL;
+            WIN32_BUTTONSTATE nButtonState = WIN32_BUTTONSTATE.NORMAL;
 
             if (!DesignMode)
             {
                 if (IsPressedMode())
                 {
-                    nButtonState = WIN32_BUTTONSTATE.WBA_PRESSED;
+                    nButtonState = WIN32_BUTTONSTATE.PRESSED;
                 }
                 else if (Hit)
                 {
                     if (Mouse.LeftButton == MouseButtonState.Pressed)
                     {
-                        nButtonState = WIN32_BUTTONSTATE.WBA_PRESSED;
+                        nButtonState = WIN32_BUTTONSTATE.PRESSED;
                     }
                     else
                     {
-                        nButtonState = WIN32_BUTTONSTATE.WBA_HOT;
+                        nButtonState = WIN32_BUTTONSTATE.HOT;
                     }
                 }
             }
@@ -1290,7 +1291,7 @@ namespace TallaTor
 
             // Rectangular buttons are clipped to rounded corners with a radius of 5. The round
             // system button is left unclipped.
-            if (ButtonID != CAPTION_BUTTONS_ID.CBI_BUTTON_MDI_SYSTEM)
+            if (ButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM)
             {
                 this.ClipToBounds = true;
                 RectangleGeometry rectbarrier = new RectangleGeometry(new Rect(new Size(this.Width, this.Height)), 5, 5);
@@ -1320,8 +1321,8 @@ namespace TallaTor
                 // The window DC is released right after the DPI is read, so that device contexts
                 // do not leak on repeated state changes.
                 IntPtr hdc = Win32Functions.GetWindowDC(TallaTorDockingManager.MDIParent.Handle);
-                pixel_x = Win32Functions.GetDeviceCaps(hdc, (int)DEVICECAP.LOGPIXELSX);
-                pixel_y = Win32Functions.GetDeviceCaps(hdc, (int)DEVICECAP.LOGPIXELSY);
+                pixel_x = Win32Functions.GetDeviceCaps(hdc, (int)Win32Functions.LOGPIXELSX);
+                pixel_y = Win32Functions.GetDeviceCaps(hdc, (int)Win32Functions.LOGPIXELSY);
                 Win32Functions.ReleaseDC(TallaTorDockingManager.MDIParent.Handle, hdc);
             }
 

@@ -83,19 +83,19 @@ namespace TallaTor
             // layout only consider buttons whose parent is this panel.
             UpdateCaptionButtons();
 
-            MDICaptionButton minMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.MIN_MDI_BUTTON);
+            MDICaptionButton minMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (minMDIButton != null)
             {
                 minMDIButton.ClickEvent += MIN_MDIButton_Click;
             }
 
-            MDICaptionButton RestoreMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.RESTORE_MDI_BUTTOn);
+            MDICaptionButton RestoreMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             if (RestoreMDIButton != null)
             {
                 RestoreMDIButton.ClickEvent += RESTORE_MDIButton_Click;
             }
 
-            MDICaptionButton closeMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.CLOSE_MDI_BUTTON);
+            MDICaptionButton closeMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             if (closeMDIButton != null)
             {
                 closeMDIButton.ClickEvent += CLOSE_MDIButton_Click;
@@ -181,7 +181,7 @@ namespace TallaTor
         /// <returns>Geometry -- the path</returns>
         public Geometry GetSystemButtonsAreaCurvePath()
         {
-            MDICaptionButton systemButton = GetCaptionButton(CAPTION_BUTTONS_ID.SYSTEM_BUTTON);
+            MDICaptionButton systemButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
             // The outline is anchored to the system button. When the button is not hosted here,
             // for example in full view, there is no outline.
             if (systemButton == null || systemButton.Parent != this)
@@ -388,61 +388,61 @@ namespace TallaTor
         /// </summary>
         protected virtual void CreateCaptionButtons()
         {
-            IEnumerable<MDICaptionButton> query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.SYSTEM_BUTTON);
+            IEnumerable<MDICaptionButton> query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
 
             if (query.Count() == 0)
             {
-                MDICaptionButton systemButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.SYSTEM_BUTTON);
+                MDICaptionButton systemButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
                 systemButton.ClickEvent += SystemButton_Click;
                 m_lsMDICaptionButtons.Add(systemButton);
             }
 
-            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.FULLVIEW_BUTTON);
+            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (query.Count() == 0)
             {
-                MDICaptionButton fullviewButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.FULLVIEW_BUTTON);
+                MDICaptionButton fullviewButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
                 m_lsMDICaptionButtons.Add(fullviewButton);
             }
 
-            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.REDUCE_BUTTOn);
+            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
             if (query.Count() == 0)
             {
-                MDICaptionButton reduceButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.REDUCE_BUTTOn);
+                MDICaptionButton reduceButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
                 m_lsMDICaptionButtons.Add(reduceButton);
             }
 
-            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.MENU_BUTTON);
+            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
             if (query.Count() == 0)
             {
-                MDICaptionButton menuButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.MENU_BUTTON);
+                MDICaptionButton menuButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
                 m_lsMDICaptionButtons.Add(menuButton);
             }
 
-            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.MIN_MDI_BUTTON);
+            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (query.Count() == 0)
             {
-                MDICaptionButton minMDIButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.MIN_MDI_BUTTON);
+                MDICaptionButton minMDIButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
                 m_lsMDICaptionButtons.Add(minMDIButton);
             }
 
-            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.RESTORE_MDI_BUTTOn);
+            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             if (query.Count() == 0)
             {
-                MDICaptionButton RestoreMDIButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.RESTORE_MDI_BUTTOn);
+                MDICaptionButton RestoreMDIButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
                 m_lsMDICaptionButtons.Add(RestoreMDIButton);
             }
 
-            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CLOSE_MDI_BUTTON);
+            query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             if (query.Count() == 0)
             {
-                MDICaptionButton closeMDIButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CLOSE_MDI_BUTTON);
+                MDICaptionButton closeMDIButton = new MDICaptionButton(TallaTorDockingManager.MDIParent, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
                 m_lsMDICaptionButtons.Add(closeMDIButton);
             }
         }
         protected virtual void UpdateCaptionButtons()
         {
             // update system button
-            IEnumerable<MDICaptionButton> query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.SYSTEM_BUTTON);
+            IEnumerable<MDICaptionButton> query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
             if (TallaTorDockingManager.Settings.FullView == false && query.Count() >= 0)
             {
                 MDICaptionButton systemButton = query.FirstOrDefault();
@@ -480,7 +480,7 @@ namespace TallaTor
         /// </summary>
         internal bool HitTestCaptionButtons(Point ptMousePosAtMDIFrame, ref CAPTION_BUTTONS_ID nHitButtonID)
         {
-            nHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTOn_ID_INVALID;
+            nHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
             foreach (MDICaptionButton captionButton in m_lsMDICaptionButtons)
             {
@@ -819,7 +819,7 @@ namespace TallaTor
             btnSize.Height -= 3;
 
             // if normal view, move the system button to the first position
-            MDICaptionButton systemButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.SYSTEM_BUTTON);
+            MDICaptionButton systemButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
             Rect systemButtonBound = Rect.Empty;
             if (systemButton != null && systemButton.Parent == this)
             {
@@ -832,7 +832,7 @@ namespace TallaTor
             }
 
             // layour fullview button
-            MDICaptionButton fullviewButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.FULLVIEW_BUTTON);
+            MDICaptionButton fullviewButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (fullviewButton != null && fullviewButton.Parent == this)
             {
                 fullviewButton.InvalidateMeasure();
@@ -842,7 +842,7 @@ namespace TallaTor
             }
 
             // layout reduce button
-            MDICaptionButton reduceButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.REDUCE_BUTTOn);
+            MDICaptionButton reduceButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
             if (reduceButton != null && reduceButton.Parent == this)
             {
                 reduceButton.InvalidateMeasure();
@@ -852,7 +852,7 @@ namespace TallaTor
             }
 
             // layout menu button
-            MDICaptionButton menuButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.MENU_BUTTON);
+            MDICaptionButton menuButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
             if (menuButton != null && menuButton.Parent == this)
             {
                 menuButton.InvalidateMeasure();
@@ -865,7 +865,7 @@ namespace TallaTor
             // measure small mdi buttons
             Size sizeSmallBtn = SystemInformation.SmallCaptionButtonSize;
 
-            MDICaptionButton btnMinMDI = GetCaptionButton(CAPTION_BUTTONS_ID.MIN_MDI_BUTTON);
+            MDICaptionButton btnMinMDI = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (btnMinMDI != null)
             {
                 if (bMDIMaximized)
@@ -878,7 +878,7 @@ namespace TallaTor
                 }
             }
 
-            MDICaptionButton btnRestoreMDI = GetCaptionButton(CAPTION_BUTTONS_ID.RESTORE_MDI_BUTTOn);
+            MDICaptionButton btnRestoreMDI = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             if (btnRestoreMDI != null)
             {
                 if (bMDIMaximized)
@@ -892,7 +892,7 @@ namespace TallaTor
             }
 
             // The close button is sized 1.6 times as wide as the other small buttons.
-            MDICaptionButton btnCloseMDI = GetCaptionButton(CAPTION_BUTTONS_ID.CLOSE_MDI_BUTTON);
+            MDICaptionButton btnCloseMDI = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             if (bMDIMaximized)
             {
                 btnCloseMDI.InvalidateMeasure();
@@ -1019,7 +1019,7 @@ namespace TallaTor
             Size btnSize = SystemInformation.LargeCaptionButtonSize;
             btnSize.Height -= 3;
 
-            MDICaptionButton systemButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.SYSTEM_BUTTON);
+            MDICaptionButton systemButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
             Rect systemButtonBound = Rect.Empty;
             if (systemButton != null && systemButton.Parent == this)
             {
@@ -1037,7 +1037,7 @@ namespace TallaTor
             double dPosX = this.Width;
 
             // arrange fullview button
-            MDICaptionButton fullviewButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.FULLVIEW_BUTTON);
+            MDICaptionButton fullviewButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (fullviewButton != null && fullviewButton.Parent != null)
             {
                 dPosX -= fullviewButton.Width;
@@ -1046,7 +1046,7 @@ namespace TallaTor
             }
 
             // arrange reduce button
-            MDICaptionButton reduceButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.REDUCE_BUTTOn);
+            MDICaptionButton reduceButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
             if (reduceButton != null && reduceButton.Parent != null)
             {
                 dPosX -= reduceButton.Width;
@@ -1055,7 +1055,7 @@ namespace TallaTor
             }
 
             // arrange menu button
-            MDICaptionButton menuButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.MENU_BUTTON);
+            MDICaptionButton menuButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
             if (menuButton != null && menuButton.Parent != null)
             {
                 dPosX -= menuButton.Width;
@@ -1067,7 +1067,7 @@ namespace TallaTor
             // The small buttons of a maximized document restart from the right edge and are placed
             // 3 units above the bottom, in the order close, restore, minimize.
             dPosX = this.Width;
-            MDICaptionButton closeMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.CLOSE_MDI_BUTTON);
+            MDICaptionButton closeMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             if (closeMDIButton != null && closeMDIButton.Parent != null)
             {
                 if (bMDIMaximized)
@@ -1078,7 +1078,7 @@ namespace TallaTor
                 }
             }
 
-            MDICaptionButton RestoreMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.RESTORE_MDI_BUTTOn);
+            MDICaptionButton RestoreMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             if (RestoreMDIButton != null && RestoreMDIButton.Parent != null)
             {
                 if (bMDIMaximized)
@@ -1089,7 +1089,7 @@ namespace TallaTor
                 }
             }
 
-            MDICaptionButton minMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.MIN_MDI_BUTTON);
+            MDICaptionButton minMDIButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (minMDIButton != null && minMDIButton.Parent != null)
             {
                 if (bMDIMaximized)
@@ -1461,8 +1461,8 @@ namespace TallaTor
         }
         internal void RefreshCaptionButtons()
         {
-            InvalidateCaptionButton(CAPTION_BUTTONS_ID.MENU_BUTTON);
-            InvalidateCaptionButton(CAPTION_BUTTONS_ID.REDUCE_BUTTOn);
+            InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
+            InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
         }
         /// <summary>
         /// The bar is added only once. Its position in Children sets its place in the row order
@@ -1913,19 +1913,19 @@ namespace TallaTor
                     TallaTorUtil.DisConnectFromParent(this);
                 }
                 // move the caption buttons out of the captionpanel
-                IEnumerable<MDICaptionButton> btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.FULLVIEW_BUTTON);
+                IEnumerable<MDICaptionButton> btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
                 if (btnQuery.Count() != 0)
                 {
                     TallaTorUtil.DisConnectFromParent(btnQuery.ElementAt(0));
                 }
 
-                btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.REDUCE_BUTTOn);
+                btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
                 if (btnQuery.Count() != 0)
                 {
                     TallaTorUtil.DisConnectFromParent(btnQuery.ElementAt(0));
                 }
 
-                btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.MENU_BUTTON);
+                btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
                 if (btnQuery.Count() != 0)
                 {
                     TallaTorUtil.DisConnectFromParent(btnQuery.ElementAt(0));
@@ -1939,19 +1939,19 @@ namespace TallaTor
                     TallaTorUtil.DisConnectFromParent(this);
                     TallaTorDockingManager.MDIParent.MDIFrame.Children.Add(this);
                 }
-                IEnumerable<MDICaptionButton> btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.FULLVIEW_BUTTON);
+                IEnumerable<MDICaptionButton> btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
                 if (btnQuery.Count() != 0 && btnQuery.ElementAt(0).Parent == null)
                 {
                     Children.Add(btnQuery.ElementAt(0));
                 }
 
-                btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.REDUCE_BUTTOn);
+                btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
                 if (btnQuery.Count() != 0 && btnQuery.ElementAt(0).Parent == null)
                 {
                     Children.Add(btnQuery.ElementAt(0));
                 }
 
-                btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.MENU_BUTTON);
+                btnQuery = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
                 if (btnQuery.Count() != 0 && btnQuery.ElementAt(0).Parent == null)
                 {
                     Children.Add(btnQuery.ElementAt(0));
@@ -2021,7 +2021,7 @@ namespace TallaTor
         {
             bool bMax = TallaTorDockingManager.GetMaximizedDocument() != null;
             Size sizeSmallBtn = SystemInformation.SmallCaptionButtonSize;
-            MDICaptionButton btnMinMDI = GetCaptionButton(CAPTION_BUTTONS_ID.MIN_MDI_BUTTON);
+            MDICaptionButton btnMinMDI = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE);
             if (btnMinMDI != null)
             {
                 if (bMax)
@@ -2042,7 +2042,7 @@ namespace TallaTor
                 }
             }
 
-            MDICaptionButton btnRestoreMDI = GetCaptionButton(CAPTION_BUTTONS_ID.RESTORE_MDI_BUTTOn);
+            MDICaptionButton btnRestoreMDI = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE);
             if (btnRestoreMDI != null)
             {
                 if (bMax)
@@ -2063,7 +2063,7 @@ namespace TallaTor
                 }
             }
 
-            MDICaptionButton btnCloseMDI = GetCaptionButton(CAPTION_BUTTONS_ID.CLOSE_MDI_BUTTON);
+            MDICaptionButton btnCloseMDI = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE);
             if (bMax)
             {
                 if (btnCloseMDI.Parent == null)

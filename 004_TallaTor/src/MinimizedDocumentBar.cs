@@ -211,7 +211,7 @@ namespace TallaTor
 
 			DropDownWindowsListMenu.Items.Clear();
 			{
-				MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.ID_DropDownButton);
+				MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
 				if (dropDownButton != null)
 				{
 					dropDownButton.AssociatedElement = null;
@@ -321,7 +321,7 @@ namespace TallaTor
 				return;
 			}
 
-			MDICaptionButton closeButton = new MDICaptionButton(m_AssociatedDoc, CAPTION_BUTTONS_ID.ID_CloseButton);
+			MDICaptionButton closeButton = new MDICaptionButton(m_AssociatedDoc, CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
 
 			closeButton.ClickEvent += CloseButton_Click;
 			closeButton.MouseEnter += Button_MouseEnter;
@@ -331,7 +331,7 @@ namespace TallaTor
 			Children.Add(closeButton);
 
 
-			MDICaptionButton maxButton = new MDICaptionButton(m_AssociatedDoc, CAPTION_BUTTONS_ID.ID_MaxButton);
+			MDICaptionButton maxButton = new MDICaptionButton(m_AssociatedDoc, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
 
 			maxButton.ClickEvent += MaxButton_Click;
 			maxButton.MouseEnter += Button_MouseEnter;
@@ -341,7 +341,7 @@ namespace TallaTor
 			Children.Add(maxButton);
 
 
-			MDICaptionButton restoreButton = new MDICaptionButton(m_AssociatedDoc, CAPTION_BUTTONS_ID.ID_RestoreButton);
+			MDICaptionButton restoreButton = new MDICaptionButton(m_AssociatedDoc, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
 
 			restoreButton.ClickEvent += MinButton_Click;
 			restoreButton.MouseEnter += Button_MouseEnter;
@@ -352,7 +352,7 @@ namespace TallaTor
 
 			if (m_AssociatedDoc is FlexDocumentTabSheet)
 			{
-				m_DropDownWindowsListMenu = new FlexPopMenu();
+				m_DropDownWindowsListMenu = new FlexDropDownMenu();
 				m_DropDownWindowsListMenu.Opacity = 0.6;
 
 				m_DropDownWindowsListMenu.MouseLeave += DropDownWindowsListMenu_MouseLeave;
@@ -362,7 +362,7 @@ namespace TallaTor
 
 				m_DropDownWindowsListMenu.MouseLeave += MinimizedDocumentBar_MouseLeave;
 
-				MDICaptionButton dropDownButton = new MDICaptionButton(m_AssociatedDoc, CAPTION_BUTTONS_ID.ID_DropDownButton);
+				MDICaptionButton dropDownButton = new MDICaptionButton(m_AssociatedDoc, CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
 
 				dropDownButton.ClickEvent += DropDownButton_Click;
 				dropDownButton.MouseEnter += Button_MouseEnter;
@@ -547,8 +547,8 @@ namespace TallaTor
 
 			// The title ends at the leftmost button: the drop-down for tab sheets, otherwise the
 			// restore button.
-			MDICaptionButton button = GetCaptionButton(tabbedSheet ? CAPTION_BUTTONS_ID.ID_DropDownButton
-													 : CAPTION_BUTTONS_ID.ID_RestoreButton);
+			MDICaptionButton button = GetCaptionButton(tabbedSheet ? CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN
+													 : CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
 
 			double nMaxWidth = Width - SPACE_TO_CAPTION_BORDER;
 
@@ -643,7 +643,7 @@ namespace TallaTor
 				m_BackgroundPanel.Height = Height;
 			}
 
-			MDICaptionButton closeButton = GetCaptionButton(CAPTION_BUTTONS_ID.ID_CloseButton);
+			MDICaptionButton closeButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
 
 			if (closeButton != null)
 			{
@@ -655,7 +655,7 @@ namespace TallaTor
 				closeButton.Margin = new Thickness(0);
 			}
 
-			MDICaptionButton maxButton = GetCaptionButton(CAPTION_BUTTONS_ID.ID_MaxButton);
+			MDICaptionButton maxButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
 
 			if (maxButton != null)
 			{
@@ -667,7 +667,7 @@ namespace TallaTor
 				maxButton.Margin = new Thickness(0);
 			}
 
-			MDICaptionButton restoreButton = GetCaptionButton(CAPTION_BUTTONS_ID.ID_RestoreButton);
+			MDICaptionButton restoreButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
 
 			if (restoreButton != null)
 			{
@@ -679,7 +679,7 @@ namespace TallaTor
 				restoreButton.Margin = new Thickness(0);
 			}
 
-			MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.ID_DropDownButton);
+			MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
 
 			if (dropDownButton != null)
 			{
@@ -723,7 +723,7 @@ namespace TallaTor
 			double left = rtClient.Right - (szMeasure.Width + nSpace);
 			double top;
 
-			MDICaptionButton closeButton = GetCaptionButton(CAPTION_BUTTONS_ID.ID_CloseButton);
+			MDICaptionButton closeButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
 
 			// Buttons with no parent, such as the max button in full view, are skipped, and they
 			// take no space.
@@ -738,7 +738,7 @@ namespace TallaTor
 				left = left - (szMeasure.Width + nSpace);
 			}
 
-			MDICaptionButton maxButton = GetCaptionButton(CAPTION_BUTTONS_ID.ID_MaxButton);
+			MDICaptionButton maxButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
 
 			if (maxButton != null && maxButton.Parent != null)
 			{
@@ -751,7 +751,7 @@ namespace TallaTor
 				left = left - (szMeasure.Width + nSpace);
 			}
 
-			MDICaptionButton restoreButton = GetCaptionButton(CAPTION_BUTTONS_ID.ID_RestoreButton);
+			MDICaptionButton restoreButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
 
 			if (restoreButton != null && restoreButton.Parent != null)
 			{
@@ -764,7 +764,7 @@ namespace TallaTor
 				left = left - (szMeasure.Width + nSpace);
 			}
 
-			MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.ID_DropDownButton);
+			MDICaptionButton dropDownButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
 
 			if (dropDownButton != null && dropDownButton.Parent != null)
 			{
@@ -978,7 +978,7 @@ namespace TallaTor
 			}
 		}
 
-		public FlexPopMenu DropDownWindowsListMenu
+		public FlexDropDownMenu DropDownWindowsListMenu
 		{
 			get
 			{
@@ -1113,7 +1113,7 @@ namespace TallaTor
 		internal void UpdateFullView()
 		{
 			var maxButtons = from button in m_lsMDICaptionButtons
-							 where button.ButtonID == CAPTION_BUTTONS_ID.ID_MaxButton
+							 where button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE
 							 select button;
 
 			// A bar without a max button is left unchanged.
@@ -1156,7 +1156,7 @@ namespace TallaTor
 
 		internal FlexDocument m_AssociatedDoc;
 
-		FlexPopMenu m_DropDownWindowsListMenu = null;
+		FlexDropDownMenu m_DropDownWindowsListMenu = null;
 
 		MinimizedDocumentBarBackgroundPanel m_BackgroundPanel = null;
 

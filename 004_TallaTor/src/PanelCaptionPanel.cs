@@ -211,11 +211,11 @@ namespace TallaTor
 
         /// <summary>
         /// Returns the first button in list order that contains the point, minimize before pin;
-        /// nHitButtonID is reset to CAPTION_BUTTON_NULL before the search.
+        /// nHitButtonID is reset to CAPTION_BUTTON_NONE before the search.
         /// </summary>
         internal bool HitTestCaptionButtons(Point ptMousePosAtMDIFrame, ref CAPTION_BUTTONS_ID nHitButtonID)
         {
-            nHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NULL;
+            nHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
             foreach (MDICaptionButton button in m_lsMDICaptionButtons)
             {
@@ -516,7 +516,7 @@ namespace TallaTor
         /// <summary>
         /// A point over a toolbar, the menu or the ribbon returns false so those controls keep the
         /// mouse. Otherwise a caption button hit sets nHitButtonID and returns true, and a miss
-        /// falls back to the base hit test with CAPTION_BUTTON_NULL.
+        /// falls back to the base hit test with CAPTION_BUTTON_NONE.
         /// </summary>
         public bool HitTest(Point ptMousePosAtMDIFrame, ref CAPTION_BUTTONS_ID nHitButtonID)
         {
@@ -541,7 +541,7 @@ namespace TallaTor
                 }
             }
 
-            nHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NULL;
+            nHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
             return HitTest(ptMousePosAtMDIFrame);
         }
 

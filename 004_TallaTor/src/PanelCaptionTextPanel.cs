@@ -182,7 +182,7 @@ namespace TallaTor
                 // At run time the title ends where the help button starts, or the close button
                 // when there is no parented help button. If that button has no bounds yet, nothing
                 // is drawn rather than drawing over it.
-                MDICaptionButton pButton = captionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.BTN_HELP);
+                MDICaptionButton pButton = captionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.HELP_BUTTON);
                 if (pButton != null && pButton.Parent != null)
                 {
                     Rect helpBounds = pButton.Bounds;
@@ -193,7 +193,7 @@ namespace TallaTor
                 }
                 else
                 {
-                    MDICaptionButton pButtonClose = captionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.BTN_CLOSE);
+                    MDICaptionButton pButtonClose = captionPanel.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
                     if (pButtonClose != null)
                     {
                         Rect closeBounds = pButtonClose.Bounds;

@@ -55,7 +55,7 @@ namespace TallaTor
 
             // m_ParentSheet is normally still null at this point, because ParentSheet is assigned
             // after construction.
-            MDICaptionButton pCaptionBtn = new MDICaptionButton(m_ParentSheet, CAPTION_BUTTONS_ID.DROPDOWN_MENU);
+            MDICaptionButton pCaptionBtn = new MDICaptionButton(m_ParentSheet, CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
 
             m_lsMDICaptionButtons.Add(pCaptionBtn);
             Children.Add(pCaptionBtn);
@@ -119,7 +119,7 @@ namespace TallaTor
                 }
             }
 
-            nHitButtonID = CAPTION_BUTTONS_ID.INVALID_ID;
+            nHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
             return HitTest(ptMousePosAtMDIFrame);
         }
         public virtual bool HitTest(Point ptMousePosAtMDIFrame)
@@ -193,7 +193,7 @@ namespace TallaTor
             Size btnSize = SystemInformation.MediumCaptionButtonSize;
             btnSize.Height -= 3;
 
-            MDICaptionButton pCaptionBtn = GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWN_MENU);
+            MDICaptionButton pCaptionBtn = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (bShowDropdownButton && pCaptionBtn != null)
             {
                 pCaptionBtn.InvalidateMeasure();
@@ -233,7 +233,7 @@ namespace TallaTor
             double dLeft = Width - (btnSize.Width + 1);
 
             bool bShowDropdownButton = ShowDropDownButton;
-            MDICaptionButton pCaptionBtn = GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWN_MENU);
+            MDICaptionButton pCaptionBtn = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (bShowDropdownButton && pCaptionBtn != null && pCaptionBtn.Parent != null)
             {
                 Rect rc = new Rect(dLeft, 3, pCaptionBtn.Width, pCaptionBtn.Height);
@@ -301,7 +301,7 @@ namespace TallaTor
         }
         internal double GetMaxTabWidth()
         {
-            MDICaptionButton pCaptionBtn = GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWN_MENU);
+            MDICaptionButton pCaptionBtn = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
             if (pCaptionBtn != null && pCaptionBtn.Parent != null)
             {
                 Rect rc = pCaptionBtn.Bounds;
@@ -481,7 +481,7 @@ namespace TallaTor
                 return;
 
             bool bShowDropdownButton = ShowDropDownButton;
-            MDICaptionButton pCaptionBtn = GetCaptionButton(CAPTION_BUTTONS_ID.DROPDOWN_MENU);
+            MDICaptionButton pCaptionBtn = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_DROPDOWN);
 
             if (bShowDropdownButton)
             {

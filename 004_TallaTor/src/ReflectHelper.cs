@@ -62,6 +62,32 @@ namespace TallaTor
         }
     }
 
+    /// <summary>
+    /// Marks a command method as the handler of one command event; TallaTorUtil.GetCommandMethodInfo
+    /// looks for it on events other than Execute and CanExecute.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method |
+                    AttributeTargets.Property |
+                    AttributeTargets.Field |
+                    AttributeTargets.Event |
+                    AttributeTargets.Interface |
+                    AttributeTargets.Delegate)]
+    public class CommandEventAttribute : DescriptionAttribute
+    {
+        COMMAND_EVENT m_nType = COMMAND_EVENT.UNKNOWN;
+        public CommandEventAttribute(COMMAND_EVENT nType)
+        {
+            m_nType = nType;
+        }
+        public COMMAND_EVENT Type
+        {
+            get
+            {
+                return m_nType;
+            }
+        }
+    }
+
     [AttributeUsage(AttributeTargets.Method |
                     AttributeTargets.Property |
                     AttributeTargets.Field |

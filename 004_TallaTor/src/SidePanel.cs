@@ -729,9 +729,9 @@ namespace TallaTor
 
 			toolbar.FlexDock = this.m_nFlexDock;
 
-			// PreVirtualToolStrip creates a new row just before the given one. If that row is
+			// INSERT_FRONT creates a new row just before the given one. If that row is
 			// absent, IndexOf returns -1, which is clamped to the first position.
-			if (nInsertPos == ToolBarInsertPos.PreVirtualToolStrip)
+			if (nInsertPos == ToolBarInsertPos.INSERT_FRONT)
 			{
 				VirtualToolStrip foundVTS = new VirtualToolStrip(this, m_nFlexDock);
 				int nIndex = m_lsVirtualToolStrips.IndexOf(virtualToolStrip);

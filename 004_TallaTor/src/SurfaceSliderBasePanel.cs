@@ -207,7 +207,7 @@ namespace TallaTor
 			this.SetCursor();
 			if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
 			{
-				TallaTorDockingManager.MDIParent.HitResult = (int)MDIFrame.ModeHitTest.Inside;
+				TallaTorDockingManager.MDIParent.HitResult = (int)HitTestValues.HTCAPTION;
 				if (TallaTorDockingManager.MDIParent.CanMove(e))
 					TallaTorDockingManager.MDIParent.MovingWindow(e);
 			}

@@ -926,7 +926,7 @@ namespace TallaTor
         public virtual void SetCursor()
         {
             // Determine whether the operation of sliding task panel is operatable?
-            if (!TallaTorDockingManager.MDIParent.BottomExtendedPanel.IsScrollable())
+            if (!((BottomExtendedPanel)TallaTorDockingManager.MDIParent.BottomExtendedPanel).IsScrollable())
             {
                 Cursor = Cursors.Arrow;
                 return;

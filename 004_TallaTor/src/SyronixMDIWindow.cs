@@ -447,7 +447,7 @@ namespace TallaTor
 				}
 				if (MDIFrame != null)
 				{
-					MDIFrame.InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_RESTORE);
+					MDIFrame.InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
 				}
 				MDIWindowSettings.RestoreBounds = oldBounds;
 			}
@@ -553,7 +553,7 @@ namespace TallaTor
 			long f_CommandCustomization = (long)dic["CUSTOMIZATION_COMMAND_ID"];
 
 			//Menu items
-			m_SystemMenu = new FlexPopMenu();
+			m_SystemMenu = new FlexDropDownMenu();
 			m_SystemMenu.Closed += SystemMenu_Closed;
 			m_MdiWindowListItem = new FlexMenuItem();
 			m_MdiWindowListItem.Text = "Windows";
@@ -1228,7 +1228,7 @@ namespace TallaTor
 
 		protected void SystemMenu_Closed(object sender, EventArgs e)
 		{
-			LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN;
+			LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 			MDICaptionButton pButton = this.SystemButton;
 			if (pButton != null)
 			{
@@ -1569,7 +1569,7 @@ namespace TallaTor
 			// window counts as client area.
 			if (WindowState != WindowState.Normal)
 			{
-				return (IntPtr)hit.CLIENT;
+				return (IntPtr)HitTestValues.HTCLIENT;
 			}
 
 			double dFrameWidth = SystemInformation.FrameBorderSize.Width;
@@ -1585,59 +1585,59 @@ namespace TallaTor
 			Rect rcLeft = new Rect(bounds.Left, bounds.Top + dFrameWidth * 2, dFrameWidth, bounds.Height - 4 * dFrameWidth);
 			if (rcLeft.Contains(pt))
 			{
-				HitResult = (int)hit.LEFT;
+				HitResult = (int)HitTestValues.HTLEFT;
 				return (IntPtr)HitResult;
 			}
 			//On right border
 			Rect rcRight = new Rect(bounds.Right - dFrameWidth, bounds.Top + dFrameWidth * 2, dFrameWidth, bounds.Height - 4 * dFrameWidth);
 			if (rcRight.Contains(pt))
 			{
-				HitResult = (int)hit.RIGTH;
+				HitResult = (int)HitTestValues.HTRIGHT;
 				return (IntPtr)HitResult;
 			}
 			//On top border
 			Rect rcTop = new Rect(bounds.Left + dFrameWidth * 2, bounds.Top, bounds.Width - 4 * dFrameWidth, dFrameWidth);
 			if (rcTop.Contains(pt))
 			{
-				HitResult = (int)hit.TOP;
+				HitResult = (int)HitTestValues.HTTOP;
 				return (IntPtr)HitResult;
 			}
 			//On bottom border
 			Rect rcBottom = new Rect(bounds.Left + dFrameWidth * 2, bounds.Bottom - dFrameWidth, bounds.Width - 4 * dFrameWidth, dFrameWidth);
 			if (rcBottom.Contains(pt))
 			{
-				HitResult = (int)hit.BOTTOM;
+				HitResult = (int)HitTestValues.HTBOTTOM;
 				return (IntPtr)HitResult;
 			}
 			//On Top-left corner
 			Rect rcTopLeft = new Rect(bounds.Left, bounds.Top, dFrameWidth * 2, dFrameWidth * 2);
 			if (rcTopLeft.Contains(pt))
 			{
-				HitResult = (int)hit.TOPLEFT;
+				HitResult = (int)HitTestValues.HTTOPLEFT;
 				return (IntPtr)HitResult;
 			}
 			//On Top-right corner
 			Rect rcTopRight = new Rect(bounds.Right - dFrameWidth * 2, bounds.Top, dFrameWidth * 2, dFrameWidth * 2);
 			if (rcTopRight.Contains(pt))
 			{
-				HitResult = (int)hit.TOPRIGHT;
+				HitResult = (int)HitTestValues.HTTOPRIGHT;
 				return (IntPtr)HitResult;
 			}
 			//On bottom-left corner
 			Rect rcBottomLeft = new Rect(bounds.Left, bounds.Bottom - dFrameWidth * 2, dFrameWidth * 2, dFrameWidth * 2);
 			if (rcBottomLeft.Contains(pt))
 			{
-				HitResult = (int)hit.BOTTOMLEFT;
+				HitResult = (int)HitTestValues.HTBOTTOMLEFT;
 				return (IntPtr)HitResult;
 			}
 			//On bottom-right corner
 			Rect rcBottomRight = new Rect(bounds.Right - dFrameWidth * 2, bounds.Bottom - dFrameWidth * 2, dFrameWidth * 2, dFrameWidth * 2);
 			if (rcBottomRight.Contains(pt))
 			{
-				HitResult = (int)hit.BOTTOMRIGHT;
+				HitResult = (int)HitTestValues.HTBOTTOMRIGHT;
 				return (IntPtr)HitResult;
 			}
-			return (IntPtr)hit.CLIENT;
+			return (IntPtr)HitTestValues.HTCLIENT;
 		}
 
 		internal void RecalculateLayout()
@@ -1830,9 +1830,9 @@ namespace TallaTor
 		protected override void OnMouseLeave(MouseEventArgs e)
 		{
 			DestroyMouseHoverTimer();
-			if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN)
+			if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
 			{
-				LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN;
+				LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 			}
 			base.OnMouseLeave(e);
 		}
@@ -1850,9 +1850,9 @@ namespace TallaTor
 			}
 			else
 			{
-				if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN)
+				if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
 				{
-					LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN;
+					LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 				}
 				HitResult = -1;
 				this.Cursor = Cursors.Arrow;
@@ -1892,7 +1892,7 @@ namespace TallaTor
 				}
 				if (bContains)
 				{
-					HitResult = (int)hit.CAPTION;
+					HitResult = (int)HitTestValues.HTCAPTION;
 				}
 				else
 				{
@@ -1995,13 +1995,13 @@ namespace TallaTor
 				{
 					if (ToolTipControl.HelpButton.Hit == true)
 					{
-						LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN;
+						LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 						return false;
 					}
 				}
 			}
 			Point pt = TallaTorUtil.GetMousePosAtMDIFrame();
-			CAPTION_BUTTONS_ID nCaptionButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN;
+			CAPTION_BUTTONS_ID nCaptionButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 			bool bHitCaptionButtons = MDIFrame.HitTestCaptionButtons(pt, ref nCaptionButtonID);
 			LastHitButtonID = nCaptionButtonID;
 			return bHitCaptionButtons;
@@ -2072,7 +2072,7 @@ namespace TallaTor
 			base.OnMouseDoubleClick(e);
 			// A double click on the caption or the top border toggles maximize after the animation
 			// thread finishes. Other double clicks go to the frame.
-			if (HitResult == (int)hit.CAPTION || HitResult == (int)hit.TOP)
+			if (HitResult == (int)HitTestValues.HTCAPTION || HitResult == (int)HitTestValues.HTTOP)
 			{
 				switch(WindowState)
 				{
@@ -2155,7 +2155,7 @@ namespace TallaTor
 					break;
 				}
 			}
-			MDIFrame.InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_RESTORE);
+			MDIFrame.InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
 		}
 
 		protected override void OnPreviewMouseRightButtonUp(MouseButtonEventArgs e)
@@ -2266,13 +2266,13 @@ namespace TallaTor
 			if (LeftButtonDown == false)
 			{
 				LeftButtonDown = true;
-				if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN)
+				if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
 				{
 					MDIFrame.InvalidateCaptionButton(LastHitButtonID);
 				}
 			}
 			HitButtonIDWhenLeftButtonPressed = LastHitButtonID;
-			if (HitResult == (int)hit.CAPTION)
+			if (HitResult == (int)HitTestValues.HTCAPTION)
 			{
 				SaveStartInformation();
 			}
@@ -2288,7 +2288,7 @@ namespace TallaTor
 			if (LeftButtonDown == true)
 			{
 				LeftButtonDown = false;
-				if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN)
+				if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
 				{
 					MDIFrame.InvalidateCaptionButton(LastHitButtonID);
 				}
@@ -2312,12 +2312,12 @@ namespace TallaTor
 			MathUtil.MyUtil.SetPointToInvalid(ref ptInvalid);
 			LeftButtonDownCursorPosAtScreen = LeftButtonDownWindowPosAtScreen = ptInvalid;
 			CAPTION_BUTTONS_ID lastHitButtonID = HitButtonIDWhenLeftButtonPressed;
-			HitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN;
+			HitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 			// A caption button acts only when the press and the release hit the same button.
 			if (HitTestCaptionButtons(e) && lastHitButtonID == LastHitButtonID)
 			{
 				if (LastHitButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE ||
-					LastHitButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_RESTORE ||
+					LastHitButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE ||
 					LastHitButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE)
 				{
 					switch(LastHitButtonID)
@@ -2334,7 +2334,7 @@ namespace TallaTor
 							}
 							break;
 						}
-						case CAPTION_BUTTONS_ID.CAPTION_BUTTON_RESTORE:
+						case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE:
 						{
 							SwitchWindowStateBetweenMaximizeAndNormal(WindowState);
 							return;
@@ -2414,7 +2414,7 @@ namespace TallaTor
 			{
 				WindowState = WindowState.Maximized;
 			}
-			MDIFrame.InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_RESTORE);
+			MDIFrame.InvalidateCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
 		}
 		
 		protected void CloseWindow()
@@ -2932,7 +2932,7 @@ namespace TallaTor
 			{
 				return;
 			}
-			if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN && Mouse.LeftButton != MouseButtonState.Pressed)
+			if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE && Mouse.LeftButton != MouseButtonState.Pressed)
 			{
 				PopupToolTip();
 			}
@@ -2943,9 +2943,9 @@ namespace TallaTor
 			string csText = GetButtonToolTipText(LastHitButtonID);
 			switch(LastHitButtonID)
 			{
-				case CAPTION_BUTTONS_ID.CAPTION_BUTTON_DOCUMENT_CLOSE:
-				case CAPTION_BUTTONS_ID.CAPTION_BUTTON_DOCUMENT_RESTORE:
-				case CAPTION_BUTTONS_ID.CAPTION_BUTTON_DOCUMENT_MINIMIZE:
+				case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDICLOSE:
+				case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIRESTORE:
+				case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MDIMINIMIZE:
 				{
 					FlexDocument pMaximizedDoc = TallaTorDockingManager.GetMaximizedDocument();
 					if (pMaximizedDoc != null)
@@ -3911,11 +3911,11 @@ namespace TallaTor
 			{
 				return false;
 			}
-			if (this.LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN)
+			if (this.LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
 			{
 				return false;
 			}
-			if (this.HitButtonIDWhenLeftButtonPressed != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN)
+			if (this.HitButtonIDWhenLeftButtonPressed != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
 			{
 				return false;
 			}
@@ -3928,14 +3928,14 @@ namespace TallaTor
 			{
 				return false;
 			}
-			if (this.LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN)
+			if (this.LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
 			{
 				return false;
 			}
 			Point ptCurrent = TallaTorUtil.ConvertPointToScreenCoord(this, e.GetPosition(this));
 			double dX = Math.Abs(ptCurrent.X - ptLeftButtonDown.X);
 			double dY = Math.Abs(ptCurrent.Y - ptLeftButtonDown.Y);
-			if (e.LeftButton == MouseButtonState.Pressed && HitResult == (int)TallaTor.hit.CAPTION && !bInValidPoint)
+			if (e.LeftButton == MouseButtonState.Pressed && HitResult == (int)HitTestValues.HTCAPTION && !bInValidPoint)
 			{
 				if (dX >= 5 || dY >= 5)
 				{
@@ -4003,11 +4003,11 @@ namespace TallaTor
 				}
 				CAPTION_BUTTONS_ID nOldID = LastHitButtonID;
 				m_nLastHitButtonID = value;
-				if (nOldID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN)
+				if (nOldID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
 				{
 					MDIFrame.InvalidateCaptionButton(nOldID);
 				}
-				if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN)
+				if (LastHitButtonID != CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE)
 				{
 					MDIFrame.InvalidateCaptionButton(LastHitButtonID);
 					CreateMouseHoverTimer(ToolTipControl.Parent != null ? m_nChangeToolTipTimerInterval : m_nHoverTimerInterval);
@@ -4368,7 +4368,7 @@ namespace TallaTor
 			}
 		}
 
-		private FlexPopMenu SystemMenu
+		private FlexDropDownMenu SystemMenu
 		{
 			get
 			{
@@ -4828,9 +4828,9 @@ namespace TallaTor
 		private int m_nHoverTimerInterval = 500;
         private int m_nChangeToolTipTimerInterval = 50;
 
-		protected CAPTION_BUTTONS_ID m_nLastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN;
+		protected CAPTION_BUTTONS_ID m_nLastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 
-		private CAPTION_BUTTONS_ID m_nHitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.CAPTION_BUTTON_UNKNOWN;
+		private CAPTION_BUTTONS_ID m_nHitButtonIDWhenLeftButtonPressed = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
 		
 		private Point m_ptLeftButtonDownCursorPosAtScreen = new Point(double.NaN, double.NaN);
 		
@@ -4855,7 +4855,7 @@ namespace TallaTor
 
 		private SyronixMDIFrame m_MDIFrame = null;
 
-		private FlexPopMenu m_SystemMenu = null;
+		private FlexDropDownMenu m_SystemMenu = null;
 		private FlexMenuItem m_MdiWindowListItem = null;
 		private FlexMenuItem m_MdiCloseAllWindowsItem = null;
 		private FlexMenuItem m_PanelListItem = null;

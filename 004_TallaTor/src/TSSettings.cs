@@ -208,7 +208,7 @@ namespace TallaTor
 
                 if (m_nCreatedMode == TSITEM_MODE.FLY && TallaTorUtil.IsCustomCreated(m_nCreatedMode))
                 {
-                    PopupSettings ps = TallaTorDockingManager.MDIParent.Settings;
+                    FlexUISettings ps = TallaTorDockingManager.MDIParent.Settings;
                 }
             }
         }

@@ -153,6 +153,15 @@ namespace TallaTor
         //
         public static double VirtualScreenWidth = System.Windows.SystemParameters.VirtualScreenWidth;
 
+        //
+        //Summary:
+        //     Gets the ID that marks no document, e.g. a ParentTabSheetID that is not set.
+        //
+        //Returns:
+        //      -1, the initial value of every document ID.
+        //
+        public const long INVALID_DOCUMENT_ID = -1;
+
         internal static double m_dCaptionHeight = 28;
         internal static double m_dCaptionHeight_TableStyle = 18;
         #endregion
@@ -355,7 +364,7 @@ namespace TallaTor
             }
             else
             {
-                MDICaptionButton buttonKeepInView = owner.GetCaptionButton(CAPTION_BUTTONS_ID.CaptionButtons_KeepInView);
+                MDICaptionButton buttonKeepInView = owner.GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
                 if (buttonKeepInView == null) return;//keep in view button must be shown
                 Rect rectKeepInViewButton = buttonKeepInView.Bounds;
                 if (rectKeepInViewButton.IsEmpty) return;

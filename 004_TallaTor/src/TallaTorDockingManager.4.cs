@@ -34,7 +34,7 @@ namespace TallaTor
                 {
                     continue; //
                 }
-                if (doc.DocumentState != FLEX_DOCUMENTSTATE.FLEX_DOCUMENT_NONE) //normal status
+                if (doc.DocumentState != WindowState.Normal) //normal status
                 {
                     continue;
                 }

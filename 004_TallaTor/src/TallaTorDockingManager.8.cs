@@ -104,7 +104,7 @@ namespace TallaTor
                             // panel-style branches share one exit point.
                             do
                             {
-                                if (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_NORMAL)
+                                if (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR)
                                 {
                                     if (panel.AutoHidenBar != null)
                                         bAutohidenToolBarsInvisible = true;

@@ -1437,11 +1437,11 @@ namespace TallaTor
 			}
 
 			// If FullView, the FlexPanel either is being dragged or floating, the Parent is none.
-			SidePanel parentPanel;
+			FloatingPanel parentPanel;
 			switch (panel.FlexDock)
 			{
 				case FLEX_DOCKING_ALIGN.TOP:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingCaptionPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingCaptionPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1449,7 +1449,7 @@ namespace TallaTor
 					break;
 
 				case FLEX_DOCKING_ALIGN.LEFT:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingLeftPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingLeftPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1457,7 +1457,7 @@ namespace TallaTor
 					break;
 
 				case FLEX_DOCKING_ALIGN.RIGHT:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingRightPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingRightPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1465,7 +1465,7 @@ namespace TallaTor
 					break;
 
 				case FLEX_DOCKING_ALIGN.BOTTOM:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingBottomPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingBottomPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1483,11 +1483,11 @@ namespace TallaTor
 				return false;
 			}
 
-			SidePanel parentPanel;
+			FloatingPanel parentPanel;
 			switch(panel.FlexDockOfParent)
 			{
 				case FLEX_DOCKING_ALIGN.TOP:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingCaptionPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingCaptionPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1495,7 +1495,7 @@ namespace TallaTor
 					break;
 
 				case FLEX_DOCKING_ALIGN.LEFT:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingLeftPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingLeftPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1503,7 +1503,7 @@ namespace TallaTor
 					break;
 
 				case FLEX_DOCKING_ALIGN.RIGHT:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingRightPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingRightPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1511,7 +1511,7 @@ namespace TallaTor
 					break;
 
 				case FLEX_DOCKING_ALIGN.BOTTOM:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingBottomPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingBottomPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1546,11 +1546,11 @@ namespace TallaTor
 				}
 			}
 
-			SidePanel parentPanel;
+			FloatingPanel parentPanel;
 			switch (nDock)
 			{
 				case FLEX_DOCKING_ALIGN.TOP:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingCaptionPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingCaptionPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1558,7 +1558,7 @@ namespace TallaTor
 					break;
 
 				case FLEX_DOCKING_ALIGN.LEFT:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingLeftPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingLeftPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1566,7 +1566,7 @@ namespace TallaTor
 					break;
 
 				case FLEX_DOCKING_ALIGN.RIGHT:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingRightPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingRightPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1574,7 +1574,7 @@ namespace TallaTor
 					break;
 
 				case FLEX_DOCKING_ALIGN.BOTTOM:
-					parentPanel = TallaTorDockingManager.MDIParent.FloatingBottomPanel as SidePanel;
+					parentPanel = TallaTorDockingManager.MDIParent.FloatingBottomPanel;
 					if (parentPanel.Parent == null)
 					{
 						return true;
@@ -1666,7 +1666,7 @@ namespace TallaTor
 						if (panel.PageOfVirtualSheet)
 						{
 							virtualSheet = TallaTorDockingManager.GetParentVirtualPanelSheet(panel);
-							if (virtualSheet != null && virtualSheet.GetVisiblePagesCount() >= 1)
+							if (virtualSheet != null && virtualSheet.GetVisiblePagesCount(null) >= 1)
 							{
 								continue;
 							}
@@ -1700,7 +1700,7 @@ namespace TallaTor
 					if(panel.PageOfVirtualSheet)
 					{
 						virtualSheet = TallaTorDockingManager.GetParentVirtualPanelSheet(panel);
-						if(virtualSheet != null && virtualSheet.GetVisiblePagesCount() >= 1)
+						if(virtualSheet != null && virtualSheet.GetVisiblePagesCount(null) >= 1)
 						{
 							continue;
 						}

@@ -24,7 +24,7 @@ namespace TallaTor
             : base(owner, nButtonID)
         {
             // The passed identifier is overridden so this button always reports TASKBROWSE.
-            m_nButtonID = CAPTION_BUTTONS_ID.TASKBROWSE;
+            m_nButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_TASKBROWSE;
 
             ClickEvent += new ClickEventhandler(TaskBrowseButton_ClickEvent); 
         }

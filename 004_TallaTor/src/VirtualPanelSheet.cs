@@ -344,7 +344,7 @@ namespace TallaTor
                             // filter is used in MeasureOverride, ArrangeOverride and
                             // GetPassInitialMeasure, and must stay the same everywhere or the
                             // positions will disagree.
-                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_NORMAL || 
+                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR || 
                                  panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                                 continue;
 
@@ -430,7 +430,7 @@ namespace TallaTor
                         for (; nCurrPanelIndex < nVisiblePageCount; nCurrPanelIndex++)
                         {
                             FlexPanel panel = lsVisiblePages[nCurrPanelIndex];
-                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_NORMAL ||
+                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR ||
                                 panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                                 continue;
 
@@ -534,7 +534,7 @@ namespace TallaTor
                         for (; nCurrPanelIndex < nVisiblePageCount; nCurrPanelIndex++)
                         {
                             FlexPanel panel = lsVisiblePages[nCurrPanelIndex];
-                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_NORMAL ||
+                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR ||
                                 panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                                 continue;
 
@@ -587,7 +587,7 @@ namespace TallaTor
                         for (; nCurrPanelIndex < nVisiblePageCount; nCurrPanelIndex++)
                         {
                             FlexPanel panel = lsVisiblePages[nCurrPanelIndex];
-                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_NORMAL ||
+                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR ||
                                 panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                                 continue;
 
@@ -654,7 +654,7 @@ namespace TallaTor
                         for (i = 0; i < nVisiblePageCount; i++)
                         {
                             FlexPanel panel = lsVisiblePages[i];
-                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_NORMAL ||
+                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR ||
                                 panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                                 continue;
 
@@ -676,7 +676,7 @@ namespace TallaTor
                         for (i = 0; i < nVisiblePageCount; i++)
                         {
                             FlexPanel panel = lsVisiblePages[i];
-                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_NORMAL ||
+                            if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR ||
                                 panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                                 continue;
 
@@ -785,7 +785,7 @@ namespace TallaTor
                 // First check whether the settings has indicated that this page should not be added to this virtual sheet.
                 PSettings panelSettings = null;
 
-                TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(panel.ID, out panelSettings);
+                TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(panel.ID, ref panelSettings);
 
                 // panel's parent virtual sheet are the same...
                 VirtualPanelSheet parentVirtualSheet = TallaTorDockingManager.GetParentVirtualPanelSheet(panel);
@@ -1037,7 +1037,7 @@ namespace TallaTor
                 // First check whether the settings has indicated that this page should not be added to this virtual sheet.
                 PSettings panelSettings = null;
 
-                TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(panel.ID, out panelSettings);
+                TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(panel.ID, ref panelSettings);
 
                 // panel's parent virtual sheet are the same...
                 VirtualPanelSheet parentVirtualSheet = TallaTorDockingManager.GetParentVirtualPanelSheet(panel);
@@ -1430,7 +1430,7 @@ namespace TallaTor
 
                 // Figure out whether the page is auto hide page.
                 PSettings panelSettings = null;
-                TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(page.ID, out panelSettings);
+                TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(page.ID, ref panelSettings);
                 if (panelSettings != null && panelSettings.AH)
                     continue;
 
@@ -1506,7 +1506,7 @@ namespace TallaTor
             if (PanelSettings != null)
                 return;
 
-            if (!TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(ID, out m_PanelSettings))
+            if (!TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(ID, ref m_PanelSettings))
             {
                 PanelSettings = new VPSSettings();
                 VPSSettings settings = (VPSSettings)PanelSettings;
@@ -1569,7 +1569,7 @@ namespace TallaTor
             }
 
             VPSSettings DockPanelSetting = null;
-            if (!TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(ID, out m_PanelSettings))
+            if (!TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(ID, ref m_PanelSettings))
             {
                 if (bCreated)
                     CreateSettings();
@@ -1727,7 +1727,7 @@ namespace TallaTor
             DuringShowPanel = true;
 
             PSettings panelSettings = null;
-            if (bShowImmediately && TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(ID, out panelSettings))
+            if (bShowImmediately && TallaTorDockingManager.MDIParent.Settings.GetPanelSettingsByID(ID, ref panelSettings))
                 panelSettings.Hidden = false;
 
             if (!Load(true))
@@ -1865,7 +1865,7 @@ namespace TallaTor
                         if (m_lsReplacingPanels.Find(delegate(FlexPanel x)
                         {
                             return x == panel;
-                        }) != null || panel.FirstLayoutDone || animatedPanel == panel || (panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_NORMAL &&
+                        }) != null || panel.FirstLayoutDone || animatedPanel == panel || (panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_REGULAR &&
                         panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                         {
                             if (!panel.AutoHide)
@@ -1882,7 +1882,7 @@ namespace TallaTor
                         if (m_lsReplacingPanels.Find(delegate(FlexPanel x)
                         {
                             return x == panel;
-                        }) != null || panel.FirstLayoutDone || animatedPanel == panel || (panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_NORMAL &&
+                        }) != null || panel.FirstLayoutDone || animatedPanel == panel || (panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_REGULAR &&
                         panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                         {
                             if (!panel.AutoHide)
@@ -1911,7 +1911,7 @@ namespace TallaTor
                         if (m_lsReplacingPanels.Find(delegate(FlexPanel x)
                         {
                             return x == panel;
-                        }) != null || panel.FirstLayoutDone || animatedPanel == panel || (panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_NORMAL &&
+                        }) != null || panel.FirstLayoutDone || animatedPanel == panel || (panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_REGULAR &&
                         panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                         {
                             if (!panel.AutoHide)
@@ -1928,7 +1928,7 @@ namespace TallaTor
                         if (m_lsReplacingPanels.Find(delegate(FlexPanel x)
                         {
                             return x == panel;
-                        }) != null || panel.FirstLayoutDone || animatedPanel == panel || (panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_NORMAL &&
+                        }) != null || panel.FirstLayoutDone || animatedPanel == panel || (panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_REGULAR &&
                         panel.PanelStyle != FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                         {
                             if (!panel.AutoHide)
@@ -3276,7 +3276,7 @@ namespace TallaTor
             for (int nCurrPanelIndex = 0; nCurrPanelIndex < nVisiblePageCount; nCurrPanelIndex++)
             {
                 FlexPanel panel = lsVisiblePanels[nCurrPanelIndex];
-                if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_NORMAL ||
+                if (!panel.FirstLayoutDone && (panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_REGULAR ||
                     panel.PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABSHEET))
                     continue;
 

@@ -18,12 +18,12 @@ namespace Customization.Models.Editor
         private string m_szHelpContext;
         private string m_szHelpFile;
         private string m_szIconFileName;
-        private FontFamily m_Font = TallaTor.SystemManager.FlexParameters.DefaultToolBarFont;
-        private FontStyle? m_FontStyle = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontStyle;
-        private FontWeight? m_FontWeight = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontWeight;
-        private string m_szFontColor = TallaTor.TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.DefaultToolBarFontColor);
+        private FontFamily m_Font = TallaTor.SystemManager.FlexParameters.ToolBarFont;
+        private FontStyle? m_FontStyle = TallaTor.SystemManager.FlexParameters.ToolBarFontStyle;
+        private FontWeight? m_FontWeight = TallaTor.SystemManager.FlexParameters.ToolBarFontWeight;
+        private string m_szFontColor = TallaTor.TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.ToolBarFontColor);
         private string m_szText = string.Empty;
-        private double? m_dFontSize = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontSize;
+        private double? m_dFontSize = TallaTor.SystemManager.FlexParameters.ToolBarFontSize;
         private double? m_dIconSize = null;
         private ToolBarItemDisplayStyle? m_Appearence = null;
         private TextImageRelation? m_Relation = null;

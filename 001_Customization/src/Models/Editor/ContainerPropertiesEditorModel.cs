@@ -179,7 +179,7 @@ namespace Customization.Models.Editor
                 IsDirty = true;
             }
         }
-        double? m_dFontSize = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontSize;
+        double? m_dFontSize = TallaTor.SystemManager.FlexParameters.ToolBarFontSize;
 
         public double? FontSize
         {
@@ -194,7 +194,7 @@ namespace Customization.Models.Editor
             }
         }
 
-        FontFamily m_Font = TallaTor.SystemManager.FlexParameters.DefaultToolBarFont;
+        FontFamily m_Font = TallaTor.SystemManager.FlexParameters.ToolBarFont;
         public FontFamily Font
         {
             get { return m_Font; }
@@ -208,7 +208,7 @@ namespace Customization.Models.Editor
             }
         }
 
-        FontStyle? m_FontStyle = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontStyle;
+        FontStyle? m_FontStyle = TallaTor.SystemManager.FlexParameters.ToolBarFontStyle;
         public FontStyle? FontStyle
         {
             get { return m_FontStyle; }
@@ -221,7 +221,7 @@ namespace Customization.Models.Editor
                 IsDirty = true;
             }
         }
-        FontWeight? m_FontWeight = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontWeight;
+        FontWeight? m_FontWeight = TallaTor.SystemManager.FlexParameters.ToolBarFontWeight;
         public FontWeight? FontWeight
         {
             get { return m_FontWeight; }
@@ -235,7 +235,7 @@ namespace Customization.Models.Editor
             }
         }
 
-        string m_szFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.DefaultToolBarFontColor);
+        string m_szFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.ToolBarFontColor);
         public string FontColor
         {
             get { return m_szFontColor; }

@@ -18,27 +18,27 @@ namespace Customization.Models.General
         /// <summary>
         /// Font of Toolbars
         /// </summary>
-        private FontFamily m_ToolBarFont = TallaTor.SystemManager.FlexParameters.DefaultToolBarFont;
+        private FontFamily m_ToolBarFont = TallaTor.SystemManager.FlexParameters.ToolBarFont;
 
         /// <summary>
         /// Font style of Toolbars
         /// </summary>
-        private FontStyle? m_ToolBarFontStyle = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontStyle;
+        private FontStyle? m_ToolBarFontStyle = TallaTor.SystemManager.FlexParameters.ToolBarFontStyle;
 
         /// <summary>
         /// Font weight of Toolbars
         /// </summary>
-        private FontWeight? m_ToolBarFontWeight = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontWeight;
+        private FontWeight? m_ToolBarFontWeight = TallaTor.SystemManager.FlexParameters.ToolBarFontWeight;
 
         /// <summary>
         /// Font color of Toolbars
         /// </summary>
-        private string m_szToolBarFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.DefaultToolBarFontColor);
+        private string m_szToolBarFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.ToolBarFontColor);
 
         /// <summary>
         /// Font size of Toolbars
         /// </summary>
-        private double? m_dToolBarFontSize = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontSize;
+        private double? m_dToolBarFontSize = TallaTor.SystemManager.FlexParameters.ToolBarFontSize;
 
 
         /// <summary>

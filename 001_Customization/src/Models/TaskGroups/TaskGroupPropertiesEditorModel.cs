@@ -60,12 +60,12 @@ namespace Customization.Models.TaskGroups
         /// <summary>
         /// These start from the toolbar defaults. Initialize then sets every field again.
         /// </summary>
-        private System.Windows.Media.FontFamily m_Font = TallaTor.SystemManager.FlexParameters.DefaultToolBarFont;
-        private FontStyle? m_FontStyle = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontStyle;
-        private FontWeight? m_FontWeight = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontWeight;
-        private string m_szFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.DefaultToolBarFontColor);
+        private System.Windows.Media.FontFamily m_Font = TallaTor.SystemManager.FlexParameters.ToolBarFont;
+        private FontStyle? m_FontStyle = TallaTor.SystemManager.FlexParameters.ToolBarFontStyle;
+        private FontWeight? m_FontWeight = TallaTor.SystemManager.FlexParameters.ToolBarFontWeight;
+        private string m_szFontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.ToolBarFontColor);
         private string m_szText = string.Empty;
-        private double? m_dFontSize = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontSize;
+        private double? m_dFontSize = TallaTor.SystemManager.FlexParameters.ToolBarFontSize;
         private CONTENT_HORIZONTAL_ALIGNMENT? m_nAlignment = CONTENT_HORIZONTAL_ALIGNMENT.CENTER;
         private bool m_bUseDefaultSetting = true;
 
@@ -486,11 +486,11 @@ namespace Customization.Models.TaskGroups
             if (null == m_TaskGroup || null == m_TaskGroup)
             {
                 Text = null;
-                FontSize = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontSize;
-                FontStyle = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontStyle;
-                FontWeight = TallaTor.SystemManager.FlexParameters.DefaultToolBarFontWeight;
-                Font = TallaTor.SystemManager.FlexParameters.DefaultToolBarFont;
-                FontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.DefaultToolBarFontColor);
+                FontSize = TallaTor.SystemManager.FlexParameters.ToolBarFontSize;
+                FontStyle = TallaTor.SystemManager.FlexParameters.ToolBarFontStyle;
+                FontWeight = TallaTor.SystemManager.FlexParameters.ToolBarFontWeight;
+                Font = TallaTor.SystemManager.FlexParameters.ToolBarFont;
+                FontColor = TallaTorUtil.GetNameByColor(TallaTor.SystemManager.FlexParameters.ToolBarFontColor);
                 Alignment = CONTENT_HORIZONTAL_ALIGNMENT.CENTER;
                 UseDefaultSetting = false;
             }

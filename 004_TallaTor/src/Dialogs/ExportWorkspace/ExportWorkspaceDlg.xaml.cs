@@ -257,8 +257,8 @@ namespace TallaTor.Dialogs.ExportWorkspace
         {
             switch (nMsg)
             {
-                case WM.WINDOWPOSCHANGING:
-                case WM.WINDOWPOSCHANGED:
+                case Win32Functions.WM_WINDOWPOSCHANGING:
+                case Win32Functions.WM_WINDOWPOSCHANGED:
                     OnWindowPosChanging(hwnd, nMsg, wParam, lParam, ref bHandled);
                     break;
             }

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests fill the border buffers directly, since RecalculateNcSize needs a window DC.
+[assembly: InternalsVisibleTo("TallaTor.Tests")]
