@@ -479,9 +479,8 @@ namespace TallaTor
             i = 0;
             foreach (UIElement e in Items)
             {
-                FlexToolBarBaseButton subItem = e as FlexToolBarBaseButton;
+                FrameworkElement subItem = e as FrameworkElement;
                 // Hidden items are never added, and are detached if some parent still holds them.
-                // The cast assumes every item is a FlexToolBarBaseButton.
                 if (!DesignMode && (subItem.Visibility != Visibility.Visible))//just skip, do not add it whatever.
                 {
                     if (subItem.Parent != null)
