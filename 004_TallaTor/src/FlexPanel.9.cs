@@ -970,8 +970,8 @@ namespace TallaTor
                 HitResult != (int)HitTestValues.HTBOTTOM &&
                 HitResult != (int)HitTestValues.HTBOTTOMLEFT &&
                 HitResult != (int)HitTestValues.HTBOTTOMRIGHT &&
-                HitResult != (int)HitTestValues.HTLEFT &&
-                HitResult != (int)HitTestValues.HTRIGHT
+                HitResult != (int)HitTestValues.HTTOPLEFT &&
+                HitResult != (int)HitTestValues.HTTOPRIGHT
                 )
                 return false;
 

@@ -12,7 +12,7 @@ namespace TallaTor
 {
     /// <summary>
     /// Caption strip of a FlexPanel: a title text row of system caption height, then ribbon tabs,
-    /// the visible ribbon panel, the main menu and toolbar rows stacked downward, with minimize and
+    /// the visible ribbon panel, the main menu and toolbar rows stacked downward, with close and
     /// pin buttons at the top right.
     /// </summary>
     class PanelCaptionPanel : SidePanel
@@ -137,7 +137,7 @@ namespace TallaTor
         }
 
         /// <summary>
-        /// Runs once: a non-empty button list means the buttons exist already. The minimize button
+        /// Runs once: a non-empty button list means the buttons exist already. The close button
         /// is always added as a child, while the pin button is only kept in the list and
         /// UpdatePinButton decides whether it is shown.
         /// </summary>
@@ -148,7 +148,7 @@ namespace TallaTor
                 return;
             }
 
-            MDICaptionButton buttonMinimize = new MDICaptionButton(m_ParentPanel, CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
+            MDICaptionButton buttonMinimize = new MDICaptionButton(m_ParentPanel, CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             m_lsMDICaptionButtons.Add(buttonMinimize);
             this.Children.Add(buttonMinimize);
 
@@ -210,7 +210,7 @@ namespace TallaTor
         }
 
         /// <summary>
-        /// Returns the first button in list order that contains the point, minimize before pin;
+        /// Returns the first button in list order that contains the point, close before pin;
         /// nHitButtonID is reset to CAPTION_BUTTON_NONE before the search.
         /// </summary>
         internal bool HitTestCaptionButtons(Point ptMousePosAtMDIFrame, ref CAPTION_BUTTONS_ID nHitButtonID)
@@ -253,11 +253,11 @@ namespace TallaTor
             Size size = SystemInformation.MediumCaptionButtonSize;
             size.Height -= 3;
 
-            MDICaptionButton buttonMinimize = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
+            MDICaptionButton buttonMinimize = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (buttonMinimize != null)
             {
                 buttonMinimize.InvalidateMeasure();
-                // The minimize button is one and a half buttons wide, while the pin button has the
+                // The close button is one and a half buttons wide, while the pin button has the
                 // normal width.
                 buttonMinimize.Width = size.Width * 1.5;
                 buttonMinimize.Height = size.Height;
@@ -345,7 +345,7 @@ namespace TallaTor
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            // Buttons are laid out from the right edge leftward, minimize at the far right and pin
+            // Buttons are laid out from the right edge leftward, close at the far right and pin
             // to its left, each shifted 3 up to sit against the top edge.
             TallaTorUtil.SetPassInitialMeasure(this, true);
 
@@ -354,7 +354,7 @@ namespace TallaTor
 
             double parentPanelWidth = this.Width;
 
-            MDICaptionButton buttonMinimize = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
+            MDICaptionButton buttonMinimize = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (buttonMinimize != null && buttonMinimize.Parent != null)
             {
                 parentPanelWidth -= buttonMinimize.Width;

@@ -2374,18 +2374,25 @@ namespace TallaTor
 					{
 						finalRect = new Rect(1, 1, SystemInformation.VirtualScreenWidth - 2, SystemInformation.PrimaryScreenHeight - 3);
 					}
+
+					m_AnimateWindow = new AnimatedWindow(this);
+					m_AnimateWindow.Animated(rcCurBounds, finalRect);
 					break;
 				}
 				case WindowState.Maximized:
 				{
 					Rect sourceRect = this.Bounds;
 					Rect destRect = MDIWindowSettings.RestoreBounds;
+
+					m_AnimateWindow = new AnimatedWindow(this);
+					m_AnimateWindow.Animated(sourceRect, destRect);
 					break;
 				}
 			}
-            // This always switches state right away. The bounds computed above in this method are
-            // not used.
-            SwitchWindowState();
+			// The state switch waits on a worker thread for the animation event, then runs on
+			// the UI thread at Input priority.
+			Thread thread = new Thread(SwitchWindowStateThreadProc);
+			thread.Start();
 		}
 		
 		internal void SwitchWindowStateThreadProc()
@@ -2497,13 +2504,13 @@ namespace TallaTor
 		
 		internal virtual void CreateSettings(ref FlexUISettings newSettings)
 		{
-			// Nothing is created when window settings already exist. newSettings keeps whatever
-			// MDIWindowSettings it had.
+			// The window settings are created only once. Settings loaded later (a workspace
+			// import) that lack them take the window's existing ones.
 			if (MDIWindowSettings == null)
 			{
 				MDIWindowSettings = new FlexMDIWindowSettings();
-				newSettings.MDIWindowSettings = MDIWindowSettings;
 			}
+			newSettings.MDIWindowSettings = MDIWindowSettings;
 		}
 		
 		internal void LoadSettings()
@@ -2715,9 +2722,9 @@ namespace TallaTor
 			// request becomes a hide. This keeps the default frame from appearing for a moment.
 			if ((FrameInitialized == false && ((winPos.flags & Win32Functions.SWP_SHOWWINDOW) != 0)) || m_bStyleChanging == true)
 			{
-				// XOR clears SWP_SHOWWINDOW here only because the check above found it set. If
-				// only m_bStyleChanging was true and the bit was clear, the XOR sets it instead.
-				winPos.flags = winPos.flags ^ Win32Functions.SWP_SHOWWINDOW;
+				// SWP_SHOWWINDOW is cleared, not toggled, so a request without it (possible when
+				// only m_bStyleChanging is true) does not gain it.
+				winPos.flags = winPos.flags & ~Win32Functions.SWP_SHOWWINDOW;
 				if ((winPos.flags & Win32Functions.SWP_HIDEWINDOW) == 0)
 				{
 					winPos.flags = winPos.flags | Win32Functions.SWP_HIDEWINDOW;

@@ -393,15 +393,13 @@ namespace TallaTor
         internal static FlexPanel SelecetdAutoHidenPanel
         {
             get { return m_SelecetdAutoHidenPanel; }
-            // Only the pending selection is stored here. The current value changes somewhere else,
-            // so reading the property right after setting it still gives the old panel. Setting
-            // the value already in force does nothing.
+            // Setting the value already in force does nothing.
             set
             {
                 if (m_SelecetdAutoHidenPanel == value)
                     return;
 
-                m_NextSelectedAutoHidenPanel = value;
+                m_SelecetdAutoHidenPanel = value;
             }
         }
 
