@@ -172,7 +172,13 @@ namespace TallaTor
                 if (m_TextBox.Parent != this)
                     return Rect.Empty;
 
-                return m_TextBox.BoundsAtMDIFrame;
+                // As wide as the whole text, like FlexListItem.TextAreaAtMDIFrame, so the tool
+                // tip shows the part the box cuts off.
+                Rect rect = m_TextBox.BoundsAtMDIFrame;
+                if (!rect.IsEmpty && m_TextBox.ExtentWidth > rect.Width)
+                    rect.Width = m_TextBox.ExtentWidth;
+
+                return rect;
             }
         }
 

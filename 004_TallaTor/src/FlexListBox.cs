@@ -49,6 +49,7 @@ namespace TallaTor
 
         private FlexListItem m_HitItemWhenLeftButtonDown = null;
         private FlexListItem m_HitItem = null;
+        private ListBoxToolTip m_ToolTip = new ListBoxToolTip();
 
         private SortType m_nSortType = SortType.NONE;
         private SelectionMode m_nSelectionMode = SelectionMode.Single;
@@ -112,6 +113,7 @@ namespace TallaTor
         public virtual void Destroy()
         {
             DestroyAnimationTimer();
+            HideToolTip();
 
             if (this.m_VerticalScrollBar != null)
                 this.m_VerticalScrollBar.Scroll -= new System.Windows.Controls.Primitives.ScrollEventHandler(VerticalScrollBar_Scroll);
@@ -1156,6 +1158,7 @@ namespace TallaTor
         {
             base.OnMouseLeftButtonDown(e);
 
+            HideToolTip();
             HitItem = GetHitItem();
 
             // The release handler selects only the row that was pressed.
@@ -1189,6 +1192,7 @@ namespace TallaTor
 
             Hit = false;
             HitItem = null;
+            HideToolTip();
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -1196,11 +1200,14 @@ namespace TallaTor
             base.OnMouseMove(e);
 
             HitItem = GetHitItem();
+            ShowToolTip();
         }
 
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
             base.OnMouseWheel(e);
+
+            HideToolTip();
 
             // One notch (120) scrolls three rows.
             ScrollTo(VerticalOffset - e.Delta / 120.0 * ItemHeight * 3);
@@ -1252,6 +1259,36 @@ namespace TallaTor
             EnsureVisible(HitItem);
 
             e.Handled = true;
+        }
+
+        /// <summary>
+        /// Shows the whole text of the row under the mouse over that row when the row cuts it
+        /// off (FlexListItem.OverFlow); any other row hides the tool tip.
+        /// </summary>
+        private void ShowToolTip()
+        {
+            FlexListItem item = HitItem;
+            if (DesignMode || item == null || !item.OverFlow)
+            {
+                HideToolTip();
+                return;
+            }
+
+            if (m_ToolTip.AssociatedElement == item && m_ToolTip.Parent != null)
+            {
+                return;
+            }
+
+            m_ToolTip.AssociatedElement = item;
+            m_ToolTip.Show();
+        }
+
+        private void HideToolTip()
+        {
+            if (m_ToolTip.Parent != null || m_ToolTip.AssociatedElement != null)
+            {
+                m_ToolTip.Hide();
+            }
         }
         #endregion
 

@@ -229,7 +229,7 @@ namespace TallaTor
 
                     // animation effect settings is turned on
                     if (TallaTorDockingManager.Settings.FullView && 
-                        this.ParentType == TOOLBAR_PARENT_TYPE.PANEL &&
+                        this.ParentType == TOOLBAR_PARENT_TYPE.MDIFRAME &&
                         _HistoricalParentID == -1 && 
                         !TallaTorUtil.IsToolBarHiden(this, _previousDockState)) {
                         // here comes the complex animation thing

@@ -344,7 +344,7 @@ namespace TallaTor
                     // This branch covers a visible toolbar leaving a floating panel in full-view
                     // mode, where neighbours must close the gap it leaves.
                     if (TallaTorDockingManager.Settings.FullView
-                    && _ParentType == TOOLBAR_PARENT_TYPE.PANEL
+                    && _ParentType == TOOLBAR_PARENT_TYPE.MDIFRAME
                     && TallaTorUtil.IsToolBarHiden(this, FlexDock) == false)
                     {
 

@@ -238,9 +238,8 @@ namespace TallaTor
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
-            // A click is raised only when the press also started on this button.
-            if (HitWhenLeftButtonDown)
-                RaiseClickEvent(null);
+            // The base raises the click (through ClickAtItem) when the press also started on this
+            // button, so it is not raised here a second time.
             base.OnMouseLeftButtonUp(e);  
         }
 

@@ -597,6 +597,20 @@ namespace TallaTor
 
 					toolbar.SetBounds(rect);
 
+					// The part scrolled out of the strip (or under a scroll button) is clipped,
+					// in toolbar coordinates; Empty when the whole toolbar is shown.
+					double dLengthOfBar = GetLength(size);
+					double dFrom = Math.Max(IsHorizontal ? rectVisible.Left : rectVisible.Top, dPos) - dPos;
+					double dTo = Math.Min(IsHorizontal ? rectVisible.Right : rectVisible.Bottom, dPos + dLengthOfBar) - dPos;
+					if (double.IsNaN(dFrom) || double.IsNaN(dTo) || (dFrom <= 0 && dTo >= dLengthOfBar))
+						toolbar.VisibleArea = Rect.Empty;
+					else if (dTo <= dFrom)
+						toolbar.VisibleArea = new Rect(0, 0, 0, 0);
+					else
+						toolbar.VisibleArea = IsHorizontal
+							? new Rect(dFrom, 0, dTo - dFrom, size.Height)
+							: new Rect(0, dFrom, size.Width, dTo - dFrom);
+
 					if (bRefresh)
 						toolbar.Refresh();
 				}
