@@ -20,7 +20,9 @@ namespace Example
             // that, like the items declared in MainWindow.xaml, they get the same IDs on every
             // start, so their saved layout is found again.
             FlexToolBar toolBar = new FlexToolBar { Text = "Standard" };
-            toolBar.Items.Add(new FlexToolBarButton { Text = "Hello", CommandID = HelloCommand.HelloID });
+            // Without a tool tip text no tool tip opens, and with it the help button that shows
+            // the command's help text.
+            toolBar.Items.Add(new FlexToolBarButton { Text = "Hello", CommandID = HelloCommand.HelloID, ToolTipText = "Says hello." });
             toolBar.Items.Add(new FlexSeparator());
             toolBar.Items.Add(new FlexToolBarComboBox { Items = { new FlexListItem("One"), new FlexListItem("Two") } });
             toolBar.Items.Add(new FlexToolBarSlider());

@@ -93,10 +93,10 @@ namespace TallaTor
                 if( null != temp_button )
                     temp_button.HookupItemReplacedEvent( button );
                 m_lsToolItems.Remove( button.ID );
-                temp_button = null;
                 NotifyCollectionChangedEventArgs e = new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Remove, temp_button );
                 if( null != ToolItemsChangedEvent )
                     ToolItemsChangedEvent( m_lsToolItems, e );
+                temp_button = null;
 
             }
             

@@ -109,31 +109,31 @@ namespace Customization.Panels
         /// </summary>
         protected void ReloadTabs()
         {
-            if (TallaTorDockingManager.ShowSurfaceSlider)
+            if (!TallaTorDockingManager.ShowSurfaceSlider)
             {
                 // Keeps the index of the task tabs before they are hidden, then brings back the
                 // index last used in this mode.
-                m_nSelectedIndex_NonSurfaceSliderMode = SelectedIndex;
+                m_nSelectedIndex_SurfaceSliderMode = SelectedIndex;
                 SetTabsAttribute(m_TaskPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
                 SetTabsAttribute(m_TaskGroupPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
                 SetTabsAttribute(m_GeneralPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
                 SetTabsAttribute(m_CommandPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
                 SetTabsAttribute(m_CompositecommandPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
                 SetTabsAttribute(m_ToolContainerPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
-                SelectedIndex = m_nSelectedIndex_SurfaceSliderMode;
+                SelectedIndex = m_nSelectedIndex_NonSurfaceSliderMode;
             }
             else
             {
                 // Same as above, but for the other mode. Each mode shows only its own group of
                 // tabs.
-                m_nSelectedIndex_SurfaceSliderMode = SelectedIndex;
+                m_nSelectedIndex_NonSurfaceSliderMode = SelectedIndex;
                 SetTabsAttribute(m_GeneralPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
                 SetTabsAttribute(m_CommandPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
                 SetTabsAttribute(m_CompositecommandPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
                 SetTabsAttribute(m_ToolContainerPanel.ID, TABATTRIBUTE.TAB_INVISIBLE);
                 SetTabsAttribute(m_TaskPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
                 SetTabsAttribute(m_TaskGroupPanel.ID, TABATTRIBUTE.TAB_VISIBLE);
-                SelectedIndex = m_nSelectedIndex_NonSurfaceSliderMode;
+                SelectedIndex = m_nSelectedIndex_SurfaceSliderMode;
             }
         }
 
