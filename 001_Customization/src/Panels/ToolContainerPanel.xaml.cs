@@ -42,6 +42,8 @@ namespace Customization.Panels
                     //create one viewmodel instance
                     ViewModels.ContainerEditorViewModel viewModel = new ViewModels.ContainerEditorViewModel();
 
+                    viewModel.PropertyChanged += ViewModel_PropertyChanged;
+
                     //data bind
                     DataContext = viewModel;
                 }
@@ -61,6 +63,7 @@ namespace Customization.Panels
                 // The view model is disposed before DataContext is cleared, so the next ShowPanel
                 // creates a fresh one.
                 ViewModels.ContainerEditorViewModel viewModel = DataContext as ViewModels.ContainerEditorViewModel;
+                viewModel.PropertyChanged -= ViewModel_PropertyChanged;
                 viewModel.Dispose();
             }
 
@@ -68,6 +71,32 @@ namespace Customization.Panels
             this.DataContext = null;
 
             base.Close();
+        }
+
+        /// <summary>
+        /// The container being edited is shown in the previewer. Setting it in CustomizationManager
+        /// first puts back the one shown before (and shows a toolbar just created from the
+        /// new-toolbar placeholder).
+        /// </summary>
+        private void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "SelectedContainerPropertiesEditorModel")
+                return;
+
+            Models.Editor.ContainerPropertiesEditorModel model = ((ViewModels.ContainerEditorViewModel)sender).SelectedContainerPropertiesEditorModel;
+            UIElement container = (model == null) ? null : model.SelectedContainer;
+            if (container == CustomizationManager.SelectedToolContainerInsideContainerPreviewer)
+                return;
+
+            CustomizationManager.SetSelectedToolContainerInsideContainerPreviewer(container);
+            if (container is TallaTor.FlexToolBar)
+                ((TallaTor.FlexToolBar)container).ShowInContainerPreviewer(containerPreviewer);
+            else if (container is TallaTor.ContextMenuDropDown)
+                ((TallaTor.ContextMenuDropDown)container).ShowInContainerPreviewer(containerPreviewer);
+            else if (container is TallaTor.FlexMenu)
+                ((TallaTor.FlexMenu)container).ShowInContainerPreviewer(containerPreviewer);
+            else if (container is TallaTor.FlexRibbonMenu)
+                ((TallaTor.FlexRibbonMenu)container).ShowInContainerPreviewer(containerPreviewer);
         }
     }
 }
