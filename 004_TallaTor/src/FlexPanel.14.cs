@@ -166,7 +166,8 @@ namespace TallaTor
         /// </summary>
         public virtual bool IsDocked()
         {
-            return (FlexDock != FLEX_DOCKING_ALIGN.NONE && FlexDock != FLEX_DOCKING_ALIGN.UNDEFINED);
+            return (FlexDock != FLEX_DOCKING_ALIGN.NONE && FlexDock != FLEX_DOCKING_ALIGN.UNDEFINED
+                && PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE == false);
         }
 
         /// <summary>
