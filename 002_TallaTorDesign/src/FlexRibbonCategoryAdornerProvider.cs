@@ -194,10 +194,10 @@ namespace TallaTor.Design
             }
             else
             {
-                // With items present, a vertical category gets a button-width strip and a
-                // horizontal one gets a button-height strip.
+                // With items present, a horizontal category gets a button-width strip and a
+                // vertical one gets a button-height strip, over the add-item area it reserves.
                 ALIGNMENT alignment = RibbonCategory.Alignment;
-                if (alignment == ALIGNMENT.VERTICAL)
+                if (alignment == ALIGNMENT.HORIZONTAL)
                 {
                     m_AddMenuItemComboBox.Width = TallaTor.SystemManager.FlexParameters.DefaultToolBarButtonSize.Width;
                     m_AddMenuItemComboBox.Height = panel.Height - RibbonCategory.GetTextAreaHeight() - 6;
@@ -227,17 +227,17 @@ namespace TallaTor.Design
                 ALIGNMENT alignment = RibbonCategory.Alignment;
                 switch (alignment)
                 {
-                    case ALIGNMENT.VERTICAL:
-                        // Vertical alignment places the combo box at the right edge of the
+                    case ALIGNMENT.HORIZONTAL:
+                        // Horizontal alignment places the combo box at the right edge of the
                         // category.
                         m_dXOffset = RibbonCategory.Width-m_AddMenuItemComboBox.Width;
                         m_dYOffset = 0;
                         m_Placement.PositionRelativeToContentWidth(0, m_dXOffset);
                         m_Placement.PositionRelativeToContentHeight(0, 0);
                         break;
-                    case ALIGNMENT.HORIZONTAL:
+                    case ALIGNMENT.VERTICAL:
                         m_dXOffset = 0;
-                        // Horizontal alignment places it at the bottom, just above the caption
+                        // Vertical alignment places it at the bottom, just above the caption
                         // text area.
                         m_dYOffset = RibbonCategory.Height - m_AddMenuItemComboBox.Height - RibbonCategory.GetTextAreaHeight();
                         m_Placement.PositionRelativeToContentWidth(0, 0);

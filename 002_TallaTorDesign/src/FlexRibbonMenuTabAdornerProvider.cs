@@ -182,6 +182,8 @@ namespace TallaTor.Design
             }
 
             CleanUp();
+            // Going through the property also unhooks SizeChanged and Unloaded from the tab.
+            MenuTab = null;
             if (AdornedControlModel != null)
                 AdornedControlModel = null;
 
@@ -391,12 +393,18 @@ namespace TallaTor.Design
                 if (m_MenuTab == value)
                     return;
 
+                if (m_MenuTab != null)
+                {
+                    m_MenuTab.SizeChanged -= new SizeChangedEventHandler(MenuTab_SizeChanged);
+                    m_MenuTab.Unloaded -= new RoutedEventHandler(MenuTab_Unloaded);
+                }
+
                 m_MenuTab = value;
 
                 if (m_MenuTab != null)
                 {
-                    // Handlers are attached each time a different tab is assigned and are never
-                    // detached here.
+                    // Handlers move from the old tab to the new one, so only the current tab
+                    // calls back into this provider.
                     m_MenuTab.SizeChanged += new SizeChangedEventHandler(MenuTab_SizeChanged);
                     m_MenuTab.Unloaded += new RoutedEventHandler(MenuTab_Unloaded);
                 }

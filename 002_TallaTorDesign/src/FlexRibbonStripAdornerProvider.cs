@@ -438,12 +438,12 @@ namespace TallaTor.Design
             ALIGNMENT enumAlign = this.RibbonStrip.Alignment;
             switch (enumAlign)
             {
-                case ALIGNMENT.VERTICAL:
+                case ALIGNMENT.HORIZONTAL:
                     m_AddMenuItemComboBox.Width =
                         FlexParameters.DefaultToolBarButtonSize.Width;
                     m_AddMenuItemComboBox.Height = this.RibbonStrip.Height;
                     break;
-                case ALIGNMENT.HORIZONTAL:
+                case ALIGNMENT.VERTICAL:
                 default:
                     m_AddMenuItemComboBox.Width = this.RibbonStrip.Width;
                     m_AddMenuItemComboBox.Height =
@@ -470,8 +470,8 @@ namespace TallaTor.Design
             ALIGNMENT enumAlign = this.RibbonStrip.Alignment;
             switch (enumAlign)
             {
-                case ALIGNMENT.VERTICAL:
-                    // Vertical alignment pins the combo box to the right edge. Horizontal
+                case ALIGNMENT.HORIZONTAL:
+                    // Horizontal alignment pins the combo box to the right edge. Vertical
                     // alignment pins it to the bottom edge. For example, a strip height of 100
                     // minus a button height of 32 gives a Y offset of 68. Any other alignment
                     // leaves the offsets and placement unchanged.
@@ -480,7 +480,7 @@ namespace TallaTor.Design
                     m_Placement.PositionRelativeToContentWidth(0, this.m_dXOffset);
                     m_Placement.PositionRelativeToContentHeight(0, 0);
                     break;
-                case ALIGNMENT.HORIZONTAL:
+                case ALIGNMENT.VERTICAL:
                     this.m_dXOffset = 0;
                     this.m_dYOffset = this.RibbonStrip.Height - m_AddMenuItemComboBox.Height;
                     m_Placement.PositionRelativeToContentWidth(0, 0);

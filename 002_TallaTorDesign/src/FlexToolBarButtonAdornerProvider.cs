@@ -181,7 +181,7 @@ namespace TallaTor.Design
                             return pp.Parent;
                         }
 
-                        p = p.Parent;
+                        p = pp.Parent;
                     }
                 }
             }

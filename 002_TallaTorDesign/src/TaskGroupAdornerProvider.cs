@@ -63,6 +63,8 @@ namespace TallaTor.Design
             DesignerUtility.RemoveDecoratorBounds(dView);
                     
             dView.ZoomLevelChanged += new EventHandler(DesignView_ZoomLevelChanged);
+            // Unhooked in TaskGroup_Unloaded.
+            m_AdornedControlModel.Parent.Content.Collection.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
 
             TaskGroup = item.GetCurrentValue() as TaskGroup;
 
