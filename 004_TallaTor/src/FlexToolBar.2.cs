@@ -34,9 +34,7 @@ namespace TallaTor
             // width there.
             if (nItemCount == 0)
             {
-                // This switch reads the current FlexDock and not the nDockStyle argument, so an
-                // empty bar is laid out for the side it is on now, not the side being measured.
-                switch (FlexDock)
+                switch (nDockStyle)
                 {
                     case FLEX_DOCKING_ALIGN.LEFT:
                     case FLEX_DOCKING_ALIGN.RIGHT:
