@@ -539,7 +539,7 @@ namespace Customization
                 pNewCompositeButton.FontSize = !settings.FontSize.HasValue ?  firstChildButton.FontSize : settings.FontSize.Value;
                 pNewCompositeButton.Font = (settings.Font == null) ? firstChildButton.Font : TallaTorUtil.GetFont(settings.Font);
                 pNewCompositeButton.FontStyle = (settings.FontStyle == null) ? firstChildButton.FontStyle : TallaTorUtil.GetFontStyle(settings.FontStyle);
-                pNewCompositeButton.FontWeight = (settings.FontWeight == null) ? firstChildButton.FontWeight : TallaTorUtil.GetFontWeight(settings.FontStyle);
+                pNewCompositeButton.FontWeight = (settings.FontWeight == null) ? firstChildButton.FontWeight : TallaTorUtil.GetFontWeight(settings.FontWeight);
                 pNewCompositeButton.FontColor = (settings.FontColor == null) ? firstChildButton.FontColor : TallaTorUtil.GetColorByName(settings.FontColor);
 
                 pNewCompositeButton.IconSize = !settings.IconSize.HasValue ?  firstChildButton.IconSize : settings.IconSize.Value;
