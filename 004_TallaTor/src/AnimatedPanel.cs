@@ -273,11 +273,12 @@ namespace TallaTor
 
                 // A negative size cannot be arranged, so that step keeps the previous bounds;
                 // neighbouring panes and pages are still moved below.
-                if (width < 0 || height < 0)
-                    return;
-                Point point = new Point(left, top);
-                Rect bounds = new Rect(point, new Size(width, height));                
-                this.SetBounds(bounds);
+                if (width >= 0 && height >= 0)
+                {
+                    Point point = new Point(left, top);
+                    Rect bounds = new Rect(point, new Size(width, height));                
+                    this.SetBounds(bounds);
+                }
             }
           
             // Translated panes, auto-hide bars and related virtual pages move on every step, even

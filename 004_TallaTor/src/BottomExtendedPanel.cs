@@ -1134,9 +1134,9 @@ namespace TallaTor
                 Rect rect = TallaTorDockingManager.MDIParent.MDIClientArea.BoundsAtMDIFrame;
                 TallaTorDockingManager.MDIParent.MDIClientArea.SetBounds(new Rect(dNewStart, rect.Top, rect.Width, rect.Height));
 
-                // dMoveStep is the total offset from the start of the slide, not the change since
-                // the previous tick, and it is passed on unchanged.
-                TallaTorDockingManager.ShiftAnimatingDocumentsStartInformaion(dMoveStep);
+                // Animating documents are shifted by the delta the area moved on this tick, in
+                // scroll-value terms, as the scroll handler does.
+                TallaTorDockingManager.ShiftAnimatingDocumentsStartInformaion(rect.Left - dNewStart);
 
                 if (!TallaTorDockingManager.ShowSurfaceSlider)
                     FirstDocInViewArea = TallaTorDockingManager.GetFirstNormalDockedDocumentInViewArea();

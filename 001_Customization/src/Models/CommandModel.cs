@@ -432,9 +432,8 @@ namespace Customization.Models
                 OnPropertyChanging("IconFileName");
                 m_szIconFileName = value;
 
-                // Path.Combine throws on a null file name, so assigning null when the old name was
-                // non-null throws after PropertyChanging has already been raised.
-                string szIconPathFileName = 
+                // With a null name, File.Exists(null) returns false and Icon is left unchanged.
+                string szIconPathFileName = m_szIconFileName == null ? null :
                     Path.Combine(FlexUISettings.DefaultImagesPath, m_szIconFileName);
                 // A name that does not resolve to an existing file is still stored, but the
                 // current Icon is left as it was.
