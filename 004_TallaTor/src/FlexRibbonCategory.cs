@@ -2592,11 +2592,11 @@ namespace TallaTor
 
             int oldIndex = Items.IndexOf(strip);
 
-            // When moving toward the front the target index is still valid after removal; when
-            // moving toward the back, removing the strip shifts every later item down by one, so
-            // the insert index is reduced by one. Example: items A,B,C, moving A to index 3 (after
-            // C) removes A, leaving B,C, and inserts at 2, giving B,C,A.
-            if (oldIndex > nIndex)
+            // When moving toward the front (or onto its own slot) the target index is still valid
+            // after removal; when moving toward the back, removing the strip shifts every later
+            // item down by one, so the insert index is reduced by one. Example: items A,B,C, moving
+            // A to index 3 (after C) removes A, leaving B,C, and inserts at 2, giving B,C,A.
+            if (oldIndex >= nIndex)
             {
                 Items.Remove(strip);
                 Items.Insert(nIndex, strip);
@@ -2604,9 +2604,6 @@ namespace TallaTor
             else
             {
                 Items.Remove(strip);
-                // If nIndex equals oldIndex this inserts at oldIndex - 1, so dropping a strip on
-                // the left half of itself moves it one place toward the front; when oldIndex is 0
-                // this gives -1.
                 Items.Insert(nIndex - 1, strip);
             }
         }

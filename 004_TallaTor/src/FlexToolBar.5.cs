@@ -537,9 +537,9 @@ namespace TallaTor
             // A target index of Items.Count() is accepted and means "move to the end".
             if (nIndex < 0 || nIndex > Items.Count()) return;
             int nCurIndex = Items.IndexOf(button);
-            // Moving backward needs no adjustment because removal does not disturb positions
-            // before the current index.
-            if (nCurIndex > nIndex)
+            // Moving backward (or onto its own slot) needs no adjustment because removal does not
+            // disturb positions before the current index.
+            if (nCurIndex >= nIndex)
             {
                 Items.Remove(button);
                 Items.Insert(nIndex, button);
