@@ -3184,7 +3184,7 @@ namespace TallaTor
             int nMoveItemIndex = Items.IndexOf(button);
             // When moving down, removing the item shifts the target index down by one. For
             // example, moving index 1 to insert index 4 places it at 3.
-            if (nMoveItemIndex > nIndex)
+            if (nMoveItemIndex >= nIndex)
             {
                 Items.Remove(button);
                 Items.Insert(nIndex, button);

@@ -2041,7 +2041,7 @@ namespace TallaTor {
 			if (nIndex < 0 || nIndex > Items.Count())
 				return;
 			int nCurrentIndex = Items.IndexOf(button);
-			if (nCurrentIndex > nIndex) {
+			if (nCurrentIndex >= nIndex) {
 				Items.Remove(button);
 				Items.Insert(nIndex, button);
 			}

@@ -2706,7 +2706,7 @@ namespace TallaTor
 				return;
 
 			int nOldIndex = Items.IndexOf(category);
-			if (nOldIndex > nIndex)
+			if (nOldIndex >= nIndex)
 			{
 				Items.Remove(category);
 				Items.Insert(nIndex, category);
