@@ -1686,7 +1686,7 @@ namespace TallaTor
             }
 
             insertedButton.Visibility = System.Windows.Visibility.Visible;
-            Items.Insert(nIndex, button);            
+            Items.Insert(nIndex, insertedButton);            
         }
 
         /// <summary>
