@@ -324,13 +324,13 @@ namespace TallaTor {
 			m_lsShaderPanels.Remove(panel);
 		}
 		/// <summary>
-		/// Saves each effect in OriginalEffect and then clears it. The save runs even when Effect
-		/// is null, so an earlier saved value is overwritten.
+		/// Saves each effect in OriginalEffect and then clears it. A panel whose effect is already
+		/// cleared keeps the value saved earlier, so nested animations do not lose it.
 		/// </summary>
 		internal static void ResetAllShaderPanels() {
 			foreach(ShaderPanel item in m_lsShaderPanels ){
-				item.OriginalEffect = item.Effect;
 				if (item.Effect != null) {
+					item.OriginalEffect = item.Effect;
 					item.Effect = null;
 				}
 			}
