@@ -1969,9 +1969,9 @@ namespace TallaTor
             i = 0;
             foreach (UIElement element in Items as IEnumerable<UIElement>)
             {
-                // This cast assumes every entry in Items is a FlexToolBarBaseButton, because item
-                // is used without a null check below.
-                FlexToolBarBaseButton item = element as FlexToolBarBaseButton;
+                // Items holds separators as well as buttons, so each entry is taken as a
+                // FrameworkElement.
+                FrameworkElement item = element as FrameworkElement;
 
                 /***********************************************************************************
                  * 1. If this item is visible then we need to add it, or if isn't  visible, we need 
