@@ -462,19 +462,19 @@ namespace TallaTor
                     if (flexList.DoNotDrawUncheckedStatus == false)
                     {
                         m_rectCheckBoxArea = rcCheck;
-                        if (LeftDown == true)
-                        {
-                            // While pressed, each side shrinks by 20% of the size as a press
-                            // effect. A 14 px box loses 2.8 px per side and becomes 8.4 px. The
-                            // click area keeps the full size.
-                            double dInflateX = rcCheck.Width * 0.2;
-                            double dInflateY = rcCheck.Height * 0.2;
-                            rcCheck.Inflate(-dInflateX, -dInflateY);
-                        }
-                        Uri uri = this.Checked ? TallaTorUtil.GetCheckIcon() : TallaTorUtil.GetUncheckIcon();
-                        ImageSource image = BitmapFrame.Create(uri);
-                        drawingContext.DrawImage(image, rcCheck);
                     }
+                    if (LeftDown == true)
+                    {
+                        // While pressed, each side shrinks by 20% of the size as a press
+                        // effect. A 14 px box loses 2.8 px per side and becomes 8.4 px. The
+                        // click area keeps the full size.
+                        double dInflateX = rcCheck.Width * 0.2;
+                        double dInflateY = rcCheck.Height * 0.2;
+                        rcCheck.Inflate(-dInflateX, -dInflateY);
+                    }
+                    Uri uri = this.Checked ? TallaTorUtil.GetCheckIcon() : TallaTorUtil.GetUncheckIcon();
+                    ImageSource image = BitmapFrame.Create(uri);
+                    drawingContext.DrawImage(image, rcCheck);
                 }
                 // The slot is reserved whenever checks are shown, even when this item draws no
                 // mark.
