@@ -1043,7 +1043,7 @@ namespace TallaTor
                     ToolItemCustomizationSettings toolItemSettings = null;
                     if( Settings.GetToolItemSettingByID( originalButton.ID, ref toolItemSettings ) )
                     {
-                        if( null == toolItemSettings.FontSize )
+                        if( null != toolItemSettings.FontSize )
                             return fontSize;
                     }
                     fontSize = temp.TabFontSize;
@@ -1064,7 +1064,7 @@ namespace TallaTor
                     ToolItemCustomizationSettings toolItemSettings = null;
                     if( Settings.GetToolItemSettingByID( originalButton.ID, ref toolItemSettings ) )
                     {
-                        if( null == toolItemSettings.FontSize )
+                        if( null != toolItemSettings.FontSize )
                             return fontSize;
                     }
                     fontSize = temp.TabFontSize;
@@ -1123,7 +1123,7 @@ namespace TallaTor
                     ToolItemCustomizationSettings toolItemSettings = null;
                     if( Settings.GetToolItemSettingByID( originalButton.ID, ref toolItemSettings ) )
                     {
-                        if( null == toolItemSettings.IconSize )
+                        if( null != toolItemSettings.IconSize )
                             return iconSize;
                     }
                     iconSize = temp.TabIconSize;
@@ -1144,7 +1144,7 @@ namespace TallaTor
                     ToolItemCustomizationSettings toolItemSettings = null;
                     if( Settings.GetToolItemSettingByID( originalButton.ID, ref toolItemSettings ) )
                     {
-                        if( null == toolItemSettings.IconSize )
+                        if( null != toolItemSettings.IconSize )
                             return iconSize;
                     }
                     iconSize = temp.TabIconSize;
