@@ -14,6 +14,7 @@ namespace TallaTor.Dialogs.ExportWorkspace
     public partial class ExportWorkspaceDlg : Window
     {
         AnimatedDialog m_AnimatedImportLayoutDialog = null;
+        bool m_bOpened = false;
 
         /// <summary>
         /// The window's icon is taken from the main MDI window, which must already exist.
@@ -48,13 +49,14 @@ namespace TallaTor.Dialogs.ExportWorkspace
         }
 
         /// <summary>
-        /// Runs for both WINDOWPOSCHANGING and WINDOWPOSCHANGED; any request carrying flag 0x0040
-        /// has it cleared and 0x0080 set instead, then the structure is written back to lParam.
+        /// Runs for both WINDOWPOSCHANGING and WINDOWPOSCHANGED; until Open shows the dialog after
+        /// the opening animation, any request carrying flag 0x0040 has it cleared and 0x0080 set
+        /// instead, then the structure is written back to lParam.
         /// </summary>
         protected virtual void OnWindowPosChanging(IntPtr hwnd, int nMsg, IntPtr wParam, IntPtr lParam, ref bool bHandled)
         {
             WINDOWPOS wp = (WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(WINDOWPOS));
-            if ((wp.flags & 0x0040u) != 0u)
+            if (m_bOpened == false && (wp.flags & 0x0040u) != 0u)
             {
                 wp.flags = wp.flags ^ 0x0040u;
                 if ((wp.flags & 0x0080u) == 0u)
@@ -130,6 +132,7 @@ namespace TallaTor.Dialogs.ExportWorkspace
                 viewModel.CloseEvent += ViewModel_CloseEvent;
             }
 
+            m_bOpened = true;
             this.ShowDialog();
         }
         protected void ViewModel_CloseEvent(object sender, EventArgs e)

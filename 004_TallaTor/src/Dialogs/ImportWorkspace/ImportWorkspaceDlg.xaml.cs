@@ -47,6 +47,7 @@ namespace TallaTor.Dialogs.ImportWorkspace
         private const uint SWP_SHOWWINDOW = 0x0040;
         private const uint SWP_HIDEWINDOW = 0x0080;
         private AnimatedDialog m_AnimatedImportLayoutDialog;
+        private bool m_bOpened = false;
 
         /// <summary>
         /// The window takes the MDI parent's icon, so the parent must exist before this dialog is
@@ -76,14 +77,15 @@ namespace TallaTor.Dialogs.ImportWorkspace
         }
 
         /// <summary>
-        /// Every position change that asks to show the window is rewritten into a hide request, so
-        /// the real window stays hidden while AnimatedDialog draws the opening or closing effect.
+        /// Until Open shows the dialog after the opening animation, every position change that asks
+        /// to show the window is rewritten into a hide request, so the real window stays hidden
+        /// while AnimatedDialog draws the opening effect.
         /// The edited struct is copied back into lParam so Windows sees the new flags.
         /// </summary>
         protected virtual void OnWindowPosChanging(IntPtr hwnd, int nMsg, IntPtr wParam, IntPtr lParam, ref bool bHandled)
         {
             WINDOWPOS windowPOS = (WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(WINDOWPOS));
-            if ((windowPOS.flags & SWP_SHOWWINDOW) == SWP_SHOWWINDOW)
+            if (m_bOpened == false && (windowPOS.flags & SWP_SHOWWINDOW) == SWP_SHOWWINDOW)
             {
                 // SWP_SHOWWINDOW is known to be set here, so subtracting it clears exactly that
                 // bit.
@@ -159,6 +161,7 @@ namespace TallaTor.Dialogs.ImportWorkspace
                 dialogViewModel.CloseEvent += new CloseEventHandler(ViewModel_CloseEvent);
             }
 
+            m_bOpened = true;
             this.ShowDialog();
             return;
         }
