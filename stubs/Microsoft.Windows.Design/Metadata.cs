@@ -14,6 +14,20 @@ namespace Microsoft.Windows.Design.Metadata
     }
 
     /// <summary>
+    /// Names the IProvideAttributeTable class of a design assembly, which the host looks for.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ProvideMetadataAttribute : Attribute
+    {
+        public ProvideMetadataAttribute(Type metadataProviderType)
+        {
+            MetadataProviderType = metadataProviderType;
+        }
+
+        public Type MetadataProviderType { get; private set; }
+    }
+
+    /// <summary>
     /// Adds attributes for one type when the table is asked for them.
     /// </summary>
     public delegate void AttributeCallback(AttributeCallbackBuilder builder);
