@@ -654,6 +654,8 @@ namespace TallaTor
                 cloneButton = new FlexToolBarComboBox( button );
             else if( button is FlexToolBarSlider )
                 cloneButton = new FlexToolBarSlider( button );
+            else if( button is FlexLabel )
+                cloneButton = new FlexLabel( button );
             else if( button is FlexMenuItem )
                 cloneButton = new FlexMenuItem( button );
             else if( button is FlexRibbonMenuTab )
