@@ -85,7 +85,9 @@ namespace Customization.Panels
 
             Models.Editor.ContainerPropertiesEditorModel model = ((ViewModels.ContainerEditorViewModel)sender).SelectedContainerPropertiesEditorModel;
             UIElement container = (model == null) ? null : model.SelectedContainer;
-            if (container == CustomizationManager.SelectedToolContainerInsideContainerPreviewer)
+            // A tool item selected during customization is edited with its container left in the
+            // previewer.
+            if (container is TallaTor.FlexBaseToolItem || container == CustomizationManager.SelectedToolContainerInsideContainerPreviewer)
                 return;
 
             CustomizationManager.SetSelectedToolContainerInsideContainerPreviewer(container);

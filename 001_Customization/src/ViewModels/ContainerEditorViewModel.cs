@@ -155,6 +155,12 @@ namespace Customization.ViewModels
 			TorsaVoToolItemManager.ToolItemsChangedEvent += ToolItems_CollectionChanged;
 			TorsaVoToolItemManager.ToolItemTextChangedEvent += ToolItems_ToolItemTextChangedEvent;
 			TorsaVoToolItemManager.ToolItemIconChangedEvent += ToolItems_ToolItemIconChangedEvent;
+			TorsaVoToolItemManager.SelectedItemChangedEvent += TorsaVoToolItemManager_SelectedItemChangedEvent;
+		}
+
+		protected void TorsaVoToolItemManager_SelectedItemChangedEvent(object sender, ItemChangedEventArgs e)
+		{
+			UpdateSelectedToolContainerTypeID();
 		}
 
 		internal void UpdateSelectedToolContainerTypeID()
@@ -410,6 +416,7 @@ namespace Customization.ViewModels
 			TorsaVoToolItemManager.ToolItemsChangedEvent -= ToolItems_CollectionChanged;
 			TorsaVoToolItemManager.ToolItemTextChangedEvent -= ToolItems_ToolItemTextChangedEvent;
 			TorsaVoToolItemManager.ToolItemIconChangedEvent -= ToolItems_ToolItemIconChangedEvent;
+			TorsaVoToolItemManager.SelectedItemChangedEvent -= TorsaVoToolItemManager_SelectedItemChangedEvent;
 
 			GC.SuppressFinalize(this);
 		}
