@@ -615,6 +615,9 @@ namespace Customization.ViewModels
 							// New tool bar
 							if (m_SelectedContainerID == CustomizationManager.NewToolBarID)
 							{
+								// The previewer is cleared first, which hands over a toolbar just
+								// created from the placeholder, so NewToolBar below builds a fresh one.
+								CustomizationManager.SelectedToolContainerInsideContainerPreviewer = null;
 								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ToolBarContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.TOOLBAR, CustomizationManager.NewToolBar);
 							}
 							break;
