@@ -155,6 +155,12 @@ namespace Customization.ViewModels
 			TorsaVoToolItemManager.ToolItemsChangedEvent += ToolItems_CollectionChanged;
 			TorsaVoToolItemManager.ToolItemTextChangedEvent += ToolItems_ToolItemTextChangedEvent;
 			TorsaVoToolItemManager.ToolItemIconChangedEvent += ToolItems_ToolItemIconChangedEvent;
+			TorsaVoToolItemManager.SelectedItemChangedEvent += TorsaVoToolItemManager_SelectedItemChangedEvent;
+		}
+
+		protected void TorsaVoToolItemManager_SelectedItemChangedEvent(object sender, ItemChangedEventArgs e)
+		{
+			UpdateSelectedToolContainerTypeID();
 		}
 
 		internal void UpdateSelectedToolContainerTypeID()
@@ -410,6 +416,7 @@ namespace Customization.ViewModels
 			TorsaVoToolItemManager.ToolItemsChangedEvent -= ToolItems_CollectionChanged;
 			TorsaVoToolItemManager.ToolItemTextChangedEvent -= ToolItems_ToolItemTextChangedEvent;
 			TorsaVoToolItemManager.ToolItemIconChangedEvent -= ToolItems_ToolItemIconChangedEvent;
+			TorsaVoToolItemManager.SelectedItemChangedEvent -= TorsaVoToolItemManager_SelectedItemChangedEvent;
 
 			GC.SuppressFinalize(this);
 		}
@@ -608,6 +615,9 @@ namespace Customization.ViewModels
 							// New tool bar
 							if (m_SelectedContainerID == CustomizationManager.NewToolBarID)
 							{
+								// The previewer is cleared first, which hands over a toolbar just
+								// created from the placeholder, so NewToolBar below builds a fresh one.
+								CustomizationManager.SelectedToolContainerInsideContainerPreviewer = null;
 								SelectedContainerPropertiesEditorModel = new Customization.Models.Editor.ToolBarContainerPropertiesEditorModel(TOOLCONTAINER_TYPEID.TOOLBAR, CustomizationManager.NewToolBar);
 							}
 							break;
