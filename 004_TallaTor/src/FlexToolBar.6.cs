@@ -649,11 +649,9 @@ namespace TallaTor
             for (int i = this.Children.Count - 1; i >= 0; i--)
             {
                 UIElement e = this.Children[i];
-                // Separators pass this test, but the cast to a button gives null for them.
                 if (e is FlexToolBarBaseButton || e is FlexSeparator)
                 {
-                    FlexToolBarBaseButton item = e as FlexToolBarBaseButton;
-                    item.Visibility = Visibility.Collapsed;
+                    e.Visibility = Visibility.Collapsed;
                     this.Children.Remove(e);
                 }
             }
@@ -756,15 +754,13 @@ namespace TallaTor
                 return;
 
             // All buttons and separators are first removed, and then only the stored visible IDs
-            // are added back, in stored order. Separators reach the cast, which gives null for
-            // them.
+            // are added back, in stored order.
             for (int i = this.Children.Count - 1; i >= 0; i--)
             {
                 UIElement e = this.Children[i];
                 if (e is FlexToolBarBaseButton || e is FlexSeparator)
                 {
-                    FlexToolBarBaseButton item = e as FlexToolBarBaseButton;
-                    item.Visibility = Visibility.Collapsed;
+                    e.Visibility = Visibility.Collapsed;
                     this.Children.Remove(e);
                 }
             }

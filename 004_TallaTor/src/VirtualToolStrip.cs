@@ -1114,7 +1114,8 @@ namespace TallaTor
 		}
 
 		/// <summary>
-		/// Writes the strip into the layout settings, creating its VTSSettings when needed.
+		/// Writes the strip and its toolbars into the layout settings, creating its VTSSettings
+		/// when needed.
 		/// </summary>
 		internal void SaveSettings()
 		{
@@ -1133,8 +1134,12 @@ namespace TallaTor
 			settings.Dock = m_nDock;
 			settings.PID = m_nOriginalParentID;
 			settings.Offset = m_dScrollOffset;
+			settings.Loaded = true;
 
 			UpdateHistoricalToolBarsID();
+
+			foreach (FlexToolBar toolbar in m_lsToolBars)
+				toolbar.SaveSettings();
 		}
 		#endregion
 	}
