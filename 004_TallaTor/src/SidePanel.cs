@@ -605,7 +605,8 @@ namespace TallaTor
 			if (m_lsVirtualToolStrips.Count > 0)
 			{
 				// An ID of -1 selects the row by index. Otherwise the row is looked up by ID. A
-				// toolbar already in that row makes the call a no-op.
+				// toolbar already in that row is only attached here, when it is shown and not yet
+				// a child (a toolbar restored or re-shown into its row).
 				if (lVirtualID == -1)
 				{
 					if (nVirtualToolStripIndex < m_lsVirtualToolStrips.Count)
@@ -620,6 +621,12 @@ namespace TallaTor
 
 				if (foundVTS != null && foundVTS.FindToolBar(toolbar))
 				{
+					if (!toolbar.Hidden && !toolbar.Hibernant && !this.Children.Contains(toolbar))
+					{
+						TallaTorUtil.DisConnectFromParent(toolbar);
+						this.Children.Add(toolbar);
+						this.Refresh();
+					}
 					return;
 				}
 			}
