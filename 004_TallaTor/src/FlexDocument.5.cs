@@ -210,8 +210,9 @@ namespace TallaTor
 				int pageIndex = -1;
 
 				// A page is inserted only when the hit target is a tab sheet and this document is
-				// a tab page. Otherwise the sheet flag is simply cleared.
-				if ((m_DragHitDoc!=null) && ((m_DragHitDoc is FlexDocumentTabSheet)) && (DocumentStyle == FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_TABPAGE))
+				// a regular document, as when the insert was armed. Otherwise the sheet flag is
+				// simply cleared.
+				if ((m_DragHitDoc!=null) && ((m_DragHitDoc is FlexDocumentTabSheet)) && (DocumentStyle == FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_REGULAR))
 				{
 					TallaTorDockingManager.GetDockingSymbolControl(FLEX_DOCKING_SYMBOL_CONTROL_ID.FLEX_DOCKING_SYMBOL_STACK);
 					FlexDocumentTabSheet doc = m_DragHitDoc as FlexDocumentTabSheet;
