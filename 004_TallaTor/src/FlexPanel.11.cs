@@ -344,8 +344,9 @@ namespace TallaTor
 				FrameworkElement parentOfForm = this.Parent as FrameworkElement;
 
                 // Unpin path, where auto-hide goes from on to off. Any auto-hide bar selection and
-                // the animation timer are cleared first. Docking animations run only in full view,
-                // only after the first layout, and never for tab pages.
+                // the animation timer are cleared first. After the first layout, and never for tab
+                // pages, the auto-hide bar is destroyed: with a docking animation in full view, and
+                // with a relayout of the side in normal view.
                 if (!m_bAutoHide)
                 {
                     TallaTorDockingManager.SelectedAutoHidenBar = null;
@@ -494,6 +495,11 @@ namespace TallaTor
 
                             thAnimation.Start();
                         }
+                        else
+                        {
+                            DestroyAutoHidenBar();
+                            TallaTorDockingManager.LayoutAllPanels(FlexDock);
+                        }
                     }              
                 }
                 else if (PanelSettings == null || 
@@ -605,10 +611,12 @@ namespace TallaTor
 							m_nAnimationStep = m_nMaxAnimationSteps;
                         }
 
-                        // Outside full view, the panel is first placed at its animation starting
-                        // bounds and then brought to the front before it slides in.
+                        // Outside full view, the auto-hide bar is created, and the panel is first
+                        // placed at its animation starting bounds and then brought to the front
+                        // before it slides in.
                         if (!TallaTorDockingManager.Settings.FullView)
                         {
+                            CreateAutoHidenBar();
                             Rect rectAnimation = GetOriginalAnimationBounds();
 
                             SetBounds(rectAnimation);
