@@ -524,7 +524,7 @@ namespace TallaTor
             if (settings == null)
                 return;
 
-            // VIDs is cleared first, so a toolbar with no visible buttons stores null rather than
+            // VIDs is cleared first, so a toolbar with no visible items stores null rather than
             // stale IDs.
             settings.VIDs = null;
 
@@ -539,6 +539,10 @@ namespace TallaTor
                     {
                         nVisiableItemCount++;
                     }
+                }
+                else if (e is FlexSeparator && e.Visibility == Visibility.Visible)
+                {
+                    nVisiableItemCount++;
                 }
             }
 
@@ -562,6 +566,12 @@ namespace TallaTor
                         ItemIDs[nIndex] = ID;
                         nIndex++;
                     }
+                }
+                // A shown separator is stored as -1, as in the item list, so it is shown again.
+                else if (e is FlexSeparator && e.Visibility == Visibility.Visible)
+                {
+                    ItemIDs[nIndex] = -1;
+                    nIndex++;
                 }
             }
             settings.VIDs = ItemIDs;
@@ -801,6 +811,9 @@ namespace TallaTor
         {
             foreach (UIElement e in Items)
             {
+                // -1 stands for a separator: the first one not yet shown is taken.
+                if (lID == -1 && e is FlexSeparator && !this.Children.Contains(e))
+                    return e as FlexSeparator;
                 if (e is FlexToolBarBaseButton)
                 {
                     FlexToolBarBaseButton item = e as FlexToolBarBaseButton;
