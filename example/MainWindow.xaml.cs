@@ -43,8 +43,8 @@ namespace Example
 
             FlexPanel panel = new FlexPanel { ID = 6000, Title = "Output", Content = new TextBox(), Dock = FLEX_DOCKING_ALIGN.LEFT };
             panel.ShowPanel();
-            // A second panel and, below, a second document, so that a panel can be docked onto
-            // the other as a tab and the documents can be tabbed.
+            // A second panel and, below, two more documents, so that a panel can be docked onto
+            // the other as a tab, two documents can be tabbed and the third dropped onto a tab.
             FlexPanel notesPanel = new FlexPanel { ID = 6001, Title = "Notes", Content = new TextBox(), Dock = FLEX_DOCKING_ALIGN.RIGHT };
             notesPanel.ShowPanel();
 
@@ -56,6 +56,8 @@ namespace Example
             document.ShowDocument();
             FlexDocument secondDocument = new FlexDocument { ID = 7001, Title = "Document 2", Content = new Grid { Background = Brushes.White } };
             secondDocument.ShowDocument();
+            FlexDocument thirdDocument = new FlexDocument { ID = 7002, Title = "Document 3", Content = new Grid { Background = Brushes.White } };
+            thirdDocument.ShowDocument();
 
             // The surface slider reads the settings when it is set and when it is initialized,
             // so it is built here and not in MainWindow.xaml. A part made in code is initialized
