@@ -441,9 +441,11 @@ namespace TallaTor
         }
         protected virtual void UpdateCaptionButtons()
         {
-            // update system button
+            // update system button. A menu or ribbon set in the window's XAML initializes this
+            // panel before the window loads its settings; the button is then left to
+            // UpdateMDIButtons, which SetMetroStyle runs for either view once they exist.
             IEnumerable<MDICaptionButton> query = m_lsMDICaptionButtons.Where(button => button.ButtonID == CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
-            if (TallaTorDockingManager.Settings.FullView == false && query.Count() >= 0)
+            if (TallaTorDockingManager.Settings != null && TallaTorDockingManager.Settings.FullView == false && query.Count() >= 0)
             {
                 MDICaptionButton systemButton = query.FirstOrDefault();
                 if (!Children.Contains(systemButton))

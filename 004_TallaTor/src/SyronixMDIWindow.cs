@@ -47,6 +47,17 @@ namespace TallaTor
 
             TallaTorDockingManager.SetMdiParent(this);
 
+			// The items the host builds before InitializeComponent, and those its XAML declares,
+			// are measured with the theme's fonts when they are initialized, and the tool items'
+			// font defaults are read from the theme when the first one is made; both happen before
+			// OnInitialized loads the saved theme. Until then the default theme is used, as the
+			// designer does when it has none of its own.
+			if (ResourcesManager.CurrentTheme == null)
+			{
+				ResourcesManager.LoadThemes();
+				ResourcesManager.CurrentTheme = ResourcesManager.DefaultTheme;
+			}
+
 			m_MDIFrame = new SyronixMDIFrame();
 
 			LicenseManager.Initialize();
