@@ -462,8 +462,8 @@ namespace TallaTor
 
         #region Hit Test
         /// <summary>
-        /// The first caption button marked as hit decides the result. Only minimize, close and help
-        /// report true. Any other hit button ends the search with false.
+        /// The first caption button marked as hit decides the result. Only minimize, maximize, close
+        /// and help report true. Any other hit button ends the search with false.
         /// </summary>
         internal virtual bool HitTestCaptionButtons(Point ptMousePosAtMDIFrame, ref CAPTION_BUTTONS_ID nHitButtonID)
         {
@@ -476,6 +476,7 @@ namespace TallaTor
                     switch (button.ButtonID)
                     {
                         case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE:
+                        case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE:
                         case CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE:
                         case CAPTION_BUTTONS_ID.HELP_BUTTON:
                             nHitButtonID = button.ButtonID;
@@ -991,8 +992,8 @@ namespace TallaTor
             Point pt = e.GetPosition(this);
             CAPTION_BUTTONS_ID nHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
             Point ptMousePosAtMDIFrame = TallaTorUtil.GetMousePosAtMDIFrame();
-            // Minimize, close and help are skipped here, so they never get a hover tooltip from
-            // this panel. If several buttons match, the last one in the list wins.
+            // Minimize, maximize, close and help are skipped here, so they never get a hover
+            // tooltip from this panel. If several buttons match, the last one in the list wins.
             foreach (MDICaptionButton button in m_lsMDICaptionButtons)
             {
                 if (button.HitTest(ptMousePosAtMDIFrame) == true)
@@ -1000,6 +1001,7 @@ namespace TallaTor
                     switch (button.ButtonID)
                     {
                         case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE:
+                        case CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE:
                         case CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE:
                         case CAPTION_BUTTONS_ID.HELP_BUTTON:
                             continue;
