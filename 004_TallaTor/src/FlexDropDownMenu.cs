@@ -436,8 +436,9 @@ namespace TallaTor
             
             TallaTorUtil.SetPassInitialMeasure(this,false);
             StopAllButtonAnimation();
-            // When the menu gets a new parent it is repositioned and takes keyboard focus.
-            // Otherwise its animation and direction are reset.
+            // When the menu gets a new parent it is repositioned and asks for keyboard focus, which
+            // a menu still hidden does not get; its opener gives it focus after Show. Otherwise
+            // its animation and direction are reset.
             if (Parent != oldParent)            
             {
                 // Items can be dropped only while toolbar customization was active when the menu

@@ -165,11 +165,16 @@ namespace TallaTor
             }
         }
 
+        /// <summary>
+        /// A selected item that is not among Items, as when the combo box filters it out, reads as
+        /// no selection, so it is neither made the hit row nor selected again by Return.
+        /// </summary>
         public FlexListItem SelectedItem
         {
             get
             {
-                return (FlexListItem)GetValue(SelectedItemProperty);
+                FlexListItem item = (FlexListItem)GetValue(SelectedItemProperty);
+                return Items.Contains(item) ? item : null;
             }
             set
             {

@@ -1277,6 +1277,7 @@ namespace TallaTor
 				pButton.Checked = true;
 				m_SystemMenu.Show();
 				pButton.Decorator.Show();
+				TallaTorUtil.SetFocus(m_SystemMenu);
 			}
 		}
 		
