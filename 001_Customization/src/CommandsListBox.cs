@@ -61,34 +61,20 @@ namespace Customization
                 ReleaseMouseCapture();
                 MyUtil.SetPointToInvalid(ref m_ptLeftButtonDownCursorPosAtMDIFrameCoord);
 
-                FlexToolBarBaseButton toolItemWillBeDragged = null;
+                object draggedItem = GetDraggedItem();
 
-                // If the hit item has no tool item, the drag flag is cleared here because the
+                // If the hit item has nothing to drag, the drag flag is cleared here because the
                 // cleanup after DoDragDrop is never reached.
-                if (TorsaVoToolItemManager.GetToolItem(HitItem.ID, out toolItemWillBeDragged) == false)
+                if (draggedItem == null)
                 {
                     TorsaVoToolItemManager.DuringDragging = false;
 
                     return;
                 }
-                   
-                BaseDropDownButton dropDownButton;
-           
-                TorsaVoToolItemManager.SelectedItemDuringCustomization = toolItemWillBeDragged;
-
-                UIElement toolItemDragged = toolItemWillBeDragged;
-
-                if(toolItemWillBeDragged is BaseDropDownButton)
-                {
-                    dropDownButton = toolItemWillBeDragged as BaseDropDownButton;
-                    // Close any open submenu so it does not stay open while its button is being
-                    // dragged.
-                    dropDownButton.CloseSubMenu(true);
-                }
 
                 DraggedData draggedData = new DraggedData();
                 draggedData.Source = this;
-                draggedData.DraggedItem = toolItemDragged;
+                draggedData.DraggedItem = draggedItem;
                 // Blocks until the drop ends or is cancelled; the insert marker cleanup and flag
                 // reset below run only after that.
                 System.Windows.DragDrop.DoDragDrop(this, draggedData, DragDropEffects.Copy);
@@ -96,6 +82,35 @@ namespace Customization
                 TorsaVoToolItemManager.InsertedItemSymbol.CleanUp();
                 TorsaVoToolItemManager.DuringDragging = false;   
             }            
+        }
+
+        /// <summary>
+        /// The hit item's tool item, selected for customization, or null when it has none.
+        /// </summary>
+        protected virtual object GetDraggedItem()
+        {
+            FlexToolBarBaseButton toolItemWillBeDragged = null;
+
+            if (TorsaVoToolItemManager.GetToolItem(HitItem.ID, out toolItemWillBeDragged) == false)
+            {
+                return null;
+            }
+                   
+            BaseDropDownButton dropDownButton;
+           
+            TorsaVoToolItemManager.SelectedItemDuringCustomization = toolItemWillBeDragged;
+
+            UIElement toolItemDragged = toolItemWillBeDragged;
+
+            if(toolItemWillBeDragged is BaseDropDownButton)
+            {
+                dropDownButton = toolItemWillBeDragged as BaseDropDownButton;
+                // Close any open submenu so it does not stay open while its button is being
+                // dragged.
+                dropDownButton.CloseSubMenu(true);
+            }
+
+            return toolItemDragged;
         }
 
         /// <summary>
