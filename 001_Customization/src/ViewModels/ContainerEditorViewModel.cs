@@ -914,6 +914,9 @@ namespace Customization.ViewModels
 
             var needUpdate = false;
             string newText = string.Empty;
+            // With no container row chosen (a tool item's editor) there is no row text to refresh.
+            if (SelectedContainerID == -1L)
+                return applied;
             switch (m_nSelectedContainerType)
 			{
 				case ContainerType.TOOLBAR:
