@@ -1178,7 +1178,7 @@ namespace TallaTor
 
             if (item != null && item == m_HitItemWhenLeftButtonDown)
             {
-                SelectedItem = item;
+                SelectItem(item);
             }
 
             m_HitItemWhenLeftButtonDown = null;
@@ -1221,6 +1221,23 @@ namespace TallaTor
         }
 
         /// <summary>
+        /// Selects the row the user chose. Choosing the row that is already selected changes no
+        /// value, so no changed callback runs; SelectedIndexChanged is raised here for it instead.
+        /// </summary>
+        private void SelectItem(FlexListItem item)
+        {
+            if (item != SelectedItem || SelectedIndexChanged == null)
+            {
+                SelectedItem = item;
+                return;
+            }
+
+            SelectedIndexChangedEventArgs args = new SelectedIndexChangedEventArgs();
+            args.OldSelectedIndex = args.NewSelectedIndex = GetItemIndex(item);
+            SelectedIndexChanged(this, args);
+        }
+
+        /// <summary>
         /// Up and Down move the hit row, Home and End jump to the ends, Return selects the hit
         /// row. The list may be driven by its owner (the combo box) while the focus is elsewhere.
         /// </summary>
@@ -1252,7 +1269,7 @@ namespace TallaTor
                 case Key.Return:
                     if (current != null)
                     {
-                        SelectedItem = current;
+                        SelectItem(current);
                     }
                     e.Handled = true;
                     return;

@@ -210,6 +210,8 @@ namespace TallaTor
             m_ComboBoxTextBox.HideToolTip();
             FlexListBox listBox = sender as FlexListBox;
             SelectedItem = listBox.SelectedItem;
+            // The setter leaves the text alone when the row was already the selection.
+            UpdateTextBox();
             HideDropDown();
             if (AlignVertical)
             {
