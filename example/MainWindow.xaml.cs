@@ -39,8 +39,6 @@ namespace Example
 
             // The window has loaded its settings now, which the calls below read. Each Show call
             // only registers the object; the window lays it out when it is first shown.
-            toolBar.ShowToolBar();
-
             FlexPanel panel = new FlexPanel { ID = 6000, Title = "Output", Content = new TextBox(), Dock = FLEX_DOCKING_ALIGN.LEFT };
             panel.ShowPanel();
             // A second panel and, below, two more documents, so that a panel can be docked onto
@@ -58,14 +56,19 @@ namespace Example
             secondDocument.ShowDocument();
             FlexDocument thirdDocument = new FlexDocument { ID = 7002, Title = "Document 3", Content = new Grid { Background = Brushes.White } };
             thirdDocument.ShowDocument();
+            // The toolbar is shown after the panels and documents, as the window restores them, so
+            // a toolbar saved inside a panel or a document finds it and comes back there.
+            toolBar.ShowToolBar();
 
             // The surface slider reads the settings when it is set and when it is initialized,
             // so it is built here and not in MainWindow.xaml. A part made in code is initialized
             // when its first child is added, so each part is built between BeginInit and EndInit,
             // as the XAML parser does: its Initialized handler then sees its children. The task
             // group takes its buttons into Items, the tasks panel its group into TaskGroups, and
-            // the slider loads its settings with its tasks panel in place. The group's ID is set
-            // after BeginInit, because a customized header is added to the group when it is set.
+            // the slider loads its settings with its tasks panel in place. A task button shows its
+            // first child and the group's title is its header's, so each is given a text block.
+            // The header is added before the group's ID is set, because a customized header
+            // (which draws the group's Text) takes its place when the ID is set.
             SurfaceSlider surfaceSlider = new SurfaceSlider();
             surfaceSlider.BeginInit();
             SurfaceSliderTasksPanel tasksPanel = new SurfaceSliderTasksPanel();
@@ -73,11 +76,12 @@ namespace Example
             surfaceSlider.Children.Add(tasksPanel);
             TaskGroup taskGroup = new TaskGroup();
             taskGroup.BeginInit();
+            AddWithText(taskGroup, new TaskGroupHeader(), "Tasks");
             taskGroup.ID = 8000;
             taskGroup.Text = "Tasks";
             tasksPanel.Children.Add(taskGroup);
-            taskGroup.Children.Add(new TaskButton { ID = 8001, Text = "Hello", CommandID = HelloCommand.HelloID });
-            taskGroup.Children.Add(new TaskButton { ID = 8002, Text = "Hello again", CommandID = HelloCommand.HelloID });
+            AddWithText(taskGroup, new TaskButton { ID = 8001, Text = "Hello", CommandID = HelloCommand.HelloID }, "Hello");
+            AddWithText(taskGroup, new TaskButton { ID = 8002, Text = "Hello again", CommandID = HelloCommand.HelloID }, "Hello again");
             taskGroup.EndInit();
             tasksPanel.EndInit();
             surfaceSlider.EndInit();
@@ -100,6 +104,18 @@ namespace Example
             subMenu.EndInit();
             button.EndInit();
             return button;
+        }
+
+        /// <summary>
+        /// Adds a part to the given parent with a text block that shows the given text, between
+        /// BeginInit and EndInit, as the XAML parser does.
+        /// </summary>
+        private static void AddWithText(Panel parent, Panel part, string strText)
+        {
+            part.BeginInit();
+            parent.Children.Add(part);
+            part.Children.Add(new TextBlock { Text = strText, TextWrapping = System.Windows.TextWrapping.Wrap });
+            part.EndInit();
         }
     }
 }
