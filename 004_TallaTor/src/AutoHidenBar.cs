@@ -79,6 +79,19 @@ namespace TallaTor
             }
         }
 
+        /// <summary>
+        /// The panel that slides out for the bar: the sheet of a tab page, which shows the
+        /// selected page, or else the associated panel.
+        /// </summary>
+        protected FlexPanel SlidingPanel
+        {
+            get
+            {
+                FlexPanelTabSheet sheet = TallaTorDockingManager.GetParentPanelTabSheet(m_AssociatedPanel);
+                return (sheet != null) ? sheet : m_AssociatedPanel;
+            }
+        }
+
         protected FLEX_DOCKING_ALIGN FlexDock
         {
             get
@@ -130,7 +143,8 @@ namespace TallaTor
         #region Mouse
 
         /// <summary>
-        /// Selecting the bar makes the previous bar leave, then slides the panel out.
+        /// Selecting the bar makes the previous bar leave, then slides the panel out; a tab page is
+        /// first selected in its sheet.
         /// </summary>
         protected override void OnMouseEnter(MouseEventArgs e)
         {
@@ -144,12 +158,17 @@ namespace TallaTor
             TallaTorDockingManager.SelectedAutoHidenBar = this;
             TallaTorDockingManager.SelecetdAutoHidenPanel = m_AssociatedPanel;
 
-            if (m_AssociatedPanel.Parent == null)
-                TallaTorDockingManager.MDIParent.AddChild(m_AssociatedPanel);
+            FlexPanel panel = SlidingPanel;
+            FlexPanelTabSheet sheet = panel as FlexPanelTabSheet;
+            if (sheet != null)
+                sheet.SelectedIndex = sheet.GetPageIndex(m_AssociatedPanel);
 
-            m_AssociatedPanel.Expanding = true;
-            TallaTorUtil.BringToFront(m_AssociatedPanel);
-            m_AssociatedPanel.StartAnimation();
+            if (panel.Parent == null)
+                TallaTorDockingManager.MDIParent.AddChild(panel);
+
+            panel.Expanding = true;
+            TallaTorUtil.BringToFront(panel);
+            panel.StartAnimation();
 
             base.OnMouseEnter(e);
         }
@@ -170,7 +189,8 @@ namespace TallaTor
             if (HitTest())
                 return;
 
-            if (m_AssociatedPanel != null && m_AssociatedPanel.Parent != null && m_AssociatedPanel.HitTest())
+            FlexPanel panel = SlidingPanel;
+            if (panel != null && panel.Parent != null && panel.HitTest())
                 return;
 
             if (TallaTorDockingManager.SelectedAutoHidenBar == this)
@@ -181,7 +201,7 @@ namespace TallaTor
 
         /// <summary>
         /// Deselects the bar and slides its panel back; called also when another bar is
-        /// selected.
+        /// selected, and when the panel is unpinned, which starts no collapse.
         /// </summary>
         internal void MouseLeaveBar()
         {
@@ -193,11 +213,12 @@ namespace TallaTor
             if (TallaTorDockingManager.SelecetdAutoHidenPanel == m_AssociatedPanel)
                 TallaTorDockingManager.SelecetdAutoHidenPanel = null;
 
-            if (!m_AssociatedPanel.Expanding)
+            FlexPanel panel = SlidingPanel;
+            if (!panel.Expanding || !panel.AutoHide)
                 return;
 
-            m_AssociatedPanel.Expanding = false;
-            m_AssociatedPanel.StartAnimation();
+            panel.Expanding = false;
+            panel.StartAnimation();
         }
 
         public virtual bool HitTest(Point ptMousePosAtMDIFrame)

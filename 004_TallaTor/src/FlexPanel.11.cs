@@ -343,12 +343,14 @@ namespace TallaTor
 
 				FrameworkElement parentOfForm = this.Parent as FrameworkElement;
 
-                // Unpin path, where auto-hide goes from on to off. Any auto-hide bar selection and
-                // the animation timer are cleared first. After the first layout, and never for tab
+                // Unpin path, where auto-hide goes from on to off. Expanding is cleared before the
+                // auto-hide bar selection, so the deselected bar starts no collapse, and the
+                // animation timer is cleared too. After the first layout, and never for tab
                 // pages, the auto-hide bar is destroyed: with a docking animation in full view, and
                 // with a relayout of the side in normal view.
                 if (!m_bAutoHide)
                 {
+                    Expanding = false;
                     TallaTorDockingManager.SelectedAutoHidenBar = null;
 
                     DestroyAnimationTimer();
@@ -498,6 +500,7 @@ namespace TallaTor
                         else
                         {
                             DestroyAutoHidenBar();
+                            TallaTorUtil.GetSidePanel(TallaTorDockingManager.MDIParent.MDIFrame, FlexDock).Update();
                             TallaTorDockingManager.LayoutAllPanels(FlexDock);
                         }
                     }              
@@ -611,12 +614,14 @@ namespace TallaTor
 							m_nAnimationStep = m_nMaxAnimationSteps;
                         }
 
-                        // Outside full view, the auto-hide bar is created, and the panel is first
-                        // placed at its animation starting bounds and then brought to the front
-                        // before it slides in.
+                        // Outside full view, the auto-hide bar is created and the side panel takes
+                        // its tab strip at once, so the layout below sees the new width. The panel
+                        // is first placed at its animation starting bounds and then brought to
+                        // the front before it slides in.
                         if (!TallaTorDockingManager.Settings.FullView)
                         {
                             CreateAutoHidenBar();
+                            TallaTorUtil.GetSidePanel(TallaTorDockingManager.MDIParent.MDIFrame, FlexDock).Update();
                             Rect rectAnimation = GetOriginalAnimationBounds();
 
                             SetBounds(rectAnimation);
