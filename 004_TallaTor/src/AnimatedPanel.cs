@@ -132,6 +132,10 @@ namespace TallaTor
                 }
                 else
                 {
+                    // As in full view, the side panel of an auto-hidden panel's dock edge is
+                    // updated before the layout, so it takes the tab strip's width.
+                    if (m_AssociatedPanel != null && m_AssociatedPanel.AutoHide)
+                        TallaTorUtil.GetSidePanel(TallaTorDockingManager.MDIParent.MDIFrame, m_AssociatedPanel.FlexDock).Update();
                     TallaTorDockingManager.LayoutAllPanels(this.FlexDock);
                 }
             }
