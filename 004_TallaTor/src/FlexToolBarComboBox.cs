@@ -209,6 +209,13 @@ namespace TallaTor
             }
             m_ComboBoxTextBox.HideToolTip();
             FlexListBox listBox = sender as FlexListBox;
+            // For the row that was already the selection the setter tells no copy, so the copy
+            // that opened this list takes the row here, as it does for another row.
+            if (listBox == m_ListBox && listBox.SelectedItem == SelectedItem && !IsMyself(listBox.AssociatedElement))
+            {
+                ((FlexToolBarComboBox)listBox.AssociatedElement).ListBox_SelectedIndexChanged(sender, e);
+                return;
+            }
             SelectedItem = listBox.SelectedItem;
             // The setter leaves the text alone when the row was already the selection.
             UpdateTextBox();
