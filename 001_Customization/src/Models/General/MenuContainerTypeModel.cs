@@ -195,9 +195,8 @@ namespace Customization.Models.General
                 // When customized, the base has already added the setting if it was missing. The
                 // tab values apply only when that setting is a MenuContainersSettings, which the
                 // base creates for MenuBar.
-                if( !TorsaVoToolItemManager.GetToolItemContainerSettingByID( ContainerType, ref Setting ) || !( Setting is MenuContainersSettings ) )
-                    return false;
-
+                if( TorsaVoToolItemManager.GetToolItemContainerSettingByID( ContainerType, ref Setting ) && Setting is MenuContainersSettings )
+                {
                 MenuContainersSettings MenuSetting = Setting as MenuContainersSettings;
 
                 //tab icon size
@@ -235,7 +234,8 @@ namespace Customization.Models.General
                 {
                     MenuSetting.TabFontColor = TabFontColor;
                     bChanged = true;
-                }                
+                }
+                }
             }
 
             if( bChanged )
