@@ -578,7 +578,7 @@ namespace Customization.ViewModels
         /// </summary>
         public void AddSelectedToolItem()
         {
-            if( SelectedToolItem == null )
+            if( SelectedToolItem == null || CompositeChildren == null )
             {
                 return;
             }
