@@ -272,10 +272,14 @@ namespace Customization.ViewModels
 
 			// The dirty flag is cleared before creating, because the rebuild and reselection below
 			// dispose this editor.
+			bool xWasDirty = SelectedTaskGroupPropertiesEditorModel.IsDirty;
 			SelectedTaskGroupPropertiesEditorModel.IsDirty = false;
 			var xTaskGroup = SelectedTaskGroupPropertiesEditorModel.Create();
 			if (xTaskGroup == null)
+			{
+				SelectedTaskGroupPropertiesEditorModel.IsDirty = xWasDirty;
 				return false;
+			}
 			// The list is rebuilt so that it includes the new group, which is then selected by its
 			// ID.
 			this.CreateTaskGroupList();
