@@ -88,10 +88,10 @@ namespace TallaTor.Design
                     TranslateMenuToLeftTopCorner();
 
                     m_Menu.Designer = new TallaTorDesigner(m_Menu);
-
-                    m_Menu.SizeChanged += Menu_SizeChanged;
-                    m_Menu.Unloaded += Menu_Unloaded;
                 }
+
+                m_Menu.SizeChanged += Menu_SizeChanged;
+                m_Menu.Unloaded += Menu_Unloaded;
             }
 
             // The menu might have been re-displayed due to selection or deselection
@@ -245,6 +245,7 @@ namespace TallaTor.Design
             {
                 this.m_Placement.Clear();
                 this.m_Placement = null;
+                this.m_dOffset = double.NaN;
                 
             }
         }
@@ -336,7 +337,7 @@ namespace TallaTor.Design
             }
 
 
-            Adorners.Clear();
+            DestroyAdornerPanel();
             base.Deactivate();
         }
 
