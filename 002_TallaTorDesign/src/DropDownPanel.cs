@@ -134,6 +134,11 @@ namespace TallaTor.Design
             {
                 if (m_bLeftDown)
                 {
+                    if (!m_bDuringResize)
+                    {
+                        m_dOriginalHeight = Height;
+                        m_ptWhenLeftButtonDown = e.GetPosition(this);
+                    }
                     Resize(e);
                 }
             }
@@ -175,7 +180,7 @@ namespace TallaTor.Design
             Point mousePoint = e.GetPosition(this);
 
             // at bottom
-            Height = m_dOriginalHeight + mousePoint.Y - m_ptWhenLeftButtonDown.Y;
+            Height = Math.Max(0, m_dOriginalHeight + mousePoint.Y - m_ptWhenLeftButtonDown.Y);
         }
 
         public Rect BoundsAtScreen
