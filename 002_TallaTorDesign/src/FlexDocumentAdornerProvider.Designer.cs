@@ -146,7 +146,7 @@ namespace TallaTor.Design
 
             object currentItem = DesignerUtility.GetSelectedItem(m_Document);
 
-            if (currentItem == null || currentItem is FlexDocument)
+            if (m_AdornedControlModel != null && (currentItem == null || currentItem is FlexDocument))
             {
                 ModelItemCollection children =
                     m_AdornedControlModel.Properties["Children"].Collection;
