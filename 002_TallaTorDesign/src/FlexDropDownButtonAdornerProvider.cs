@@ -886,8 +886,11 @@ namespace TallaTor.Design
             }
 
             DropDownMenu = parentItem.GetCurrentValue() as FlexSubMenu;
-            // Designer is used here without a null check, unlike in the other methods.
-            Designer.VisibleSubMenus.Add(DropDownMenu);
+            // Designer is checked for null here, as in the other methods.
+            if (Designer != null)
+            {
+                Designer.VisibleSubMenus.Add(DropDownMenu);
+            }
 
             DropDownButton.SubMenu = DropDownMenu;
             if (m_DropDownButton.Children.Contains(DropDownMenu) == false)
