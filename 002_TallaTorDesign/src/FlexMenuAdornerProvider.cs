@@ -171,6 +171,7 @@ namespace TallaTor.Design
             SetAddMenuItemComboBoxSize();
 
             m_Placement = new AdornerPlacementCollection(); 
+            m_dOffset = Double.NaN;
             m_AdornerPanel = new AdornerPanel();
             m_AdornerPanel.Children.Add(m_AddMenuItemComboBox);
             this.Adorners.Add(m_AdornerPanel);
@@ -307,7 +308,7 @@ namespace TallaTor.Design
                 m_Menu.Designer.UpdateVisibleSubMenuList(null);
             }
 
-            this.Adorners.Clear();
+            this.DestroyAdornerPanel();
 
             base.Deactivate();
         }
