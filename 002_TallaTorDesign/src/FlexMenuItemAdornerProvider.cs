@@ -262,6 +262,7 @@ namespace TallaTor.Design
             if (m_AdornedControlModel.Parent == null)  return;
 
             ModelItem ribbonItem = this.GetPanelSubPanelModelItem();
+            if (ribbonItem == null)  return;
             FlexRibbonPanel panel = ribbonItem.GetCurrentValue() as FlexRibbonPanel;
             if (panel == null)  return;
             // Nothing is done when this panel is already the visible one.
