@@ -25,6 +25,7 @@ namespace TallaTor.Design
         private AdornerPanel m_AdornerPanel;
         private double m_dXOffset;
         private double m_dYOffset;
+        private ModelItemCollection m_ParentCollection;
         public FlexRibbonCategoryAdornerProvider()
         {
         }
@@ -38,8 +39,10 @@ namespace TallaTor.Design
             m_AdornedControlModel = item; 
 
             // Changes to the parent's content collection refresh the menu designer; this handler
-            // is removed in RibbonCategory_Unloaded, not in Deactivate.
-            m_AdornedControlModel.Parent.Content.Collection.CollectionChanged += Children_CollectionChanged;
+            // is removed in Deactivate and in RibbonCategory_Unloaded.
+            DetachParentCollection();
+            m_ParentCollection = m_AdornedControlModel.Parent.Content.Collection;
+            m_ParentCollection.CollectionChanged += Children_CollectionChanged;
 
             DesignerView view = GetDesignerView();
 
@@ -149,6 +152,7 @@ namespace TallaTor.Design
 
                 view.ZoomLevelChanged -= new EventHandler(DesignView_ZoomLevelChanged);
             }
+            DetachParentCollection();
             DestroyAdornerPanel();
             RibbonCategory = null;
             base.Deactivate();
@@ -368,9 +372,17 @@ namespace TallaTor.Design
         }
         protected void RibbonCategory_Unloaded(object sender, RoutedEventArgs e)
         {
-            m_AdornedControlModel.Parent.Content.Collection.CollectionChanged -= Children_CollectionChanged;
+            DetachParentCollection();
             this.DestroyAdornerPanel();
             RibbonCategory = null;
+        }
+        private void DetachParentCollection()
+        {
+            if (m_ParentCollection != null)
+            {
+                m_ParentCollection.CollectionChanged -= Children_CollectionChanged;
+                m_ParentCollection = null;
+            }
         }
         /// <summary>
         /// The old offset has to be removed before the resize, because the new offset depends on
