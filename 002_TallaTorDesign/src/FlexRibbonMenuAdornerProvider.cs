@@ -169,6 +169,8 @@ namespace TallaTor.Design
             {
                 m_Menu.Unloaded -= new RoutedEventHandler(Menu_Unloaded);
                 m_Menu.SizeChanged -= new SizeChangedEventHandler(Menu_SizeChanged);
+                m_AdornedControlModel.Root.PropertyChanged -= new PropertyChangedEventHandler(Root_PropertyChanged);
+                DesignView_Unloaded(sender, e);
                 m_AdornedControlModel = null;
             }
         }
@@ -190,7 +192,9 @@ namespace TallaTor.Design
 
             // Zero sizes mean layout hasn't run yet; arranging then would place the view against
             // meaningless bounds.
-            if (View.Width == 0 || View.Height == 0 || dActualWidth == 0 || dActualHeight == 0)
+            double dViewWidth = Double.IsNaN(View.Width) ? View.ActualWidth : View.Width;
+            double dViewHeight = Double.IsNaN(View.Height) ? View.ActualHeight : View.Height;
+            if (dViewWidth == 0 || dViewHeight == 0 || dActualWidth == 0 || dActualHeight == 0)
                 return;
 
             // 모델에서 위치를 얻어오고,
@@ -202,9 +206,8 @@ namespace TallaTor.Design
             View.InvalidateVisual();
 
             // Arranging the whole designer view at the negated recorded point moves the design
-            // surface so the menu lands at the top-left corner. The view keeps its own Width and
-            // Height.
-            View.Arrange(new Rect(new Point(-m_Menu.InitMenuTopLeft_AtDesignTime.X, -m_Menu.InitMenuTopLeft_AtDesignTime.Y), new Size(View.Width, View.Height)));
+            // surface so the menu lands at the top-left corner. The view keeps its own size.
+            View.Arrange(new Rect(new Point(-m_Menu.InitMenuTopLeft_AtDesignTime.X, -m_Menu.InitMenuTopLeft_AtDesignTime.Y), new Size(dViewWidth, dViewHeight)));
         }
 
         protected override void Deactivate()
@@ -369,6 +372,8 @@ namespace TallaTor.Design
                 m_Placement.Clear();
                 m_Placement = null;
             }
+
+            m_dOffset = Double.NaN;
         }
 
         internal ComboBox AddMenuItemComboBox
