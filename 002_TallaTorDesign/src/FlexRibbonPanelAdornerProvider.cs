@@ -171,6 +171,13 @@ namespace TallaTor.Design
                 view.ZoomLevelChanged -= new EventHandler(DesignView_ZoomLevelChanged);
             }
 
+            if ((null != m_AdornedControlModel) &&
+                (m_AdornedControlModel.Properties.Find("Children") != null))
+            {
+                m_AdornedControlModel.Properties["Children"].Collection.CollectionChanged -=
+                    new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
+            }
+
             DestroyAdornerPanel();
 
             this.RibbonPanel = null;
