@@ -273,7 +273,10 @@ namespace TallaTor.Design
             }
 
             DropDownMenu = pSubMenuItem.GetCurrentValue() as FlexSubMenu;
-            Designer.VisibleSubMenus.Add(DropDownMenu);
+            if (Designer != null)
+            {
+                Designer.VisibleSubMenus.Add(DropDownMenu);
+            }
             SplitButton.SubMenu = DropDownMenu;
             if (!SplitButton.Children.Contains(DropDownMenu))
             {
