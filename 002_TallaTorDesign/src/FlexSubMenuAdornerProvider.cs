@@ -108,9 +108,9 @@ namespace TallaTor.Design
 				}
 			}
 
-			// The provider keeps the first menu it adorned. Later activations with a menu already
-			// set stop here, so handlers are never attached twice. They are detached when the menu
-			// unloads.
+			// The provider keeps the menu it adorned until it is deactivated. Later activations with
+			// a menu already set stop here, so handlers are never attached twice. They are detached
+			// when the menu unloads or the provider is deactivated.
 			if (m_DropDownMenu != null)
 			{
 				return;
@@ -150,17 +150,26 @@ namespace TallaTor.Design
 			}
 			else if (parentObject is FlexMenu)
 			{
-				Designer.UpdateVisibleSubMenuList(m_DropDownMenu);
+				if (Designer != null)
+				{
+					Designer.UpdateVisibleSubMenuList(m_DropDownMenu);
+				}
 				ShowParentSubMenu();
 			}
 			else if (parentObject is FlexToolBar)
 			{
-				Designer.UpdateVisibleSubMenuList(m_DropDownMenu);
+				if (Designer != null)
+				{
+					Designer.UpdateVisibleSubMenuList(m_DropDownMenu);
+				}
 				ShowParentSubMenuForToolBar();
 			}
 			else if (parentObject is ContextMenuDropDown)
 			{
-				Designer.UpdateVisibleSubMenuList(m_DropDownMenu);
+				if (Designer != null)
+				{
+					Designer.UpdateVisibleSubMenuList(m_DropDownMenu);
+				}
 				ShowParentSubMenuForContextMenu();
 			}
 
@@ -405,6 +414,10 @@ namespace TallaTor.Design
 			}
 
 			ModelItem parentStripModelItem = GetPanelSubPanelModelItem();
+			if (parentStripModelItem == null)
+			{
+				return;
+			}
 
 			FlexRibbonPanel parentPanel = parentStripModelItem.GetCurrentValue() as FlexRibbonPanel;
 			if (parentPanel == null)
@@ -915,6 +928,13 @@ namespace TallaTor.Design
 			{
 				view.LayoutUpdated -= new EventHandler(DesignView_LayoutUpdated);
 				view.ZoomLevelChanged -= new EventHandler(DesignView_ZoomLevelChanged);
+			}
+
+			if (m_DropDownMenu != null)
+			{
+				m_DropDownMenu.Unloaded -= new RoutedEventHandler(DropDownMenu_Unloaded);
+				m_DropDownMenu.SizeChanged -= new System.Windows.SizeChangedEventHandler(SubMenu_SizeChanged);
+				m_DropDownMenu = null;
 			}
 
 			// 清理内存
