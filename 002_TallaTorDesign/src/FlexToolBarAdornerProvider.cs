@@ -208,7 +208,8 @@ namespace TallaTor.Design
         //================================================================
         protected override void Deactivate()
         {
-            this.Adorners.Clear();
+            DestroyAdornerPanel();
+            m_dOffset = double.NaN;
             base.Deactivate();
         }
         //================================================================
