@@ -117,6 +117,8 @@ namespace TallaTor.Design
                 m_Placement.Clear();
                 m_Placement = null;
             }
+
+            m_dOffset = double.NaN;
         }
 
         internal void Children_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
