@@ -575,12 +575,15 @@ namespace TallaTor
                 {
                     //get content image
                     UIElement content = m_AssociatedDoc.GetContent();
-                    // Empty content ends setup early. The event is set, but the flags set above
-                    // stay on and no timer is created.
+                    // Empty content ends setup early. The event is set, the flags set above are
+                    // cleared and no timer is created.
                     if (content == null)
                     {
                         m_ContentImageSource = null;
                         SetEvent();
+                        IsAnimating = false;
+                        TallaTorDockingManager.DoingAnimation = false;
+                        TallaTorDockingManager.RestoreAllShaderPanels();
                         return;
                     }
                     CreateContentImageSource(content);
