@@ -417,10 +417,12 @@ namespace TallaTor
                 {
                     System.Windows.UIElement content = this.m_AssociatedPanel.GetContent();
                     // With no content the animation does not start: the event is released and the
-                    // method returns with IsAnimating still true.
+                    // animation flags are cleared before the method returns.
                     if (content == null)
                     {
                         m_ContentImageSource = null;
+                        this.IsAnimating = false;
+                        TallaTorDockingManager.DoingAnimation = false;
                         this.ReleaseEvent();
                         return;
                     }
