@@ -33,6 +33,8 @@ namespace TallaTor
 
         static string m_strSettingsNode = "CustomizationSettings";
 
+        static Dictionary<Type, XmlSerializer> m_dicSaveSerializers = new Dictionary<Type, XmlSerializer>();
+
         /// <summary>
         /// Returns null when the licence check fails, so callers must handle a null result before
         /// using it. With a licence, this never throws: a missing file, unreadable XML or an IO
@@ -148,7 +150,12 @@ namespace TallaTor
             // attach to nothing.
             xmlOver.Add(typeof(CustomizationSettings), m_strSettingsNode, xmlAt);
 
-            XmlSerializer xs = new XmlSerializer(GetType(), xmlOver);
+            XmlSerializer xs;
+            if (!m_dicSaveSerializers.TryGetValue(GetType(), out xs))
+            {
+                xs = new XmlSerializer(GetType(), xmlOver);
+                m_dicSaveSerializers[GetType()] = xs;
+            }
 
             string strPath = Path.Combine(csPath, csFileName);
 
