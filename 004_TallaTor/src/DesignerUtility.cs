@@ -192,9 +192,18 @@ namespace TallaTor
                                 return modelService.Root;
                         }
 
-                        // This assumes the root exposes a Children property.
-                        ModelItemCollection modelItemCollection =
-                                modelService.Root.Properties["Children"].Collection;
+                        // The root's Children property is used, or, if it has none, the
+                        // Children of the item held in the root's content property.
+                        ModelProperty childrenProperty = modelService.Root.Properties.Find("Children");
+                        if (childrenProperty == null && modelService.Root.Content != null &&
+                                modelService.Root.Content.Value != null)
+                        {
+                                ModelItem contentItem = modelService.Root.Content.Value;
+                                if (contentItem.GetCurrentValue() == item) { return contentItem; }
+                                childrenProperty = contentItem.Properties.Find("Children");
+                        }
+                        if (childrenProperty == null || childrenProperty.Collection == null) { return null; }
+                        ModelItemCollection modelItemCollection = childrenProperty.Collection;
 
                         // Direct children of the root are checked first, so a top-level control is
                         // found without recursion.
