@@ -1110,7 +1110,8 @@ namespace TallaTor
             // While this flag is set on the selected page's caption, its OnVisualChildrenChanged
             // skips adopting the menu and ribbon. Moving them here would otherwise trigger
             // AddMenuFrom or AddRibbonMenuFrom again.
-            selectedPage.CaptionPanel.DuringRestoreSelectedPageOwnedAccessories = true;
+            if (selectedPage != null)
+                selectedPage.CaptionPanel.DuringRestoreSelectedPageOwnedAccessories = true;
 
             if (selectedPage != null && parentDoc is FlexDocumentTabSheet)
             {
@@ -1153,7 +1154,8 @@ namespace TallaTor
             }
 
             // The flag must be reset, or that caption would keep ignoring menus added later.
-            selectedPage.CaptionPanel.DuringRestoreSelectedPageOwnedAccessories = false;
+            if (selectedPage != null)
+                selectedPage.CaptionPanel.DuringRestoreSelectedPageOwnedAccessories = false;
         }
 
         //
