@@ -275,6 +275,11 @@ namespace TallaTor
             Rect boundsAtMDIFrameCoord = TallaTorDockingManager.MDIParent.MDIFrame.BoundsAtMDIFrame;
 
             Size expandedSize = GetExpandedSize();
+            if (expandedSize.IsEmpty)
+            {
+                Expanding = false;
+                return;
+            }
             // The expanded rectangle is centred on the slider's current centre in MDI frame
             // coordinates. For example, a 100x20 slider at (400,10) that expands to 300x20 becomes
             // (300,10,300,20).
@@ -563,8 +568,7 @@ namespace TallaTor
             FlexToolBarSlider slider = Container as FlexToolBarSlider;
 
             double expandedLength = slider.ExpandedLength;
-            // A NaN ExpandedLength gives Size.Empty. Expand then centres and sizes from that
-            // value.
+            // A NaN ExpandedLength gives Size.Empty. Expand then leaves the slider where it is.
             if (double.IsNaN(expandedLength))
             {
                 return Size.Empty;
