@@ -230,7 +230,7 @@ namespace TallaTor
 		{
 			// The stored bounds only track size changes in design mode and only once an arrange
 			// has set them.
-			if (DesignMode == false || m_rectBounds.IsEmpty == true)
+			if (DesignMode == false || m_rectBounds.IsEmpty == true || double.IsNaN(this.Width))
 				return;
 
 			m_rectBounds.Width = this.Width;
@@ -249,7 +249,7 @@ namespace TallaTor
 
 		protected virtual void HeightChangedEvent()
 		{
-			if (DesignMode == false || m_rectBounds.IsEmpty == true)
+			if (DesignMode == false || m_rectBounds.IsEmpty == true || double.IsNaN(this.Height))
 				return;
 
 			m_rectBounds.Height = this.Height;
