@@ -135,7 +135,7 @@ namespace TallaTor
             // Only the recorded design-time rectangle is adjusted, and only after Arrange has set
             // it. Its position is kept. Because Refresh sets Width itself, this also runs during
             // Refresh.
-            if (DesignMode && m_rectBounds.IsEmpty == false)
+            if (DesignMode && m_rectBounds.IsEmpty == false && Double.IsNaN(this.Width) == false)
                 m_rectBounds.Width = this.Width;
         }
         private static void HeightChangedEvent(DependencyObject sender, DependencyPropertyChangedEventArgs e)
@@ -148,7 +148,7 @@ namespace TallaTor
         {
             // Same rule as for width: the height follows only once a rectangle has been recorded
             // in the designer.
-            if (DesignMode && m_rectBounds.IsEmpty == false)
+            if (DesignMode && m_rectBounds.IsEmpty == false && Double.IsNaN(this.Height) == false)
                 m_rectBounds.Height = this.Height;
         }
     }
