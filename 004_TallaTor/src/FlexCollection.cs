@@ -581,7 +581,7 @@ namespace TallaTor
                 if (lstRemove.Count > 0)
                 {
                     NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, 
-                        lstRemove);
+                        lstRemove, 0, 0);
                     CollectionChanged(this, args);
                 }
             }
@@ -598,7 +598,7 @@ namespace TallaTor
                 if (lstRemove.Count > 0)
                 {
                     NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move,
-                        lstRemove, index);
+                        lstRemove, index, index);
                     CollectionChanged(this, args);
                 }
             }
