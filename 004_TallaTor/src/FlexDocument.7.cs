@@ -40,14 +40,15 @@ namespace TallaTor
 
                 FrameworkElement oldcontent = oldContent as FrameworkElement;
                 ContentLoadedEvent.Set();
-                oldcontent.Loaded -= new RoutedEventHandler(Content_Loaded);
+                if (oldcontent != null)
+                    oldcontent.Loaded -= new RoutedEventHandler(Content_Loaded);
             }
             if (newContent != null)
             {
                 FrameworkElement newcontent = newContent as FrameworkElement;
                 // Content that is already loaded signals at once; otherwise the wait event is
                 // reset until its Loaded event fires.
-                if (newcontent.IsLoaded)
+                if (newcontent == null || newcontent.IsLoaded)
                     ContentLoadedEvent.Set();
                 else
                 {
