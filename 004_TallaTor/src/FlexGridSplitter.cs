@@ -105,14 +105,15 @@ namespace TallaTor
             // for this press is relative to this snapshot.
             m_ptMousePosWhenMousePressed = e.GetPosition(panel);
 
+            m_lsGridsBounds.Clear();
             for (int i = 0; i < panel.Children.Count; i++)
             {
                 FrameworkElement element = panel.Children[i] as FrameworkElement;
                 if (element != null)
                 {
                     Rect bounds = LayoutInformation.GetLayoutSlot(element);
-                    // Add throws if a key is already present, so the dictionary must be emptied on
-                    // release before the next press.
+                    // Add throws if a key is already present, so the dictionary is emptied before
+                    // each snapshot.
                     m_lsGridsBounds.Add(element, bounds);
                 }
             }
@@ -521,7 +522,7 @@ namespace TallaTor
             // Scanning stops one short of the end, so a splitter that is the last child gets no
             // neighbours. The neighbours only count when they are Grid instances; any other type
             // yields null and the move falls back to the base behaviour.
-            for (int i = 0; i < panel.Children.Count - 1; i++)
+            for (int i = 1; i < panel.Children.Count - 1; i++)
             {
                 UIElement element = panel.Children[i];
                 if (ReferenceEquals(element, this))
