@@ -624,7 +624,7 @@ namespace TallaTor
         {
             get
             {
-                if (TallaTorUtil.IsBoundsValid(this) == false)
+                if (TallaTorUtil.IsBoundsValid(this) == false || m_rectTextArea.IsEmpty)
                     return Rect.Empty;
 
                 Point point = TallaTorUtil.ConvertPointToScreenCoord(this, m_rectTextArea.TopLeft);
