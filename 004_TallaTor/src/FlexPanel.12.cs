@@ -607,10 +607,10 @@ namespace TallaTor
                 Point ptWindow = TallaTorUtil.ConvertPointToScreenCoord(this, origin);
                 Point ptRet = TallaTorUtil.ConvertPointFromScreenCoord(TallaTorDockingManager.MDIParent.MDIFrame, ptWindow);
 
-                // Margins larger than the panel make the result negative, and a WPF Rect throws on
-                // a negative size.
-                double dWidth = Width - LeftMargin - RightMargin;
-                double dHeight = Height - TopMargin - BottomMargin;
+                // Margins larger than the panel would make the result negative, and a WPF Rect
+                // throws on a negative size, so each extent is held at zero.
+                double dWidth = Math.Max(0, Width - LeftMargin - RightMargin);
+                double dHeight = Math.Max(0, Height - TopMargin - BottomMargin);
 
                 return new Rect(ptRet, new Size(dWidth, dHeight));
             }
@@ -1086,22 +1086,22 @@ namespace TallaTor
 
             if (CaptionPanel != null)
             {
-                CaptionPanel.IsChild(obj);
+                if (CaptionPanel.IsChild(obj)) { return true; }
             }
 
             if (LeftPanel != null)
             {
-                LeftPanel.IsChild(obj);
+                if (LeftPanel.IsChild(obj)) { return true; }
             }
 
             if (RightPanel != null)
             {
-                RightPanel.IsChild(obj);
+                if (RightPanel.IsChild(obj)) { return true; }
             }
 
             if (BottomPanel != null)
             {
-                BottomPanel.IsChild(obj);
+                if (BottomPanel.IsChild(obj)) { return true; }
             }
 
             return false;
