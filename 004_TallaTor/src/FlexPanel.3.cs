@@ -708,22 +708,22 @@ namespace TallaTor
         {
           case FLEX_DOCKING_ALIGN.TOP:
             {
-              TallaTorDockingManager.MDIParent.FloatingCaptionPanel.AddChild(this);
+              TallaTorDockingManager.MDIParent.FloatingCaptionPanel.AddChild(divider);
             }
             break;
           case FLEX_DOCKING_ALIGN.LEFT:
             {
-              TallaTorDockingManager.MDIParent.FloatingLeftPanel.AddChild(this);
+              TallaTorDockingManager.MDIParent.FloatingLeftPanel.AddChild(divider);
             }
             break;
           case FLEX_DOCKING_ALIGN.RIGHT:
             {
-              TallaTorDockingManager.MDIParent.FloatingRightPanel.AddChild(this);
+              TallaTorDockingManager.MDIParent.FloatingRightPanel.AddChild(divider);
             }
             break;
           case FLEX_DOCKING_ALIGN.BOTTOM:
             {
-              TallaTorDockingManager.MDIParent.FloatingBottomPanel.AddChild(this);
+              TallaTorDockingManager.MDIParent.FloatingBottomPanel.AddChild(divider);
             }
             break;
         }
