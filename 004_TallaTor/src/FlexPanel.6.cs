@@ -382,7 +382,9 @@ namespace TallaTor
 
             // This blocks a worker thread, not the UI thread, until the animation signals that it
             // is done.
-            WaitHandle.WaitAll(new ManualResetEvent[] { m_AnimatePanel.Event });
+            var animatePanel = m_AnimatePanel;
+            if (animatePanel != null)
+                WaitHandle.WaitAll(new ManualResetEvent[] { animatePanel.Event });
 
             Thread t = Thread.CurrentThread;
 
@@ -849,7 +851,9 @@ namespace TallaTor
         {
             Thread.BeginCriticalRegion();
 
-            WaitHandle.WaitAll(new ManualResetEvent[] { m_AnimatePanel.Event });
+            var animatePanel = m_AnimatePanel;
+            if (animatePanel != null)
+                WaitHandle.WaitAll(new ManualResetEvent[] { animatePanel.Event });
 
             Thread t = Thread.CurrentThread;
 
