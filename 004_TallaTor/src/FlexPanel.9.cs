@@ -293,9 +293,8 @@ namespace TallaTor
             double dWidth = Width;
             double dHeight;
 
-            // m_CaptionPanel is used here before the null check below, so a null caption panel
-            // throws at this point.
-            double dCaptionHeight = m_CaptionPanel.MeasureSize();
+            // A null caption panel measures as 0, so it is never allowed.
+            double dCaptionHeight = m_CaptionPanel != null ? m_CaptionPanel.MeasureSize() : 0;
             bool bAlloCaptionPanel = true;
 
             if (dCaptionHeight <= 0 || Height <= dBorderThickness * 2)
@@ -365,9 +364,9 @@ namespace TallaTor
 
             double dBorderThickness = BorderThickness;
             // An empty Bounds means the caption or bottom panel is not laid out, so its height
-            // counts as 0. m_BottomPanel is not null-checked here.
-            double dCaptionHeight = m_CaptionPanel.Bounds.IsEmpty ? 0 : m_CaptionPanel.Height;
-            double dBottomHeight = m_BottomPanel.Bounds.IsEmpty ? 0 : m_BottomPanel.Height;
+            // counts as 0. A missing caption or bottom panel also counts as 0.
+            double dCaptionHeight = m_CaptionPanel == null || m_CaptionPanel.Bounds.IsEmpty ? 0 : m_CaptionPanel.Height;
+            double dBottomHeight = m_BottomPanel == null || m_BottomPanel.Bounds.IsEmpty ? 0 : m_BottomPanel.Height;
             double dHeight = Height;
 
             double dWidth = m_RightPanel.MeasureSize();
