@@ -3689,6 +3689,10 @@ namespace TallaTor
                                 break;
                             }
                         }
+                        if (!bTargetFound)
+                        {
+                            return;
+                        }
                     }
                     else
                     {
