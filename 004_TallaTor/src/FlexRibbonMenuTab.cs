@@ -386,12 +386,12 @@ namespace TallaTor
             } 
 
             m_Decorator.Show( );
-            Checked = true;
             
 
             // The panel is created lazily here. It must exist before Show, and CreateRibbonPanel
             // reuses a panel found among the children.
             CreateRibbonPanel();
+            Checked = true;
             RibbonPanel.Show(bAnimated);
             TallaTorUtil.SetFocus(this);
 
@@ -1058,7 +1058,7 @@ namespace TallaTor
             double dOldHeight = Height;
 
             // The cast yields null when the parent is not a ribbon menu.
-            if (Parent != null)
+            if (Parent is FlexRibbonMenu)
             {
                 FlexRibbonMenu menu = Parent as FlexRibbonMenu;
 
