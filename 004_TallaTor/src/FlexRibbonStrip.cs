@@ -493,7 +493,7 @@ namespace TallaTor
             UIElement hitItem = HitTestItem(ptMousePosAtMDIFrame, null, true);
 
             // If the strip already has buttons, but the inserted position of new item is not on them, we do nothing.
-            if (hitItem == null)
+            if (hitItem == null && Items.Count() > 0)
             {
                 TorsaVoToolItemManager.InsertedItemSymbol.SetParent(null);
 
@@ -1156,15 +1156,13 @@ namespace TallaTor
             // Add the new items in the main list.
             nItem = 0;
             int nVisibleItem = 0;
-            FlexToolBarBaseButton itemButton;
+            FlexBaseToolItem itemButton;
             
             foreach( UIElement item in Items )
             {
-                itemButton = item as FlexToolBarBaseButton;
+                itemButton = item as FlexBaseToolItem;
 
-                // Items are cast to FlexToolBarBaseButton without a check, so anything else in
-                // Items (a separator, for example) ends up null here and fails when its Visibility
-                // is read.
+                // Items are handled as tool items, so separators are placed alongside the buttons.
                 if( !DesignMode && itemButton.Visibility != Visibility.Visible )
                 {
                     if( itemButton.Parent != null )
@@ -1738,7 +1736,12 @@ namespace TallaTor
                     FlexBaseToolItem itemBase = item as FlexBaseToolItem;
 
                     if (!itemBase.HitTest())
-                        continue;
+                    {
+                        BaseDropDownButton itemDDHit = item as BaseDropDownButton;
+                        if (itemDDHit == null || itemDDHit.VisibleSubMenu == null ||
+                            itemDDHit.VisibleSubMenu.Parent == null || !itemDDHit.VisibleSubMenu.HitTestChildren())
+                            continue;
+                    }
 
                     return true;
                 }
@@ -2420,6 +2423,9 @@ namespace TallaTor
             }
 
             m_bDuringReplaceItem = false;
+
+            UpdateItemsInfoForSettings(ref m_StripSettings);
+            ReloadItems();
         }
 
         protected void Button_ItemDeletedEvent(object sender, ItemDeletedEventArgs e)
