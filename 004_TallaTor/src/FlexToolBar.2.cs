@@ -515,9 +515,13 @@ namespace TallaTor
                 m_ToolBarSettings.Hidden = false;
             }
 
-            // If the settings fail to load, the method returns with Hidden already false and
+            // If the settings fail to load, the method sets Hidden back to true and returns with
             // SettingsLoaded left unchanged.
-            if (!LoadSettings(true)) return;
+            if (!LoadSettings(true))
+            {
+                Hidden = true;
+                return;
+            }
 
             Closing = false;
 
