@@ -841,6 +841,11 @@ namespace TallaTor
         private void Drop_Regular(DragEventArgs e, DraggedData draggedData) {
             // whether is a new button
             FlexToolBarBaseButton _DraggedItem = draggedData.DraggedItem as FlexToolBarBaseButton;
+            if (_DraggedItem == null) {
+                e.Effects = DragDropEffects.None;
+                e.Handled = true;
+                return;
+            }
             // This uses the same copy-or-move rule as DragOver_Regular, so the drop matches the
             // cursor effect shown during the drag.
             if (draggedData.Source is FlexListBox ||
