@@ -683,12 +683,48 @@ namespace TallaTor
         protected virtual void OriginalButton_ItemReplacedEvent(object sender, ItemReplacedEventArgs e)
         {
             if (m_OriginalButton != null)
+            {
                 m_OriginalButton.ItemReplacedEvent -= OriginalButton_ItemReplacedEvent;
+                m_OriginalButton.ItemDeletedEvent -= OriginalButton_ItemDeletedEvent;
+                m_OriginalButton.IconChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.IconSizeChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.NameChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.FontChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.FontSizeChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.FontStyleChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.FontWeightChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.IsCheckableChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.CheckedChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.AppearenceChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.RelationChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.FontColorChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.ComboBoxLengthChangedEvent -= OriginalButton_ChangedEvent;
+                m_OriginalButton.IsEnabledChanged -= OriginalButton_IsEnabledChanged;
+                m_OriginalButton.VisibilityChangedEvent -= OriginalButton_VisibilityChangedEvent;
+            }
 
             m_OriginalButton = e.NewItem as FlexToolBarBaseButton;
 
             if (m_OriginalButton != null)
+            {
                 m_OriginalButton.ItemReplacedEvent += OriginalButton_ItemReplacedEvent;
+                m_OriginalButton.ItemDeletedEvent += OriginalButton_ItemDeletedEvent;
+                m_OriginalButton.IconChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.IconSizeChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.NameChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.FontChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.FontSizeChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.FontStyleChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.FontWeightChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.IsCheckableChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.CheckedChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.AppearenceChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.RelationChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.FontColorChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.ComboBoxLengthChangedEvent += OriginalButton_ChangedEvent;
+                m_OriginalButton.IsEnabledChanged += OriginalButton_IsEnabledChanged;
+                m_OriginalButton.VisibilityChangedEvent += OriginalButton_VisibilityChangedEvent;
+            }
         }
 
         protected virtual void OriginalButton_ItemDeletedEvent(object sender, ItemDeletedEventArgs e)
