@@ -469,8 +469,8 @@ namespace TallaTor
                 string str = strTexts[nIndex];                
                 FormattedText formattedText = new FormattedText(str, System.Globalization.CultureInfo.GetCultureInfo("en-us"),
                     FlowDirection.LeftToRight, (Hit && this.IsEnabled) ? typeFace : typeFaceWhenNotHit, dFontSize, FontBrush);
-                // Only the first line follows left alignment. Every other line is drawn centred.
-                formattedText.TextAlignment = (nIndex == 0 && (HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left)) ? TextAlignment.Left : TextAlignment.Center;
+                // Only the first horizontal line follows left alignment. Every other line is drawn centred.
+                formattedText.TextAlignment = (nIndex == 0 && !bAlignVertical && (HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left)) ? TextAlignment.Left : TextAlignment.Center;
                 formattedText.Trimming = TextTrimming.WordEllipsis;
                 formattedText.MaxLineCount = 1;
                 double dXX = (bAlignVertical) ? formattedText.Height : formattedText.Width;
@@ -478,7 +478,7 @@ namespace TallaTor
                 double dXXX = 0;
                 double dYYY = 0;
                                 
-                if ((HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left) && (nIndex == 0))
+                if ((HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left) && (nIndex == 0) && !bAlignVertical)
                 {
                     drawingContext.DrawText(formattedText, new Point(dX, dY));
                     if (nIndex == (nCount - 1))
@@ -893,9 +893,8 @@ namespace TallaTor
             }
             if (Text == null)
                 return Rect.Empty;
-            // Measures with dock NONE, while IconArea uses the parent's dock. For vertical
-            // toolbars the two bounds can therefore differ.
-            Size sizeBound = MeasureSize(false, FLEX_DOCKING_ALIGN.NONE);
+            // Measures with the parent's dock, as IconArea does, so the two bounds agree.
+            Size sizeBound = MeasureSize(false, ParentDockStyle);
             if (sizeBound.IsEmpty)
                 return Rect.Empty;
 
