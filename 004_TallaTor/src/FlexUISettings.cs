@@ -2577,7 +2577,15 @@ namespace TallaTor
             // This serializer is built with the overrides, but Load reads through
             // XmlSerializer.FromTypes with no overrides. Any change to the overrides must still
             // give XML that the plain type mapping can read back.
-            XmlSerializer serializer = new XmlSerializer(this.GetType(), attrOverrides);
+            XmlSerializer serializer;
+            lock (m_dictSaveSerializers)
+            {
+                if (!m_dictSaveSerializers.TryGetValue(this.GetType(), out serializer))
+                {
+                    serializer = new XmlSerializer(this.GetType(), attrOverrides);
+                    m_dictSaveSerializers[this.GetType()] = serializer;
+                }
+            }
             String path = Path.Combine(csPath, csFileName);
             // The second argument, false, truncates the existing file rather than appending. ASCII
             // matches the encoding Load reads with, so text outside ASCII does not survive a round
@@ -2591,9 +2599,9 @@ namespace TallaTor
             writer = null;
             serializer = null;
 
-            // The serializer and writer references are cleared just before this, so the forced
-            // collection can reclaim them. It runs on every Save, and in design mode that includes
-            // every Add or Remove call.
+            // The writer reference is cleared just before this, so the forced collection can
+            // reclaim it; the serializer stays cached per type. It runs on every Save, and in
+            // design mode that includes every Add or Remove call.
             GC.Collect();
         }
         internal void Save()
@@ -2629,6 +2637,7 @@ namespace TallaTor
             }
         }
         private static string m_strSettingsNode = "FlexUISettings";
+        private static readonly Dictionary<Type, XmlSerializer> m_dictSaveSerializers = new Dictionary<Type, XmlSerializer>();
 
 
         private ulong m_nVersion = 0;
