@@ -501,7 +501,7 @@ namespace TallaTor
         internal override void UpdateSize(bool bForceCallBase)
         {
             double size = CaculateHeight();
-            if (Math.Abs(Height - size) >= 1)
+            if ((double.IsNaN(Height) && !double.IsNaN(size)) || Math.Abs(Height - size) >= 1)
             {
                 Height = size;
                 base.UpdateSize(bForceCallBase);
