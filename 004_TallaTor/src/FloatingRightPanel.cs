@@ -531,7 +531,7 @@ namespace TallaTor
             double dWidth = CaculateWidth();
             // Changes of less than one pixel are ignored, to avoid layout churn from rounding.
             // bForceCallBase still lets the base update run.
-            if (Math.Abs(Width - dWidth) >= 1)
+            if ((Double.IsNaN(Width) && !Double.IsNaN(dWidth)) || Math.Abs(Width - dWidth) >= 1)
             {
                 Width = dWidth;
                 base.UpdateSize(bForceCallBase);
