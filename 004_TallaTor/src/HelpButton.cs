@@ -343,8 +343,8 @@ namespace TallaTor
             // context leaks.
             Win32Functions.ReleaseDC(TallaTorDockingManager.MDIParent.Handle, desk);
 
-            this.m_ContentImageSource = new System.Windows.Media.Imaging.RenderTargetBitmap((int)imgSrc.Width,
-                (int)imgSrc.Height, fLogPixelsX, fLogPixelsY, System.Windows.Media.PixelFormats.Pbgra32);
+            this.m_ContentImageSource = new System.Windows.Media.Imaging.RenderTargetBitmap((int)Math.Ceiling(imgSrc.Width * fLogPixelsX / 96.0),
+                (int)Math.Ceiling(imgSrc.Height * fLogPixelsY / 96.0), fLogPixelsX, fLogPixelsY, System.Windows.Media.PixelFormats.Pbgra32);
             this.m_ContentImageSource.Render(drawingVisual);
         }
         #endregion
