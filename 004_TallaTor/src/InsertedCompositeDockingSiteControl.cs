@@ -155,6 +155,11 @@ namespace TallaTor
                 (rectBoundsAtMDIFrame.Top + rectBoundsAtMDIFrame.Bottom - this.Height) / 2);
             if (this.Location == ptNewLocation)
             {
+                // The compass stays put, but the set of child targets may have changed.
+                if (this.Parent is Visual)
+                {
+                    this.InsertedDockingSiteControlLocationChanged(null, null);
+                }
                 return;
             }
             this.Location = ptNewLocation;
