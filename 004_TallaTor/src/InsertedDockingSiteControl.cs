@@ -488,7 +488,7 @@ namespace TallaTor
                     return;
             }
             // The as cast gives null when the forced active control is not a FlexPanel; the first
-            // show then reads BoundsAtMDIFrame from it.
+            // show then places the shape without the opening animation.
             FlexPanel pVirtualPage = TallaTorDockingManager.ForcedActiveControl as FlexPanel;
  			if (m_VirtualPageShape == null)
 			{
@@ -498,7 +498,7 @@ namespace TallaTor
 					new Rect((int)pRect.Left, (int)pRect.Top, (int)pRect.Width,(int)pRect.Height));
                 // The first show animates from the dragged panel's bounds; later calls only move
                 // the existing shape.
-                m_VirtualPageShape.Animated(pVirtualPage.BoundsAtMDIFrame, Rect.Empty);
+                m_VirtualPageShape.Animated(pVirtualPage != null ? pVirtualPage.BoundsAtMDIFrame : Rect.Empty, Rect.Empty);
 			}
             else
             {
