@@ -127,7 +127,7 @@ namespace TallaTor
             }
             else if (hitBottom)
             {
-                dLeft=rectMDIFrame.Left;
+                dTop=rectMDIFrame.Bottom-dHeight;
             }
 
             // SetBounds returns without effect while the panel has no parent, so Show must call
