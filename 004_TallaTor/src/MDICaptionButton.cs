@@ -1121,8 +1121,8 @@ namespace TallaTor
 
         /// <summary>
         /// Runs on a timer thread. The step runs at Background priority on the MDI parent's
-        /// dispatcher, or on the owner's when no MDI parent exists. Ticks that arrive after the
-        /// timer is destroyed are ignored.
+        /// dispatcher, or on the owner's (or the button's own, without an owner) when no MDI parent
+        /// exists. Ticks that arrive after the timer is destroyed are ignored.
         /// </summary>
         internal void AnimationTimer_Elapsed(object sender)
         {
@@ -1133,7 +1133,7 @@ namespace TallaTor
 
             if (TallaTorDockingManager.MDIParent == null)
             {
-                m_Owner.Dispatcher.BeginInvoke(DispatcherPriority.Background,
+                (m_Owner != null ? m_Owner.Dispatcher : Dispatcher).BeginInvoke(DispatcherPriority.Background,
                     new Action<MDICaptionButton>((captionButton) =>
                     {
                         DoAnimation(captionButton);
