@@ -1348,6 +1348,7 @@ namespace TallaTor
                 Canvas.SetZIndex(element, nNewZIndex);
                 nNewZIndex++;
                 listUIElements.Remove(element);
+                --nIndex;
                 continue;
             }
             // This pass stacks whatever is still in the list, apart from hot-key labels and
@@ -1412,6 +1413,7 @@ namespace TallaTor
                     Canvas.SetZIndex(element, nNewZIndex);
                     nNewZIndex++;
                     listUIElements.Remove(element);
+                    --nIndex;
                 }
             }
         }
