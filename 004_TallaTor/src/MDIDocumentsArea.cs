@@ -81,6 +81,7 @@ namespace TallaTor
             // The worker thread cannot touch this panel directly; all work happens on the
             // dispatcher of MDIParent. MDIParent must not be null when a child is added or
             // removed.
+            if (TallaTorDockingManager.MDIParent != null)
             TallaTorDockingManager.MDIParent.Dispatcher.BeginInvoke(DispatcherPriority.Input, new System.Action(
                 delegate
                 {
@@ -380,7 +381,7 @@ namespace TallaTor
                     childrenList.Remove(child);
                 }
             }
-            if (activeDocument != null && activeDocument.IsDocked())
+            if (activeDocument != null && activeDocument.IsDocked() && activeDocument.DocumentState != WindowState.Maximized && childrenList.Contains(activeDocument))
             {
                 TallaTorUtil.SetChildZIndex(activeDocument, nIndex++);
                 nChildren--;
