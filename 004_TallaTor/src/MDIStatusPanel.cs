@@ -28,6 +28,7 @@ namespace TallaTor
 		private StatusBar                       m_StatusBar;
 
 		private Timer           m_ShowDelayTimer = null;
+		private readonly object m_ShowDelayTimerLock = new object();
 		private Timer           m_AnimationTimer = null;
 		private int             m_nAnimationStep;
 		private bool            m_bMouseInsideStatusStrip = false;
@@ -110,6 +111,8 @@ namespace TallaTor
 
 		private void CreateShowDelayTimer(int nPeriod)
 		{
+			lock (m_ShowDelayTimerLock)
+			{
 			if (m_ShowDelayTimer != null)
 			{
 				// An existing timer is re-armed rather than replaced, so a leave arriving during
@@ -122,16 +125,20 @@ namespace TallaTor
 			m_ShowDelayTimer = new Timer(timerCallBack);
 
 			this.ShowDelayTimer.Change(nPeriod, nPeriod);
+			}
 		}
 
 		private void DestroyShowDelayTimer()
 		{
+			lock (m_ShowDelayTimerLock)
+			{
 			if (this.ShowDelayTimer == null)
 				return;
 
 			this.ShowDelayTimer.Change(Timeout.Infinite, Timeout.Infinite);
 			this.ShowDelayTimer.Dispose();
 			m_ShowDelayTimer = null;
+			}
 		}
 
 		internal Timer AnimationTimer
@@ -405,10 +412,13 @@ namespace TallaTor
 
 		protected void ShowDelayTimer_Elapsed( object sender)
 		{
-			if (this.ShowDelayTimer == null)
-				return;
+			lock (m_ShowDelayTimerLock)
+			{
+				if (this.ShowDelayTimer == null)
+					return;
 
-			DestroyShowDelayTimer();
+				DestroyShowDelayTimer();
+			}
 
 			// Waits on this pool thread for the visual document's event before showing, so the
 			// show never races that document; the UI thread is not blocked here.
