@@ -96,7 +96,7 @@ namespace TallaTor
             PanelCaptionPanel captionPanel = this.Parent as PanelCaptionPanel;
             bool isFocused = captionPanel.IsFocused;
 
-            Rect bounds = new Rect(0.0, 0.0, this.Width, this.Height);
+            Rect bounds = new Rect(0.0, 0.0, this.ActualWidth, this.ActualHeight);
             // Focused captions run gold to light yellow to goldenrod from top to bottom; unfocused
             // ones fade from dark gray through the same light yellow and back to dark gray.
             Color beginColor = (isFocused ? Colors.Gold : Colors.DarkGray);
@@ -123,7 +123,7 @@ namespace TallaTor
         {
             // The icon is a small-caption-button-sized square 3 units from the left edge and
             // centred vertically; with a 24-high panel and an 18-high button it starts at y = 3.
-            Rect iconArea = new Rect(3, (this.Height - SystemInformation.SmallCaptionButtonSize.Height) / 2, SystemInformation.SmallCaptionButtonSize.Width, SystemInformation.SmallCaptionButtonSize.Height);
+            Rect iconArea = new Rect(3, (this.ActualHeight - SystemInformation.SmallCaptionButtonSize.Height) / 2, SystemInformation.SmallCaptionButtonSize.Width, SystemInformation.SmallCaptionButtonSize.Height);
             return iconArea;
         }
 
@@ -176,7 +176,7 @@ namespace TallaTor
             // The design-time default reserves room for three medium caption buttons, each with a
             // 1-unit gap; 16-wide buttons on a 200-wide panel leave the title ending at 200 - 17*3
             // = 149.
-            double tileRight = this.Width - (SystemInformation.MediumCaptionButtonSize.Width + 1) * 3;
+            double tileRight = this.ActualWidth - (SystemInformation.MediumCaptionButtonSize.Width + 1) * 3;
             if (!DesignMode)
             {
                 // At run time the title ends where the help button starts, or the close button
@@ -242,7 +242,7 @@ namespace TallaTor
             // The text is centred between tileLeft and tileRight, not across the whole panel; with
             // left 19, right 149 and text 60 wide, it starts at x = 54.
             double titleLeft = ((tileLeft + tileRight) / 2) - (text.Width / 2);
-            double titleTop = (this.Height - text.Height) / 2;
+            double titleTop = (this.ActualHeight - text.Height) / 2;
             drawingContext.DrawText(text, new Point(titleLeft, titleTop));
         }
 
@@ -411,7 +411,8 @@ namespace TallaTor
             if (!this.DesignMode || m_rectBounds.IsEmpty)
                 return;
 
-            m_rectBounds.Width = Width;
+            if (!Double.IsNaN(Width))
+                m_rectBounds.Width = Width;
         }
 
         /// <summary>
@@ -435,7 +436,8 @@ namespace TallaTor
             if (!this.DesignMode || m_rectBounds.IsEmpty)
                 return;
 
-            m_rectBounds.Height = Height;
+            if (!Double.IsNaN(Height))
+                m_rectBounds.Height = Height;
         }
     }
 }
