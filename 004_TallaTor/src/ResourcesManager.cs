@@ -231,7 +231,14 @@ namespace TallaTor
             var ass_current = ass.FirstOrDefault(x => x.GetName().Name == str2);
             if (ass_current == null)
             {
-                ass_current = dll.Load(str2);
+                try
+                {
+                    ass_current = dll.Load(str2);
+                }
+                catch (Exception)
+                {
+                    ass_current = null;
+                }
             }
             // num is reused here as a found flag and no longer holds the character count returned
             // above.
