@@ -15,6 +15,8 @@ namespace TallaTor
         #region Construction
         public RibbonMenuContainersSettings()
         {
+            m_TabFontBrush = new SolidColorBrush(TallaTorUtil.GetColorByName(m_szTabFontColor));
+            m_CategoryFontBrush = new SolidColorBrush(TallaTorUtil.GetColorByName(m_szCategoryFontColor));
         }
         #endregion
 
@@ -95,8 +97,7 @@ namespace TallaTor
             set
             {
                 // The brush is rebuilt only when the name changes. The initial default never
-                // passes through this setter, so TabFontBrush stays null until a different color
-                // is assigned.
+                // passes through this setter, so the constructor builds TabFontBrush for it.
                 if (m_szTabFontColor == value) return;
                 m_szTabFontColor = value;
                 TabFontBrush = new SolidColorBrush(TallaTorUtil.GetColorByName(m_szTabFontColor));
@@ -140,8 +141,8 @@ namespace TallaTor
             get { return m_szCategoryFontColor; }
             set
             {
-                // The rule for the tab color applies here too: CategoryFontBrush stays null until
-                // a different name is set.
+                // The rule for the tab color applies here too: the constructor builds
+                // CategoryFontBrush for the initial default.
                 if (m_szCategoryFontColor == value) return;
                 m_szCategoryFontColor = value;
                 CategoryFontBrush = new SolidColorBrush(TallaTorUtil.GetColorByName(m_szCategoryFontColor));
