@@ -73,7 +73,7 @@ namespace TallaTor
             // bottom edge are not drawn outside the panel.
             this.ClipToBounds = true;
 
-            this.Clip = new RectangleGeometry(new Rect(0.0d, 0.0d, this.Width, this.Height));
+            this.Clip = new RectangleGeometry(new Rect(0.0d, 0.0d, e.NewSize.Width, e.NewSize.Height));
         }
                 
         /// <summary>
@@ -229,7 +229,7 @@ namespace TallaTor
             if (m_dMaxHeight >= this.Height)
             {
                 m_dMaxHeight = 0.0d;
-                szAvailable = new Size(availableSize.Width - SystemManager.FlexParameters.ScrollBarThickness, availableSize.Height);
+                szAvailable = new Size(Math.Max(0.0d, availableSize.Width - SystemManager.FlexParameters.ScrollBarThickness), availableSize.Height);
 
                 foreach (SearchResultItem item in m_lsResults)
                 {
@@ -270,7 +270,7 @@ namespace TallaTor
                 m_VerticalScrollBar.Height = Math.Max(0.0d, this.Height - dHorizontalBarHeight);
                 m_VerticalScrollBar.Margin = new Thickness(0.0d);
 
-                szAvailable = new Size(availableSize.Width - SystemManager.FlexParameters.ScrollBarThickness, availableSize.Height);
+                szAvailable = new Size(Math.Max(0.0d, availableSize.Width - SystemManager.FlexParameters.ScrollBarThickness), availableSize.Height);
             }
 
             Size szTitle = DrawTitle(szAvailable, null);
@@ -402,6 +402,8 @@ namespace TallaTor
                 {
                     this.Children.Remove(this.m_VerticalScrollBar);
                 }
+
+                m_dVerticalOffset = 0.0d;
             }
 
             double dReservedVerticalHeight = 0.0d;
