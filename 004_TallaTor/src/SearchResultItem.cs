@@ -144,9 +144,8 @@ namespace TallaTor
 		internal Size DrawTitle( Size szAvailable, DrawingContext dc, Point ptTopLeft )
 		{
 			Size szMediumButton = SystemInformation.MediumCaptionButtonSize;
-			// Assumes a cloned button exists; MeasureSize returns before calling this when there
-			// is none, but OnRender and ArrangeOverride do not check.
-			Size szButtonSize = m_ClonedButton.MeasureSize( false, FLEX_DOCKING_ALIGN.NONE );
+			// Without a cloned button the button takes no space in the title.
+			Size szButtonSize = m_ClonedButton != null ? m_ClonedButton.MeasureSize( false, FLEX_DOCKING_ALIGN.NONE ) : new Size( 0, 0 );
 
 			double dButtonWidth = szButtonSize.Width;
 			double dButtonHeight = szButtonSize.Height;
@@ -155,7 +154,7 @@ namespace TallaTor
 
 			// The button text is read from the source button, not from the clone, while the size
 			// comes from the clone.
-			if( m_ItemInfo.Button.Text != null )
+			if( m_ItemInfo.Button != null && m_ItemInfo.Button.Text != null )
 			{
 				string csText = m_ItemInfo.Button.Text;
 				TallaTorUtil.RemoveAmpersand( ref csText );
