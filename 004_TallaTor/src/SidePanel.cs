@@ -423,8 +423,9 @@ namespace TallaTor
 		protected virtual void WidthChangedEvent()
 		{
 			m_bSizeChanged = true;
-			// Outside the designer, or before the first Arrange, only the flag is set.
-			if (!this.DesignMode || m_rectBounds.IsEmpty)
+			// Outside the designer, before the first Arrange, or when Width is automatic, only the
+			// flag is set.
+			if (!this.DesignMode || m_rectBounds.IsEmpty || Double.IsNaN(this.Width))
 				return;
 			m_rectBounds.Width = this.Width;
 		}
@@ -439,7 +440,7 @@ namespace TallaTor
 		protected virtual void HeightChangedEvent()
 		{
 			m_bSizeChanged = true;
-			if (!this.DesignMode || m_rectBounds.IsEmpty)
+			if (!this.DesignMode || m_rectBounds.IsEmpty || Double.IsNaN(this.Height))
 				return;
 			m_rectBounds.Height = this.Height;
 		}
@@ -609,7 +610,7 @@ namespace TallaTor
 				// a child (a toolbar restored or re-shown into its row).
 				if (lVirtualID == -1)
 				{
-					if (nVirtualToolStripIndex < m_lsVirtualToolStrips.Count)
+					if (nVirtualToolStripIndex >= 0 && nVirtualToolStripIndex < m_lsVirtualToolStrips.Count)
 					{
 						foundVTS = m_lsVirtualToolStrips[nVirtualToolStripIndex];
 					}
