@@ -23,6 +23,7 @@ namespace TallaTor
 		protected Point m_ptLeftButtonDownPanelPosAtMDIFrame = new Point(double.NaN, double.NaN);
 		protected Point m_ptPreCursorPosAtMDIFrame = new Point(double.NaN, double.NaN);
 		private Point m_ptPreviousMousePos = new Point(double.NaN, double.NaN);
+		private string m_szThemeWhenUnloaded = null;
 
 		#endregion
 
@@ -32,6 +33,28 @@ namespace TallaTor
 		{
 			SetDefaultBackground();
 			ResourcesManager.ThemeChanged += new ResourcesManager.ThemeChangedEventHandler(Resource_ThemeChanged);
+			this.Loaded += new RoutedEventHandler(Panel_Loaded);
+			this.Unloaded += new RoutedEventHandler(Panel_Unloaded);
+		}
+
+		private void Panel_Loaded(object sender, RoutedEventArgs e)
+		{
+			ResourcesManager.ThemeChanged -= new ResourcesManager.ThemeChangedEventHandler(Resource_ThemeChanged);
+			ResourcesManager.ThemeChanged += new ResourcesManager.ThemeChangedEventHandler(Resource_ThemeChanged);
+			// A theme chosen while the panel was out of the tree is applied now.
+			if (m_szThemeWhenUnloaded != null && m_szThemeWhenUnloaded != ResourcesManager.CurrentTheme)
+			{
+				ThemeChangedEventArgs args = new ThemeChangedEventArgs();
+				args.NewTheme = ResourcesManager.CurrentTheme;
+				args.OldTheme = m_szThemeWhenUnloaded;
+				Resource_ThemeChanged(null, args);
+			}
+		}
+
+		private void Panel_Unloaded(object sender, RoutedEventArgs e)
+		{
+			ResourcesManager.ThemeChanged -= new ResourcesManager.ThemeChangedEventHandler(Resource_ThemeChanged);
+			m_szThemeWhenUnloaded = ResourcesManager.CurrentTheme;
 		}
 
 		protected virtual void Resource_ThemeChanged(object sender, ThemeChangedEventArgs e)
@@ -116,8 +139,8 @@ namespace TallaTor
 		}
 
 		/// <summary>
-		/// A button-down event that still reports the button pressed only makes the MDI parent
-		/// record its start state. Otherwise the mouse is captured and the panel and cursor
+		/// A button-down event that still reports the button pressed makes the MDI parent
+		/// record its start state. Then the mouse is captured and the panel and cursor
 		/// positions in MDIFrame coordinates are stored as the drag origin.
 		/// </summary>
 		protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
@@ -128,7 +151,6 @@ namespace TallaTor
 			if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
 			{
 				TallaTorDockingManager.MDIParent.SaveStartInformation();
-				return;
 			}
 			this.CaptureMouse();
 			Point pt = TallaTorUtil.ConvertPointToScreenCoord(this, new Point(0,0));
