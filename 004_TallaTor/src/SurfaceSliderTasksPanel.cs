@@ -664,6 +664,17 @@ namespace TallaTor
         }
         #endregion DragOver
         #region Drop
+        /// <summary>
+        /// A drop ends the drag without a DragLeave, so the scroll timers stop here; the preview
+        /// also runs when a task group below takes the drop.
+        /// </summary>
+        protected override void OnPreviewDrop(DragEventArgs e)
+        {
+            base.OnPreviewDrop(e);
+            m_DragEventArg = null;
+            DestroyDetectDragScrollingTimer();
+            DestroyDragScrollingTimer();
+        }
         protected override void OnDrop(DragEventArgs e)
         {
             base.OnDrop(e);
