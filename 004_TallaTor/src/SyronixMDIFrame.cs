@@ -2147,6 +2147,10 @@ namespace TallaTor
             RightPanel.RemoveToolBar(bar);
             CaptionPanel.RemoveToolBar(bar);
             BottomPanel.RemoveToolBar(bar);
+            if (Children.Contains(bar))
+            {
+                Children.Remove(bar);
+            }
         }
 
         internal void RemoveAllToolBars()
@@ -2981,7 +2985,7 @@ namespace TallaTor
                                 Children.Add(m_FloatingBottomPanel);
                             }
 
-                            double dStatusBarHeight = StatusPanel.StatusBar.Parent == null || double.IsNaN(StatusPanel.StatusBar.Height) ? 0 : StatusPanel.StatusBar.Height;
+                            double dStatusBarHeight = StatusPanel.StatusBar == null || StatusPanel.StatusBar.Parent == null || double.IsNaN(StatusPanel.StatusBar.Height) ? 0 : StatusPanel.StatusBar.Height;
                             double BottomWidth = double.NaN;
                             double BottomHeight = double.NaN;
 
@@ -3659,7 +3663,7 @@ namespace TallaTor
             }
 
             double yPos = this.Height - m_BottomExtendedPanel.Height;
-            if (StatusPanel.StatusBar.Parent != null && !double.IsNaN(StatusPanel.StatusBar.Height))
+            if (StatusPanel.StatusBar != null && StatusPanel.StatusBar.Parent != null && !double.IsNaN(StatusPanel.StatusBar.Height))
             {
                 yPos -= StatusPanel.StatusBar.Height;
             }
@@ -4479,7 +4483,7 @@ namespace TallaTor
 
             // The new slider joins the tree only in full view with the slider shown. Otherwise it
             // waits for SwitchScreen to add it.
-            if (TallaTorDockingManager.Settings.FullView && this.ShowSurfaceSlider && MainSurfaceSlider != null)
+            if (TallaTorDockingManager.Settings.FullView && this.ShowSurfaceSlider && MainSurfaceSlider != null && !this.Children.Contains(MainSurfaceSlider))
             {
                 this.Children.Add(MainSurfaceSlider);
             }
