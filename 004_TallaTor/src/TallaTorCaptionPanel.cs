@@ -314,11 +314,10 @@ namespace TallaTor
             if (Parent == null || !(Parent is MDICaptionPanel)) return;
             MDICaptionPanel owner = Parent as MDICaptionPanel;
 
-            // Width and Height are read here as set values. While either is NaN the rectangle and
-            // the fill are not drawn as intended, which is why Refresh assigns them before
-            // arranging.
+            // The rendered size is read from ActualWidth and ActualHeight, so the rectangle and
+            // the fill are drawn even while Width or Height is unset.
             Geometry geoSystemRegion = owner.GetSystemButtonsAreaCurvePath();
-            RectangleGeometry rectGeometry = new RectangleGeometry(new Rect(0, 0, this.Width, this.Height));
+            RectangleGeometry rectGeometry = new RectangleGeometry(new Rect(0, 0, this.ActualWidth, this.ActualHeight));
             // The system buttons area is cut out of the panel rectangle, so the gradient never
             // paints beneath the system buttons.
             CombinedGeometry combMainAreaRegion = new CombinedGeometry(GeometryCombineMode.Exclude, rectGeometry, geoSystemRegion);
@@ -360,7 +359,7 @@ namespace TallaTor
             // the keep-in-view button, and a missing or unarranged button suppresses the title.
             if (TallaTorDockingManager.Settings.FullView)
             {                
-                dRightSide = Width;                
+                dRightSide = ActualWidth;                
             }
             else
             {
