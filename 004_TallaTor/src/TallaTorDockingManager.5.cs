@@ -413,10 +413,10 @@ namespace TallaTor
             // by zero.
             if (dTotalWidth <= 0.0002)
                 return;
-            // If the available width is zero or negative, dScale is infinite or negative. Math.Max
-            // then either keeps the infinity or clamps a negative value to 1, which means nothing
-            // is scaled.
-            dScale = dTotalWidth / dParentWidth;
+            // If the available width is zero or negative, dScale is set to infinity, so every
+            // panel is shrunk down to the minimum width. An empty client area gives an infinite
+            // width, which scales nothing.
+            dScale = dParentWidth > 0 || double.IsInfinity(dParentWidth) ? dTotalWidth / dParentWidth : double.PositiveInfinity;
             // A scale of 1 or below means the panels already fit. Panels are only ever shrunk
             // here, never grown.
             dScale = Math.Max(1.0f, dScale);
@@ -471,7 +471,7 @@ namespace TallaTor
             // The method returns when there is no scalable height, before the division below.
             if (dTotalHeight <= 0.0002)
                 return;
-            dScale = dTotalHeight / dParentHeight;
+            dScale = dParentHeight > 0 || double.IsInfinity(dParentHeight) ? dTotalHeight / dParentHeight : double.PositiveInfinity;
             dScale = Math.Max(1.0f, dScale);
 
             if (dScale > 1.0f)
