@@ -1016,14 +1016,14 @@ namespace TallaTor
         }
 
         /// <summary>
-        /// Matches panels on the side and also every auto-hide panel, whatever its side.
+        /// Matches only the auto-hide panels on the given side.
         /// </summary>
         internal static List<FlexPanel> GetAutoHidenPanels(FLEX_DOCKING_ALIGN nDock)
         {
             List<FlexPanel> lsResult = new List<FlexPanel>();
             foreach (FlexPanel childPanel in m_lsPanels)
             {
-                if (childPanel.FlexDock == nDock || childPanel.AutoHide)
+                if (childPanel.FlexDock == nDock && childPanel.AutoHide)
                 {
                     lsResult.Add(childPanel);
                 }
