@@ -38,6 +38,9 @@ namespace TallaTor {
 						itemValue = collection[0];
 						item = DesignerUtility.GetModelItem(itemValue as DependencyObject);
 					}
+					if (item == null || item.Parent == null) {
+						continue;
+					}
 					DependencyObject parent = item.Parent.GetCurrentValue() as DependencyObject;
 					if (parent is SurfaceSlider) {
 						if (CanBeSurfaceSliderChild(item) == false) {
