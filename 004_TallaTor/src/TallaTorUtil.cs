@@ -691,7 +691,10 @@ namespace TallaTor
 				if(border.Parent != null)
 				{
 					UIElement parentFocusScope = GetParentFocusScope(border.Parent as FrameworkElement);
-					FocusManager.SetFocusedElement(parentFocusScope, border.Parent as UIElement);
+					if (parentFocusScope != null)
+					{
+						FocusManager.SetFocusedElement(parentFocusScope, border.Parent as UIElement);
+					}
 				}
 			}
 			else
@@ -1130,13 +1133,16 @@ namespace TallaTor
 			Rect rectScreen = rectDevice;
 			if (TallaTorDockingManager.MDIParent != null)
 			{
-				// With an identity matrix the rectangle is returned as given, with no point
-				// conversion at all.
+				// With an identity matrix only the position is converted; the size is kept.
 				if (!TallaTorDockingManager.MDIParent.ConvertToScreenMatrix.IsIdentity)
 				{
 					Point ptScreen = ConvertPointToScreenCoord(visual, rectScreen.TopLeft);
 					Size szScreen = ConvertSizeToScreenCoord(rectScreen.Size);
 					rectScreen = new Rect(ptScreen, szScreen);
+				}
+				else
+				{
+					rectScreen = new Rect(ConvertPointToScreenCoord(visual, rectScreen.TopLeft), rectScreen.Size);
 				}
 			}
 
@@ -1158,6 +1164,10 @@ namespace TallaTor
 					Point ptDevice = ConvertPointFromScreenCoord(visual, rectDevice.TopLeft);
 					Size szDevice = ConvertSizeFromScreenCoord(rectDevice.Size);
 					rectDevice = new Rect(ptDevice, szDevice);
+				}
+				else
+				{
+					rectDevice = new Rect(ConvertPointFromScreenCoord(visual, rectDevice.TopLeft), rectDevice.Size);
 				}
 			}
 
