@@ -683,14 +683,13 @@ namespace TallaTor
                 }
             }
 
-            // Returns at once when there is nothing to wait for. WaitHandle.WaitAll throws on an
-            // empty array.
+            // Returns at once when there is nothing to wait for.
             if (panelList.Count == 0 && documentList.Count == 0)
                 return;
 
             // Two handles for each element. For example, 1 panel and 3 documents give 8 handles.
-            // WaitAll on an STA thread, or with more than 64 handles, throws, so the thread's
-            // apartment and the handle count both matter here.
+            // The handles are waited on one at a time, so any number of them can be waited on
+            // from a thread of either apartment.
             ManualResetEvent[] arrEvent = new ManualResetEvent[panelList.Count * 2 + documentList.Count * 2];
             int n = 0;
             foreach (FlexPanel panel in panelList)
@@ -704,7 +703,8 @@ namespace TallaTor
                 arrEvent[n++] = document.FirstLayoutDoneEvent;
             }
 
-            WaitHandle.WaitAll(arrEvent);
+            foreach (ManualResetEvent ev in arrEvent)
+                ev.WaitOne();
         }
 
         /// <summary>
