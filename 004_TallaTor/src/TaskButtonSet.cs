@@ -158,7 +158,8 @@ namespace TallaTor
                         // gap down from the top.
                         ptPos = new Point(0.0, SystemManager.FlexParameters.SmallTaskButtonWidth + SystemManager.FlexParameters.TaskButtonGap);
                         if (bRemovePos) {
-                            m_lsPositionsAvailable.Clear();
+                            m_lsPositionsAvailable.Remove(TaskButtonPositionInsideSet.BOTTOMLEFT);
+                            m_lsPositionsAvailable.Remove(TaskButtonPositionInsideSet.BOTTOMRIGHT);
                         }
                     }
                 }
