@@ -22,6 +22,7 @@ namespace TallaTor
         protected bool m_bHit = false;
         
         private Rect m_rectBounds = Rect.Empty;
+        private string m_szThemeWhenUnloaded = null;
         
 
         #endregion
@@ -42,6 +43,15 @@ namespace TallaTor
 
                 // 리소스 매니저 설정 변경시 이벤트
                 ResourcesManager.ThemeChanged += Resource_ThemeChanged;
+                this.Loaded += (s, args) =>
+                {
+                    ResourcesManager.ThemeChanged -= Resource_ThemeChanged;
+                    ResourcesManager.ThemeChanged += Resource_ThemeChanged;
+                    // A theme chosen while the header was out of the tree is applied now.
+                    if (m_szThemeWhenUnloaded != null && m_szThemeWhenUnloaded != ResourcesManager.CurrentTheme)
+                        Resource_ThemeChanged(null, new ThemeChangedEventArgs());
+                };
+                this.Unloaded += (s, args) => { ResourcesManager.ThemeChanged -= Resource_ThemeChanged; m_szThemeWhenUnloaded = ResourcesManager.CurrentTheme; };
             }
         }
         /// <summary>
@@ -181,12 +191,12 @@ namespace TallaTor
                 // Centred by default. For a 200 wide header and 80 wide text, x = 100 - 40 = 60.
                 // Left and right alignment use a 3 pixel inset, and the text always starts 3
                 // pixels from the top.
-                double dPosHorizontal = this.Width / 2 - fontText.Width / 2;
+                double dPosHorizontal = this.ActualWidth / 2 - fontText.Width / 2;
                 double dPosVertical = 3;
                 switch (ptg.Alignment)
                 {
                     case CONTENT_HORIZONTAL_ALIGNMENT.LEFT: dPosHorizontal = 3; dPosVertical = 3; break;
-                    case CONTENT_HORIZONTAL_ALIGNMENT.RIGHT: dPosHorizontal = this.Width - fontText.Width - 3; dPosVertical = 3; break;
+                    case CONTENT_HORIZONTAL_ALIGNMENT.RIGHT: dPosHorizontal = this.ActualWidth - fontText.Width - 3; dPosVertical = 3; break;
                 }
                 dc.DrawText(fontText, new Point(dPosHorizontal, dPosVertical));
             }
