@@ -34,9 +34,9 @@ namespace TallaTor.ToolContainerCustomizationSettings
         }
         private string m_szFont = SystemManager.FlexParameters.ToolItemFont.ToString();
         /// <summary>
-        /// Note that FontStyle starts from the font size value, not from a style value.
+        /// Note that FontStyle starts from the font style value.
         /// </summary>
-        private string m_szFontStyle = SystemManager.FlexParameters.ToolItemFontSize.ToString();
+        private string m_szFontStyle = SystemManager.FlexParameters.ToolItemFontStyle.ToString();
         private string m_szFontWeight = SystemManager.FlexParameters.ToolItemFontWeight.ToString();
         private string m_szFontColor = TallaTorUtil.GetNameByColor(SystemManager.FlexParameters.ToolItemFontColor);
         private Brush m_FontBrush;
