@@ -20,7 +20,7 @@ namespace TallaTor.ToolContainerCustomizationSettings
                 /// </summary>
                 private long m_nID = -1;
                 private string m_szFont = FlexParameters.ToolItemFont.ToString();
-                private string m_szFontStyle = FlexParameters.ToolItemFontSize.ToString();
+                private string m_szFontStyle = FlexParameters.ToolItemFontStyle.ToString();
                 private string m_szFontWeight = FlexParameters.ToolItemFontWeight.ToString();
                 /// <summary>
                 /// The initial color is kept as a name because the name is the form that gets
