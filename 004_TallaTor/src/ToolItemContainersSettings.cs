@@ -18,6 +18,7 @@ namespace TallaTor
 
         public ToolItemContainersSettings()
         {
+            FontBrush=new SolidColorBrush( TallaTorUtil.GetColorByName( m_szFontColor ) );
         }
 
 
@@ -173,9 +174,8 @@ namespace TallaTor
             }
             set
             {
-                // FontBrush is rebuilt only when the colour name changes. A name equal to the
-                // default never builds a brush, so FontBrush stays null until another colour is
-                // set.
+                // FontBrush is rebuilt only when the colour name changes. The constructor builds
+                // the brush for the default colour.
                 if (m_szFontColor==value)
                     return;
                 m_szFontColor=value;
