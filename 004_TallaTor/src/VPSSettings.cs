@@ -53,9 +53,9 @@ namespace TallaTor
         public override void InsertChildPageIDAt(int nIndex, long nChildID)
         {
             TallaTorDockingManager.MDIParent.Settings.RemoveChildPageIDFromAllVirtualPanelSheet(nChildID, this);
-            // Only an index of an existing entry is taken, so this can never append; an empty list
-            // rejects every index.
-            if (nIndex < 0 || nIndex >= m_lsChildPageIDs.Count)
+            // An index of an existing entry or the end position is taken, so this can also append,
+            // even to an empty list.
+            if (nIndex < 0 || nIndex > m_lsChildPageIDs.Count)
                 return;//"nIndex" is fail,so return
             // Unlike the other adds, a listed parent tab sheet is not checked here.
             if (System.Array.IndexOf(this.CIDs, nChildID) != -1)
