@@ -862,7 +862,8 @@ namespace TallaTor
 
             // The page is queued before the waiter thread starts, so the thread sees it in
             // m_lsAddingPages. The real insertion happens later in DoAddPage on the UI thread.
-            m_lsAddingPages.Add(newPageInfo);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Add(newPageInfo);
             Thread thread = new Thread(new ThreadStart(AddPageThreadProc));
             newPageInfo.m_Thread = thread;
             m_lsThreads.Add(thread);
@@ -878,26 +879,30 @@ namespace TallaTor
         /// <summary>
         /// Runs on a worker thread. It waits until every queued page has finished both its
         /// animation and its first layout, then hands the add back to the dispatcher. It reads
-        /// m_lsAddingPages without a lock while the UI thread may change it.
+        /// m_lsAddingPages under a lock, because the UI thread may change it.
         /// </summary>
         internal    void    AddPageThreadProc()
         {
             Thread.BeginCriticalRegion();
 
             {
-                int nUnanimatedPanelGroupSize = m_lsAddingPages.Count;
-                // Two handles per pending page: the animation event followed by the first-layout
-                // event.
-                ManualResetEvent[] events = new ManualResetEvent[nUnanimatedPanelGroupSize * 2];
-                if (nUnanimatedPanelGroupSize > 0)
+                ManualResetEvent[] events;
+                lock (m_lsAddingPages)
                 {
-                    for (int i = 0; i < nUnanimatedPanelGroupSize; i++)
+                    int nUnanimatedPanelGroupSize = m_lsAddingPages.Count;
+                    // Two handles per pending page: the animation event followed by the first-layout
+                    // event.
+                    events = new ManualResetEvent[nUnanimatedPanelGroupSize * 2];
+                    if (nUnanimatedPanelGroupSize > 0)
                     {
-                        AddPageInfo info = m_lsAddingPages[i];
-                        FlexPanel panel = info.m_Page as FlexPanel;
+                        for (int i = 0; i < nUnanimatedPanelGroupSize; i++)
+                        {
+                            AddPageInfo info = m_lsAddingPages[i];
+                            FlexPanel panel = info.m_Page as FlexPanel;
 
-                        events[i * 2] = panel.AnimatePanel.Event;
-                        events[i * 2 + 1] = panel.FirstLayoutDoneEvent;
+                            events[i * 2] = panel.AnimatePanel.Event;
+                            events[i * 2 + 1] = panel.FirstLayoutDoneEvent;
+                        }
                     }
                 }
 
@@ -913,10 +918,14 @@ namespace TallaTor
 
                 // Finds the entry this thread was started for. If none is found, info1 is null
                 // when DoAddPage runs.
-                AddPageInfo info1 = m_lsAddingPages.Find(delegate(AddPageInfo foundInfo)
+                AddPageInfo info1;
+                lock (m_lsAddingPages)
                 {
-                    return foundInfo.m_Thread == thisThread;
-                });
+                    info1 = m_lsAddingPages.Find(delegate(AddPageInfo foundInfo)
+                    {
+                        return foundInfo.m_Thread == thisThread;
+                    });
+                }
                 // The add is marshalled back to the UI thread, because WPF elements and the page
                 // lists may only be changed there.
                 TallaTorDockingManager.MDIParent.Dispatcher.BeginInvoke(DispatcherPriority.Input,
@@ -947,7 +956,8 @@ namespace TallaTor
             FlexPanel panel = (FlexPanel)info.m_Page;
             panel.AddInsertPageEvent.Set();
             bool bUsingFirstChildInfo = info.m_bUsingFirstChildInfo;
-            m_lsAddingPages.Remove( info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Remove( info);
             if (panel.Discarded)
                 return;
 
@@ -1088,7 +1098,7 @@ namespace TallaTor
             }
 
             // The target slot is predicted with the page placed at nIndex.
-            Rect childRect = GetChildPanelBoundsAtMDIFrame(panel, panel, panel, nIndex);
+            Rect childRect = GetChildPanelBoundsAtMDIFrame(panel, panel, panel, Math.Min(nIndex, PagesCount));
 
             if (MyUtil.IsRectInvalid(childRect) || childRect.IsEmpty)
             {
@@ -1103,7 +1113,8 @@ namespace TallaTor
                 DoInsertPage(newPageInfo);
                 return;
             }
-            m_lsAddingPages.Add(newPageInfo);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Add(newPageInfo);
             Thread thread = new Thread(new ThreadStart(InsertPageThreadProc));
             newPageInfo.m_Thread = thread;
             m_lsThreads.Add(thread);
@@ -1121,17 +1132,21 @@ namespace TallaTor
             Thread.BeginCriticalRegion();
 
             {
-                int nUnanimatedPanelGroupSize = m_lsAddingPages.Count;
-                ManualResetEvent[] events = new ManualResetEvent[nUnanimatedPanelGroupSize * 2];
-                if (nUnanimatedPanelGroupSize > 0)
+                ManualResetEvent[] events;
+                lock (m_lsAddingPages)
                 {
-                    for (int i = 0; i < nUnanimatedPanelGroupSize; i++)
+                    int nUnanimatedPanelGroupSize = m_lsAddingPages.Count;
+                    events = new ManualResetEvent[nUnanimatedPanelGroupSize * 2];
+                    if (nUnanimatedPanelGroupSize > 0)
                     {
-                        AddPageInfo info = m_lsAddingPages[i];
-                        FlexPanel panel = info.m_Page as FlexPanel;
+                        for (int i = 0; i < nUnanimatedPanelGroupSize; i++)
+                        {
+                            AddPageInfo info = m_lsAddingPages[i];
+                            FlexPanel panel = info.m_Page as FlexPanel;
 
-                        events[i * 2] = panel.AnimatePanel.Event;
-                        events[i * 2 + 1] = panel.FirstLayoutDoneEvent;
+                            events[i * 2] = panel.AnimatePanel.Event;
+                            events[i * 2 + 1] = panel.FirstLayoutDoneEvent;
+                        }
                     }
                 }
 
@@ -1143,10 +1158,14 @@ namespace TallaTor
                         m_lsThreads.Remove(thisThread);
                 }
 
-                AddPageInfo info1 = m_lsAddingPages.Find(delegate(AddPageInfo foundInfo)
+                AddPageInfo info1;
+                lock (m_lsAddingPages)
                 {
-                    return foundInfo.m_Thread == thisThread;
-                });
+                    info1 = m_lsAddingPages.Find(delegate(AddPageInfo foundInfo)
+                    {
+                        return foundInfo.m_Thread == thisThread;
+                    });
+                }
                 TallaTorDockingManager.MDIParent.Dispatcher.BeginInvoke(DispatcherPriority.Input,
                     (Action)delegate()
                     {
@@ -1178,7 +1197,8 @@ namespace TallaTor
             FlexPanel panel = (FlexPanel)info.m_Page;
             panel.AddInsertPageEvent.Set();
             bool bUsingFirstChildInfo = info.m_bUsingFirstChildInfo;
-            m_lsAddingPages.Remove( info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Remove( info);
             if (panel.Discarded)
                 return;
 
@@ -1366,8 +1386,9 @@ namespace TallaTor
         }
 
         /// <summary>
-        /// Once only one page, counting pending pages, would be left, the sheet dissolves. The page
-        /// that remains goes back into the container as a plain panel and the sheet is removed.
+        /// Once only one page, counting pending pages, would be left and it is a placed page, the
+        /// sheet dissolves. The page that remains goes back into the container as a plain panel
+        /// and the sheet is removed.
         /// </summary>
         internal    void    RemovePage(FlexPanel panel, bool bUpdateSettings)
         {
@@ -1379,7 +1400,7 @@ namespace TallaTor
 
             TallaTorDockingManager.ForcedActiveControl = panel;
             m_lsPages.Remove(panel);
-            if (m_lsPages.Count + m_lsAddingPages.Count == 1)
+            if (m_lsPages.Count > 0 && m_lsPages.Count + m_lsAddingPages.Count == 1)
             {
                 RestoreToPanels(bUpdateSettings);
                 TallaTorDockingManager.ForcedActiveControl = null;
@@ -1403,8 +1424,7 @@ namespace TallaTor
             childPage.LeftButtonDownPanelPosAtMDIFrame = LeftButtonDownPanelPosAtMDIFrame;
             TallaTorDockingManager.ForcedActiveControl = childPage;
             TallaTorDockingManager.InsertPanelAtFrontOf(this, childPage, bUpdateSettings);
-            // This call finds m_lsPages empty after the removal, and 0 + pending can only equal 1
-            // if a page is still pending, so it normally returns without re-entering
+            // This call finds m_lsPages empty after the removal, so it returns without re-entering
             // RestoreToPanels.
             RemovePage(childPage, bUpdateSettings);               
 
@@ -3178,7 +3198,8 @@ namespace TallaTor
             if (m_lsAddingPages.Count == 0)
                 return pages;
 
-            m_lsAddingPages.Sort(new AddPageInfoListSorter());
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Sort(new AddPageInfoListSorter());
             foreach (AddPageInfo pageInfo in m_lsAddingPages)
             {
                 FlexPanel panel = pageInfo.m_Page as FlexPanel;
