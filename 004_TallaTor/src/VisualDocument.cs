@@ -323,7 +323,7 @@ namespace TallaTor
 
 			// Fires on attach: the clip starts at zero size and the fade-in begins. On any other
 			// parent change the clip is cleared and the event is signalled.
-			if (Parent != oldParent)
+			if (VisualParent != null)
 			{
 				m_Event.Reset();
 				m_Geometry = new RectangleGeometry(new Rect(0, 0, 0, 0), 0, 0);
