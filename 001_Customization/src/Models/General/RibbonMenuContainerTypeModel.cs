@@ -385,8 +385,7 @@ namespace Customization.Models.General
         /// </summary>
         internal override bool Apply(bool bUpdateContainer)
         {
-            // This is cleared at the start of every call, even when the method later returns
-            // false.
+            // This is cleared at the start of every call.
             IsDirty = false;
 
             // False is passed for bUpdateContainer. Refreshing is left to the end of this method,
@@ -400,11 +399,9 @@ namespace Customization.Models.General
                 // bApplied reflects only the base result.
                 ToolItemContainersSettings pSettings = null;
 
-                // Missing or non-ribbon settings return false before any refresh, even if the base
-                // already applied changes.
-                if (TorsaVoToolItemManager.GetToolItemContainerSettingByID(ContainerType, ref pSettings) == false || pSettings is RibbonMenuContainersSettings == false)
-                    return false;
-
+                // Missing or non-ribbon settings skip the ribbon fields; base changes still refresh.
+                if (TorsaVoToolItemManager.GetToolItemContainerSettingByID(ContainerType, ref pSettings) && pSettings is RibbonMenuContainersSettings)
+                {
                 RibbonMenuContainersSettings m = pSettings as RibbonMenuContainersSettings;
 
                 // Each field is written only when it differs. So bApplied becomes true only on a
@@ -479,6 +476,7 @@ namespace Customization.Models.General
                     m.CategoryFontColor = CategoryFontColor;
                     bApplied = true;
                 }
+                }
             }
                 
             // Containers are refreshed only when something changed and the caller asked for it.
@@ -502,8 +500,7 @@ namespace Customization.Models.General
                 }
             }
 
-            // This returns true even when nothing changed. False comes only from missing or
-            // mismatched settings.
+            // This returns true even when nothing changed.
             return true;
         }
     }
