@@ -209,7 +209,7 @@ namespace Customization.Models.General
         /// </summary>
         internal override bool Apply(bool bUpdateContainer)
         {
-            // This is cleared on every call, even when false is returned below.
+            // This is cleared on every call.
             IsDirty = false;
 
             // False is passed for bUpdateContainer. The refresh runs once at the end, after the
@@ -222,11 +222,9 @@ namespace Customization.Models.General
                 // With UseDefaultSetting on, the stored toolbar settings are left untouched.
                 ToolItemContainersSettings pSettings = null;
 
-                // Missing or non-toolbar settings return false with no refresh, even after base
-                // changes.
-                if (TorsaVoToolItemManager.GetToolItemContainerSettingByID(ContainerType, ref pSettings) == false || pSettings is ToolBarContainersSettings == false)
-                    return false;
-
+                // Missing or non-toolbar settings skip the toolbar fields; base changes still refresh.
+                if (TorsaVoToolItemManager.GetToolItemContainerSettingByID(ContainerType, ref pSettings) && pSettings is ToolBarContainersSettings)
+                {
                 ToolBarContainersSettings m = pSettings as ToolBarContainersSettings;
 
                 // Fields are written only when they differ, so bApplied reflects real changes.
@@ -262,6 +260,7 @@ namespace Customization.Models.General
                     m.ToolBarFontColor = ToolBarFontColor;
                     bApplied = true;
                 }
+                }
             }
 
             if (bApplied)
@@ -284,8 +283,7 @@ namespace Customization.Models.General
                 }
             }
 
-            // This returns true even with no change. False comes only when the settings are
-            // missing or of another type.
+            // This returns true even with no change.
             return true;
         }
     }
