@@ -24,6 +24,7 @@ namespace TallaTor.Design
         private ComboBox m_AddToolItemComboBox = null;
 
         private AdornerPanel m_AdornerPanel = null;
+        private ModelItemCollection m_ParentCollection = null;
 
         /// <summary>
         /// NaN marks that the combo box has not been placed yet; placement uses it to choose its
@@ -63,8 +64,9 @@ namespace TallaTor.Design
             DesignerUtility.RemoveDecoratorBounds(dView);
                     
             dView.ZoomLevelChanged += new EventHandler(DesignView_ZoomLevelChanged);
-            // Unhooked in TaskGroup_Unloaded.
-            m_AdornedControlModel.Parent.Content.Collection.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
+            // Unhooked in Deactivate and TaskGroup_Unloaded.
+            m_ParentCollection = m_AdornedControlModel.Parent.Content.Collection;
+            m_ParentCollection.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
 
             TaskGroup = item.GetCurrentValue() as TaskGroup;
 
@@ -80,6 +82,8 @@ namespace TallaTor.Design
             {
                 dView.ZoomLevelChanged -= new EventHandler(DesignView_ZoomLevelChanged);
             }
+            if (m_ParentCollection != null)
+                m_ParentCollection.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
 
             DestroyAdornerPanel();
 
@@ -190,9 +194,10 @@ namespace TallaTor.Design
 
         protected void TaskGroup_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Assumes the group model has a parent whose Content is a collection; that handler is
-            // unhooked here.
-            m_AdornedControlModel.Parent.Content.Collection.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
+            // The collection hooked in Activate is kept, since the model parent may be cleared
+            // already.
+            if (m_ParentCollection != null)
+                m_ParentCollection.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
 
             DestroyAdornerPanel();
             TaskGroup = null;
