@@ -64,8 +64,8 @@ namespace TallaTor.Design
             base.Activate(item);
 
             this.m_AdornedControlModel = item;
-            // Listens on the parent's content collection, not the strip's own. The Unloaded
-            // handler detaches this same collection.
+            // Listens on the parent's content collection, not the strip's own. Deactivate and the
+            // Unloaded handler detach this same collection.
             this.m_AdornedControlModel.Parent.Content.Collection.CollectionChanged +=
                 new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
 
@@ -272,6 +272,11 @@ namespace TallaTor.Design
                 view.LayoutUpdated -= new EventHandler(DesignView_LayoutUpdated);
                 view.ZoomLevelChanged -= new EventHandler(DesignView_ZoomLevelChanged);                
             }
+            if (null != this.m_ParentCategoryModel)
+            {
+                this.m_ParentCategoryModel.Content.Collection.CollectionChanged -=
+                    new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
+            }
             DestroyAdornerPanel();
 
             this.RibbonStrip = null;
@@ -388,7 +393,7 @@ namespace TallaTor.Design
         /// <param name="e">Event argument<br />事件参数</param>
         protected void RibbonStrip_Unloaded(Object sender, RoutedEventArgs e)
         {
-            this.m_AdornedControlModel.Parent.Content.Collection.CollectionChanged -=
+            this.m_ParentCategoryModel.Content.Collection.CollectionChanged -=
                 new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
 
             DestroyAdornerPanel();
