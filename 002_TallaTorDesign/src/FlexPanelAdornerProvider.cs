@@ -164,7 +164,7 @@ namespace TallaTor.Design
             object selItem = DesignerUtility.GetSelectedItem(m_Panel);
             // Selection moves to the embedded content only when nothing is selected or the panel
             // itself is selected, so the user's own selection of a child is kept.
-            if (selItem == null || selItem is FlexPanel)
+            if (m_AdornedControlModel != null && (selItem == null || selItem is FlexPanel))
             {
                 ModelItemCollection col = m_AdornedControlModel.Properties["Children"].Collection;
                 DesignerView view = GetDesignerView();
