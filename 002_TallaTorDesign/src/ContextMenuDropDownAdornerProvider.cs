@@ -258,6 +258,8 @@ namespace TallaTor.Design
             {
                 this.m_Menu.Unloaded -= Menu_Unloaded;
                 this.m_Menu.SizeChanged -= Menu_SizeChanged;
+                this.m_AdornedControlModel.Root.PropertyChanged -= Root_PropertyChanged;
+                DesignView_Unloaded(sender, e);
                 this.m_AdornedControlModel = null;
             }
         }
