@@ -54,8 +54,8 @@ namespace TallaTor.Design
                 View.ZoomLevelChanged += new EventHandler(DesignView_ZoomLevelChanged);
                 View.SizeChanged += new SizeChangedEventHandler(DesignView_SizeChanged);
 
-                // A null Designer marks the first activation for this menu instance. Size sync,
-                // child cleanup and the Unloaded/SizeChanged hooks happen only then.
+                // A null Designer marks the first activation for this menu instance. Size sync
+                // and child cleanup happen only then.
                 if (m_Menu.Designer == null)
                 {
                     Size designSize = DesignerUtility.GetDesignSize(m_AdornedControlModel);
@@ -70,11 +70,11 @@ namespace TallaTor.Design
 
                     TranslateMenuToLeftTopCorner();
                     m_Menu.Designer = new TallaTorDesigner(m_Menu);
-
-                    // 코드에서 로딩될때가 아니라, 디자이너에서 작업 해 줄때만 실행 되도록.
-                    m_Menu.Unloaded += new RoutedEventHandler(Menu_Unloaded);
-                    m_Menu.SizeChanged += new SizeChangedEventHandler(Menu_SizeChanged);
                 }
+
+                // 코드에서 로딩될때가 아니라, 디자이너에서 작업 해 줄때만 실행 되도록.
+                m_Menu.Unloaded += new RoutedEventHandler(Menu_Unloaded);
+                m_Menu.SizeChanged += new SizeChangedEventHandler(Menu_SizeChanged);
             }
 
             // Clears any visible sub-menus and sub-panel left from the previous selection before
