@@ -91,9 +91,10 @@ namespace TallaTor.Design
 
                     // create a designer for this menu
                     m_Menu.Designer = new TallaTorDesigner(m_Menu);
-                    m_Menu.Unloaded += new RoutedEventHandler(Menu_Unloaded);
-                    m_Menu.SizeChanged += new SizeChangedEventHandler(Menu_SizeChanged);
                 } 
+
+                m_Menu.Unloaded += new RoutedEventHandler(Menu_Unloaded);
+                m_Menu.SizeChanged += new SizeChangedEventHandler(Menu_SizeChanged);
             }
 
             if (m_Menu != null && m_Menu.Designer != null)
@@ -248,6 +249,8 @@ namespace TallaTor.Design
                 // clear the previous monitor
                 m_Menu.Unloaded -= new RoutedEventHandler(Menu_Unloaded);
                 m_Menu.SizeChanged -= new SizeChangedEventHandler(Menu_SizeChanged);
+                m_AdornedControlModel.Root.PropertyChanged -= new PropertyChangedEventHandler(Root_PropertyChanged);
+                DesignView_Unloaded(sender, e);
                
                 m_AdornedControlModel = null;
             }
