@@ -63,7 +63,7 @@ namespace TallaTor.Design
                 designerView.SizeChanged += new SizeChangedEventHandler(DesignView_SizeChanged);
 
                 // A null Designer means this toolbar instance has not been prepared yet, so
-                // sizing, cleanup and handler hookup happen once per instance.
+                // sizing and cleanup happen once per instance.
                 if(m_ToolBar.Designer == null) // at Design time
                 {
                     Size designerSize = DesignerUtility.GetDesignSize(m_AdornedControlModel);
@@ -84,9 +84,10 @@ namespace TallaTor.Design
                     TranslateMenuToLeftTopCorner();
 
                     m_ToolBar.Designer = new TallaTorDesigner(m_ToolBar);
-                    m_ToolBar.Unloaded += new RoutedEventHandler(ToolBar_Unloaded);
-                    m_ToolBar.SizeChanged += new SizeChangedEventHandler(ToolBar_SizeChanged);
                 }
+
+                m_ToolBar.Unloaded += new RoutedEventHandler(ToolBar_Unloaded);
+                m_ToolBar.SizeChanged += new SizeChangedEventHandler(ToolBar_SizeChanged);
             }
 
             // Sub-menus opened for an earlier selection are disconnected first, then the list is
@@ -155,6 +156,8 @@ namespace TallaTor.Design
             {
                 m_ToolBar.Unloaded -= new RoutedEventHandler(ToolBar_Unloaded);
                 m_ToolBar.SizeChanged -= new SizeChangedEventHandler(ToolBar_SizeChanged);
+                m_AdornedControlModel.Root.PropertyChanged -= new PropertyChangedEventHandler(Root_PropertyChanged);
+                DesignView_Unloaded(sender, e);
                 m_AdornedControlModel = null;
             }
         }
