@@ -40,8 +40,8 @@ namespace TallaTor.Design
 				designerView.LayoutUpdated += this.DesignView_LayoutUpdated;
 				designerView.ZoomLevelChanged += this.DesignView_ZoomLevelChanged;
 				designerView.SizeChanged += this.DesignView_SizeChanged;
-				// A null Designer means this slider instance has not been set up yet. Resizing,
-				// child cleanup and the slider's own handlers happen once per instance.
+				// A null Designer means this slider instance has not been set up yet. Resizing
+				// and child cleanup happen once per instance.
 				if (this.m_SurfaceSlider.Designer == null)
 				{
 					Size designSize = DesignerUtility.GetDesignSize(this.m_AdornedControlModel);
@@ -60,9 +60,9 @@ namespace TallaTor.Design
 					}
 					this.TranslateSurfaceSliderToLeftTopCorner();
 					this.m_SurfaceSlider.Designer = new TallaTorSurfaceSliderDesigner(this.m_SurfaceSlider);
-					this.m_SurfaceSlider.Unloaded += this.SurfaceSlider_Unloaded;
-					this.m_SurfaceSlider.SizeChanged += this.SurfaceSlider_SizeChanged;
 				}
+				this.m_SurfaceSlider.Unloaded += this.SurfaceSlider_Unloaded;
+				this.m_SurfaceSlider.SizeChanged += this.SurfaceSlider_SizeChanged;
 			}
 			
 			if (this.m_SurfaceSlider != null && this.m_SurfaceSlider.Designer != null)
@@ -113,6 +113,8 @@ namespace TallaTor.Design
 			{
 				this.m_SurfaceSlider.Unloaded -= this.SurfaceSlider_Unloaded;
 				this.m_SurfaceSlider.SizeChanged -= this.SurfaceSlider_SizeChanged;
+				this.m_AdornedControlModel.Root.PropertyChanged -= this.Root_PropertyChanged;
+				this.DesignView_Unloaded(sender, e);
 				this.m_AdornedControlModel = null;
 			}
 		}
