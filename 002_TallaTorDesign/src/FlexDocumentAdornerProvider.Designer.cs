@@ -46,9 +46,6 @@ namespace TallaTor.Design
 
                     m_Document.Designer = new TallaTorDocumentDesigner(m_Document);
 
-                    m_Document.Unloaded += Document_Unloaded;
-                    m_Document.SizeChanged += Document_SizeChanged;
-
                     if (m_Document.Content != null)
                     {
                         ModelItemCollection children =
@@ -59,6 +56,9 @@ namespace TallaTor.Design
                         DesignerUtility.SelectItem(designerView, contentModelItem);
                     }
                 }
+
+                m_Document.Unloaded += Document_Unloaded;
+                m_Document.SizeChanged += Document_SizeChanged;
             }
         }
 
@@ -92,6 +92,7 @@ namespace TallaTor.Design
             {
                 m_Document.Unloaded -= Document_Unloaded;
                 m_Document.SizeChanged -= Document_SizeChanged;
+                DesignView_Unloaded(sender, e);
 
                 m_AdornedControlModel = null;
             }
