@@ -48,17 +48,14 @@ namespace TallaTor.Design
 
                 view.SizeChanged += new SizeChangedEventHandler(DesignView_SizeChanged);
 
-                // A non-null Designer marks a panel already set up, so the panel handlers are
-                // attached once per panel instance.
+                // A non-null Designer marks a panel already set up, so the designer is created
+                // once per panel instance.
                 if(m_Panel.Designer == null)
                 {
                     //设定子面板的原点为左上角
                     TranslateToLeftTopCorner();
                     m_Panel.Designer = new TallaTorPanelDesigner(m_Panel);
 
-                    m_Panel.Unloaded += new RoutedEventHandler(Document_Unloaded);
-                    // Subscribe for changes to the design time document size–such as when the user uses the Properties window, or drags the thumbs.
-                    m_Panel.SizeChanged += new SizeChangedEventHandler(Document_SizeChanged);
                     //现将ChildPanel选中
                     if(m_Panel.Content != null)
                     {
@@ -70,7 +67,9 @@ namespace TallaTor.Design
                     }
                 }
 
-                
+                m_Panel.Unloaded += new RoutedEventHandler(Document_Unloaded);
+                // Subscribe for changes to the design time document size–such as when the user uses the Properties window, or drags the thumbs.
+                m_Panel.SizeChanged += new SizeChangedEventHandler(Document_SizeChanged);
             }
         }
         /// <summary>
@@ -111,6 +110,7 @@ namespace TallaTor.Design
             {
                 m_Panel.Unloaded -= new RoutedEventHandler(Document_Unloaded);
                 m_Panel.SizeChanged -= new SizeChangedEventHandler(Document_SizeChanged);
+                DesignView_Unloaded(sender, e);
                 m_AdornedControlModel = null;
             }
         }
