@@ -309,7 +309,9 @@ namespace TallaTor.Design
 
             // Zero sizes mean layout has not run yet; arranging then would use a meaningless
             // origin.
-            if ((dv.Width == 0) || (dv.Height == 0) || (dMenuWidth == 0) || (dMenuHeight == 0))
+            double dViewWidth = Double.IsNaN(dv.Width) ? dv.ActualWidth : dv.Width;
+            double dViewHeight = Double.IsNaN(dv.Height) ? dv.ActualHeight : dv.Height;
+            if ((dViewWidth == 0) || (dViewHeight == 0) || (dMenuWidth == 0) || (dMenuHeight == 0))
             {
                 // We aren't ready to translate yet
                 return;
@@ -326,7 +328,7 @@ namespace TallaTor.Design
             // appears at the stored top-left. For example, an origin of (120, 80) arranges at
             // (-120, -80).
             dv.Arrange(new Rect(new Point(-m_Menu.InitMenuTopLeft_AtDesignTime.X, -m_Menu.InitMenuTopLeft_AtDesignTime.Y), 
-                                new Size(dv.Width, dv.Height)));
+                                new Size(dViewWidth, dViewHeight)));
         }
 
         protected override void Deactivate()
