@@ -196,7 +196,9 @@ namespace TallaTor.Design
             double actualWidth = (double)m_AdornedControlModel.Properties["ActualWidth"].ComputedValue;
             double actualHeight = (double)m_AdornedControlModel.Properties["ActualHeight"].ComputedValue;
 
-            if (designerView.Width == 0 || designerView.Height == 0 || actualWidth == 0 || actualHeight == 0)
+            double viewWidth = double.IsNaN(designerView.Width) ? designerView.ActualWidth : designerView.Width;
+            double viewHeight = double.IsNaN(designerView.Height) ? designerView.ActualHeight : designerView.Height;
+            if (viewWidth == 0 || viewHeight == 0 || actualWidth == 0 || actualHeight == 0)
                 return;
 
             if (double.IsNaN(m_ToolBar.InitMenuTopLeft_AtDesignTime.X) || double.IsNaN(m_ToolBar.InitMenuTopLeft_AtDesignTime.Y))
@@ -206,7 +208,7 @@ namespace TallaTor.Design
             designerView.InvalidateVisual();
             // The view is arranged at the negated offset. For example, an offset of (120, 80) puts
             // the view's origin at (-120, -80), so the toolbar lands near the top-left corner.
-            designerView.Arrange(new Rect(new Point(-m_ToolBar.InitMenuTopLeft_AtDesignTime.X, -m_ToolBar.InitMenuTopLeft_AtDesignTime.Y), new Size(designerView.Width, designerView.Height)));
+            designerView.Arrange(new Rect(new Point(-m_ToolBar.InitMenuTopLeft_AtDesignTime.X, -m_ToolBar.InitMenuTopLeft_AtDesignTime.Y), new Size(viewWidth, viewHeight)));
         }
         //================================================================
         protected override void Deactivate()
