@@ -128,7 +128,9 @@ namespace TallaTor.Design
             double dWidth = (double)m_AdornedControlModel.Properties["Width"].ComputedValue;
             double dHeight = (double)m_AdornedControlModel.Properties["Height"].ComputedValue;
 
-            if (designerView.Width == 0 || designerView.Height == 0 || dWidth == 0 || dHeight == 0)
+            double dViewWidth = double.IsNaN(designerView.Width) ? designerView.ActualWidth : designerView.Width;
+            double dViewHeight = double.IsNaN(designerView.Height) ? designerView.ActualHeight : designerView.Height;
+            if (dViewWidth == 0 || dViewHeight == 0 || dWidth == 0 || dHeight == 0)
                 return;
 
             if(double.IsNaN(m_Document.InitMenuTopLeft_AtDesignTime.X) || double.IsNaN(m_Document.InitMenuTopLeft_AtDesignTime.Y))
@@ -136,7 +138,7 @@ namespace TallaTor.Design
 
             designerView.InvalidateArrange();
             designerView.InvalidateVisual();
-            designerView.Arrange(new Rect(new System.Windows.Point(-m_Document.InitMenuTopLeft_AtDesignTime.X, -m_Document.InitMenuTopLeft_AtDesignTime.Y), new System.Windows.Size(designerView.Width, designerView.Height)));
+            designerView.Arrange(new Rect(new System.Windows.Point(-m_Document.InitMenuTopLeft_AtDesignTime.X, -m_Document.InitMenuTopLeft_AtDesignTime.Y), new System.Windows.Size(dViewWidth, dViewHeight)));
         }
 
         protected override void Deactivate()
