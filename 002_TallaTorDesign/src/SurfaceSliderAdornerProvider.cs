@@ -159,7 +159,9 @@ namespace TallaTor.Design
 			double width = (double)this.m_AdornedControlModel.Properties["ActualWidth"].ComputedValue;
 			double height = (double)this.m_AdornedControlModel.Properties["ActualHeight"].ComputedValue;
 			// Zero sizes mean layout has not run yet. Arranging then would use meaningless bounds.
-			if (designerView.Width == 0.0 || designerView.Height == 0.0 || width == 0.0 || height == 0.0)
+			double viewWidth = double.IsNaN(designerView.Width) ? designerView.ActualWidth : designerView.Width;
+			double viewHeight = double.IsNaN(designerView.Height) ? designerView.ActualHeight : designerView.Height;
+			if (viewWidth == 0.0 || viewHeight == 0.0 || width == 0.0 || height == 0.0)
 			{
 				return;
 			}
@@ -174,7 +176,7 @@ namespace TallaTor.Design
 			// The view is arranged at the negated offset, which moves its content up and left so
 			// the slider sits near the view's top-left corner. Example: an offset of (150, 80)
 			// arranges the view at (-150, -80).
-			designerView.Arrange(new Rect(new Point(-this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.X, -this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.Y), new Size(designerView.Width, designerView.Height)));
+			designerView.Arrange(new Rect(new Point(-this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.X, -this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.Y), new Size(viewWidth, viewHeight)));
 		}
 
 		// Token: 0x0600008B RID: 139 RVA: 0x000037FC File Offset: 0x000019FC
