@@ -1239,7 +1239,7 @@ namespace TallaTor
 
             // In design mode the recorded bounds follow the new size, so Bounds stays correct
             // without a new Arrange.
-            if ((!DesignMode) || m_rectBounds.IsEmpty)
+            if ((!DesignMode) || m_rectBounds.IsEmpty || double.IsNaN(this.Width))
             {
                 return;
             }
@@ -1263,7 +1263,7 @@ namespace TallaTor
         {
             m_bSizeChanged = true;
 
-            if (!DesignMode || m_rectBounds.IsEmpty)
+            if (!DesignMode || m_rectBounds.IsEmpty || double.IsNaN(this.Height))
             {
                 return;
             }
