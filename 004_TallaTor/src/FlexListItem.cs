@@ -700,7 +700,7 @@ namespace TallaTor
         /// </summary>
         protected virtual void WidthChangedEvent()
         {
-            if (DesignMode == false || m_rectBounds.IsEmpty)
+            if (DesignMode == false || m_rectBounds.IsEmpty || Double.IsNaN(Width))
             {
                 return;
             }
@@ -722,7 +722,7 @@ namespace TallaTor
         /// </summary>
         protected virtual void HeightChangedEvent()
         {
-            if (DesignMode == false || m_rectBounds.IsEmpty)
+            if (DesignMode == false || m_rectBounds.IsEmpty || Double.IsNaN(Height))
             {
                 return;
             }
