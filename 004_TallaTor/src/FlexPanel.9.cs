@@ -423,7 +423,7 @@ namespace TallaTor
         {
             m_bSizeChanged = true;
 
-            if (!DesignMode || m_rectBounds.IsEmpty)
+            if (!DesignMode || m_rectBounds.IsEmpty || Double.IsNaN(Width))
                 return;
 
             m_rectBounds.Width = Width;
@@ -441,7 +441,7 @@ namespace TallaTor
         {
             m_bSizeChanged = true;
 
-            if (!DesignMode || m_rectBounds.IsEmpty)
+            if (!DesignMode || m_rectBounds.IsEmpty || Double.IsNaN(Height))
                 return;
 
             m_rectBounds.Height = Height;
