@@ -456,7 +456,7 @@ namespace TallaTor
             m_bSizeChanged = true;
             // In design mode the stored bounds follow the designer width so the two do not drift
             // apart.
-            if (DesignMode && !m_rectBounds.IsEmpty)
+            if (DesignMode && !m_rectBounds.IsEmpty && !Double.IsNaN(base.Width))
                 m_rectBounds.Width = base.Width;
         }//end of WidthChangedEvent
 
@@ -471,7 +471,7 @@ namespace TallaTor
         protected virtual void HeightChangedEvent()
         {
             m_bSizeChanged = true;
-            if (DesignMode && !m_rectBounds.IsEmpty)
+            if (DesignMode && !m_rectBounds.IsEmpty && !Double.IsNaN(base.Height))
                 m_rectBounds.Height = base.Height;
         }//end of HeightChangedEvent
 
