@@ -3727,7 +3727,7 @@ namespace TallaTor
         protected virtual void WidthChangedEvent()
         {
             if (!DesignMode) return;
-            if (m_rectBounds.IsEmpty) return;
+            if (m_rectBounds.IsEmpty || double.IsNaN(Width)) return;
             m_rectBounds.Width = Width;
         }
 
@@ -3743,7 +3743,7 @@ namespace TallaTor
         protected virtual void HeightChangedEvent()
         {
             if (!DesignMode) return;
-            if (m_rectBounds.IsEmpty) return;
+            if (m_rectBounds.IsEmpty || double.IsNaN(Height)) return;
             m_rectBounds.Height = Height;
         }
 
