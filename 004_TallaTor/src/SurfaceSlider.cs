@@ -310,7 +310,7 @@ namespace TallaTor
 		/// </summary>
 		protected virtual void WidthChangedEvent()
 		{
-			if (this.m_rectBounds.IsEmpty)
+			if (this.m_rectBounds.IsEmpty || Double.IsNaN(Width))
 				return;
 			m_rectBounds.Width = Width;
 
@@ -326,7 +326,7 @@ namespace TallaTor
 
 		protected virtual void HeightChangedEvent()
 		{
-			if (this.m_rectBounds.IsEmpty)
+			if (this.m_rectBounds.IsEmpty || Double.IsNaN(Height))
 				return;
 			m_rectBounds.Height = Height;
 
