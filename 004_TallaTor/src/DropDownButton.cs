@@ -662,7 +662,7 @@ namespace TallaTor
             
             // In design mode Bounds comes from m_rectBounds, so a new Width is copied into it to
             // keep the two in step.
-            if (DesignMode && !m_rectBounds.IsEmpty)
+            if (DesignMode && !m_rectBounds.IsEmpty && !double.IsNaN(this.Width))
                 m_rectBounds.Width = this.Width;
         }
 
@@ -679,7 +679,7 @@ namespace TallaTor
             m_bSizeChanged = true;
             
             // Same as for width: the design-mode rectangle follows Height changes.
-            if (DesignMode && !m_rectBounds.IsEmpty)
+            if (DesignMode && !m_rectBounds.IsEmpty && !double.IsNaN(this.Height))
                 m_rectBounds.Height = this.Height;
         }
 	}
