@@ -666,7 +666,7 @@ namespace TallaTor
 		protected virtual void WidthChangedEvent()
 		{
 			// Is Design time
-			if (DesignMode == false || m_rectBounds.IsEmpty == true)
+			if (DesignMode == false || m_rectBounds.IsEmpty == true || double.IsNaN(Width))
 				return;
 
 			m_rectBounds.Width = Width;
@@ -684,7 +684,7 @@ namespace TallaTor
 		protected virtual void HeightChangedEvent()
 		{
 			// Is Design time
-			if (DesignMode == false || m_rectBounds.IsEmpty == true)
+			if (DesignMode == false || m_rectBounds.IsEmpty == true || double.IsNaN(Height))
 				return;
 
 			m_rectBounds.Height = Height;
