@@ -1393,7 +1393,7 @@ namespace TallaTor
       m_bSizeChanged = true;
 
       // In design mode, stored bounds follow size changes so that the Bounds getter stays current.
-      if (!DesignMode || m_rectBounds.IsEmpty)
+      if (!DesignMode || m_rectBounds.IsEmpty || double.IsNaN(Width))
         return;
 
       m_rectBounds.Width = Width;
@@ -1413,7 +1413,7 @@ namespace TallaTor
     {
       m_bSizeChanged = true;
 
-      if (!DesignMode || m_rectBounds.IsEmpty)
+      if (!DesignMode || m_rectBounds.IsEmpty || double.IsNaN(Height))
         return;
 
       m_rectBounds.Height = Height;
