@@ -865,7 +865,7 @@ namespace TallaTor {
 		/// bounds.
 		/// </summary>
 		protected virtual void WidthChangedEvent() {
-			if (!DesignMode || m_rectBounds.IsEmpty)
+			if (!DesignMode || m_rectBounds.IsEmpty || Double.IsNaN(Width))
 				return;
 
 			m_rectBounds.Width = Width;
@@ -880,7 +880,7 @@ namespace TallaTor {
 		}
 
 		protected virtual void HeightChangedEvent() {
-			if (!DesignMode || m_rectBounds.IsEmpty)
+			if (!DesignMode || m_rectBounds.IsEmpty || Double.IsNaN(Height))
 				return;
 
 			m_rectBounds.Height = Height;
