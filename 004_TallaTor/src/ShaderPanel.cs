@@ -251,7 +251,7 @@ namespace TallaTor
 		protected virtual void WidthChangedEvent()
 		{
 			// Only updates bounds that were already set by Arrange in design mode.
-			if( !DesignMode || m_rectBounds.IsEmpty )
+			if( !DesignMode || m_rectBounds.IsEmpty || Double.IsNaN( Width ) )
 			{
 				return;
 			}
@@ -274,7 +274,7 @@ namespace TallaTor
 
 		protected virtual void HeightChangedEvent()
 		{
-			if( !DesignMode || m_rectBounds.IsEmpty )
+			if( !DesignMode || m_rectBounds.IsEmpty || Double.IsNaN( Height ) )
 			{
 				return;
 			}
