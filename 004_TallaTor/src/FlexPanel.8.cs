@@ -442,7 +442,8 @@ namespace TallaTor
 			{
 				FrameworkElement oldElement = oldContent as FrameworkElement;
                 ContentLoadedEvent.Set();
-				oldElement.Loaded -= this.Content_Loaded;
+				if ( oldElement != null )
+					oldElement.Loaded -= this.Content_Loaded;
 			}
 
 			if ( newContent != null )
@@ -450,7 +451,7 @@ namespace TallaTor
 				FrameworkElement newElement = newContent as FrameworkElement;
 				// Content that is already loaded signals at once; otherwise the event stays reset
 				// until Loaded fires.
-				if ( newElement.IsLoaded ) // 某些设计时间的情况下在这出 load 已经完成
+				if ( newElement == null || newElement.IsLoaded ) // 某些设计时间的情况下在这出 load 已经完成
                     ContentLoadedEvent.Set();
                 else
                 {
