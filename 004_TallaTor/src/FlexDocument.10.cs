@@ -273,8 +273,8 @@ namespace TallaTor
                 // caption 30 high gives 392 by 262.
                 Point ptTopLeftScreenCoord = TallaTorUtil.ConvertPointToScreenCoord(this, new Point(this.LeftMargin, this.TopMargin));
                 Point pTopLeftMDI = TallaTorUtil.ConvertPointFromScreenCoord(TallaTorDockingManager.MDIParent.MDIFrame, ptTopLeftScreenCoord);
-                double dWidth = this.Width - this.LeftMargin - this.RightMargin;
-                double dHeight = this.Height - this.TopMargin - this.BottomMargin;
+                double dWidth = Math.Max(0, this.Width - this.LeftMargin - this.RightMargin);
+                double dHeight = Math.Max(0, this.Height - this.TopMargin - this.BottomMargin);
                 Rect rRet = new Rect(pTopLeftMDI, new Size(dWidth, dHeight));
                 return rRet;
             }
