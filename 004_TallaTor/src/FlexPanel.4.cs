@@ -836,7 +836,9 @@ namespace TallaTor
 
             Thread.BeginCriticalRegion();
 
-            WaitHandle.WaitAll(new ManualResetEvent[] { m_AnimatePanel.Event });
+            var animatePanel = m_AnimatePanel;
+            if (animatePanel != null)
+                WaitHandle.WaitAll(new ManualResetEvent[] { animatePanel.Event });
 
             Thread xThread = Thread.CurrentThread;
 
