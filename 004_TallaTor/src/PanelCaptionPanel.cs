@@ -869,7 +869,8 @@ namespace TallaTor
 
             FlexPanel parentPanel = ParentPanel;
 
-            selectedPage.CaptionPanel.DuringRestoreSelectedPageOwnedAccessories = true;
+            if (selectedPage != null)
+                selectedPage.CaptionPanel.DuringRestoreSelectedPageOwnedAccessories = true;
 
             if (selectedPage != null && parentPanel is FlexPanelTabSheet)
             {
@@ -906,7 +907,8 @@ namespace TallaTor
                 }
             }
 
-            selectedPage.CaptionPanel.DuringRestoreSelectedPageOwnedAccessories = false;
+            if (selectedPage != null)
+                selectedPage.CaptionPanel.DuringRestoreSelectedPageOwnedAccessories = false;
         }
 
         protected bool DuringRestoreSelectedPageOwnedAccessories
