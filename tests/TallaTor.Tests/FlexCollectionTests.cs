@@ -58,5 +58,22 @@ namespace TallaTor.Tests
             Assert.Equal(NotifyCollectionChangedAction.Reset, events[3].Action);
             Assert.Equal(0, items.Count());
         }
+
+        [Fact]
+        public void ReversingRaisesMoveWithTheItemsInTheirNewOrder()
+        {
+            FlexCollection<int> items = new FlexCollection<int>(new[] { 1, 2, 3, 4 });
+            List<NotifyCollectionChangedEventArgs> events = Watch(items);
+
+            items.Reverse();
+            items.Reverse(1, 2);
+
+            Assert.Equal(new[] { 4, 2, 3, 1 }, items.ToArray());
+            Assert.Equal(2, events.Count);
+            Assert.All(events, e => Assert.Equal(NotifyCollectionChangedAction.Move, e.Action));
+            Assert.Equal(new object[] { 4, 3, 2, 1 }, events[0].NewItems);
+            Assert.Equal(new object[] { 2, 3 }, events[1].NewItems);
+            Assert.Equal(1, events[1].NewStartingIndex);
+        }
     }
 }
