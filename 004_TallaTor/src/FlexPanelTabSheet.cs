@@ -2147,6 +2147,10 @@ namespace TallaTor
                             break;
                         }
                     }
+                    if (!bTargetFound)
+                    {
+                        return;
+                    }
                 }
                 else
                 {
@@ -2195,6 +2199,10 @@ namespace TallaTor
                             bTargetFound = true;
                             break;
                         }
+                    }
+                    if (!bTargetFound)
+                    {
+                        return;
                     }
                 }
                 else
