@@ -2260,18 +2260,14 @@ namespace TallaTor
         {
             if( m_OriginalButton != null )
             {
-                m_OriginalButton.ItemReplacedEvent -= OriginalButton_ItemReplacedEvent;
-
                 FlexToolBarTextBox oldItem = m_OriginalButton as FlexToolBarTextBox;
                 oldItem.BaseTextBox.TextChanged -= TextBox_TextChanged;
             }
 
-            m_OriginalButton = e.NewItem as FlexToolBarBaseButton;
+            base.OriginalButton_ItemReplacedEvent( sender, e );
 
             if( m_OriginalButton != null )
             {
-                m_OriginalButton.ItemReplacedEvent += OriginalButton_ItemReplacedEvent;
-
                 FlexToolBarTextBox newItem = m_OriginalButton as FlexToolBarTextBox;
                 newItem.BaseTextBox.TextChanged += TextBox_TextChanged;
             }
