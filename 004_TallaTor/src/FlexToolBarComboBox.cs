@@ -2649,17 +2649,15 @@ namespace TallaTor
         {
             if (m_OriginalButton != null)
             {
-                m_OriginalButton.ItemReplacedEvent -= OriginalButton_ItemReplacedEvent;
                 FlexToolBarComboBox flCombo = m_OriginalButton as FlexToolBarComboBox;
                 flCombo.SelectedIndexChanged -= ListBox_SelectedIndexChanged;
                 flCombo.ListBox.Unloaded -= ListBox_Unloaded;
                 flCombo.ListBox.LostFocus -= ListBox_LostFocus;
                 flCombo.ListBox.GotFocus -= ListBox_GotFocus;
             }
-            m_OriginalButton = e.NewItem as FlexToolBarBaseButton;
+            base.OriginalButton_ItemReplacedEvent(sender, e);
             if (m_OriginalButton != null)
             {
-                m_OriginalButton.ItemReplacedEvent += OriginalButton_ItemReplacedEvent;
                 FlexToolBarComboBox flCombo = m_OriginalButton as FlexToolBarComboBox;
                 flCombo.SelectedIndexChanged += ListBox_SelectedIndexChanged;
                 flCombo.ListBox.Unloaded += ListBox_Unloaded;
