@@ -2484,14 +2484,12 @@ namespace TallaTor
         protected override void OriginalButton_ItemReplacedEvent(object sender, ItemReplacedEventArgs e)
         {
             if (m_OriginalButton != null) {
-                m_OriginalButton.ItemReplacedEvent -= new ItemReplacedEventHandler(OriginalButton_ItemReplacedEvent);
                 FlexToolBarSlider sd = m_OriginalButton as FlexToolBarSlider;
                 sd.ValueChanged -= new RoutedPropertyChangedEventHandler<Double>(Slider_ValueChanged);
             }
 
-            m_OriginalButton = e.NewItem as FlexToolBarBaseButton;
+            base.OriginalButton_ItemReplacedEvent(sender, e);
             if (m_OriginalButton != null) {
-                m_OriginalButton.ItemReplacedEvent += new ItemReplacedEventHandler(OriginalButton_ItemReplacedEvent);
                 FlexToolBarSlider sd = m_OriginalButton as FlexToolBarSlider;
                 sd.ValueChanged += new RoutedPropertyChangedEventHandler<Double>(Slider_ValueChanged);
             }
