@@ -221,16 +221,16 @@ namespace TallaTor
                 FlowDirection.LeftToRight,
                 (Hit && IsEnabled) ? tBoldTypeface : tNormalTypeface,
 			    dFontSize, FontBrush);
-			tFormattedText.TextAlignment = HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left ? 
+			tFormattedText.TextAlignment = HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left && !bAlignVertically ? 
 				TextAlignment.Left : TextAlignment.Center;
 			tFormattedText.Trimming = TextTrimming.WordEllipsis;
 			
 			double dMiddleDrawOriginationX = 0;
 			double dMiddleDrawOriginationY = 0;
 			
-			// Left-aligned text is drawn at the area's top-left corner with no rotation and
-			// returns early. The centred path below is the only one that rotates text.
-			if(HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left)
+			// Left-aligned horizontal text is drawn at the area's top-left corner and returns
+			// early. Vertical text is always centred and rotated below.
+			if(HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left && !bAlignVertically)
 			{
 				drawingContext.DrawText(tFormattedText, tTextArea.TopLeft);
 				return;
