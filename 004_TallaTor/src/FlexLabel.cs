@@ -141,8 +141,8 @@ namespace TallaTor
             Rect rcText = TextArea(bAlignVertically, dTextAreaWidth, dTextAreaHeight, dIconSize);
             if (rcText.IsEmpty) return;
 
-            // Only centered vertical text is rotated; with left alignment the text is drawn
-            // unrotated at the rectangle's top-left.
+            // Vertical text is always centered and rotated; left-aligned horizontal text is
+            // drawn at the rectangle's top-left.
             double angle = bAlignVertically ? 90 : 0;
             // Text is not null-checked here; this relies on TextArea returning Rect.Empty when
             // Text is null.
@@ -154,12 +154,12 @@ namespace TallaTor
                 SystemColors.GrayTextBrush);
             // Center alignment centers each line on the given x, which is why the draw point below
             // is the rectangle's horizontal midpoint.
-            text.TextAlignment = HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left ?
+            text.TextAlignment = HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left && !bAlignVertically ?
                 TextAlignment.Left : TextAlignment.Center;
             text.Trimming = TextTrimming.WordEllipsis;
             double textX = 0;
             double textY = 0;
-            if (HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left)
+            if (HorizontalTextAlignment == System.Windows.HorizontalAlignment.Left && !bAlignVertically)
             {
                 drawingContext.DrawText(text, rcText.TopLeft);
             }
