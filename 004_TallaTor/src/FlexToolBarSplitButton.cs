@@ -666,13 +666,13 @@ namespace TallaTor
                   FontBrush
                   );
 
-            formattext.TextAlignment = ((HorizontalTextAlignment == HorizontalAlignment.Left) ? TextAlignment.Left : TextAlignment.Center);
+            formattext.TextAlignment = ((HorizontalTextAlignment == HorizontalAlignment.Left && !bAlignVertical) ? TextAlignment.Left : TextAlignment.Center);
             formattext.Trimming = TextTrimming.WordEllipsis;
 
             double centerx = 0;
             double centery = 0;
 
-            if (HorizontalTextAlignment == HorizontalAlignment.Left)
+            if (HorizontalTextAlignment == HorizontalAlignment.Left && !bAlignVertical)
             {
                 drawingContext.DrawText(formattext, TextArea.TopLeft);
             }
