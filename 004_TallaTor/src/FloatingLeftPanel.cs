@@ -479,7 +479,7 @@ namespace TallaTor
 			double w = CaculateWidth();
 			// Changes under one unit are ignored to avoid relayout churn, unless the caller forces
 			// the base update.
-			if (Math.Abs(Width - w) >= 1.0)
+			if ((double.IsNaN(Width) && !double.IsNaN(w)) || Math.Abs(Width - w) >= 1.0)
 			{
 				Width = w;
 				base.UpdateSize(bForceCallBase);
