@@ -437,7 +437,7 @@ namespace TallaTor
 			}
 
 			// The 3 taken off the width matches the gap that DrawTitle adds after the expander.
-			Size szMeasure = new Size( szAvailable.Width - 3, szAvailable.Height );
+			Size szMeasure = new Size( Math.Max( 0, szAvailable.Width - 3 ), szAvailable.Height );
 			Size szMeasured = DrawTitle( szMeasure, null, new Point( 0, 0 ) );
 
 			// Collapsed items measure only the title row; the three detail blocks count only while
