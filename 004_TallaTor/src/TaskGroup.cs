@@ -974,6 +974,9 @@ namespace TallaTor
         protected override void OnDrop(DragEventArgs e)
         {
             base.OnDrop(e);
+            m_DragEventArg = null;
+            DestroyDetectDragScrollingTimer();
+            DestroyDragScrollingTimer();
             ItemDrop(e);
         }
 
