@@ -1312,6 +1312,7 @@ namespace TallaTor
                     Canvas.SetZIndex(element, nNewZIndex);
                     nNewZIndex++;
                     listUIElements.Remove(element);
+                    --nIndex;
                     continue;
                 }
             }
@@ -1367,6 +1368,7 @@ namespace TallaTor
                 Canvas.SetZIndex(element, nNewZIndex);
                 nNewZIndex++;
                 listUIElements.Remove(element);
+                --nIndex;
                 continue;
             }
             // The element being brought to front goes above all ordinary children but stays below
