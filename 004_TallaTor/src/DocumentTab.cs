@@ -560,7 +560,7 @@ namespace TallaTor
             // when pressed.
             Rect rectIcon = new Rect(selected ? 9 : 15, 6, width, width);
 
-            if (m_bLeftDown)
+            if (m_bLeftDown && width > 0)
                 rectIcon.Inflate(-3, -3);
             
             return rectIcon;
