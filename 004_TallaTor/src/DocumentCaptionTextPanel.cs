@@ -136,7 +136,7 @@ namespace TallaTor
 
             bool bIsFocused = captionPanel.IsFocused;
             // Background Gradient
-            Rect rectClient = new Rect(0, 0, Width, Height);
+            Rect rectClient = new Rect(0, 0, ActualWidth, ActualHeight);
             // The two end colours follow whether the parent caption panel has focus. The middle
             // colour is the same either way, so only the top and bottom edges of the gradient
             // change.
@@ -168,7 +168,7 @@ namespace TallaTor
         {
             // Icon
             Rect rectIcon = new Rect(3,
-                (Height - SystemInformation.SmallCaptionButtonSize.Height) / 2,
+                (ActualHeight - SystemInformation.SmallCaptionButtonSize.Height) / 2,
                 SystemInformation.SmallCaptionButtonSize.Width,
                 SystemInformation.SmallCaptionButtonSize.Height);
 
@@ -204,7 +204,7 @@ namespace TallaTor
             double titleLeft = 3 + SystemInformation.SmallCaptionButtonSize.Width;
             // Both titleLeft and titleRight are overwritten below, once the icon area and the
             // close button bounds are known.
-            double titleRight = Width - (SystemInformation.MediumCaptionButtonSize.Width + 1) * 3;
+            double titleRight = ActualWidth - (SystemInformation.MediumCaptionButtonSize.Width + 1) * 3;
 
             DocumentCaptionPanel captionPanel = this.Parent as DocumentCaptionPanel;
             if (captionPanel == null || captionPanel.Title == null) return;
@@ -249,7 +249,7 @@ namespace TallaTor
             // The text is centred in the gap. If the gap is 200 wide from x = 20 and the text is
             // 80 wide, left = 120 - 40 = 80.
             double left = (titleLeft + titleRight) / 2 - text.Width / 2;
-            double top = (Height - text.Height) / 2;
+            double top = (ActualHeight - text.Height) / 2;
 
             drawingContext.DrawText(text, new Point(left, top));
         }
@@ -593,7 +593,7 @@ namespace TallaTor
         {
             // Changes to Width and Height are copied into the kept bounds only in design mode, and
             // only after an Arrange has set them.
-            if (!DesignMode || m_rectBounds.IsEmpty)
+            if (!DesignMode || m_rectBounds.IsEmpty || Double.IsNaN(this.Width))
                 return;
             m_rectBounds.Width = this.Width;
         }
@@ -609,7 +609,7 @@ namespace TallaTor
 
         protected virtual void HeightChangedEvent()
         {
-            if (!DesignMode || m_rectBounds.IsEmpty)
+            if (!DesignMode || m_rectBounds.IsEmpty || Double.IsNaN(this.Height))
                 return;
             m_rectBounds.Height = this.Height;
         }
