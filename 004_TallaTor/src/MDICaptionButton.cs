@@ -1248,7 +1248,7 @@ namespace TallaTor
         /// </summary>
         protected virtual void WidthChangedEvent()
         {
-            if (!DesignMode || m_rectBounds.IsEmpty)
+            if (!DesignMode || m_rectBounds.IsEmpty || double.IsNaN(this.Width))
             {
                 return;
             }
@@ -1268,7 +1268,7 @@ namespace TallaTor
 
         protected virtual void HeightChangedEvent()
         {
-            if (!DesignMode || m_rectBounds.IsEmpty)
+            if (!DesignMode || m_rectBounds.IsEmpty || double.IsNaN(this.Height))
             {
                 return;
             }
