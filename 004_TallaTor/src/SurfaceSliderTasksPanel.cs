@@ -444,7 +444,7 @@ namespace TallaTor
 
             // Keeps the kept bounds the same size as the element; nothing is stored before the
             // first Arrange.
-            if (m_rectBounds.IsEmpty)
+            if (m_rectBounds.IsEmpty || Double.IsNaN(this.Width))
                 return;
             m_rectBounds.Width = this.Width;
         }
@@ -457,7 +457,7 @@ namespace TallaTor
         }
         protected virtual void HeightChangedEvent()
         {
-            if (m_rectBounds.IsEmpty)
+            if (m_rectBounds.IsEmpty || Double.IsNaN(this.Height))
                 return;
             m_rectBounds.Height = this.Height;
         }
