@@ -13,6 +13,7 @@ namespace TallaTor
     {
         public MenuContainersSettings()
         {
+            TabFontBrush=new SolidColorBrush( TallaTorUtil.GetColorByName( m_szTabFontColor ) );
         }
 
 
@@ -138,8 +139,7 @@ namespace TallaTor
             }
             set
             {
-                // As with FontColor, TabFontBrush stays null unless a colour name different from
-                // the default is assigned.
+                // As with FontColor, the constructor builds TabFontBrush for the default colour.
                 if (m_szTabFontColor==value)
                     return;
                 m_szTabFontColor=value;
