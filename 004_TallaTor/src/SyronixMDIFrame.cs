@@ -4144,8 +4144,7 @@ namespace TallaTor
                 }
             }
 
-            // With nothing to wait for, it returns at once. WaitHandle.WaitAll throws on an empty
-            // array.
+            // With nothing to wait for, it returns at once.
             if (panelsFirstLayouting.Count == 0 && windowsFirstLayouting.Count == 0)
             {
                 return;
@@ -4168,8 +4167,10 @@ namespace TallaTor
 
 
             // This blocks the worker thread until every collected event is set, with no timeout.
-            // An event that is never set keeps the switch from ever starting.
-            WaitHandle.WaitAll(arResetEvents);
+            // An event that is never set keeps the switch from ever starting. The events are
+            // waited on one at a time, so any number of them can be waited on.
+            foreach (ManualResetEvent ev in arResetEvents)
+                ev.WaitOne();
         }
 
         internal void CreateSwitchScreenAnimationTimer()
