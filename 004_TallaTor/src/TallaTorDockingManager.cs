@@ -785,7 +785,7 @@ namespace TallaTor
             // side panels add 6 for dividers, all three widths exceed the minimum, so dTotal is
             // 1200 against 994 available. 1200 / 994 = 1.2072 is rounded up to 1.208, and each
             // width is multiplied by about 0.8278.
-            dScale = dTotal / dParentWidth;
+            dScale = dParentWidth > 0 ? dTotal / dParentWidth : double.PositiveInfinity;
             dScale = Math.Max(1, dScale);
             if (dScale > 1)
             {
@@ -892,7 +892,7 @@ namespace TallaTor
             if (dTotal <= 0.0002)
                 return;
 
-            dScale = dTotal / dParentHeight;
+            dScale = dParentHeight > 0 ? dTotal / dParentHeight : double.PositiveInfinity;
             dScale = Math.Max(1, dScale);
             if (dScale > 1)
             {
