@@ -250,7 +250,8 @@ namespace TallaTor
         protected override void CleanUp()
         {
             m_lsTabPages.Clear();
-            m_lsAddingPages.Clear();
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Clear();
 
             base.CleanUp();
         }
@@ -2121,7 +2122,8 @@ namespace TallaTor
                 return;
             }
 
-            m_lsAddingPages.Add(info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Add(info);
 
             Event.Reset();
             Thread threadAnimation = new Thread(InsertPageThreadProc);
@@ -2162,13 +2164,16 @@ namespace TallaTor
         internal void InsertPageThreadProc()
         {
             Thread.BeginCriticalRegion();
-            int nAddingInfos = m_lsAddingPages.Count;
+            AddPageInfo[] aAddingInfos;
+            lock (m_lsAddingPages)
+                aAddingInfos = m_lsAddingPages.ToArray();
+            int nAddingInfos = aAddingInfos.Length;
             ManualResetEvent[] aEvents = new ManualResetEvent[nAddingInfos * 2 + 1];
             if (nAddingInfos > 0)
             {
                 for (int nIndex = 0; nIndex < nAddingInfos; nIndex++)
                 {
-                    AddPageInfo info = m_lsAddingPages[nIndex];
+                    AddPageInfo info = aAddingInfos[nIndex];
                     FlexDocument InsertDoc = info.m_Page as FlexDocument;
                     aEvents[nIndex * 2] = InsertDoc.AnimateDoc.Event;
                     aEvents[nIndex * 2 + 1] = InsertDoc.FirstLayoutDoneEvent;
@@ -2186,10 +2191,12 @@ namespace TallaTor
                 }
             }
 
-            AddPageInfo FoundInfo = m_lsAddingPages.Find(delegate (AddPageInfo foundInfo)
-            {
-                return foundInfo.m_Thread == CurThread;
-            });
+            AddPageInfo FoundInfo;
+            lock (m_lsAddingPages)
+                FoundInfo = m_lsAddingPages.Find(delegate (AddPageInfo foundInfo)
+                {
+                    return foundInfo.m_Thread == CurThread;
+                });
 
             if (FoundInfo == null)
             {
@@ -2228,7 +2235,8 @@ namespace TallaTor
             FlexDocument doc = (FlexDocument)info.m_Page;
             doc.AddInsertPageEvent.Set();
             bool bUsingFirstChildInfo = info.m_bUsingFirstChildInfo;
-            m_lsAddingPages.Remove(info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Remove(info);
 
             if (FlexDisposing)
             {
@@ -2459,7 +2467,8 @@ namespace TallaTor
                 return;
             }
 
-            m_lsAddingPages.Add(info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Add(info);
 
             Event.Reset();
             Thread threadAnimation = new Thread(AddPageThreadProc);
@@ -2499,13 +2508,16 @@ namespace TallaTor
         internal void AddPageThreadProc()
         {
             Thread.BeginCriticalRegion();
-            int nAddingInfos = m_lsAddingPages.Count;
+            AddPageInfo[] aAddingInfos;
+            lock (m_lsAddingPages)
+                aAddingInfos = m_lsAddingPages.ToArray();
+            int nAddingInfos = aAddingInfos.Length;
             ManualResetEvent[] aEvents = new ManualResetEvent[nAddingInfos * 2 + 1];
             if (nAddingInfos > 0)
             {
                 for (int nIndex = 0; nIndex < nAddingInfos; nIndex++)
                 {
-                    AddPageInfo info = m_lsAddingPages[nIndex];
+                    AddPageInfo info = aAddingInfos[nIndex];
                     FlexDocument InsertDoc = info.m_Page as FlexDocument;
                     aEvents[nIndex * 2] = InsertDoc.AnimateDoc.Event;
                     aEvents[nIndex * 2 + 1] = InsertDoc.FirstLayoutDoneEvent;
@@ -2523,10 +2535,12 @@ namespace TallaTor
                 }
             }
 
-            AddPageInfo FoundInfo = m_lsAddingPages.Find(delegate (AddPageInfo foundInfo)
-            {
-                return foundInfo.m_Thread == CurThread;
-            });
+            AddPageInfo FoundInfo;
+            lock (m_lsAddingPages)
+                FoundInfo = m_lsAddingPages.Find(delegate (AddPageInfo foundInfo)
+                {
+                    return foundInfo.m_Thread == CurThread;
+                });
 
             if (FoundInfo == null)
             {
@@ -2557,7 +2571,8 @@ namespace TallaTor
             FlexDocument doc = (FlexDocument)info.m_Page;
             doc.AddInsertPageEvent.Set();
             bool bUsingFirstChildInfo = info.m_bUsingFirstChildInfo;
-            m_lsAddingPages.Remove(info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Remove(info);
 
             if (FlexDisposing)
             {
@@ -3345,13 +3360,16 @@ namespace TallaTor
         internal void SetSelectedIndexThreadProc(object data)
         {
             Thread.BeginCriticalRegion();
-            int nAddingInfos = m_lsAddingPages.Count;
+            AddPageInfo[] aAddingInfos;
+            lock (m_lsAddingPages)
+                aAddingInfos = m_lsAddingPages.ToArray();
+            int nAddingInfos = aAddingInfos.Length;
             ManualResetEvent[] aEvents = new ManualResetEvent[nAddingInfos * 3 + 1];
             if (nAddingInfos > 0)
             {
                 for (int nIndex = 0; nIndex < nAddingInfos; nIndex++)
                 {
-                    AddPageInfo info = m_lsAddingPages[nIndex];
+                    AddPageInfo info = aAddingInfos[nIndex];
                     FlexDocument InsertDoc = info.m_Page as FlexDocument;
                     aEvents[nIndex * 3] = InsertDoc.AnimateDoc.Event;
                     aEvents[nIndex * 3 + 1] = InsertDoc.FirstLayoutDoneEvent;
@@ -3855,7 +3873,8 @@ namespace TallaTor
                 return lsPageIDs;
             }
 
-            m_lsAddingPages.Sort(new AddPageInfoListSorter());
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Sort(new AddPageInfoListSorter());
             foreach (AddPageInfo info in m_lsAddingPages)
             {
                 FlexDocument page = info.m_Page as FlexDocument;
