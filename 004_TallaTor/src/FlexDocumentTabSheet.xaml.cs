@@ -2976,7 +2976,7 @@ namespace TallaTor
         /// </summary>
         internal void RestoreToDocuments()
         {
-            if (TabCount + m_lsAddingPages.Count != 1)
+            if (TabCount + m_lsAddingPages.Count != 1 || TabCount == 0)
             {
                 return;
             }
