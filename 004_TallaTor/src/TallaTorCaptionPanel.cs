@@ -469,7 +469,7 @@ namespace TallaTor
         protected virtual void WidthChangedEvent()
         {
             //Update stored bounds on manual size change
-            if (!DesignMode || m_rectBounds.IsEmpty) return;
+            if (!DesignMode || m_rectBounds.IsEmpty || double.IsNaN(Width)) return;
             m_rectBounds.Width = Width;
         }
 
@@ -482,7 +482,7 @@ namespace TallaTor
         protected virtual void HeightChangedEvent()
         {
             //Update stored bounds on manual size change
-            if (!DesignMode || m_rectBounds.IsEmpty) return;
+            if (!DesignMode || m_rectBounds.IsEmpty || double.IsNaN(Height)) return;
             m_rectBounds.Height = Height;
         }
         #endregion
