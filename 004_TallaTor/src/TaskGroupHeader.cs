@@ -151,7 +151,7 @@ namespace TallaTor
         {
             // Only design-time bounds that were already recorded follow the height; an empty rect
             // stays empty.
-            if (!DesignMode || m_rectBounds.IsEmpty)
+            if (!DesignMode || m_rectBounds.IsEmpty || Double.IsNaN(Height))
                 return;
             m_rectBounds.Height = Height;
         }
