@@ -362,7 +362,7 @@ namespace TallaTor
             if (rcMargin.IsEmpty)
             {
                 rcFrame = TallaTorDockingManager.MDIParent.MDIFrameBounds;
-                double dStatusBarHeight = double.IsNaN(TallaTorDockingManager.MDIParent.StatusPanel.StatusBar.Height) ? 0.0 : TallaTorDockingManager.MDIParent.StatusPanel.StatusBar.Height;
+                double dStatusBarHeight = TallaTorDockingManager.MDIParent.StatusPanel.StatusBar == null || double.IsNaN(TallaTorDockingManager.MDIParent.StatusPanel.StatusBar.Height) ? 0.0 : TallaTorDockingManager.MDIParent.StatusPanel.StatusBar.Height;
                 if (rcFrame.IsEmpty)
                     return Rect.Empty;
                 rcMargin = new Rect(0, rcFrame.Height - dStatusBarHeight, 0, 0);
