@@ -650,8 +650,8 @@ namespace TallaTor
                 // no offset.
                 double screenSplitPos = double.IsNaN(ScreenSplitPos) ? 0 : ScreenSplitPos;
                 Point location = new Point(LeftMargin, TopMargin - screenSplitPos);
-                double width = this.Width - LeftMargin - RightMargin;
-                double height = this.Height - TopMargin - BottomMargin;
+                double width = Math.Max(0, this.Width - LeftMargin - RightMargin);
+                double height = Math.Max(0, this.Height - TopMargin - BottomMargin);
                 return new Rect(location, new Size(width, height));
             }
         }
