@@ -2180,7 +2180,8 @@ namespace TallaTor
                 }
             }
             aEvents[nAddingInfos * 2] = FirstLayoutDoneEvent;
-            WaitHandle.WaitAll(aEvents);
+            foreach (ManualResetEvent ev in aEvents)
+                ev.WaitOne();
 
             Thread CurThread = Thread.CurrentThread;
             lock (m_LockRemoveThread)
@@ -2524,7 +2525,8 @@ namespace TallaTor
                 }
             }
             aEvents[nAddingInfos * 2] = FirstLayoutDoneEvent;
-            WaitHandle.WaitAll(aEvents);
+            foreach (ManualResetEvent ev in aEvents)
+                ev.WaitOne();
 
             Thread CurThread = Thread.CurrentThread;
             lock (m_LockRemoveThread)
@@ -3377,7 +3379,8 @@ namespace TallaTor
                 }
             }
             aEvents[nAddingInfos * 3] = FirstLayoutDoneEvent;
-            WaitHandle.WaitAll(aEvents);
+            foreach (ManualResetEvent ev in aEvents)
+                ev.WaitOne();
 
             Thread CurThread = Thread.CurrentThread;
             lock (m_LockRemoveThread)

@@ -965,7 +965,8 @@ namespace TallaTor
             // Blocks this worker thread until every pending page has finished animating and laid
             // out. ReleaseAllThreads sets these events, which is how a close or a merge unblocks a
             // waiting thread.
-            WaitHandle.WaitAll(hs);
+            foreach (ManualResetEvent ev in hs)
+                ev.WaitOne();
 
             Thread thread = Thread.CurrentThread;
             lock (m_LockRemoveThread)
@@ -1360,7 +1361,8 @@ namespace TallaTor
             }
 
             hs[nCount * 2] = FirstLayoutDoneEvent;
-            WaitHandle.WaitAll(hs);
+            foreach (ManualResetEvent ev in hs)
+                ev.WaitOne();
 
             Thread thread = Thread.CurrentThread;
 
@@ -2514,7 +2516,8 @@ namespace TallaTor
                 i++;
             }
 
-            WaitHandle.WaitAll(hs);
+            foreach (ManualResetEvent ev in hs)
+                ev.WaitOne();
 
             Thread thread = Thread.CurrentThread;
             lock (m_LockRemoveThread)
@@ -3174,7 +3177,8 @@ namespace TallaTor
                 }
             }
             hs[nCount * 2] = FirstLayoutDoneEvent;
-            WaitHandle.WaitAll(hs);
+            foreach (ManualResetEvent ev in hs)
+                ev.WaitOne();
         }
         protected override void TranslateAnimatingPages(double dTranslation)
         {
@@ -3635,7 +3639,8 @@ namespace TallaTor
                 }
             }
             hs[nCount * 3] = FirstLayoutDoneEvent;
-            WaitHandle.WaitAll(hs);
+            foreach (ManualResetEvent ev in hs)
+                ev.WaitOne();
 
             Thread thread = Thread.CurrentThread;
             lock (m_LockRemoveThread)

@@ -1119,7 +1119,8 @@ namespace TallaTor
                 arrEvents[i++] = panel.ContentLoadedEvent;
             }
 
-            WaitHandle.WaitAll( arrEvents );
+            foreach( ManualResetEvent ev in arrEvents )
+                ev.WaitOne();
         }
 
 

@@ -906,9 +906,9 @@ namespace TallaTor
                     }
                 }
 
-                // Blocks until every handle is signalled. WaitAll with an empty array throws, so
-                // at least one pending page is expected here.
-                WaitHandle.WaitAll(events);
+                // Blocks until every handle is signalled.
+                foreach (ManualResetEvent ev in events)
+                    ev.WaitOne();
                 Thread thisThread = System.Threading.Thread.CurrentThread;
                 lock (m_LockRemoveThread)
                 {
