@@ -148,7 +148,8 @@ namespace TallaTor
         {
             RestoreSelectedPageOwnedAccessories(SelectedTab);
 
-            m_lsAddingPages.Clear();
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Clear();
 
             HitPanelWhenLButtonDown = null;
 
@@ -902,7 +903,8 @@ namespace TallaTor
                 return;
             }
 
-            m_lsAddingPages.Add(info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Add(info);
 
             Thread t = new Thread(AddPageThreadProc);
             info.m_Thread = t;
@@ -944,7 +946,10 @@ namespace TallaTor
         {
             Thread.BeginCriticalRegion();
 
-            int nCount = m_lsAddingPages.Count;
+            AddPageInfo[] aAddingInfos;
+            lock (m_lsAddingPages)
+                aAddingInfos = m_lsAddingPages.ToArray();
+            int nCount = aAddingInfos.Length;
             // Each page being added contributes two wait handles, its animation event and its
             // first-layout event, and the last slot holds this sheet's first-layout event. With 3
             // pages pending the array length is 3*2+1 = 7.
@@ -954,7 +959,7 @@ namespace TallaTor
                 int i = 0;
                 for (i = 0; i < nCount; i++)
                 {
-                    AddPageInfo pageInfo = m_lsAddingPages[i];
+                    AddPageInfo pageInfo = aAddingInfos[i];
                     FlexPanel panel = pageInfo.m_Page as FlexPanel;
 
                     hs[i * 2] = panel.AnimatePanel.Event;
@@ -979,10 +984,12 @@ namespace TallaTor
 
             // The page is looked up by the thread that owns it. If ReleaseAllThreads or DoAddPage
             // has already taken it off the pending list, nothing is dispatched.
-            AddPageInfo info = m_lsAddingPages.Find(delegate(AddPageInfo foundInfo)
-            {
-                return foundInfo.m_Thread == thread;
-            });
+            AddPageInfo info;
+            lock (m_lsAddingPages)
+                info = m_lsAddingPages.Find(delegate(AddPageInfo foundInfo)
+                {
+                    return foundInfo.m_Thread == thread;
+                });
             if (info == null)
             {
                 Thread.EndCriticalRegion();
@@ -1014,7 +1021,8 @@ namespace TallaTor
             panel.AddInsertPageEvent.Set();
 
             bool bUsingFirstChildInfo = info.m_bUsingFirstChildInfo;
-            m_lsAddingPages.Remove(info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Remove(info);
 
             if (FlexDisposing)
             {
@@ -1309,7 +1317,8 @@ namespace TallaTor
                 return;
             }
 
-            m_lsAddingPages.Add(info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Add(info);
 
             Thread t = new Thread(InsertPageThreadProc);
             info.m_Thread = t;
@@ -1345,14 +1354,17 @@ namespace TallaTor
         {
             Thread.BeginCriticalRegion();
 
-            int nCount = m_lsAddingPages.Count;
+            AddPageInfo[] aAddingInfos;
+            lock (m_lsAddingPages)
+                aAddingInfos = m_lsAddingPages.ToArray();
+            int nCount = aAddingInfos.Length;
             ManualResetEvent[] hs = new ManualResetEvent[nCount * 2 + 1];
             if (nCount > 0)
             {
                 int i = 0;
                 for (i = 0; i < nCount; i++)
                 {
-                    AddPageInfo pageInfo = m_lsAddingPages[i];
+                    AddPageInfo pageInfo = aAddingInfos[i];
                     FlexPanel panel = pageInfo.m_Page as FlexPanel;
 
                     hs[i * 2] = panel.AnimatePanel.Event;
@@ -1374,10 +1386,12 @@ namespace TallaTor
                 }
             }
 
-            AddPageInfo info = m_lsAddingPages.Find(delegate(AddPageInfo foundInfo)
-            {
-                return foundInfo.m_Thread == thread;
-            });
+            AddPageInfo info;
+            lock (m_lsAddingPages)
+                info = m_lsAddingPages.Find(delegate(AddPageInfo foundInfo)
+                {
+                    return foundInfo.m_Thread == thread;
+                });
             if (info == null)
             {
                 Thread.EndCriticalRegion();
@@ -1414,7 +1428,8 @@ namespace TallaTor
             panel.AddInsertPageEvent.Set();
 
             bool bUsingFirstChildInfo = info.m_bUsingFirstChildInfo;
-            m_lsAddingPages.Remove(info);
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Remove(info);
 
             if (FlexDisposing)
             {
@@ -2501,7 +2516,10 @@ namespace TallaTor
         }
         internal override void DoFirstShowThreadProc()
         {
-            int nCount = AddingPages.Count;
+            AddPageInfo[] aAddingInfos;
+            lock (m_lsAddingPages)
+                aAddingInfos = m_lsAddingPages.ToArray();
+            int nCount = aAddingInfos.Length;
 
             Thread.BeginCriticalRegion();
 
@@ -2510,7 +2528,7 @@ namespace TallaTor
             ManualResetEvent[] hs = new ManualResetEvent[1 + nCount];
             hs[0] = m_AnimatePanel.Event;
             int i = 1;
-            foreach (AddPageInfo info in AddingPages)
+            foreach (AddPageInfo info in aAddingInfos)
             {
                 hs[i] = ((FlexPanel)info.m_Page).Event;
                 i++;
@@ -3162,14 +3180,17 @@ namespace TallaTor
         }
         protected override void WaitForAllEvents()
         {
-            int nCount = m_lsAddingPages.Count;
+            AddPageInfo[] aAddingInfos;
+            lock (m_lsAddingPages)
+                aAddingInfos = m_lsAddingPages.ToArray();
+            int nCount = aAddingInfos.Length;
             ManualResetEvent[] hs = new ManualResetEvent[nCount * 2 + 1];
             if (nCount > 0)
             {
                 int i = 0;
                 for (i = 0; i < nCount; i++)
                 {
-                    AddPageInfo pageInfo = m_lsAddingPages[i];
+                    AddPageInfo pageInfo = aAddingInfos[i];
                     FlexPanel panel = pageInfo.m_Page as FlexPanel;
 
                     hs[i * 2] = panel.AnimatePanel.Event;
@@ -3619,7 +3640,10 @@ namespace TallaTor
         internal void SetSelectedIndexThreadProc(Object data)
         {
             Thread.BeginCriticalRegion();
-            int nCount = m_lsAddingPages.Count;
+            AddPageInfo[] aAddingInfos;
+            lock (m_lsAddingPages)
+                aAddingInfos = m_lsAddingPages.ToArray();
+            int nCount = aAddingInfos.Length;
             // Each pending page contributes three handles here, one more than the add or insert
             // threads use. The extra handle is AddInsertPageEvent, so the selection is applied
             // only after every pending page has actually been inserted. With 2 pending pages the
@@ -3630,7 +3654,7 @@ namespace TallaTor
                 int i = 0;
                 for (i = 0; i < nCount; i++)
                 {
-                    AddPageInfo pageInfo = m_lsAddingPages[i];
+                    AddPageInfo pageInfo = aAddingInfos[i];
                     FlexPanel panel = pageInfo.m_Page as FlexPanel;
 
                     hs[i * 3] = panel.AnimatePanel.Event;
@@ -4974,7 +4998,8 @@ namespace TallaTor
 
             // The pending pages are sorted before merging. A negative insert index goes to the
             // front, and an index past the end is appended.
-            m_lsAddingPages.Sort(new AddPageInfoListSorter());
+            lock (m_lsAddingPages)
+                m_lsAddingPages.Sort(new AddPageInfoListSorter());
             foreach (AddPageInfo info in m_lsAddingPages)
             {
                 FlexPanel panel = info.m_Page as FlexPanel;
