@@ -220,7 +220,7 @@ namespace TallaTor
                 DocumentCaptionTextPanel tabs_panel = this.Parent as DocumentCaptionTextPanel;
                 FlexDocument doc = tabs_panel.ParentSheet;
                 // Setting HitResult to zero on the owning sheet when the pointer moves onto a tab.
-                doc.HitResult = 0;
+                doc.HitResult = HitTestValues.HTNOWHERE;
             }
 
             base.OnMouseEnter(e);

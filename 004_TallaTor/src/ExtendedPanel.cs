@@ -309,7 +309,7 @@ namespace TallaTor
             // Otherwise the panel's own hit test and drag still run.
             if ((Keyboard.Modifiers == ModifierKeys.Control) || (Keyboard.Modifiers == ModifierKeys.Shift))
             {
-                TallaTorDockingManager.MDIParent.HitResult = 2;
+                TallaTorDockingManager.MDIParent.HitResult = HitTestValues.HTCAPTION;
 
                 if (TallaTorDockingManager.MDIParent.CanMove(e))
                 {

@@ -52,8 +52,8 @@ namespace TallaTor
             // Edge hits collect the dividers on both sides of the dragged axis.
             switch (HitResult)
             {
-                case 10:
-                case 11:
+                case HitTestValues.HTLEFT:
+                case HitTestValues.HTRIGHT:
                     foreach (FlexSplitter s in m_lsTopDividers)
                     {
                         lsSplitters.Add(s);
@@ -63,8 +63,8 @@ namespace TallaTor
                         lsSplitters.Add(s);
                     }
                     break;
-                case 12:
-                case 15:
+                case HitTestValues.HTTOP:
+                case HitTestValues.HTBOTTOM:
                     foreach (FlexSplitter s in m_lsLeftDividers)
                     {
                         lsSplitters.Add(s);
@@ -80,7 +80,7 @@ namespace TallaTor
             double tmpXPos = 0.0, tmpYPos = 0.0, tmpWidth, tmpHeight;
             switch (HitResult)
             {
-                case 10://left resize
+                case HitTestValues.HTLEFT://left resize
                     tmpYPos = ptDocument.Y;
                     tmpXPos = ptDocument.X + (ptCursor.X - this.LeftButtonDownCursorPosAtMDIFrame.X);
                     tmpWidth = this.LeftButtonDownDocumentSize.Width + (this.LeftButtonDownCursorPosAtMDIFrame.X - ptCursor.X);
@@ -119,7 +119,7 @@ namespace TallaTor
                         UndockedWidth = tmpWidth;
                     }
                     break;
-                case 11://right resize
+                case HitTestValues.HTRIGHT://right resize
                     tmpXPos = ptDocument.X;
                     tmpYPos = ptDocument.Y;
                     tmpWidth = this.LeftButtonDownDocumentSize.Width + (ptCursor.X - this.LeftButtonDownCursorPosAtMDIFrame.X);
@@ -147,7 +147,7 @@ namespace TallaTor
                         UndockedWidth = tmpWidth;
                     }
                     break;
-                case 12://top resize
+                case HitTestValues.HTTOP://top resize
                     tmpXPos = ptDocument.X;
                     tmpYPos = ptDocument.Y + (ptCursor.Y - this.LeftButtonDownCursorPosAtMDIFrame.Y);
                     tmpWidth = this.LeftButtonDownDocumentSize.Width;
@@ -180,7 +180,7 @@ namespace TallaTor
                         UndockedHeight = tmpHeight;
                     }
                     break;
-                case 15://bottom resize
+                case HitTestValues.HTBOTTOM://bottom resize
                     tmpXPos = ptDocument.X;
                     tmpYPos = ptDocument.Y;
                     tmpWidth = this.LeftButtonDownDocumentSize.Width;
@@ -209,7 +209,7 @@ namespace TallaTor
 
                 // Corner resizes never check docked neighbours and always write the undocked size,
                 // even when the document is docked.
-                case 13://topleft
+                case HitTestValues.HTTOPLEFT://topleft
                     tmpXPos = ptDocument.X + (ptCursor.X - this.LeftButtonDownCursorPosAtMDIFrame.X);
                     tmpYPos = ptDocument.Y + (ptCursor.Y - this.LeftButtonDownCursorPosAtMDIFrame.Y);
                     tmpWidth = this.LeftButtonDownDocumentSize.Width + (this.LeftButtonDownCursorPosAtMDIFrame.X - ptCursor.X);
@@ -230,7 +230,7 @@ namespace TallaTor
                     UndockedHeight = tmpHeight;
                     break;
 
-                case 14://top right
+                case HitTestValues.HTTOPRIGHT://top right
                     tmpXPos = ptDocument.X;
                     tmpYPos = ptDocument.Y + (ptCursor.Y - this.LeftButtonDownCursorPosAtMDIFrame.Y);
                     tmpWidth = this.LeftButtonDownDocumentSize.Width + (ptCursor.X - this.LeftButtonDownCursorPosAtMDIFrame.X);
@@ -247,7 +247,7 @@ namespace TallaTor
                     }
                     UndockedHeight = tmpHeight;
                     break;
-                case 16://bottom left
+                case HitTestValues.HTBOTTOMLEFT://bottom left
                     tmpXPos = ptDocument.X + (ptCursor.X - this.LeftButtonDownCursorPosAtMDIFrame.X);
                     tmpYPos = ptDocument.Y;
                     tmpWidth = this.LeftButtonDownDocumentSize.Width + (this.LeftButtonDownCursorPosAtMDIFrame.X - ptCursor.X);
@@ -264,7 +264,7 @@ namespace TallaTor
                     }
                     UndockedHeight = tmpHeight;
                     break;
-                case 17://bottom right
+                case HitTestValues.HTBOTTOMRIGHT://bottom right
                     tmpXPos = ptDocument.X;
                     tmpYPos = ptDocument.Y;
                     tmpWidth = this.LeftButtonDownDocumentSize.Width + (ptCursor.X - this.LeftButtonDownCursorPosAtMDIFrame.X);
@@ -476,7 +476,7 @@ namespace TallaTor
 
             // Invalid start points stop a later move from continuing from the cancelled drag's
             // button-down position.
-            HitResult = 0;
+            HitResult = HitTestValues.HTNOWHERE;
             System.Windows.Point ptInvalid = new System.Windows.Point();
             MyUtil.SetPointToInvalid(ref ptInvalid);
             LeftButtonDownCursorPosAtMDIFrame = ptInvalid;

@@ -23,7 +23,7 @@ namespace TallaTor
 		protected virtual void FinishMovingDocument()
 		{
 			Opacity = 1.0;
-			HitResult = 0;
+			HitResult = HitTestValues.HTNOWHERE;
 			DoneFirstDocumentMove = false;
 
 			// The offsets must be cleared before the final bounds are read below, because

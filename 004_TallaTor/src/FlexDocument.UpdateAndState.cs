@@ -885,7 +885,7 @@ namespace TallaTor
             double dOffsetY = Math.Abs(ptCursor.Y - ptLeftButtonDown.Y);
             // A move starts only with the left button held on hit result 2 and after the cursor
             // has travelled at least 5 units on either axis, so a click does not start a drag.
-            if (e.LeftButton == MouseButtonState.Pressed && HitResult == 2 && (dOffsetX >= 5.0 || dOffsetY >= 5.0))
+            if (e.LeftButton == MouseButtonState.Pressed && HitResult == HitTestValues.HTCAPTION && (dOffsetX >= 5.0 || dOffsetY >= 5.0))
                 return true;
             return false;
         }//end of CanMove

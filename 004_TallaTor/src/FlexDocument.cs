@@ -765,7 +765,7 @@ namespace TallaTor
 
             double dBorderThickness = BorderThickness;
 
-            HitResult = 0;
+            HitResult = HitTestValues.HTNOWHERE;
 
             Point ptHit = e.GetPosition(this);
 

@@ -17,7 +17,7 @@ namespace TallaTor
         {
             this.Opacity = 1;
 
-            HitResult = 0;
+            HitResult = HitTestValues.HTNOWHERE;
             TallaTorDockingManager.ForcedActiveControl = null;
 
 			Point temp = default(Point);
@@ -520,7 +520,7 @@ namespace TallaTor
         {
             //--adjust all the related panels for layouting without any deviation.
             this.Opacity = 1;
-            HitResult = 0;
+            HitResult = HitTestValues.HTNOWHERE;
             m_bDoneFirstPanelMove = false;
 
             this.ReleaseMouseCapture();

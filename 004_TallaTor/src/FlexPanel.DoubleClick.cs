@@ -293,8 +293,8 @@ namespace TallaTor
 
             // Only these two hit results start a restore. A double-click anywhere else on the
             // panel returns false.
-            if (this.HitResult != 2
-                && this.HitResult != 12)
+            if (this.HitResult != HitTestValues.HTCAPTION
+                && this.HitResult != HitTestValues.HTTOP)
             {
                 return false;
             }

@@ -233,7 +233,7 @@ namespace TallaTor
                 LastHitButtonID = CAPTION_BUTTONS_ID.CAPTION_BUTTON_NONE;
             }
 
-            HitResult = 0;  /* reset */
+            HitResult = HitTestValues.HTNOWHERE;  /* reset */
 
             // The auto-hide bar is told that the mouse left, except while the panel is closing and
             // for tab sheets, which never get an auto-hide bar.
@@ -1019,7 +1019,7 @@ namespace TallaTor
         {
             TallaTorDockingManager.ResizingControl = false;
             this.ReleaseMouseCapture();
-            HitResult = 0;
+            HitResult = HitTestValues.HTNOWHERE;
             // Only a floating panel records its new top-left as the undocked location. A docked
             // panel's position is left to the layout.
             if (!IsDocked())

@@ -936,7 +936,7 @@ namespace TallaTor
       double dBorderThickness = BorderThickness;
       // HitResult codes: 10 west, 11 east, 12 north, 15 south, 13 north-west, 14 north-east, 16
       // south-west, 17 south-east, 2 caption text, 0 none.
-      HitResult = 0;
+      HitResult = HitTestValues.HTNOWHERE;
 
       Point ptCursor = e.GetPosition(this);
       // The edge bands leave out the corner squares, which are 2×thickness on each side. For
@@ -945,7 +945,7 @@ namespace TallaTor
       if (rcW.Contains(ptCursor))
       {
 
-        HitResult = 10;
+        HitResult = HitTestValues.HTLEFT;
         // The zone is still recorded when resizing is not allowed. Only the cursor shows that
         // resizing is off.
         if (!DoesAllowResize())
@@ -965,7 +965,7 @@ namespace TallaTor
       if (rcI.Contains(ptCursor))
       {
 
-        HitResult = 11;
+        HitResult = HitTestValues.HTRIGHT;
 
         if (!DoesAllowResize())
         {
@@ -981,7 +981,7 @@ namespace TallaTor
       if (rcN.Contains(ptCursor))
       {
 
-        HitResult = 12;
+        HitResult = HitTestValues.HTTOP;
         if (!DoesAllowResize())
         {
           Cursor = Cursors.Arrow;
@@ -999,7 +999,7 @@ namespace TallaTor
       if (rcS.Contains(ptCursor))
       {
 
-        HitResult = 15;
+        HitResult = HitTestValues.HTBOTTOM;
         if (!DoesAllowResize())
         {
           Cursor = Cursors.Arrow;
@@ -1016,7 +1016,7 @@ namespace TallaTor
       Rect rcWN = new Rect(0, 0, dBorderThickness * 2, dBorderThickness * 2);
       if (rcWN.Contains(ptCursor))
       {
-        HitResult = 13;
+        HitResult = HitTestValues.HTTOPLEFT;
         if (!DoesAllowResize())
         {
           Cursor = Cursors.Arrow;
@@ -1033,7 +1033,7 @@ namespace TallaTor
                                         dBorderThickness * 2);
       if (rcNE.Contains(ptCursor))
       {
-        HitResult = 14;
+        HitResult = HitTestValues.HTTOPRIGHT;
         if (!DoesAllowResize())
         {
           Cursor = Cursors.Arrow;
@@ -1051,7 +1051,7 @@ namespace TallaTor
                                        dBorderThickness * 2);
       if (rcWS.Contains(ptCursor))
       {
-        HitResult = 16;
+        HitResult = HitTestValues.HTBOTTOMLEFT;
         if (!DoesAllowResize())
         {
           Cursor = Cursors.Arrow;
@@ -1069,7 +1069,7 @@ namespace TallaTor
                                      dBorderThickness * 2);
       if (rcSE.Contains(ptCursor))
       {
-        HitResult = 17;
+        HitResult = HitTestValues.HTBOTTOMRIGHT;
         if (!DoesAllowResize())
         {
           Cursor = Cursors.Arrow;
@@ -1102,12 +1102,12 @@ namespace TallaTor
           {
             Cursor = Cursors.SizeAll;
 
-            HitResult = 2;
+            HitResult = HitTestValues.HTCAPTION;
           }
           else
           {
             Cursor = Cursors.Arrow;
-            HitResult = 0;
+            HitResult = HitTestValues.HTNOWHERE;
           }
         }
         else
@@ -1134,7 +1134,7 @@ namespace TallaTor
         return;
       }
       HitTest(e);
-      if (HitResult == 2)
+      if (HitResult == HitTestValues.HTCAPTION)
       {
         //can user move the panel ? may be user had disabled moving
         if (CanMove(e))

@@ -37,7 +37,7 @@ namespace TallaTor
 
             m_bDoneFirstPanelMove = false;
 
-            HitResult = 0;
+            HitResult = HitTestValues.HTNOWHERE;
 
             TallaTorDockingManager.ForcedActiveControl = null;
             TallaTorDockingManager.MovingControl = false;

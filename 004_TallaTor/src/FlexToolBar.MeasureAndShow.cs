@@ -792,7 +792,7 @@ namespace TallaTor
                 return;
             }
 
-            HitResult = 0;
+            HitResult = HitTestValues.HTNOWHERE;
 
             // Over the close or add/remove button, or inside the previewer, there is no drag area,
             // so HitResult stays 0.
@@ -835,14 +835,14 @@ namespace TallaTor
                     if (rectCaptionArea.Contains(ptCursorPosAtToolBar))
                     {
                         this.Cursor = System.Windows.Input.Cursors.SizeAll;
-                        HitResult = 2;
+                        HitResult = HitTestValues.HTCAPTION;
                         return;
                     }
                 }
                 else if (rect.Contains(ptCursorPosAtToolBar))
                 {
                     this.Cursor = System.Windows.Input.Cursors.SizeAll;
-                    HitResult = 2;
+                    HitResult = HitTestValues.HTCAPTION;
                     return;
                 }
             }
@@ -851,7 +851,7 @@ namespace TallaTor
                 if (rectCaptionArea.Contains(ptCursorPosAtToolBar))
                 {
                     this.Cursor = System.Windows.Input.Cursors.SizeAll;
-                    HitResult = 2;
+                    HitResult = HitTestValues.HTCAPTION;
                     return;
                 }
             }
@@ -890,7 +890,7 @@ namespace TallaTor
 
         protected override void OnMouseLeave(MouseEventArgs e)
         {
-            HitResult = 0;
+            HitResult = HitTestValues.HTNOWHERE;
             HitItem = null;
             DestroyMouseHoverTimer();
             if (ToolTipControl != null)

@@ -130,7 +130,7 @@ namespace TallaTor
 
             // A move needs the left button still held and HitResult equal to 2, and the thresholds
             // below are measured against the same down point checked above.
-            if (e.LeftButton == MouseButtonState.Pressed && HitResult == 2 && !MyUtil.IsPointInvalid(ptLeftButtonDownCursorPosAtMDIFrameCoord))
+            if (e.LeftButton == MouseButtonState.Pressed && HitResult == HitTestValues.HTCAPTION && !MyUtil.IsPointInvalid(ptLeftButtonDownCursorPosAtMDIFrameCoord))
             {
                 if (dx >= 5.0 || dy >= 5.0)
                     return true;

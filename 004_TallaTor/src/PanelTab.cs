@@ -220,7 +220,7 @@ namespace TallaTor
                 PanelTabsPanel tabs_panel = this.Parent as PanelTabsPanel;
                 FlexPanel panel = tabs_panel.ParentSheet;
                 // Setting HitResult to zero on the owning sheet when the pointer moves onto a tab.
-                panel.HitResult = 0;
+                panel.HitResult = HitTestValues.HTNOWHERE;
             }
 
             base.OnMouseEnter(e);

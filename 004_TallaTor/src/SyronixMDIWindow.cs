@@ -1878,7 +1878,7 @@ namespace TallaTor
 				bool bOnButtons = this.HitTestCaptionButtons(e);
 				if (HitTestExtendedBottomPanel())
 				{
-					HitResult = 0;
+					HitResult = HitTestValues.HTNOWHERE;
 					return true;
 				}
 				if (HitTestExtendedCaptionPanel())
@@ -1908,7 +1908,7 @@ namespace TallaTor
 				}
 				else
 				{
-					HitResult = 0;
+					HitResult = HitTestValues.HTNOWHERE;
 				}
 			}
 			if (CanMove(e) == true)
