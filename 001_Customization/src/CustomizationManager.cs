@@ -94,7 +94,7 @@ namespace Customization
             {
                 // Lists only plain commands: original buttons (not copies), no task buttons, no
                 // composites, and IDs from 1001 to 1000000000 inclusive.
-                if ((pair.Value.OriginalButton == null) && !(pair.Value is TaskButton) && (pair.Value.CompositeChildrenIds == null) && (pair.Value.ID >= 1001L) && (pair.Value.ID <= 1000000000L))
+                if ((pair.Value.OriginalButton == null) && !(pair.Value is TaskButton) && (pair.Value.CompositeChildrenIds == null) && (pair.Value.ID >= FlexConstants.m_nUserDefinedControlStartID) && (pair.Value.ID <= FlexConstants.m_nCustomDefinedControlEndID))
                 {
                     toolItem = new FlexListItem();
                     toolItem.Text = pair.Value.Text;
@@ -124,7 +124,7 @@ namespace Customization
             {
                 // Task buttons use the same ID range and original-only rule as the plain command
                 // list.
-                if ((pair.Value.OriginalButton == null) && (pair.Value is TaskButton) && (pair.Value.ID >= 1001L) && (pair.Value.ID <= 1000000000L))
+                if ((pair.Value.OriginalButton == null) && (pair.Value is TaskButton) && (pair.Value.ID >= FlexConstants.m_nUserDefinedControlStartID) && (pair.Value.ID <= FlexConstants.m_nCustomDefinedControlEndID))
                 {
                     toolItem = new TaskListItem((TaskButton)pair.Value);
                     lsToolItems.Add(toolItem);
@@ -150,7 +150,7 @@ namespace Customization
             {
                 // Primary candidates use a narrower upper ID bound, 10000000, than the plain
                 // command list does.
-                if ((pair.Value.OriginalButton == null) && CanBePrimaryItem(pair.Value) && (pair.Value.CompositeChildrenIds == null) && (pair.Value.ID >= 1001L) && (pair.Value.ID <= 10000000L))
+                if ((pair.Value.OriginalButton == null) && CanBePrimaryItem(pair.Value) && (pair.Value.CompositeChildrenIds == null) && (pair.Value.ID >= FlexConstants.m_nUserDefinedControlStartID) && (pair.Value.ID <= FlexConstants.m_nUserDefinedControlEndID))
                 {
                     toolItem = new FlexListItem();
                     toolItem.Text = pair.Value.Text;
@@ -177,7 +177,7 @@ namespace Customization
             FlexListItem toolItem;
             foreach (KeyValuePair<long, FlexToolBarBaseButton> pair in toolItems)
             {
-                if ((pair.Value.OriginalButton == null) && CanBeSecondaryItem(pair.Value) && (pair.Value.CompositeChildrenIds == null) && (pair.Value.ID >= 1001L) && (pair.Value.ID <= 10000000L))
+                if ((pair.Value.OriginalButton == null) && CanBeSecondaryItem(pair.Value) && (pair.Value.CompositeChildrenIds == null) && (pair.Value.ID >= FlexConstants.m_nUserDefinedControlStartID) && (pair.Value.ID <= FlexConstants.m_nUserDefinedControlEndID))
                 {
                     toolItem = new FlexListItem();
                     toolItem.Text = pair.Value.Text;

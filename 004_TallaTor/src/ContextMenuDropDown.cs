@@ -219,9 +219,9 @@ namespace TallaTor
                         //made it to be the next new DropDown Menu ID
                         FlexParameters.SetNextContextMenuID(m_nID + 1);
                     }
-                    else if (!this.CreatedByTallaTorSuite && this.ID < 1001)
+                    else if (!this.CreatedByTallaTorSuite && this.ID < FlexConstants.m_nUserDefinedControlStartID)
                     {
-                        string msg = "The assigned context menu ID " + this.ID + " is within the system reserved range ( 0 to " + 1000 + " ).\n\nPlease select other number as a context menu ID!";
+                        string msg = "The assigned context menu ID " + this.ID + " is within the system reserved range ( 0 to " + FlexConstants.m_nReservedControlEndID + " ).\n\nPlease select other number as a context menu ID!";
                         MessageBox.Show(msg, "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                         throw new Exception(msg);
                     }

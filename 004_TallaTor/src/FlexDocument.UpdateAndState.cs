@@ -614,12 +614,12 @@ namespace TallaTor
                 // IDs up to 1000 are reserved; one is allowed only for documents created by the
                 // suite or when the stored settings for the ID say so. Otherwise the user is told
                 // and an exception is thrown after the ID has been stored.
-                if (!CreatedByTallaTorSuite && ID < 1001)
+                if (!CreatedByTallaTorSuite && ID < FlexConstants.m_nUserDefinedControlStartID)
                 {
                     DocSettings objSettings = null;
                     if (!TallaTorDockingManager.MDIParent.Settings.GetDocSettingsByID(ID, ref objSettings) || !objSettings.CreatedByTallaTorSuite)
                     {
-                        string csMessage = "The assigned document ID " + ID.ToString() + " is within the system reserved range ( 0 to " + 1000.ToString() + " ).\n\nPlease select other number as a document ID!";
+                        string csMessage = "The assigned document ID " + ID.ToString() + " is within the system reserved range ( 0 to " + FlexConstants.m_nReservedControlEndID.ToString() + " ).\n\nPlease select other number as a document ID!";
                         MessageBox.Show(csMessage, "Error!", MessageBoxButton.OK, MessageBoxImage.Hand);
                         throw new Exception(csMessage);
                     }

@@ -4719,10 +4719,10 @@ namespace TallaTor
                         {
                             // IDs below 1001 are reserved and rejected for user menus, but only
                             // when the ID is not above the next free ID.
-                            if (ID < 1001)
+                            if (ID < FlexConstants.m_nUserDefinedControlStartID)
                             {
                                 String csException = "The assigned menu ID " + ID.ToString() + " is within the system reserved range ( 0 to "
-                                                      + 1000.ToString() + " ).\n\n" + "Please select other number as a menu ID!";
+                                                      + FlexConstants.m_nReservedControlEndID.ToString() + " ).\n\n" + "Please select other number as a menu ID!";
                                 MessageBox.Show(csException, "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                                 
                                 throw new System.Exception(csException);

@@ -746,7 +746,7 @@ namespace TallaTor
                     {
                         TallaTor.SystemManager.FlexParameters.SetNextPresentationContainerID(m_nID + 1);
                     }
-                    else if (!CreatedByTallaTorSuite && ID < 1001)
+                    else if (!CreatedByTallaTorSuite && ID < FlexConstants.m_nUserDefinedControlStartID)
                     {
                         PSettings pSettings = null;
 

@@ -2766,9 +2766,9 @@ namespace TallaTor
             {
                 SystemManager.FlexParameters.SetNextRibbonMenuCategoryID(ID + 1);
             }
-            else if (ID < 1001)
+            else if (ID < FlexConstants.m_nUserDefinedControlStartID)
             {
-                string csMsg = "The assigned ribbon category ID " + ID.ToString() + " is within the system reserved range ( 0 to " + 1000.ToString() + " ).\n\nPlease select other number as a ribbon category ID!";
+                string csMsg = "The assigned ribbon category ID " + ID.ToString() + " is within the system reserved range ( 0 to " + FlexConstants.m_nReservedControlEndID.ToString() + " ).\n\nPlease select other number as a ribbon category ID!";
                 System.Windows.MessageBox.Show(csMsg, "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                 throw new Exception(csMsg);
             }

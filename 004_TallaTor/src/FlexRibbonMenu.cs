@@ -1004,8 +1004,8 @@ namespace TallaTor {
 					else {
 						// IDs 0 to 1000 are reserved for menus created by the suite; using one
 						// otherwise shows an error and throws.
-						if (!CreatedByTallaTorSuite && ID < 1001) {
-							string csMessage = "The assigned ribbon menu ID " + ID.ToString() + " is within the system reserved range ( 0 to " + 1000.ToString() + " ).\n\nPlease select other number as a ribbon menu ID!";
+						if (!CreatedByTallaTorSuite && ID < FlexConstants.m_nUserDefinedControlStartID) {
+							string csMessage = "The assigned ribbon menu ID " + ID.ToString() + " is within the system reserved range ( 0 to " + FlexConstants.m_nReservedControlEndID.ToString() + " ).\n\nPlease select other number as a ribbon menu ID!";
 							MessageBox.Show(csMessage, "Error!", MessageBoxButton.OK, MessageBoxImage.Hand);
 							throw (new Exception(csMessage));
 						}

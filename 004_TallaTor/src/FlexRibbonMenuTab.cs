@@ -1363,9 +1363,9 @@ namespace TallaTor
             else
             {
                 // user can not design below builtined prefedfined IDs ( 0 to 1000 )
-                if (CreatedByTallaTorSuite == false && ID < 1001)
+                if (CreatedByTallaTorSuite == false && ID < FlexConstants.m_nUserDefinedControlStartID)
                 {
-                    string s = "The assigned tool item ID " + ID.ToString() + " is within the system reserved range ( 0 to " + 1000.ToString() + " ).\n\n";
+                    string s = "The assigned tool item ID " + ID.ToString() + " is within the system reserved range ( 0 to " + FlexConstants.m_nReservedControlEndID.ToString() + " ).\n\n";
                     s += "Please select other number as a tool item ID!";
 
                     MessageBox.Show(s, "Error!", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -115,11 +115,11 @@ namespace TallaTor
             {
                 SystemManager.FlexParameters.SetNextRibbonMenuStripID(ID + 1);
             }
-            else if (ID < 1001)
+            else if (ID < FlexConstants.m_nUserDefinedControlStartID)
             {
                 // IDs below 1001 are reported as reserved, but only when they are also below the
                 // next generated ID, because the first branch takes precedence.
-                string s = "The assigned ribbon strip ID " + ID + " is within the system reserved range ( 0 to " + 1000 + " ).\n\n" +
+                string s = "The assigned ribbon strip ID " + ID + " is within the system reserved range ( 0 to " + FlexConstants.m_nReservedControlEndID + " ).\n\n" +
                     "Please select other number as a ribbon strip ID!";
 
                 MessageBox.Show(s, "Error!", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -772,11 +772,11 @@ namespace TallaTor
                         // NextToolbarID, and bars created by the suite are allowed. Otherwise the
                         // user sees a message and the setter throws after m_nID has already been
                         // changed.
-                        if (!CreatedByTallaTorSuite && ID < 1001)
+                        if (!CreatedByTallaTorSuite && ID < FlexConstants.m_nUserDefinedControlStartID)
                         {
                             string csMsgToolTip = "The assigned toolbar ID " + ID.ToString()
                                 + " is within the system reserved range ( 0 to "
-                                + 1000.ToString() + " ).\n\n";
+                                + FlexConstants.m_nReservedControlEndID.ToString() + " ).\n\n";
 
                             csMsgToolTip += "Please select other number as a toolbar ID!";
 

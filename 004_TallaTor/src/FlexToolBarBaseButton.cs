@@ -3205,9 +3205,9 @@ namespace TallaTor
             else
             {
                 // Check if id has been assigned conflict ranges used by TallaTor
-                if (!CreatedByTallaTorSuite && ID < 1001)
+                if (!CreatedByTallaTorSuite && ID < FlexConstants.m_nUserDefinedControlStartID)
                 {
-                    string csError = "The assigned tool item ID " + ID.ToString() + " is within the system reserved range ( 0 to " + 1000.ToString() + " ).\n\nPlease select other number as a tool item ID!";
+                    string csError = "The assigned tool item ID " + ID.ToString() + " is within the system reserved range ( 0 to " + FlexConstants.m_nReservedControlEndID.ToString() + " ).\n\nPlease select other number as a tool item ID!";
 
                     MessageBox.Show(csError, "Error!", MessageBoxButton.OK, MessageBoxImage.Stop);
 

@@ -3560,7 +3560,7 @@ namespace TallaTor
 			{
 				// IDs above 10000000 are treated as created at run time, not built in, so these
 				// are destroyed on import.
-				if (pair.Value.OriginalButton == null && pair.Value.ID > 10000000L)
+				if (pair.Value.OriginalButton == null && pair.Value.ID > FlexConstants.m_nUserDefinedControlEndID)
 				{
 					pair.Value.Destroy(true);
 				}
@@ -3584,7 +3584,7 @@ namespace TallaTor
 			for (nIndex = nCount - 1; nIndex >= 0; nIndex --)
 			{
 				FlexToolBar toolBar = lsToolBars[nIndex];
-				if (toolBar.ID > 10000000L)
+				if (toolBar.ID > FlexConstants.m_nUserDefinedControlEndID)
 				{
 					toolBar.Destroy();
 					toolBar = null;

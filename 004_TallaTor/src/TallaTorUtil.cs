@@ -269,7 +269,7 @@ namespace TallaTor
             // 1001..10,000,000, and custom is 10,000,001..1,000,000,000. The bounds are inclusive,
             // so 1000 is reserved and 1001 is user defined. Values outside every band, such as -1,
             // match none of the checks.
-            if (nID >= 1001 && nID <= 10000000)
+            if (nID >= FlexConstants.m_nUserDefinedControlStartID && nID <= FlexConstants.m_nUserDefinedControlEndID)
             {
                 bRet = true;
             }
@@ -318,7 +318,7 @@ namespace TallaTor
         internal static bool IsCustomDefined(long nID)
         {
             bool bRet = false;
-            if (nID >= 10000001 && nID <= 1000000000)
+            if (nID >= FlexConstants.m_nCustomDefinedControlStartID && nID <= FlexConstants.m_nCustomDefinedControlEndID)
             {
                 bRet = true;
             }
@@ -333,7 +333,7 @@ namespace TallaTor
         internal static bool IsReserved(long nID)
         {
             bool bRet = false;
-            if (nID >= 0 && nID <= 1000)
+            if (nID >= FlexConstants.m_nReservedControlStartID && nID <= FlexConstants.m_nReservedControlEndID)
             {
                 bRet = true;
             }

@@ -67,7 +67,7 @@ namespace TallaTor
                 if (pair.Value.OriginalButton == null &&
                    pair.Value as TaskButton != null &&
                    pair.Value.Owner == null &&
-                   (pair.Value.ID >= 1001 && pair.Value.ID <= 1000000000))
+                   (pair.Value.ID >= FlexConstants.m_nUserDefinedControlStartID && pair.Value.ID <= FlexConstants.m_nCustomDefinedControlEndID))
                 {
 
                     // A WPF element can have only one visual parent, so it is detached first,

@@ -1593,9 +1593,9 @@ namespace TallaTor
             {
                 if (ID >= FlexParameters.NextTaskGroupID)
                     FlexParameters.SetNextTaskGroupID(ID + 1);
-                else if (ID < 1001)
+                else if (ID < FlexConstants.m_nUserDefinedControlStartID)
                 {
-                    string strMessage = "The assigned task group ID " + ID.ToString() + " is within the system reserved range ( 0 to " + 1000.ToString() + " ).\n\nPlease select other number as a task group ID!";
+                    string strMessage = "The assigned task group ID " + ID.ToString() + " is within the system reserved range ( 0 to " + FlexConstants.m_nReservedControlEndID.ToString() + " ).\n\nPlease select other number as a task group ID!";
                     MessageBox.Show(strMessage, "Error!", MessageBoxButton.OK, MessageBoxImage.Hand);
                     throw (new Exception(strMessage));
                 }

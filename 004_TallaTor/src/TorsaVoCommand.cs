@@ -75,9 +75,9 @@ namespace TallaTor
 
                 // The range check runs after the new ID is stored, so on failure the field already
                 // holds the rejected ID but it is not added to the manager.
-                if ( !CreatedByTallaTorSuite && CommandID < 1001 )
+                if ( !CreatedByTallaTorSuite && CommandID < FlexConstants.m_nUserDefinedControlStartID )
                 {
-                    string csErrorMessage = "The assigned command ID " + CommandID.ToString() + " is within the system reserved range ( 0 to " + 1000.ToString() + " ).\n\nPlease select other number as a command ID!";
+                    string csErrorMessage = "The assigned command ID " + CommandID.ToString() + " is within the system reserved range ( 0 to " + FlexConstants.m_nReservedControlEndID.ToString() + " ).\n\nPlease select other number as a command ID!";
                     System.Windows.MessageBox.Show( csErrorMessage, "Error!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error );
                     throw new Exception( csErrorMessage );
                 }

@@ -121,7 +121,7 @@ namespace Customization.ViewModels
                         FlexToolBarBaseButton button = item as FlexToolBarBaseButton;
 
                         // Do not add Original Buttons, Task Buttons, Composite buttons or ids outside of our desired range.
-                        if (button.OriginalButton == null && !(item is TaskButton) && button.CompositeChildrenIds == null && button.ID >= 1001 && button.ID <= 1000000000)
+                        if (button.OriginalButton == null && !(item is TaskButton) && button.CompositeChildrenIds == null && button.ID >= FlexConstants.m_nUserDefinedControlStartID && button.ID <= FlexConstants.m_nCustomDefinedControlEndID)
                         {
                             FlexListItem newItem = new FlexListItem();
                             newItem.Text = button.Text;

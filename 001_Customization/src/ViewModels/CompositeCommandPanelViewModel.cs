@@ -129,8 +129,8 @@ namespace Customization.ViewModels
                             if (button.OriginalButton == null
                                 && !(obj is TaskButton)// not include the task buttons
                                 && button.CompositeChildrenIds != null
-                                && button.ID >= 1001L
-                                && button.ID <= 1000000000L)
+                                && button.ID >= FlexConstants.m_nUserDefinedControlStartID
+                                && button.ID <= FlexConstants.m_nCustomDefinedControlEndID)
                             {
                                 FlexListItem fli = new FlexListItem();
                                 fli.Text = button.Text;

@@ -336,7 +336,7 @@ namespace Customization.ViewModels
                             // no task buttons, and IDs from 1001 to 1000000000 inclusive. Buttons
                             // with composite children go to the composite list and all others go
                             // to the plain tool list.
-                            if (button.OriginalButton == null && !(newItem is TaskButton) && button.ID >= 1001L && button.ID <= 1000000000L)
+                            if (button.OriginalButton == null && !(newItem is TaskButton) && button.ID >= FlexConstants.m_nUserDefinedControlStartID && button.ID <= FlexConstants.m_nCustomDefinedControlEndID)
                             {
                                 var item = new FlexListItem();
                                 item.Text = button.Text;
