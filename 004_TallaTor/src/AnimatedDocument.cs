@@ -435,7 +435,7 @@ namespace TallaTor
         internal void ShiftStartInformaion(double dOffset)
         {
             // Offsets under 0.0002 are treated as zero.
-            if (Math.Abs(dOffset) < 0.0002)
+            if (Math.Abs(dOffset) < FlexConstants.m_dTolerance)
                 return;
 
             // Empty rects are left alone, because setting X on Rect.Empty throws.
@@ -445,7 +445,7 @@ namespace TallaTor
 
         internal void ShiftSourceBounds(double dOffset)
         {
-            if (Math.Abs(dOffset) < 0.0002)
+            if (Math.Abs(dOffset) < FlexConstants.m_dTolerance)
                 return;
 
             if (m_rectSourceBoundsAtMDIFrame.IsEmpty) return;

@@ -332,7 +332,7 @@ namespace TallaTor
 		internal void ShiftStartInformaion(double dOffset)
 		{
 			// Shifts smaller than 0.0002 are treated as zero.
-			if (Math.Abs(dOffset) < 0.0002)
+			if (Math.Abs(dOffset) < FlexConstants.m_dTolerance)
 			{
 				return;
 			}

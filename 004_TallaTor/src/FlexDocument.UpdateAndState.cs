@@ -100,7 +100,7 @@ namespace TallaTor
                 newosx = documentsarea_width - 24.0f;
             // A change below 0.0002 is treated as no move, which avoids a re-arrange on rounding
             // noise.
-            if (Math.Abs(m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView.X - newosx) < 0.0002)
+            if (Math.Abs(m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView.X - newosx) < FlexConstants.m_dTolerance)
                 return;
             m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView.X = newosx;
             Rect rectBoundsAtDockingManager = new Rect(m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView, new Size(Width, Height));

@@ -768,7 +768,7 @@ namespace TallaTor
             // Nothing is shifted while the surface slider is shown, and offsets under 0.0002 are
             // ignored.
             if (ShowSurfaceSlider) return;
-            if (Math.Abs(dOffset) < 0.0002)
+            if (Math.Abs(dOffset) < FlexConstants.m_dTolerance)
                 return;
             int nTotalCount0 = m_lsNormalDockedDocuments.Count;
             for (int i = 0; i < nTotalCount0; ++i)

@@ -411,7 +411,7 @@ namespace TallaTor
             dParentWidth -= dTotalLeftRightWidth;
             // When no panel can shrink, the method returns before dividing, so there is no divide
             // by zero.
-            if (dTotalWidth <= 0.0002)
+            if (dTotalWidth <= FlexConstants.m_dTolerance)
                 return;
             // If the available width is zero or negative, dScale is set to infinity, so every
             // panel is shrunk down to the minimum width. An empty client area gives an infinite
@@ -469,7 +469,7 @@ namespace TallaTor
             dParentHeight -= SystemManager.FlexParameters.MinimumDocumentHeight;
             dParentHeight -= dTotalTopBottomHeight;
             // The method returns when there is no scalable height, before the division below.
-            if (dTotalHeight <= 0.0002)
+            if (dTotalHeight <= FlexConstants.m_dTolerance)
                 return;
             dScale = dParentHeight > 0 || double.IsInfinity(dParentHeight) ? dTotalHeight / dParentHeight : double.PositiveInfinity;
             dScale = Math.Max(1.0f, dScale);

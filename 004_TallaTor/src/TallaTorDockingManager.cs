@@ -778,7 +778,7 @@ namespace TallaTor
             dParentWidth = dParentWidth - dLeftAlignedX;
             // Every panel is already at or below its minimum, so nothing can shrink. This also
             // keeps the division below from running with a zero total.
-            if (dTotal <= 0.0002)
+            if (dTotal <= FlexConstants.m_dTolerance)
                 return;
 
             // Worked example: area 1000, minimum 100, left 400, right 500, centre 300. The two
@@ -889,7 +889,7 @@ namespace TallaTor
             dParentHeight = dParentHeight - dTopAlignedY;
             // Nothing above the minimum height to shrink, so the ratio below is never computed
             // from a zero total.
-            if (dTotal <= 0.0002)
+            if (dTotal <= FlexConstants.m_dTolerance)
                 return;
 
             dScale = dParentHeight > 0 ? dTotal / dParentHeight : double.PositiveInfinity;
