@@ -23,7 +23,7 @@ namespace TallaTor
         public HelpPanel() : base()
         {
             this.CreatedByTallaTorSuite = true;
-            this.ID = 0;
+            this.ID = TallaTorResource.HELPPANEL_ID;
 
             this.Title = "Help";
 

@@ -23,7 +23,7 @@ namespace TallaTor
             this.CreatedByTallaTorSuite = true;
 
             // Fixed identifier for this built-in panel.
-            this.ID = 1;
+            this.ID = TallaTorResource.SEARCHPANEL_ID;
             
             this.Title = "Search";
         }

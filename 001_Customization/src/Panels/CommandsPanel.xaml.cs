@@ -20,7 +20,7 @@ namespace Customization.Panels
             VisibleOnTasksScreen = true;
 
             // Prescribe Unique panel identifier.  
-            ID = 4;  // Command Panel
+            ID = TallaTor.TallaTorResource.COMMANDSPANEL_ID;  // Command Panel
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace Customization.Panels
             VisibleOnTasksScreen = true;
 
             // Prescribe Unique panel identifier.  
-            ID = 5;  // Composite Command Panel
+            ID = TallaTor.TallaTorResource.COMPOSITECOMMANDSPANEL_ID;  // Composite Command Panel
 
             compositeChildren.SelectedIndexChanged += CompositeChildren_SelectedIndexChanged;
         }

@@ -21,48 +21,48 @@ namespace Customization.Panels
             m_bAllowChangeChild = false;
             CreatedByTallaTorSuite = true;
 
-            ID = 2L;
+            ID = TallaTorResource.CUSTOMIZATIONSHEET_ID;
             Title = "Customization";
 
             // Reuses a panel with this ID if the docking manager already holds one, so reopening
             // the sheet does not create a second copy. Only a newly created panel gets the
             // container style set here.
-            m_GeneralPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 3L);
+            m_GeneralPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, TallaTorResource.GENERALPANEL_ID);
             if (m_GeneralPanel == null)
             {
                 m_GeneralPanel = new GeneralPanel();
                 m_GeneralPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
-            m_CommandPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 4L);
+            m_CommandPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, TallaTorResource.COMMANDSPANEL_ID);
             if (m_CommandPanel == null)
             {
                 m_CommandPanel = new CommandsPanel();
                 m_CommandPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
-            m_CompositecommandPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 5L);
+            m_CompositecommandPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, TallaTorResource.COMPOSITECOMMANDSPANEL_ID);
             if (m_CompositecommandPanel == null)
             {
                 m_CompositecommandPanel = new CompositeCommandsPanel();
                 m_CompositecommandPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
-            m_ToolContainerPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 6L);
+            m_ToolContainerPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, TallaTorResource.TOOLCONTAINERPANEL_ID);
             if (m_ToolContainerPanel == null)
             {
                 m_ToolContainerPanel = new ToolContainerPanel();
                 m_ToolContainerPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
-            m_TaskPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 7L);
+            m_TaskPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, TallaTorResource.TASKEDITORPANEL_ID);
             if (m_TaskPanel == null)
             {
                 m_TaskPanel = new TaskEditorPanel();
                 m_TaskPanel.PanelStyle = FLEX_PANELSTYLE.FLEX_PANEL_TABPAGE;
             }
 
-            m_TaskGroupPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, 8L);
+            m_TaskGroupPanel = TallaTorDockingManager.GetPanelFromAllPlacesByID(null, TallaTorResource.TASKGROUPEDITORPANEL_ID);
             if (m_TaskGroupPanel == null)
             {
                 m_TaskGroupPanel = new TaskGroupEditorPanel();

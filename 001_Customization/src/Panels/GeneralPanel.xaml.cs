@@ -20,7 +20,7 @@ namespace Customization.Panels
             VisibleOnTasksScreen = true;
 
             // Prescribe Unique panel identifier.  
-            ID = 3;  // General Panel
+            ID = TallaTor.TallaTorResource.GENERALPANEL_ID;  // General Panel
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace Customization.Panels
             VisibleOnTasksScreen = true;
 
             // Prescribe Unique panel identifier.  
-            ID = 7;  // Task Editor Panel
+            ID = TallaTor.TallaTorResource.TASKEDITORPANEL_ID;  // Task Editor Panel
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace Customization.Panels
             this.VisibleOnTasksScreen = true;
 
             // Fixed panel identifier, assigned once per instance.
-            this.ID = 8;
+            this.ID = TallaTorResource.TASKGROUPEDITORPANEL_ID;
         }
 
         public override bool ShowPanel(bool bShowImmediately)

@@ -20,7 +20,7 @@ namespace Customization.Panels
             VisibleOnTasksScreen = true;
 
             // Prescribe Unique panel identifier.  
-            ID = 6;  // Tool Container Panel
+            ID = TallaTor.TallaTorResource.TOOLCONTAINERPANEL_ID;  // Tool Container Panel
         }
 
         /// <summary>
