@@ -56,12 +56,12 @@ namespace TallaTor.Dialogs.ExportWorkspace
         protected virtual void OnWindowPosChanging(IntPtr hwnd, int nMsg, IntPtr wParam, IntPtr lParam, ref bool bHandled)
         {
             WINDOWPOS wp = (WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(WINDOWPOS));
-            if (m_bOpened == false && (wp.flags & 0x0040u) != 0u)
+            if (m_bOpened == false && (wp.flags & Win32Functions.SWP_SHOWWINDOW) != 0u)
             {
-                wp.flags = wp.flags ^ 0x0040u;
-                if ((wp.flags & 0x0080u) == 0u)
+                wp.flags = wp.flags ^ Win32Functions.SWP_SHOWWINDOW;
+                if ((wp.flags & Win32Functions.SWP_HIDEWINDOW) == 0u)
                 {
-                    wp.flags |= 0x0080u;
+                    wp.flags |= Win32Functions.SWP_HIDEWINDOW;
                 }
             }
 
