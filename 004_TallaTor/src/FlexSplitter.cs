@@ -134,10 +134,10 @@ namespace TallaTor
 			{
 				case FLEX_DIVIDER_DIRECTION.FLEX_DIVIDER_HORIZONTAL:
 					dWidth = m_dLength;
-					dHeight = 3;
+					dHeight = FlexConstants.m_nSplitterWidth;
 					break;
 				case FLEX_DIVIDER_DIRECTION.FLEX_DIVIDER_VERTICAL:
-					dWidth = 3;
+					dWidth = FlexConstants.m_nSplitterWidth;
 					dHeight = m_dLength;
 					break;
 				case FLEX_DIVIDER_DIRECTION.FLEX_DIVIDER_BORDER:
@@ -877,7 +877,7 @@ namespace TallaTor
 			switch (nPositionType)
 			{
 				case FLEX_POSITION.FLEX_POSITION_LEFT:
-					dX = panel.Location.X - 3;
+					dX = panel.Location.X - FlexConstants.m_nSplitterWidth;
 					dY = panel.Location.Y;
 					Length = panel.Height;
 					break;
@@ -888,7 +888,7 @@ namespace TallaTor
 					break;
 				case FLEX_POSITION.FLEX_POSITION_TOP:
 					dX = panel.Location.X;
-					dY = panel.Location.Y - 3;
+					dY = panel.Location.Y - FlexConstants.m_nSplitterWidth;
 					Length = panel.Width;
 					break;
 				case FLEX_POSITION.FLEX_POSITION_BOTTOM:

@@ -330,7 +330,7 @@ namespace TallaTor
                                     LeftDocument = doc;//是停最左的窗口
                                     // dLeft, dRight, dTop and dBottom always bound the free
                                     // rectangle left over for later panels.
-                                    dLeft += doc.DockedWidth + 3;//3 is the divider width
+                                    dLeft += doc.DockedWidth + FlexConstants.m_nSplitterWidth;//3 is the divider width
                                 }
                                 break;
                             case FLEX_DOCKING_ALIGN.RIGHT:
@@ -339,7 +339,7 @@ namespace TallaTor
                                     doc.SetBoundsAtMDIFrameCoord(new Rect(dRight - doc.DockedWidth, dTop, doc.DockedWidth, dHeight));
                                     CreateDividers(doc, FLEX_DOCKING_ALIGN.RIGHT);
                                     RightDocument = doc;//是停最右的窗口
-                                    dRight -= doc.DockedWidth + 3;//3 is the divider width
+                                    dRight -= doc.DockedWidth + FlexConstants.m_nSplitterWidth;//3 is the divider width
                                 }
                                 break;
                             case FLEX_DOCKING_ALIGN.TOP:
@@ -348,7 +348,7 @@ namespace TallaTor
                                     doc.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dTop, dWidth, doc.DockedHeight));
                                     CreateDividers(doc, FLEX_DOCKING_ALIGN.TOP);
                                     TopDocument = doc;//是停最上的窗口
-                                    dTop += doc.DockedHeight + 3;//3 is the divider width 
+                                    dTop += doc.DockedHeight + FlexConstants.m_nSplitterWidth;//3 is the divider width 
                                 }
                                 break;
                             case FLEX_DOCKING_ALIGN.BOTTOM:
@@ -357,7 +357,7 @@ namespace TallaTor
                                     doc.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dBottom - doc.DockedHeight, dWidth, doc.DockedHeight));
                                     CreateDividers(doc, FLEX_DOCKING_ALIGN.BOTTOM);
                                     BottomDocument = doc;//是停最底的窗口
-                                    dBottom -= doc.DockedHeight + 3;//3 is the divider width 
+                                    dBottom -= doc.DockedHeight + FlexConstants.m_nSplitterWidth;//3 is the divider width 
                                 }
                                 break;
                         }
@@ -439,7 +439,7 @@ namespace TallaTor
                     doc.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dTop, doc.DockedWidth, dHeight));
                     CreateDividers(doc, FLEX_DOCKING_ALIGN.LEFT);
                     LeftDocument = doc;
-                    dLeft += doc.DockedWidth + 3;//3 is the divider width
+                    dLeft += doc.DockedWidth + FlexConstants.m_nSplitterWidth;//3 is the divider width
                 }
             }
 
@@ -606,7 +606,7 @@ namespace TallaTor
             {
                 case FLEX_POSITION.FLEX_POSITION_LEFT:
                     newDividerControl = new FlexSplitter(FLEX_DIVIDER_TYPE.FLEX_DIVIDER_WINDOW, FLEX_DIVIDER_DIRECTION.FLEX_DIVIDER_VERTICAL, nParentHeight);
-                    newDividerControl.MoveTo(pt.X - 3, pt.Y);
+                    newDividerControl.MoveTo(pt.X - FlexConstants.m_nSplitterWidth, pt.Y);
                     break;
                 case FLEX_POSITION.FLEX_POSITION_RIGHT:
                     newDividerControl = new FlexSplitter(FLEX_DIVIDER_TYPE.FLEX_DIVIDER_WINDOW, FLEX_DIVIDER_DIRECTION.FLEX_DIVIDER_VERTICAL, nParentHeight);
@@ -614,7 +614,7 @@ namespace TallaTor
                     break;
                 case FLEX_POSITION.FLEX_POSITION_TOP:
                     newDividerControl = new FlexSplitter(FLEX_DIVIDER_TYPE.FLEX_DIVIDER_WINDOW, FLEX_DIVIDER_DIRECTION.FLEX_DIVIDER_HORIZONTAL, nParentWidth);
-                    newDividerControl.MoveTo(pt.X, pt.Y - 3);
+                    newDividerControl.MoveTo(pt.X, pt.Y - FlexConstants.m_nSplitterWidth);
                     break;
                 case FLEX_POSITION.FLEX_POSITION_BOTTOM:
                     newDividerControl = new FlexSplitter(FLEX_DIVIDER_TYPE.FLEX_DIVIDER_WINDOW, FLEX_DIVIDER_DIRECTION.FLEX_DIVIDER_HORIZONTAL, nParentWidth);
