@@ -101,29 +101,29 @@ namespace TallaTor {
             Geometry geometry = pathGeometry;
             drawingContext.DrawGeometry(m_ForegroundBrush, null, geometry);
         }
-        ClickEventhandler hp;
+        ClickEventhandler m_ClickEventhandler;
         /// <summary>
         /// Add and remove retry with CompareExchange until no other thread has replaced the handler
         /// list in between. A concurrent subscription is never lost.
         /// </summary>
         public event ClickEventhandler Click {
             add {
-                ClickEventhandler hp2;
-                ClickEventhandler hp1 = hp;
+                ClickEventhandler prev;
+                ClickEventhandler handler = m_ClickEventhandler;
                 do {
-                    hp2 = hp1;
-                    ClickEventhandler combined = (ClickEventhandler)System.Delegate.Combine(hp2, value);
-                    hp1 = System.Threading.Interlocked.CompareExchange<ClickEventhandler>(ref hp, combined, hp2);
-                } while (hp1 != hp2);
+                    prev = handler;
+                    ClickEventhandler combined = (ClickEventhandler)System.Delegate.Combine(prev, value);
+                    handler = System.Threading.Interlocked.CompareExchange<ClickEventhandler>(ref m_ClickEventhandler, combined, prev);
+                } while (handler != prev);
             }
             remove {
-                ClickEventhandler hp2;
-                ClickEventhandler hp1 = hp;
+                ClickEventhandler prev;
+                ClickEventhandler handler = m_ClickEventhandler;
                 do {
-                    hp2 = hp1;
-                    ClickEventhandler removed = (ClickEventhandler)System.Delegate.Remove(hp2, value);
-                    hp1 = System.Threading.Interlocked.CompareExchange<ClickEventhandler>(ref hp, removed, hp2);
-                } while (hp1 != hp2);
+                    prev = handler;
+                    ClickEventhandler removed = (ClickEventhandler)System.Delegate.Remove(prev, value);
+                    handler = System.Threading.Interlocked.CompareExchange<ClickEventhandler>(ref m_ClickEventhandler, removed, prev);
+                } while (handler != prev);
             }
         }
         Geometry m_Geometry = null;
@@ -208,9 +208,9 @@ namespace TallaTor {
             base.OnMouseLeftButtonUp(e);
         }
         private void HookupEvent() {
-            if (hp != null) {
+            if (m_ClickEventhandler != null) {
                 EventArgs e = new EventArgs();
-                hp(this, e);
+                m_ClickEventhandler(this, e);
             }
         }
         internal void Refresh() {
