@@ -20,7 +20,7 @@ namespace TallaTor
     public partial class FlexDocument : System.Windows.Controls.Panel
     {
         TallaTorDesigner m_Designer;
-        private ContentChangedEventhandler jk = null;
+        private ContentChangedEventhandler m_ContentChangedHandler = null;
 
         protected static readonly DependencyProperty ContentProperty;
 
