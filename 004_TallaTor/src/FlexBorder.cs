@@ -106,8 +106,8 @@ namespace TallaTor
 
             // Records whether each size was unset (NaN) so it can be restored after the temporary
             // fixed size.
-            bool xx = Double.IsNaN(this.Width);
-            bool yy = Double.IsNaN(this.Height);
+            bool bWidthWasNaN = Double.IsNaN(this.Width);
+            bool bHeightWasNaN = Double.IsNaN(this.Height);
             this.InvalidateMeasure();
             // The size is pinned to the bounds so that measuring and arranging produce exactly
             // this rectangle. For example, with bounds of 200×100, Width becomes 200 and Height
@@ -118,8 +118,8 @@ namespace TallaTor
 
             // A size that was NaN before is set back to NaN, so the element stays auto-sized. A
             // size that was explicit keeps the value taken from the bounds.
-            if(xx) { this.Width = Double.NaN; }
-            if(yy) { this.Height = Double.NaN; }
+            if(bWidthWasNaN) { this.Width = Double.NaN; }
+            if(bHeightWasNaN) { this.Height = Double.NaN; }
         }
 
         private static void WidthChangedEvent(DependencyObject sender, DependencyPropertyChangedEventArgs e)
@@ -127,8 +127,8 @@ namespace TallaTor
             // The metadata is registered for FlexBorder, but the type is still checked before the
             // cast.
             if ((sender as FlexBorder) == null) return;
-            FlexBorder dpm = sender as FlexBorder;
-            dpm.WidthChangedEvent();
+            FlexBorder border = sender as FlexBorder;
+            border.WidthChangedEvent();
         }
         protected virtual void WidthChangedEvent()
         {
@@ -141,8 +141,8 @@ namespace TallaTor
         private static void HeightChangedEvent(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             if ((sender as FlexBorder) == null) return;
-            FlexBorder dpm = sender as FlexBorder;
-            dpm.HeightChangedEvent();
+            FlexBorder border = sender as FlexBorder;
+            border.HeightChangedEvent();
         }
         protected virtual void HeightChangedEvent()
         {
