@@ -255,8 +255,8 @@ namespace TallaTor
             // For a 20 px button the radius is 12 on hover, 8 when pressed and 10 at rest.
             double adjustment = m_bHitState ? m_bPressedState ? 1 : -1 : 0;
 
-            SolidColorBrush aaa = new SolidColorBrush(Color.FromArgb(128, 128, 128, 128));
-            Pen border = new Pen(aaa, 1);
+            SolidColorBrush borderBrush = new SolidColorBrush(Color.FromArgb(128, 128, 128, 128));
+            Pen border = new Pen(borderBrush, 1);
             RadialGradientBrush brush = new RadialGradientBrush();
             brush.Center = new Point(0.5, 0.5);
             brush.GradientOrigin = new Point(0.5, 0.5);
@@ -759,15 +759,15 @@ namespace TallaTor
             {
                 if (Checked)
                 {
-                    double Ra = (Width / 2.0) - 1;
-                    double Rr = (Height / 2.0) - 1;
+                    double dRadiusX = (Width / 2.0) - 1;
+                    double dRadiusY = (Height / 2.0) - 1;
 
                     // The ring radius grows by 2 on hover and shrinks by 2 when pressed, which
                     // matches the icon offset below.
                     if (m_bHitState)
                     {
-                        Ra -= (m_bPressedState ? 2 : -2);
-                        Rr -= (m_bPressedState ? 2 : -2);
+                        dRadiusX -= (m_bPressedState ? 2 : -2);
+                        dRadiusY -= (m_bPressedState ? 2 : -2);
                     }
 
                     RadialGradientBrush brush = new RadialGradientBrush();
@@ -793,16 +793,16 @@ namespace TallaTor
                         m_OuterColor.A = (byte)(255 * m_dOuterAlpha);
                         brush.GradientStops.Add(new GradientStop(m_OuterColor, m_dOuterRatio));
                     }
-                    dc.DrawEllipse(brush, null, new Point(Width / 2.0, Height / 2.0), Ra, Rr);
+                    dc.DrawEllipse(brush, null, new Point(Width / 2.0, Height / 2.0), dRadiusX, dRadiusY);
 
                     Pen penInner = new Pen(new SolidColorBrush(m_InnerColor), 1.0);
                     {
-                        dc.DrawEllipse(null, penInner, new Point(Width / 2.0, Height / 2.0), Ra * m_dInnerRatio + 0.5, Rr * m_dInnerRatio + 0.5);
+                        dc.DrawEllipse(null, penInner, new Point(Width / 2.0, Height / 2.0), dRadiusX * m_dInnerRatio + 0.5, dRadiusY * m_dInnerRatio + 0.5);
                     }
 
                     Pen penOuter = new Pen(new SolidColorBrush(m_OuterColor), 1.0);
                     {
-                        dc.DrawEllipse(null, penOuter, new Point(Width / 2.0, Height / 2.0), Ra - 0.5, Rr - 0.5);
+                        dc.DrawEllipse(null, penOuter, new Point(Width / 2.0, Height / 2.0), dRadiusX - 0.5, dRadiusY - 0.5);
                     }
                 }
                 
