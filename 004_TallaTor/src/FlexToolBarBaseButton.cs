@@ -2796,12 +2796,12 @@ namespace TallaTor
 
             if (ItemReplacedEventInternal != null)
             {
-                ItemReplacedEventArgs ss = new ItemReplacedEventArgs();
+                ItemReplacedEventArgs ee = new ItemReplacedEventArgs();
 
-                ss.OldItem = this;
-                ss.NewItem = newItem;
+                ee.OldItem = this;
+                ee.NewItem = newItem;
 
-                ItemReplacedEventInternal(this, ss);
+                ItemReplacedEventInternal(this, ee);
             }
         }
 
@@ -2809,11 +2809,11 @@ namespace TallaTor
         {
             if (ItemDeletedEventInternal != null)
             {
-                ItemDeletedEventArgs sss = new ItemDeletedEventArgs();
+                ItemDeletedEventArgs ee = new ItemDeletedEventArgs();
 
-                sss.ItemDeleted = this;
+                ee.ItemDeleted = this;
 
-                ItemDeletedEventInternal(this, sss);
+                ItemDeletedEventInternal(this, ee);
             }
         }
         #region DependencyProperty Coerces
