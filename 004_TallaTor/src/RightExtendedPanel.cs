@@ -39,76 +39,76 @@ namespace TallaTor
         }
         protected override PathGeometry GetGeometry()
         {
-            // D is the corner radius and inset: one third of the width. For example, a width of 30
-            // gives D = 10, with corners curving 10 in from the edges.
-            double D = Width / 3;
-            double E = Width;
+            // dRadius is the corner radius and inset: one third of the width. For example, a width
+            // of 30 gives dRadius = 10, with corners curving 10 in from the edges.
+            double dRadius = Width / 3;
+            double dWidth = Width;
 
-            Rect rcClient = new Rect(0, 0, E, Height);
+            Rect rcClient = new Rect(0, 0, dWidth, Height);
 
-            Point[] PT = new Point[8];
+            Point[] points = new Point[8];
 
             // The outline runs from the bottom-right, curves in to the left edge, goes up it and
             // curves back out to the top-right. The right side is left open.
-            PT[0] = new Point(rcClient.Right, rcClient.Bottom);//起点
-            PT[1] = new Point(rcClient.Right - D, rcClient.Bottom - D);
-            PT[2] = new Point(rcClient.Left + D, rcClient.Bottom - D);
-            PT[3] = new Point(rcClient.Left, rcClient.Bottom - D * 2);
+            points[0] = new Point(rcClient.Right, rcClient.Bottom);//起点
+            points[1] = new Point(rcClient.Right - dRadius, rcClient.Bottom - dRadius);
+            points[2] = new Point(rcClient.Left + dRadius, rcClient.Bottom - dRadius);
+            points[3] = new Point(rcClient.Left, rcClient.Bottom - dRadius * 2);
 
-            PT[4] = new Point(rcClient.Left, rcClient.Top + D * 2);
-            PT[5] = new Point(rcClient.Left + D, rcClient.Top + D);
-            PT[6] = new Point(rcClient.Right - D, rcClient.Top + D);
-            PT[7] = new Point(rcClient.Right, rcClient.Top);
+            points[4] = new Point(rcClient.Left, rcClient.Top + dRadius * 2);
+            points[5] = new Point(rcClient.Left + dRadius, rcClient.Top + dRadius);
+            points[6] = new Point(rcClient.Right - dRadius, rcClient.Top + dRadius);
+            points[7] = new Point(rcClient.Right, rcClient.Top);
 
             PathFigure pathFigure = new PathFigure();
-            pathFigure.StartPoint = PT[0];
+            pathFigure.StartPoint = points[0];
 
             PathSegmentCollection pathSegmentCollection = new PathSegmentCollection();
 
             ArcSegment arcSegment = new ArcSegment();
             arcSegment.IsLargeArc = false;
             arcSegment.SweepDirection = SweepDirection.Counterclockwise;
-            arcSegment.Point = PT[1];
-            arcSegment.Size = new Size(D, D);
+            arcSegment.Point = points[1];
+            arcSegment.Size = new Size(dRadius, dRadius);
             arcSegment.RotationAngle = 90;
 
             pathSegmentCollection.Add(arcSegment);
 
             LineSegment lineSegment = new LineSegment();
-            lineSegment.Point = PT[2];
+            lineSegment.Point = points[2];
             pathSegmentCollection.Add(lineSegment);
 
             arcSegment = new ArcSegment();
             arcSegment.IsLargeArc = false;
             arcSegment.SweepDirection = SweepDirection.Clockwise;
-            arcSegment.Point = PT[3];
-            arcSegment.Size = new Size(D, D);
+            arcSegment.Point = points[3];
+            arcSegment.Size = new Size(dRadius, dRadius);
             arcSegment.RotationAngle = 90;
 
             pathSegmentCollection.Add(arcSegment);
 
             lineSegment = new LineSegment();
-            lineSegment.Point = PT[4];
+            lineSegment.Point = points[4];
             pathSegmentCollection.Add(lineSegment);
 
             arcSegment = new ArcSegment();
             arcSegment.IsLargeArc = false;
             arcSegment.SweepDirection = SweepDirection.Clockwise;
-            arcSegment.Point = PT[5];
-            arcSegment.Size = new Size(D, D);
+            arcSegment.Point = points[5];
+            arcSegment.Size = new Size(dRadius, dRadius);
             arcSegment.RotationAngle = 90;
 
             pathSegmentCollection.Add(arcSegment);
 
             lineSegment = new LineSegment();
-            lineSegment.Point = PT[6];
+            lineSegment.Point = points[6];
             pathSegmentCollection.Add(lineSegment);
 
             arcSegment = new ArcSegment();
             arcSegment.IsLargeArc = false;
             arcSegment.SweepDirection = SweepDirection.Counterclockwise;
-            arcSegment.Point = PT[7];
-            arcSegment.Size = new Size(D, D);
+            arcSegment.Point = points[7];
+            arcSegment.Size = new Size(dRadius, dRadius);
             arcSegment.RotationAngle = 90;
 
             pathSegmentCollection.Add(arcSegment);
