@@ -21,8 +21,8 @@ namespace TallaTor
             // The corner radius is a third of the height. For example, Height 30 gives radius 10,
             // and the bottom edge then runs from Width-20 to 20. For that edge to run leftwards,
             // Width must be at least 4 radii.
-            double  ArcWidth = 0;
-            ArcWidth = Height/3d;
+            double  dRadius = 0;
+            dRadius = Height/3d;
 
             double slopeWidth = Height;
 
@@ -31,60 +31,60 @@ namespace TallaTor
             // The outline starts at the top right, curves inward, runs down, curves to the bottom,
             // and mirrors this on the left, ending at the top left.
             points[0] = new Point(rect.Right, rect.Top);
-            points[1] = new Point(rect.Right - ArcWidth, rect.Top + ArcWidth);
-            points[2] = new Point(rect.Right - ArcWidth, rect.Bottom - ArcWidth);
-            points[3] = new Point(rect.Right - ArcWidth * 2, rect.Bottom);
-            points[4] = new Point(rect.Left + ArcWidth * 2, rect.Bottom);
-            points[5] = new Point(rect.Left + ArcWidth, rect.Bottom - ArcWidth);
-            points[6] = new Point(rect.Left + ArcWidth, rect.Top + ArcWidth);
+            points[1] = new Point(rect.Right - dRadius, rect.Top + dRadius);
+            points[2] = new Point(rect.Right - dRadius, rect.Bottom - dRadius);
+            points[3] = new Point(rect.Right - dRadius * 2, rect.Bottom);
+            points[4] = new Point(rect.Left + dRadius * 2, rect.Bottom);
+            points[5] = new Point(rect.Left + dRadius, rect.Bottom - dRadius);
+            points[6] = new Point(rect.Left + dRadius, rect.Top + dRadius);
             points[7] = new Point(rect.Left, rect.Top);
             PathFigure pf = new PathFigure();
             pf.StartPoint = points[0];
             PathSegmentCollection psc = new PathSegmentCollection();
 
-            ArcSegment py1 = new ArcSegment();
-            py1.IsLargeArc = false;
-            py1.SweepDirection = SweepDirection.Counterclockwise;
-            py1.Point = points[1];
-            py1.Size = new Size(ArcWidth, ArcWidth);
-            py1.RotationAngle = 90;
-            psc.Add(py1);
+            ArcSegment arc1 = new ArcSegment();
+            arc1.IsLargeArc = false;
+            arc1.SweepDirection = SweepDirection.Counterclockwise;
+            arc1.Point = points[1];
+            arc1.Size = new Size(dRadius, dRadius);
+            arc1.RotationAngle = 90;
+            psc.Add(arc1);
 
-            LineSegment py2 = new LineSegment();
-            py2.Point = points[2];
-            psc.Add(py2);
+            LineSegment line2 = new LineSegment();
+            line2.Point = points[2];
+            psc.Add(line2);
 
-            ArcSegment py3 = new ArcSegment();
-            py3.IsLargeArc = false;
-            py3.SweepDirection = SweepDirection.Clockwise;
-            py3.Point = points[3];
-            py3.Size = new Size(ArcWidth, ArcWidth);
-            py3.RotationAngle = 90;
-            psc.Add(py3);
+            ArcSegment arc3 = new ArcSegment();
+            arc3.IsLargeArc = false;
+            arc3.SweepDirection = SweepDirection.Clockwise;
+            arc3.Point = points[3];
+            arc3.Size = new Size(dRadius, dRadius);
+            arc3.RotationAngle = 90;
+            psc.Add(arc3);
 
-            LineSegment py4 = new LineSegment();
-            py4.Point = points[4];
-            psc.Add(py4);
+            LineSegment line4 = new LineSegment();
+            line4.Point = points[4];
+            psc.Add(line4);
 
-            ArcSegment py5 = new ArcSegment();
-            py5.IsLargeArc = false;
-            py5.SweepDirection = SweepDirection.Clockwise;
-            py5.Point = points[5];
-            py5.Size = new Size(ArcWidth, ArcWidth);
-            py5.RotationAngle = 90;
-            psc.Add(py5);
+            ArcSegment arc5 = new ArcSegment();
+            arc5.IsLargeArc = false;
+            arc5.SweepDirection = SweepDirection.Clockwise;
+            arc5.Point = points[5];
+            arc5.Size = new Size(dRadius, dRadius);
+            arc5.RotationAngle = 90;
+            psc.Add(arc5);
 
-            LineSegment py6 = new LineSegment();
-            py6.Point = points[6];
-            psc.Add(py6);
+            LineSegment line6 = new LineSegment();
+            line6.Point = points[6];
+            psc.Add(line6);
 
-            ArcSegment py7 = new ArcSegment();
-            py7.IsLargeArc = false;
-            py7.SweepDirection = SweepDirection.Counterclockwise;
-            py7.Point = points[7];
-            py7.Size = new Size(ArcWidth, ArcWidth);
-            py7.RotationAngle = 90;
-            psc.Add(py7);
+            ArcSegment arc7 = new ArcSegment();
+            arc7.IsLargeArc = false;
+            arc7.SweepDirection = SweepDirection.Counterclockwise;
+            arc7.Point = points[7];
+            arc7.Size = new Size(dRadius, dRadius);
+            arc7.RotationAngle = 90;
+            psc.Add(arc7);
 
             pf.Segments = psc;
             PathFigureCollection pfc = new PathFigureCollection();
