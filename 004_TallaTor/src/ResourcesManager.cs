@@ -217,61 +217,61 @@ namespace TallaTor
         /// </summary>
         internal static string LoadDesignTimeTheme()
         {
-            string str = string.Empty;
-            System.Text.StringBuilder lpReturnedString = new System.Text.StringBuilder(0x100);
+            string strThemeText = string.Empty;
+            System.Text.StringBuilder sbAssemblyName = new System.Text.StringBuilder(0x100);
             // A file name without a path makes GetPrivateProfileString look in the Windows
             // directory.
-            int num = Win32Functions.GetPrivateProfileString("ZallaliaTheme", "Assembly", "", lpReturnedString, 0x100, "Zallalia.ini");
-            string str2 = lpReturnedString.ToString();
+            int nFound = Win32Functions.GetPrivateProfileString("ZallaliaTheme", "Assembly", "", sbAssemblyName, 0x100, "Zallalia.ini");
+            string strAssemblyName = sbAssemblyName.ToString();
             
-            var dll = AppDomain.CurrentDomain;
-            System.Reflection.Assembly[] ass = dll.GetAssemblies();
+            var domain = AppDomain.CurrentDomain;
+            System.Reflection.Assembly[] assemblies = domain.GetAssemblies();
             // An assembly already loaded in the domain is reused before asking the domain to load
             // it by name.
-            var ass_current = ass.FirstOrDefault(x => x.GetName().Name == str2);
-            if (ass_current == null)
+            var themeAssembly = assemblies.FirstOrDefault(x => x.GetName().Name == strAssemblyName);
+            if (themeAssembly == null)
             {
                 try
                 {
-                    ass_current = dll.Load(str2);
+                    themeAssembly = domain.Load(strAssemblyName);
                 }
                 catch (Exception)
                 {
-                    ass_current = null;
+                    themeAssembly = null;
                 }
             }
-            // num is reused here as a found flag and no longer holds the character count returned
-            // above.
-            num = (ass_current != null) ? 1 : 0;
-            System.Text.StringBuilder builder2 = new System.Text.StringBuilder(0x100);
-            bool flag = Win32Functions.GetPrivateProfileString("ZallaliaTheme", "Resource file", "", builder2, 0x100, "Zallalia.ini") > 0;
+            // nFound is reused here as a found flag and no longer holds the character count
+            // returned above.
+            nFound = (themeAssembly != null) ? 1 : 0;
+            System.Text.StringBuilder sbResourceFile = new System.Text.StringBuilder(0x100);
+            bool bHasResourceFile = Win32Functions.GetPrivateProfileString("ZallaliaTheme", "Resource file", "", sbResourceFile, 0x100, "Zallalia.ini") > 0;
             ResourceDictionary resourceDictionary = null;
 
-            string str3 = builder2.ToString();
-            if (num != 0)
+            string strResourceFile = sbResourceFile.ToString();
+            if (nFound != 0)
             {
-                if (flag)
+                if (bHasResourceFile)
                 {
-                    string uriString = string.Format("pack://application:,,,/{0};component/{1}", str2, str3);
+                    string uriString = string.Format("pack://application:,,,/{0};component/{1}", strAssemblyName, strResourceFile);
                     Uri themeSource = new Uri(uriString, UriKind.RelativeOrAbsolute);
                     System.Windows.Resources.StreamResourceInfo resourceStream = null;
                     try
                     {
                         resourceStream = Application.GetResourceStream(themeSource);
                         System.IO.StreamReader reader = new System.IO.StreamReader(resourceStream.Stream);
-                        str = reader.ReadToEnd();
+                        strThemeText = reader.ReadToEnd();
                         reader.Close();
                         reader.Dispose();
                     }
                     catch(Exception e)
                     {
-                        // Read failures are shown to the user rather than thrown, and str stays
-                        // empty.
+                        // Read failures are shown to the user rather than thrown, and strThemeText
+                        // stays empty.
                         MessageBox.Show(e.StackTrace, e.Message, MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     // If the designer already holds exactly this text, the theme is not rebuilt or
                     // reselected, and the cached text is returned.
-                    if (TallaTorDesigner.ThemeResourceStream == str)
+                    if (TallaTorDesigner.ThemeResourceStream == strThemeText)
                     {
                         return TallaTorDesigner.ThemeResourceStream;
                     }
@@ -290,16 +290,16 @@ namespace TallaTor
                     }
                 }
             }
-            System.Text.StringBuilder builder3 = new System.Text.StringBuilder(0x100);
+            System.Text.StringBuilder sbThemeName = new System.Text.StringBuilder(0x100);
             // The theme is only registered and selected when the dictionary loaded and the "Theme"
             // key is non-empty. Assigning CurrentTheme reloads the settings and raises
             // ThemeChanged.
-            if ((resourceDictionary != null) && (Win32Functions.GetPrivateProfileString("ZallaliaTheme", "Theme", "", builder3, 0x100, "Zallalia.ini") > 0))
+            if ((resourceDictionary != null) && (Win32Functions.GetPrivateProfileString("ZallaliaTheme", "Theme", "", sbThemeName, 0x100, "Zallalia.ini") > 0))
             {
-                AddTheme(builder3.ToString(), resourceDictionary);
-                CurrentTheme = builder3.ToString();
+                AddTheme(sbThemeName.ToString(), resourceDictionary);
+                CurrentTheme = sbThemeName.ToString();
             }
-            return str;
+            return strThemeText;
         }
 
         /// <summary>
@@ -346,289 +346,289 @@ namespace TallaTor
             // any assignment. If the name is not registered, nothing is copied.
             if (m_ThemesDict.TryGetValue(m_csCurrentTheme, out dictionary))
             {
-                object obj2 = Application.Current.TryFindResource("ExtendedPanelSize");
+                object resource = Application.Current.TryFindResource("ExtendedPanelSize");
                 // The dictionary indexer returns null for a missing key, so this test only checks
                 // whether the key exists in one of the two places.
-                if ((obj2 != null) || (dictionary["ExtendedPanelSize"] != null))
+                if ((resource != null) || (dictionary["ExtendedPanelSize"] != null))
                 {
                     // Size, double, FontStyle, FontWeight, FontFamily and Color values use direct
                     // casts, so a resource of another type throws here and stops the remaining
                     // keys from being copied.
-                    TallaTor.SystemManager.FlexParameters.ExtendedPanelSize = (Size)((obj2 == null) ? dictionary["ExtendedPanelSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ExtendedPanelSize = (Size)((resource == null) ? dictionary["ExtendedPanelSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TextBoxSize");
-                if ((obj2 != null) || (dictionary["TextBoxSize"] != null))
+                resource = Application.Current.TryFindResource("TextBoxSize");
+                if ((resource != null) || (dictionary["TextBoxSize"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TextBoxSize = (Size)((obj2 == null) ? dictionary["TextBoxSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TextBoxSize = (Size)((resource == null) ? dictionary["TextBoxSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("SliderSize");
-                if ((obj2 != null) || (dictionary["SliderSize"] != null))
+                resource = Application.Current.TryFindResource("SliderSize");
+                if ((resource != null) || (dictionary["SliderSize"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.SliderSize = (Size)((obj2 == null) ? dictionary["SliderSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.SliderSize = (Size)((resource == null) ? dictionary["SliderSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ComboBoxSize");
-                if ((obj2 != null) || (dictionary["ComboBoxSize"] != null))
+                resource = Application.Current.TryFindResource("ComboBoxSize");
+                if ((resource != null) || (dictionary["ComboBoxSize"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ComboBoxSize = (Size)((obj2 == null) ? dictionary["ComboBoxSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ComboBoxSize = (Size)((resource == null) ? dictionary["ComboBoxSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("MinimizedDocumentViewSize");
-                if ((obj2 != null) || (dictionary["MinimizedDocumentViewSize"] != null))
+                resource = Application.Current.TryFindResource("MinimizedDocumentViewSize");
+                if ((resource != null) || (dictionary["MinimizedDocumentViewSize"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.MinimizedDocumentViewSize = (Size)((obj2 == null) ? dictionary["MinimizedDocumentViewSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.MinimizedDocumentViewSize = (Size)((resource == null) ? dictionary["MinimizedDocumentViewSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("MaxAnimationSteps");
-                if ((obj2 != null) || (dictionary["MaxAnimationSteps"] != null))
+                resource = Application.Current.TryFindResource("MaxAnimationSteps");
+                if ((resource != null) || (dictionary["MaxAnimationSteps"] != null))
                 {
                     // Convert.ToInt32 accepts any convertible value, such as a double 12.0 or the
                     // string "12", unlike the direct casts around it.
-                    TallaTor.SystemManager.FlexParameters.MaxAnimationSteps = Convert.ToInt32((obj2 == null) ? dictionary["MaxAnimationSteps"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.MaxAnimationSteps = Convert.ToInt32((resource == null) ? dictionary["MaxAnimationSteps"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ViewScrollBarLength");
-                if ((obj2 != null) || (dictionary["ViewScrollBarLength"] != null))
+                resource = Application.Current.TryFindResource("ViewScrollBarLength");
+                if ((resource != null) || (dictionary["ViewScrollBarLength"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ViewScrollBarLength = (double)((obj2 == null) ? dictionary["ViewScrollBarLength"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ViewScrollBarLength = (double)((resource == null) ? dictionary["ViewScrollBarLength"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TasksGroupStartOffset");
-                if ((obj2 != null) || (dictionary["TasksGroupStartOffset"] != null))
+                resource = Application.Current.TryFindResource("TasksGroupStartOffset");
+                if ((resource != null) || (dictionary["TasksGroupStartOffset"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TasksGroupStartOffset = (double)((obj2 == null) ? dictionary["TasksGroupStartOffset"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TasksGroupStartOffset = (double)((resource == null) ? dictionary["TasksGroupStartOffset"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TaskGroupHeaderHeight");
-                if ((obj2 != null) || (dictionary["TaskGroupHeaderHeight"] != null))
+                resource = Application.Current.TryFindResource("TaskGroupHeaderHeight");
+                if ((resource != null) || (dictionary["TaskGroupHeaderHeight"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TaskGroupHeaderHeight = (double)((obj2 == null) ? dictionary["TaskGroupHeaderHeight"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TaskGroupHeaderHeight = (double)((resource == null) ? dictionary["TaskGroupHeaderHeight"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("SmallTaskButtonWidth");
-                if ((obj2 != null) || (dictionary["SmallTaskButtonWidth"] != null))
+                resource = Application.Current.TryFindResource("SmallTaskButtonWidth");
+                if ((resource != null) || (dictionary["SmallTaskButtonWidth"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.SmallTaskButtonWidth = (double)((obj2 == null) ? dictionary["SmallTaskButtonWidth"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.SmallTaskButtonWidth = (double)((resource == null) ? dictionary["SmallTaskButtonWidth"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TasksGroupGap");
-                if ((obj2 != null) || (dictionary["TasksGroupGap"] != null))
+                resource = Application.Current.TryFindResource("TasksGroupGap");
+                if ((resource != null) || (dictionary["TasksGroupGap"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TasksGroupGap = (double)((obj2 == null) ? dictionary["TasksGroupGap"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TasksGroupGap = (double)((resource == null) ? dictionary["TasksGroupGap"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TaskButtonGap");
-                if ((obj2 != null) || (dictionary["TaskButtonGap"] != null))
+                resource = Application.Current.TryFindResource("TaskButtonGap");
+                if ((resource != null) || (dictionary["TaskButtonGap"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TaskButtonGap = (double)((obj2 == null) ? dictionary["TaskButtonGap"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TaskButtonGap = (double)((resource == null) ? dictionary["TaskButtonGap"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("SurfaceSliderHeaderHeight");
-                if ((obj2 != null) || (dictionary["SurfaceSliderHeaderHeight"] != null))
+                resource = Application.Current.TryFindResource("SurfaceSliderHeaderHeight");
+                if ((resource != null) || (dictionary["SurfaceSliderHeaderHeight"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.SurfaceSliderHeaderHeight = (double)((obj2 == null) ? dictionary["SurfaceSliderHeaderHeight"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.SurfaceSliderHeaderHeight = (double)((resource == null) ? dictionary["SurfaceSliderHeaderHeight"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("SurfaceSliderFooterHeight");
-                if ((obj2 != null) || (dictionary["SurfaceSliderFooterHeight"] != null))
+                resource = Application.Current.TryFindResource("SurfaceSliderFooterHeight");
+                if ((resource != null) || (dictionary["SurfaceSliderFooterHeight"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.SurfaceSliderFooterHeight = (double)((obj2 == null) ? dictionary["SurfaceSliderFooterHeight"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.SurfaceSliderFooterHeight = (double)((resource == null) ? dictionary["SurfaceSliderFooterHeight"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("RibbonCategoryFontSize");
-                if ((obj2 != null) || (dictionary["RibbonCategoryFontSize"] != null))
+                resource = Application.Current.TryFindResource("RibbonCategoryFontSize");
+                if ((resource != null) || (dictionary["RibbonCategoryFontSize"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFontSize = (double)((obj2 == null) ? dictionary["RibbonCategoryFontSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFontSize = (double)((resource == null) ? dictionary["RibbonCategoryFontSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolItemFontSize");
-                if ((obj2 != null) || (dictionary["ToolItemFontSize"] != null))
+                resource = Application.Current.TryFindResource("ToolItemFontSize");
+                if ((resource != null) || (dictionary["ToolItemFontSize"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolItemFontSize = (double)((obj2 == null) ? dictionary["ToolItemFontSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolItemFontSize = (double)((resource == null) ? dictionary["ToolItemFontSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolBarFontSize");
-                if ((obj2 != null) || (dictionary["ToolBarFontSize"] != null))
+                resource = Application.Current.TryFindResource("ToolBarFontSize");
+                if ((resource != null) || (dictionary["ToolBarFontSize"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolBarFontSize = (double)((obj2 == null) ? dictionary["ToolBarFontSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolBarFontSize = (double)((resource == null) ? dictionary["ToolBarFontSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TaskGroupFontSize");
-                if ((obj2 != null) || (dictionary["TaskGroupFontSize"] != null))
+                resource = Application.Current.TryFindResource("TaskGroupFontSize");
+                if ((resource != null) || (dictionary["TaskGroupFontSize"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TaskGroupFontSize = (double)((obj2 == null) ? dictionary["TaskGroupFontSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TaskGroupFontSize = (double)((resource == null) ? dictionary["TaskGroupFontSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolItemIconSize");
-                if ((obj2 != null) || (dictionary["ToolItemIconSize"] != null))
+                resource = Application.Current.TryFindResource("ToolItemIconSize");
+                if ((resource != null) || (dictionary["ToolItemIconSize"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolItemIconSize = (double)((obj2 == null) ? dictionary["ToolItemIconSize"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolItemIconSize = (double)((resource == null) ? dictionary["ToolItemIconSize"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolItemFontStyle");
-                if ((obj2 != null) || (dictionary["ToolItemFontStyle"] != null))
+                resource = Application.Current.TryFindResource("ToolItemFontStyle");
+                if ((resource != null) || (dictionary["ToolItemFontStyle"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolItemFontStyle = (FontStyle)((obj2 == null) ? dictionary["ToolItemFontStyle"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolItemFontStyle = (FontStyle)((resource == null) ? dictionary["ToolItemFontStyle"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolBarFontStyle");
-                if ((obj2 != null) || (dictionary["ToolBarFontStyle"] != null))
+                resource = Application.Current.TryFindResource("ToolBarFontStyle");
+                if ((resource != null) || (dictionary["ToolBarFontStyle"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolBarFontStyle = (FontStyle)((obj2 == null) ? dictionary["ToolBarFontStyle"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolBarFontStyle = (FontStyle)((resource == null) ? dictionary["ToolBarFontStyle"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TaskGroupFontStyle");
-                if ((obj2 != null) || (dictionary["TaskGroupFontStyle"] != null))
+                resource = Application.Current.TryFindResource("TaskGroupFontStyle");
+                if ((resource != null) || (dictionary["TaskGroupFontStyle"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TaskGroupFontStyle = (FontStyle)((obj2 == null) ? dictionary["TaskGroupFontStyle"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TaskGroupFontStyle = (FontStyle)((resource == null) ? dictionary["TaskGroupFontStyle"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("RibbonCategoryFontStyle");
-                if ((obj2 != null) || (dictionary["RibbonCategoryFontStyle"] != null))
+                resource = Application.Current.TryFindResource("RibbonCategoryFontStyle");
+                if ((resource != null) || (dictionary["RibbonCategoryFontStyle"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFontStyle = (FontStyle)((obj2 == null) ? dictionary["RibbonCategoryFontStyle"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFontStyle = (FontStyle)((resource == null) ? dictionary["RibbonCategoryFontStyle"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolItemFont");
-                if ((obj2 != null) || (dictionary["ToolItemFont"] != null))
+                resource = Application.Current.TryFindResource("ToolItemFont");
+                if ((resource != null) || (dictionary["ToolItemFont"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolItemFont = (FontFamily)((obj2 == null) ? dictionary["ToolItemFont"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolItemFont = (FontFamily)((resource == null) ? dictionary["ToolItemFont"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("RibbonCategoryFont");
-                if ((obj2 != null) || (dictionary["RibbonCategoryFont"] != null))
+                resource = Application.Current.TryFindResource("RibbonCategoryFont");
+                if ((resource != null) || (dictionary["RibbonCategoryFont"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFont = (FontFamily)((obj2 == null) ? dictionary["RibbonCategoryFont"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFont = (FontFamily)((resource == null) ? dictionary["RibbonCategoryFont"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolBarFont");
-                if ((obj2 != null) || (dictionary["ToolBarFont"] != null))
+                resource = Application.Current.TryFindResource("ToolBarFont");
+                if ((resource != null) || (dictionary["ToolBarFont"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolBarFont = (FontFamily)((obj2 == null) ? dictionary["ToolBarFont"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolBarFont = (FontFamily)((resource == null) ? dictionary["ToolBarFont"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TaskGroupFont");
-                if ((obj2 != null) || (dictionary["TaskGroupFont"] != null))
+                resource = Application.Current.TryFindResource("TaskGroupFont");
+                if ((resource != null) || (dictionary["TaskGroupFont"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TaskGroupFont = (FontFamily)((obj2 == null) ? dictionary["TaskGroupFont"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TaskGroupFont = (FontFamily)((resource == null) ? dictionary["TaskGroupFont"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolItemFontWeight");
-                if ((obj2 != null) || (dictionary["ToolItemFontWeight"] != null))
+                resource = Application.Current.TryFindResource("ToolItemFontWeight");
+                if ((resource != null) || (dictionary["ToolItemFontWeight"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolItemFontWeight = (FontWeight)((obj2 == null) ? dictionary["ToolItemFontWeight"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolItemFontWeight = (FontWeight)((resource == null) ? dictionary["ToolItemFontWeight"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("RibbonCategoryFontWeight");
-                if ((obj2 != null) || (dictionary["RibbonCategoryFontWeight"] != null))
+                resource = Application.Current.TryFindResource("RibbonCategoryFontWeight");
+                if ((resource != null) || (dictionary["RibbonCategoryFontWeight"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFontWeight = (FontWeight)((obj2 == null) ? dictionary["RibbonCategoryFontWeight"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFontWeight = (FontWeight)((resource == null) ? dictionary["RibbonCategoryFontWeight"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolBarFontWeight");
-                if ((obj2 != null) || (dictionary["ToolBarFontWeight"] != null))
+                resource = Application.Current.TryFindResource("ToolBarFontWeight");
+                if ((resource != null) || (dictionary["ToolBarFontWeight"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolBarFontWeight = (FontWeight)((obj2 == null) ? dictionary["ToolBarFontWeight"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolBarFontWeight = (FontWeight)((resource == null) ? dictionary["ToolBarFontWeight"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TaskGroupFontWeight");
-                if ((obj2 != null) || (dictionary["TaskGroupFontWeight"] != null))
+                resource = Application.Current.TryFindResource("TaskGroupFontWeight");
+                if ((resource != null) || (dictionary["TaskGroupFontWeight"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TaskGroupFontWeight = (FontWeight)((obj2 == null) ? dictionary["TaskGroupFontWeight"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TaskGroupFontWeight = (FontWeight)((resource == null) ? dictionary["TaskGroupFontWeight"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolBarFontColor");
-                if ((obj2 != null) || (dictionary["ToolBarFontColor"] != null))
+                resource = Application.Current.TryFindResource("ToolBarFontColor");
+                if ((resource != null) || (dictionary["ToolBarFontColor"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolBarFontColor = (Color)((obj2 == null) ? dictionary["ToolBarFontColor"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolBarFontColor = (Color)((resource == null) ? dictionary["ToolBarFontColor"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("RibbonCategoryFontColor");
-                if ((obj2 != null) || (dictionary["RibbonCategoryFontColor"] != null))
+                resource = Application.Current.TryFindResource("RibbonCategoryFontColor");
+                if ((resource != null) || (dictionary["RibbonCategoryFontColor"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFontColor = (Color)((obj2 == null) ? dictionary["RibbonCategoryFontColor"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.RibbonCategoryFontColor = (Color)((resource == null) ? dictionary["RibbonCategoryFontColor"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolItemFontColor");
-                if ((obj2 != null) || (dictionary["ToolItemFontColor"] != null))
+                resource = Application.Current.TryFindResource("ToolItemFontColor");
+                if ((resource != null) || (dictionary["ToolItemFontColor"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.ToolItemFontColor = (Color)((obj2 == null) ? dictionary["ToolItemFontColor"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.ToolItemFontColor = (Color)((resource == null) ? dictionary["ToolItemFontColor"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("TaskGroupFontColor");
-                if ((obj2 != null) || (dictionary["TaskGroupFontColor"] != null))
+                resource = Application.Current.TryFindResource("TaskGroupFontColor");
+                if ((resource != null) || (dictionary["TaskGroupFontColor"] != null))
                 {
-                    TallaTor.SystemManager.FlexParameters.TaskGroupFontColor = (Color)((obj2 == null) ? dictionary["TaskGroupFontColor"] : obj2);
+                    TallaTor.SystemManager.FlexParameters.TaskGroupFontColor = (Color)((resource == null) ? dictionary["TaskGroupFontColor"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("PanelActiveColor");
-                if ((obj2 != null) || (dictionary["PanelActiveColor"] != null))
+                resource = Application.Current.TryFindResource("PanelActiveColor");
+                if ((resource != null) || (dictionary["PanelActiveColor"] != null))
                 {
-                    TallaTor.SystemManager.FlexColors.PanelActiveColor = (Color)((obj2 == null) ? dictionary["PanelActiveColor"] : obj2);
+                    TallaTor.SystemManager.FlexColors.PanelActiveColor = (Color)((resource == null) ? dictionary["PanelActiveColor"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("PanelInactiveColor");
-                if ((obj2 != null) || (dictionary["PanelInactiveColor"] != null))
+                resource = Application.Current.TryFindResource("PanelInactiveColor");
+                if ((resource != null) || (dictionary["PanelInactiveColor"] != null))
                 {
-                    TallaTor.SystemManager.FlexColors.PanelInactiveColor = (Color)((obj2 == null) ? dictionary["PanelInactiveColor"] : obj2);
+                    TallaTor.SystemManager.FlexColors.PanelInactiveColor = (Color)((resource == null) ? dictionary["PanelInactiveColor"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("DropdownButtonDecoratorColor");
-                if ((obj2 != null) || (dictionary["DropdownButtonDecoratorColor"] != null))
+                resource = Application.Current.TryFindResource("DropdownButtonDecoratorColor");
+                if ((resource != null) || (dictionary["DropdownButtonDecoratorColor"] != null))
                 {
-                    TallaTor.SystemManager.FlexColors.DropdownButtonDecoratorColor = (Color)((obj2 == null) ? dictionary["DropdownButtonDecoratorColor"] : obj2);
+                    TallaTor.SystemManager.FlexColors.DropdownButtonDecoratorColor = (Color)((resource == null) ? dictionary["DropdownButtonDecoratorColor"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ListItemPopupToolTipBackgroundColor");
-                if ((obj2 != null) || (dictionary["ListItemPopupToolTipBackgroundColor"] != null))
+                resource = Application.Current.TryFindResource("ListItemPopupToolTipBackgroundColor");
+                if ((resource != null) || (dictionary["ListItemPopupToolTipBackgroundColor"] != null))
                 {
-                    TallaTor.SystemManager.FlexColors.ListItemPopupToolTipBackgroundColor = (Color)((obj2 == null) ? dictionary["ListItemPopupToolTipBackgroundColor"] : obj2);
+                    TallaTor.SystemManager.FlexColors.ListItemPopupToolTipBackgroundColor = (Color)((resource == null) ? dictionary["ListItemPopupToolTipBackgroundColor"] : resource);
                 }
-                obj2 = Application.Current.TryFindResource("ToolItemBackgroundBrush");
-                if ((obj2 != null) || (dictionary["ToolItemBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("ToolItemBackgroundBrush");
+                if ((resource != null) || (dictionary["ToolItemBackgroundBrush"] != null))
                 {
                     // Brushes use "as", so a resource of another type stores null instead of
                     // throwing.
-                    TallaTor.SystemManager.FlexBrushes.ToolItemBackgroundBrush = ((obj2 == null) ? dictionary["ToolItemBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.ToolItemBackgroundBrush = ((resource == null) ? dictionary["ToolItemBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("ToolItemBackgroundAnimatedBrush");
-                if ((obj2 != null) || (dictionary["ToolItemBackgroundAnimatedBrush"] != null))
+                resource = Application.Current.TryFindResource("ToolItemBackgroundAnimatedBrush");
+                if ((resource != null) || (dictionary["ToolItemBackgroundAnimatedBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.ToolItemBackgroundAnimatedBrush = ((obj2 == null) ? dictionary["ToolItemBackgroundAnimatedBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.ToolItemBackgroundAnimatedBrush = ((resource == null) ? dictionary["ToolItemBackgroundAnimatedBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("DockingIndicatorBrush");
-                if ((obj2 != null) || (dictionary["DockingIndicatorBrush"] != null))
+                resource = Application.Current.TryFindResource("DockingIndicatorBrush");
+                if ((resource != null) || (dictionary["DockingIndicatorBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.DockingIndicatorBrush = ((obj2 == null) ? dictionary["DockingIndicatorBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.DockingIndicatorBrush = ((resource == null) ? dictionary["DockingIndicatorBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("DockingIndicatorSelectedBrush");
-                if ((obj2 != null) || (dictionary["DockingIndicatorSelectedBrush"] != null))
+                resource = Application.Current.TryFindResource("DockingIndicatorSelectedBrush");
+                if ((resource != null) || (dictionary["DockingIndicatorSelectedBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.DockingIndicatorSelectedBrush = ((obj2 == null) ? dictionary["DockingIndicatorSelectedBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.DockingIndicatorSelectedBrush = ((resource == null) ? dictionary["DockingIndicatorSelectedBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("PanelTabBackgroundBrush");
-                if ((obj2 != null) || (dictionary["PanelTabBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("PanelTabBackgroundBrush");
+                if ((resource != null) || (dictionary["PanelTabBackgroundBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.PanelTabBackgroundBrush = ((obj2 == null) ? dictionary["PanelTabBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.PanelTabBackgroundBrush = ((resource == null) ? dictionary["PanelTabBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("DocumentTabBackgroundBrush");
-                if ((obj2 != null) || (dictionary["DocumentTabBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("DocumentTabBackgroundBrush");
+                if ((resource != null) || (dictionary["DocumentTabBackgroundBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.DocumentTabBackgroundBrush = ((obj2 == null) ? dictionary["DocumentTabBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.DocumentTabBackgroundBrush = ((resource == null) ? dictionary["DocumentTabBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("MinimizedDocumentTabBackgroundBrush");
-                if ((obj2 != null) || (dictionary["MinimizedDocumentTabBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("MinimizedDocumentTabBackgroundBrush");
+                if ((resource != null) || (dictionary["MinimizedDocumentTabBackgroundBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.MinimizedDocumentTabBackgroundBrush = ((obj2 == null) ? dictionary["MinimizedDocumentTabBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.MinimizedDocumentTabBackgroundBrush = ((resource == null) ? dictionary["MinimizedDocumentTabBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("DropdownIconAreaBackgroundBrush");
-                if ((obj2 != null) || (dictionary["DropdownIconAreaBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("DropdownIconAreaBackgroundBrush");
+                if ((resource != null) || (dictionary["DropdownIconAreaBackgroundBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.DropdownIconAreaBackgroundBrush = ((obj2 == null) ? dictionary["DropdownIconAreaBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.DropdownIconAreaBackgroundBrush = ((resource == null) ? dictionary["DropdownIconAreaBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("DropdownMenuBackgroundBrush");
-                if ((obj2 != null) || (dictionary["DropdownMenuBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("DropdownMenuBackgroundBrush");
+                if ((resource != null) || (dictionary["DropdownMenuBackgroundBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.DropdownMenuBackgroundBrush = ((obj2 == null) ? dictionary["DropdownMenuBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.DropdownMenuBackgroundBrush = ((resource == null) ? dictionary["DropdownMenuBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("DropdownCheckAreaBackgroundBrush");
-                if ((obj2 != null) || (dictionary["DropdownCheckAreaBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("DropdownCheckAreaBackgroundBrush");
+                if ((resource != null) || (dictionary["DropdownCheckAreaBackgroundBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.DropdownCheckAreaBackgroundBrush = ((obj2 == null) ? dictionary["DropdownCheckAreaBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.DropdownCheckAreaBackgroundBrush = ((resource == null) ? dictionary["DropdownCheckAreaBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("AutoHidenBarBackgroundBrush");
-                if ((obj2 != null) || (dictionary["AutoHidenBarBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("AutoHidenBarBackgroundBrush");
+                if ((resource != null) || (dictionary["AutoHidenBarBackgroundBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.AutoHidenBarBackgroundBrush = ((obj2 == null) ? dictionary["AutoHidenBarBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.AutoHidenBarBackgroundBrush = ((resource == null) ? dictionary["AutoHidenBarBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("ExtendedPanelBackgroundBrush");
-                if ((obj2 != null) || (dictionary["ExtendedPanelBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("ExtendedPanelBackgroundBrush");
+                if ((resource != null) || (dictionary["ExtendedPanelBackgroundBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.ExtendedPanelBackgroundBrush = ((obj2 == null) ? dictionary["ExtendedPanelBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.ExtendedPanelBackgroundBrush = ((resource == null) ? dictionary["ExtendedPanelBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("TaskgroupHeaderBackgroundBrush");
-                if ((obj2 != null) || (dictionary["TaskgroupHeaderBackgroundBrush"] != null))
+                resource = Application.Current.TryFindResource("TaskgroupHeaderBackgroundBrush");
+                if ((resource != null) || (dictionary["TaskgroupHeaderBackgroundBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.TaskgroupHeaderBackgroundBrush = ((obj2 == null) ? dictionary["TaskgroupHeaderBackgroundBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.TaskgroupHeaderBackgroundBrush = ((resource == null) ? dictionary["TaskgroupHeaderBackgroundBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("HitBorderBrush");
-                if ((obj2 != null) || (dictionary["HitBorderBrush"] != null))
+                resource = Application.Current.TryFindResource("HitBorderBrush");
+                if ((resource != null) || (dictionary["HitBorderBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.HitBorderBrush = ((obj2 == null) ? dictionary["HitBorderBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.HitBorderBrush = ((resource == null) ? dictionary["HitBorderBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("CheckedBorderBrush");
-                if ((obj2 != null) || (dictionary["CheckedBorderBrush"] != null))
+                resource = Application.Current.TryFindResource("CheckedBorderBrush");
+                if ((resource != null) || (dictionary["CheckedBorderBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.CheckedBorderBrush = ((obj2 == null) ? dictionary["CheckedBorderBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.CheckedBorderBrush = ((resource == null) ? dictionary["CheckedBorderBrush"] : resource) as Brush;
                 }
-                obj2 = Application.Current.TryFindResource("ListItemHighLightedBrush");
-                if ((obj2 != null) || (dictionary["ListItemHighLightedBrush"] != null))
+                resource = Application.Current.TryFindResource("ListItemHighLightedBrush");
+                if ((resource != null) || (dictionary["ListItemHighLightedBrush"] != null))
                 {
-                    TallaTor.SystemManager.FlexBrushes.ListItemHighLightedBrush = ((obj2 == null) ? dictionary["ListItemHighLightedBrush"] : obj2) as Brush;
+                    TallaTor.SystemManager.FlexBrushes.ListItemHighLightedBrush = ((resource == null) ? dictionary["ListItemHighLightedBrush"] : resource) as Brush;
                 }
             }
         }
