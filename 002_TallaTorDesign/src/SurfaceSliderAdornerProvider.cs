@@ -222,15 +222,15 @@ namespace TallaTor.Design
 			{
 				return;
 			}
-			double value = this.m_SurfaceSlider.MeasureDesiredWidth();
+			double dDesiredWidth = this.m_SurfaceSlider.MeasureDesiredWidth();
 			// The minimum height includes the border once at the top and once at the bottom.
 			// Example: a minimum of 100 and a border of 4 give 108.
-			double num = SurfaceSlider.MeasureMinimumHeight() + 2.0 * TallaTor.SystemManager.FlexParameters.DesignTimeSurfaceSliderBorder;
-			bool flag = double.IsNaN(this.m_SurfaceSlider.Height) || double.IsInfinity(this.m_SurfaceSlider.Height);
-			this.m_SurfaceSlider.Width = value;
+			double dMinHeight = SurfaceSlider.MeasureMinimumHeight() + 2.0 * TallaTor.SystemManager.FlexParameters.DesignTimeSurfaceSliderBorder;
+			bool bHeightUnset = double.IsNaN(this.m_SurfaceSlider.Height) || double.IsInfinity(this.m_SurfaceSlider.Height);
+			this.m_SurfaceSlider.Width = dDesiredWidth;
 			// Width always follows the content. Height is kept only if it is finite and at least
 			// the minimum; otherwise the minimum is used.
-			this.m_SurfaceSlider.Height = (flag || this.m_SurfaceSlider.Height < num) ? num : this.m_SurfaceSlider.Height;
+			this.m_SurfaceSlider.Height = (bHeightUnset || this.m_SurfaceSlider.Height < dMinHeight) ? dMinHeight : this.m_SurfaceSlider.Height;
 		}
 
 		// Token: 0x06000097 RID: 151 RVA: 0x00003E08 File Offset: 0x00002008
@@ -245,15 +245,15 @@ namespace TallaTor.Design
 			}
 			// Mapping the screen origin into each element gives the negated screen position of
 			// that element, so the two points can be compared directly.
-			Point point = this.m_SurfaceSlider.PointFromScreen(new Point(0.0, 0.0));
-			Point point2 = designerView.PointFromScreen(new Point(0.0, 0.0));
-			if (point.X == 0.0 && point.Y == 0.0)
+			Point ptSlider = this.m_SurfaceSlider.PointFromScreen(new Point(0.0, 0.0));
+			Point ptView = designerView.PointFromScreen(new Point(0.0, 0.0));
+			if (ptSlider.X == 0.0 && ptSlider.Y == 0.0)
 			{
 				return;
 			}
 			// Equal points mean the slider already starts at the view's origin, so there is
 			// nothing to shift.
-			if (point2.X == point.X && point2.Y == point.Y)
+			if (ptView.X == ptSlider.X && ptView.Y == ptSlider.Y)
 			{
 				return;
 			}
@@ -263,10 +263,10 @@ namespace TallaTor.Design
 				// stored offset is measured once while it is NaN. 50 and 30 are held back as a
 				// margin, and the offset is 0 when the view point is not larger. Example: view X
 				// -100, slider X -300 at zoom 1 gives -100 - (-300) - 50 = 150.
-				point.X *= designerView.ZoomLevel;
-				point.Y *= designerView.ZoomLevel;
-				double x = (point2.X > point.X) ? (point2.X - point.X - this.m_dOffsetX) : (0.0);
-				double y = (point2.Y > point.Y) ? (point2.Y - point.Y - this.m_dOffsetY) : (0.0);
+				ptSlider.X *= designerView.ZoomLevel;
+				ptSlider.Y *= designerView.ZoomLevel;
+				double x = (ptView.X > ptSlider.X) ? (ptView.X - ptSlider.X - this.m_dOffsetX) : (0.0);
+				double y = (ptView.Y > ptSlider.Y) ? (ptView.Y - ptSlider.Y - this.m_dOffsetY) : (0.0);
 				this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime = new Point(x, y);
 			}
 			this.TranslateSurfaceSliderToLeftTopCorner();
