@@ -253,8 +253,8 @@ namespace TallaTor
                 return new Point(0.0, 0.0);
             }
 
-            Point ptAtScreen = Mouse.GetPosition(TallaTorDockingManager.MDIParent.MDIFrame);
-            return ptAtScreen;
+            Point ptAtMDIFrame = Mouse.GetPosition(TallaTorDockingManager.MDIParent.MDIFrame);
+            return ptAtMDIFrame;
         }
 
 		/// <summary>
