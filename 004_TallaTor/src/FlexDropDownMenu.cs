@@ -1378,9 +1378,9 @@ namespace TallaTor
             // The location is computed in MDI-frame coordinates, but Arrange needs the parent's
             // coordinates, so the point is converted through screen space.
             Point ptScreen = TallaTorUtil.ConvertPointToScreenCoord(TallaTorDockingManager.MDIParent.MDIFrame, ptLocation);
-			Point ptMessup = TallaTorUtil.ConvertPointFromScreenCoord(parent, ptScreen);
+			Point ptAtParent = TallaTorUtil.ConvertPointFromScreenCoord(parent, ptScreen);
 
-            return ptMessup;
+            return ptAtParent;
         }
         
         protected override Size MeasureOverride(Size constraint)
