@@ -18,7 +18,7 @@ namespace TallaTor {
 		static List<ContextMenuDropDown> m_lsHibernantContextMenus = new List<ContextMenuDropDown>();
 		#endregion
 		#region Documents management
-		static int nTempDoc = 0;
+		static int m_nDocumentLayoutCount = 0;
 		static FlexCollection<FlexDocument> m_lsDocuments = new FlexCollection<FlexDocument>();
 		static List<FlexDocument> m_lsNormalDockedDocuments = new List<FlexDocument>();
 		static List<FlexSplitter> m_lsDocumentDividers = new List<FlexSplitter>();
@@ -45,7 +45,7 @@ namespace TallaTor {
 		static bool m_bResetMode = false; // Only be used to reset menu widget
 		#endregion
 		#region Panels management
-		static int nTempPanel = 0;
+		static int m_nPanelLayoutCount = 0;
 		static List<FlexPanel> m_lsSystemPanels = new List<FlexPanel>();
 		static List<FlexPanel> m_lsPanels = new List<FlexPanel>();
 		static List<FlexPanel> m_lsNormalDockedPanels = new List<FlexPanel>(); // Only contain normal panels excluding auto hiden panels

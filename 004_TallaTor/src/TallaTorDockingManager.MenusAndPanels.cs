@@ -963,7 +963,7 @@ namespace TallaTor
             }           
             // Counts every layout pass that gets past the guard checks above, including full-view
             // passes.
-            nTempPanel++;
+            m_nPanelLayoutCount++;
 
             // In full view the side panels are not laid out at all; only the document area is
             // sized to the client area.
@@ -1043,8 +1043,8 @@ namespace TallaTor
                     {
                         case FLEX_DOCKING_ALIGN.LEFT://!!!
                             {
-                                double hh = dBottom - dTop;
-                                panel.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dTop, panel.DockedWidth, hh));
+                                double dHeight = dBottom - dTop;
+                                panel.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dTop, panel.DockedWidth, dHeight));
                                 CreateDividers(panel, FLEX_DOCKING_ALIGN.LEFT);
                                 // Only the last panel docked on each side is kept, since that is
                                 // the one touching the document area and it alone gets the
@@ -1058,8 +1058,8 @@ namespace TallaTor
                             } break;
                         case FLEX_DOCKING_ALIGN.RIGHT://!!!
                             {
-                                double hh = dBottom - dTop;
-                                panel.SetBoundsAtMDIFrameCoord(new Rect(dRight - panel.DockedWidth, dTop, panel.DockedWidth, hh));
+                                double dHeight = dBottom - dTop;
+                                panel.SetBoundsAtMDIFrameCoord(new Rect(dRight - panel.DockedWidth, dTop, panel.DockedWidth, dHeight));
                                 CreateDividers(panel, FLEX_DOCKING_ALIGN.RIGHT);
                                 RightPanel = panel;
                                 // Mirrors the left case: the right edge moves inward by the panel
@@ -1069,8 +1069,8 @@ namespace TallaTor
                             } break;
                         case FLEX_DOCKING_ALIGN.TOP://!!!
                             {
-                                double ww = dRight - dLeft;
-                                panel.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dTop, ww, panel.DockedHeight));
+                                double dWidth = dRight - dLeft;
+                                panel.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dTop, dWidth, panel.DockedHeight));
                                 CreateDividers(panel, FLEX_DOCKING_ALIGN.TOP);
                                 TopPanel = panel;
                                 // Top and bottom panels take only the width left over after the
@@ -1080,8 +1080,8 @@ namespace TallaTor
                             } break;
                         case FLEX_DOCKING_ALIGN.BOTTOM://!!!
                             {
-                                double ww = dRight - dLeft;
-                                panel.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dBottom - panel.DockedHeight, ww, panel.DockedHeight));
+                                double dWidth = dRight - dLeft;
+                                panel.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dBottom - panel.DockedHeight, dWidth, panel.DockedHeight));
                                 CreateDividers(panel, FLEX_DOCKING_ALIGN.BOTTOM);
                                 BottomPanel = panel;
                                 dBottom -= panel.DockedHeight + 3;
@@ -1141,12 +1141,12 @@ namespace TallaTor
                 // Whatever rectangle is left after every docked panel has taken its strip and gap
                 // becomes the document area; e.g. bounds 0..1000 with one 200-wide left panel
                 // gives a document area 797 wide starting at 203.
-                double ww = dRight - dLeft;
-                double hh = dBottom - dTop;
+                double dWidth = dRight - dLeft;
+                double dHeight = dBottom - dTop;
 
                 if (MDIParent.MDIDocumentsArea != null)
                 {
-                    MDIParent.MDIDocumentsArea.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dTop, ww, hh));
+                    MDIParent.MDIDocumentsArea.SetBoundsAtMDIFrameCoord(new Rect(dLeft, dTop, dWidth, dHeight));
                 }
             }
             DuringLayoutAllControls = false;

@@ -20,8 +20,8 @@ namespace TallaTor
             int nMax = GetContextMenusCount();
             for (int nIndex = 0; nIndex < nMax; nIndex++)
             {
-                ContextMenuDropDown lsMenu = m_lsContextMenus[nIndex];
-                if (lsMenu == menu)
+                ContextMenuDropDown contextMenu = m_lsContextMenus[nIndex];
+                if (contextMenu == menu)
                     return nIndex;
             }
 
@@ -37,17 +37,17 @@ namespace TallaTor
             int nMax = GetContextMenusCount();
             for (int nIndex = 0; nIndex < nMax; nIndex++)
             {
-                ContextMenuDropDown lsMenu = m_lsContextMenus[nIndex];
-                if (lsMenu.ID == nID)
-                    return lsMenu;
+                ContextMenuDropDown contextMenu = m_lsContextMenus[nIndex];
+                if (contextMenu.ID == nID)
+                    return contextMenu;
             }
 
             nMax = m_lsHibernantContextMenus.Count;
             for (int nIndex = 0; nIndex < nMax; nIndex++)
             {
-                ContextMenuDropDown lsMenu = m_lsHibernantContextMenus[nIndex];
-                if (lsMenu.ID == nID)
-                    return lsMenu;
+                ContextMenuDropDown contextMenu = m_lsHibernantContextMenus[nIndex];
+                if (contextMenu.ID == nID)
+                    return contextMenu;
             }
 
             return null;
@@ -55,11 +55,11 @@ namespace TallaTor
 
         public static bool FindContextMenuFromAllPlacesByClassName(string strContextMenuFullClassName)
         {
-            ContextMenuDropDown lsMenu = m_lsContextMenus.Find(x => x.GetType().FullName == strContextMenuFullClassName);
-            if (lsMenu != null)
+            ContextMenuDropDown contextMenu = m_lsContextMenus.Find(x => x.GetType().FullName == strContextMenuFullClassName);
+            if (contextMenu != null)
                 return true;
-            lsMenu = m_lsHibernantContextMenus.Find(x => x.GetType().FullName == strContextMenuFullClassName);
-            if (lsMenu != null)
+            contextMenu = m_lsHibernantContextMenus.Find(x => x.GetType().FullName == strContextMenuFullClassName);
+            if (contextMenu != null)
                 return true;
 
             return false;
@@ -263,7 +263,7 @@ namespace TallaTor
             FlexDocument docMaxed = GetMaximizedDocument();
             if (docMaxed != null)
                 docMaxed.SetBounds(new Rect(new Point(0, 0), new Size(rcMDIDocument.Width, rcMDIDocument.Height)));
-            nTempDoc++;
+            m_nDocumentLayoutCount++;
 
             DuringLayoutAllControls = true;
 
@@ -419,7 +419,7 @@ namespace TallaTor
 
             RemoveInvalidHistoricalDocPageInfo();
             InitializeMDIClientLayout();
-            nTempDoc++;
+            m_nDocumentLayoutCount++;
 
             DuringLayoutAllControls = true;
 
