@@ -327,29 +327,29 @@ namespace TallaTor
 
 			// Without a usable strip index, a toolbar already in this panel keeps its own bounds
 			// when they are not empty.
-			Rect bKnowToolBarRect = Rect.Empty;
+			Rect knownRect = Rect.Empty;
 
 			if(Children.Contains(toolbar))
 			{
-				bKnowToolBarRect = toolbar.BoundsAtMDIFrame;
-				if(!bKnowToolBarRect.IsEmpty)
-					return bKnowToolBarRect;
+				knownRect = toolbar.BoundsAtMDIFrame;
+				if(!knownRect.IsEmpty)
+					return knownRect;
 			}
 
-			bKnowToolBarRect = this.BoundsAtMDIFrame;
+			knownRect = this.BoundsAtMDIFrame;
 			// When this panel has no bounds yet, the parent's client bottom is used as the anchor
 			// and the toolbar is placed just above it.
-			if(bKnowToolBarRect.IsEmpty)
+			if(knownRect.IsEmpty)
 			{
 				Rect panelRect = ParentPanel.BoundsAtMDIFrame;
 				Rect idealRect = ParentPanel.ClientRectangleAtMDIFrame;
 				if(panelRect.IsEmpty || idealRect.IsEmpty)
 					return Rect.Empty;
 
-				bKnowToolBarRect = new Rect(panelRect.Left, idealRect.Bottom, 0, 0);
+				knownRect = new Rect(panelRect.Left, idealRect.Bottom, 0, 0);
 			}
 
-			return new Rect(bKnowToolBarRect.Left, (bKnowToolBarRect.Top - size.Height), size.Width, size.Height);
+			return new Rect(knownRect.Left, (knownRect.Top - size.Height), size.Width, size.Height);
 		}
 
 		internal bool HitTestToolBar(Point ptMousePosAtMDIFrame)
