@@ -1221,8 +1221,8 @@ namespace TallaTor
         /// </summary>
         internal override bool Update()
         {
-            double bThickNess = m_ParentPanel.BorderThickness;
-            double width = m_ParentPanel.Width - bThickNess * 2;
+            double dBorderThickness = m_ParentPanel.BorderThickness;
+            double width = m_ParentPanel.Width - dBorderThickness * 2;
             double newHeight = MeasureSize();
 
             // A NaN or negative height from a row's measurement leaves the current size unchanged
