@@ -233,17 +233,17 @@ namespace TallaTor
 
             if (e.ItemsRemoved != null)
             {
-                bool flag = false;
+                bool bItemRemoved = false;
                 foreach (ModelItem item in e.ItemsRemoved)
                 {
                     if (item == null)
                         continue;
-                    flag = true;
+                    bItemRemoved = true;
                     break;
                 }
                 // NextSelectedItem is not cleared here, so later deletions select the same item
                 // again until it is replaced.
-                if(flag && m_NextSelectedItem != null)
+                if(bItemRemoved && m_NextSelectedItem != null)
                 {
                     DesignerUtility.SelectItem(DesignerView, m_NextSelectedItem);
                 }
