@@ -956,40 +956,40 @@ namespace TallaTor
 
 					foreach (var elem in types)
 					{
-						string bName = elem.BaseType.Name;
-						string fName = elem.FullName;
-						if (string.Compare(bName, typeof(FlexToolBar).Name, true) == 0)
+						string baseTypeName = elem.BaseType.Name;
+						string fullName = elem.FullName;
+						if (string.Compare(baseTypeName, typeof(FlexToolBar).Name, true) == 0)
 						{
 							// An existing instance with the same full class name prevents a second
 							// hibernant copy.
-							if (!TallaTorDockingManager.FindToolBarFromAllPlacesByClassName(fName))
+							if (!TallaTorDockingManager.FindToolBarFromAllPlacesByClassName(fullName))
 							{
                                 var toolbar = Activator.CreateInstance(elem.AsType()) as FlexToolBar;
                                 toolbar.Hibernant = true;
 								TallaTorDockingManager.AddHibernantToolBar(toolbar);
 							}
 						}
-						else if (string.Compare(bName, typeof(ContextMenuDropDown).Name, true) == 0)
+						else if (string.Compare(baseTypeName, typeof(ContextMenuDropDown).Name, true) == 0)
 						{
-							if (!TallaTorDockingManager.FindContextMenuFromAllPlacesByClassName(fName))
+							if (!TallaTorDockingManager.FindContextMenuFromAllPlacesByClassName(fullName))
 							{
                                 var ctxMenu = Activator.CreateInstance(elem.AsType()) as ContextMenuDropDown;
 								ctxMenu.Hibernant = true;
 								TallaTorDockingManager.AddHibernantContextMenu(ctxMenu);
 							}
 						}
-						else if (string.Compare(bName, typeof(FlexMenu).Name, true) == 0)
+						else if (string.Compare(baseTypeName, typeof(FlexMenu).Name, true) == 0)
 						{
-							if (!TallaTorDockingManager.FindMenuFromAllPlacesByClassName(fName))
+							if (!TallaTorDockingManager.FindMenuFromAllPlacesByClassName(fullName))
 							{
                                 var menu = Activator.CreateInstance(elem.AsType()) as FlexMenu;
 								menu.Hibernant = true;
 								TallaTorDockingManager.AddHibernantMenu(menu);
 							}
 						}
-						else if (string.Compare(bName, typeof(FlexRibbonMenu).Name, true) == 0)
+						else if (string.Compare(baseTypeName, typeof(FlexRibbonMenu).Name, true) == 0)
 						{
-							if (!TallaTorDockingManager.FindRibbonMenuFromAllPalcesByClassName(fName))
+							if (!TallaTorDockingManager.FindRibbonMenuFromAllPalcesByClassName(fullName))
 							{
                                 var ribbonMenu = Activator.CreateInstance(elem.AsType()) as FlexRibbonMenu;
 								ribbonMenu.Hibernant = true;
