@@ -227,8 +227,8 @@ namespace TallaTor
                 }
             }
 
-            FlexDocument ffv = Parent as FlexDocument;
-            Rect rtBound = ffv.BoundsExcludeAllMarginsAtMDIFrame;
+            FlexDocument document = Parent as FlexDocument;
+            Rect rtBound = document.BoundsExcludeAllMarginsAtMDIFrame;
 
             return rtBound.Right - toolbar.GetHeight();
         }
