@@ -662,23 +662,23 @@ namespace TallaTor
             // area's thickness.
             if (hitItem == null) {
                 // move to the end of all items
-                Rect _Area = GetToolItemArea();
-                Point _lt = TallaTorUtil.ConvertPointToScreenCoord(this, _Area.TopLeft);
-                Point _ltx = TallaTorUtil.ConvertPointFromScreenCoord(TallaTorDockingManager.MDIParent.MDIFrame, _lt);
-                Rect _bounds = new Rect(_ltx, new Size(_Area.Width, _Area.Height));
+                Rect itemArea = GetToolItemArea();
+                Point ptTopLeftAtScreen = TallaTorUtil.ConvertPointToScreenCoord(this, itemArea.TopLeft);
+                Point ptTopLeftAtMDIFrame = TallaTorUtil.ConvertPointFromScreenCoord(TallaTorDockingManager.MDIParent.MDIFrame, ptTopLeftAtScreen);
+                Rect areaBounds = new Rect(ptTopLeftAtMDIFrame, new Size(itemArea.Width, itemArea.Height));
                 switch (FlexDock) {
                     case FLEX_DOCKING_ALIGN.LEFT:
                     case FLEX_DOCKING_ALIGN.RIGHT:
-                        TorsaVoToolItemManager.InsertedItemSymbol.SymbolHeight = _bounds.Width;
+                        TorsaVoToolItemManager.InsertedItemSymbol.SymbolHeight = areaBounds.Width;
                         TorsaVoToolItemManager.InsertedItemSymbol.RotationAngle = 90;
-                        centerX = _bounds.Left + _bounds.Width / 2;
-                        centerY = _bounds.Top + _bounds.Height / 2;
+                        centerX = areaBounds.Left + areaBounds.Width / 2;
+                        centerY = areaBounds.Top + areaBounds.Height / 2;
                         break;
                     default:
-                        TorsaVoToolItemManager.InsertedItemSymbol.SymbolHeight = _bounds.Height;
+                        TorsaVoToolItemManager.InsertedItemSymbol.SymbolHeight = areaBounds.Height;
                         TorsaVoToolItemManager.InsertedItemSymbol.RotationAngle = 0;
-                        centerY = _bounds.Top + _bounds.Height / 2;
-                        centerX = _bounds.Left + _bounds.Width / 2;
+                        centerY = areaBounds.Top + areaBounds.Height / 2;
+                        centerX = areaBounds.Left + areaBounds.Width / 2;
                         break;
                 }
             } else {
