@@ -93,16 +93,16 @@ namespace TallaTor
             // The full-view X position is clamped so at least 24 units of the document stay inside
             // the documents area on either side; for example with Width 300 and X -290 the
             // document would show only 10 units, so X becomes -276.
-            double newosx = m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView.X;
-            if (((newosx + Width) <= 24.0f))
-                newosx = 24.0f - Width;
-            if ((newosx + 24.0f) >= documentsarea_width)
-                newosx = documentsarea_width - 24.0f;
+            double dNewX = m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView.X;
+            if (((dNewX + Width) <= 24.0f))
+                dNewX = 24.0f - Width;
+            if ((dNewX + 24.0f) >= documentsarea_width)
+                dNewX = documentsarea_width - 24.0f;
             // A change below 0.0002 is treated as no move, which avoids a re-arrange on rounding
             // noise.
-            if (Math.Abs(m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView.X - newosx) < 0.0002)
+            if (Math.Abs(m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView.X - dNewX) < 0.0002)
                 return;
-            m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView.X = newosx;
+            m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView.X = dNewX;
             Rect rectBoundsAtDockingManager = new Rect(m_ptDocumentLocation_UnDockedAtMDIDocumentAreaCoord_FullView, new Size(Width, Height));
             InvalidateArrange();
             Arrange(rectBoundsAtDockingManager);
@@ -503,9 +503,9 @@ namespace TallaTor
         {
             ClipToBounds = true;
             // A zero-size clip hides the document without changing its layout or visibility.
-            RectangleGeometry Rg = new RectangleGeometry(new Rect(new Size(0.0, 0.0)), 0.0, 0.0);
-            Clip = Rg;
-            VisualClip = Rg;//else the logo would still display in iconicbar
+            RectangleGeometry rgEmpty = new RectangleGeometry(new Rect(new Size(0.0, 0.0)), 0.0, 0.0);
+            Clip = rgEmpty;
+            VisualClip = rgEmpty;//else the logo would still display in iconicbar
         }//end of MakeInvisible
 
         public virtual void UpdateSize()
