@@ -10,10 +10,8 @@ using Microsoft.Windows.Design.Features;
 
 namespace TallaTor.Design
 {
-	// Token: 0x02000005 RID: 5
 	internal class Metadata : IProvideAttributeTable
 	{
-		// Token: 0x06000014 RID: 20 RVA: 0x000027A8 File Offset: 0x000009A8
 		private void InitializeAttributes(AttributeTableBuilder builder)
 		{
 			// Themes are loaded and a current theme is chosen before any callback is registered.
@@ -57,7 +55,6 @@ namespace TallaTor.Design
 			builder.AddCallback(typeof(FlexListBox), new AttributeCallback(this.AddFlexListBoxAttributes));
 		}
 
-		// Token: 0x0600001B RID: 27 RVA: 0x00002D91 File Offset: 0x00000F91
 		private void AddFlexListBoxAttributes(AttributeCallbackBuilder builder)
 		{
 			// Every Add...Attributes method follows this pattern: one FeatureAttribute that
@@ -68,7 +65,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000015 RID: 21 RVA: 0x00002929 File Offset: 0x00000B29
 		private void AddFlexPanelAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -77,7 +73,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000016 RID: 22 RVA: 0x00002948 File Offset: 0x00000B48
 		private void AddFlexDocumentAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -86,7 +81,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000023 RID: 35 RVA: 0x00002DC2 File Offset: 0x00000FC2
 		private void AddTaskButtonAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -95,7 +89,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000022 RID: 34 RVA: 0x00002DA7 File Offset: 0x00000FA7
 		private void AddTaskGroupHeaderAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -104,7 +97,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000021 RID: 33 RVA: 0x00002D8C File Offset: 0x00000F8C
 		private void AddTaskGroupAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -113,7 +105,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000020 RID: 32 RVA: 0x00002D77 File Offset: 0x00000F77
 		private void AddSurfaceSliderTasksPanelAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -122,7 +113,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600001F RID: 31 RVA: 0x00002D5C File Offset: 0x00000F5C
 		private void AddSurfaceSliderFooterAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -131,7 +121,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600001E RID: 30 RVA: 0x00002D41 File Offset: 0x00000F41
 		private void AddSurfaceSliderHeaderAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -140,7 +129,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600001D RID: 29 RVA: 0x00002D26 File Offset: 0x00000F26
 		private void AddSurfaceSliderAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -149,7 +137,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000019 RID: 25 RVA: 0x00002A26 File Offset: 0x00000C26
 		private void AddFlexMenuItemAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -158,7 +145,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600001A RID: 26 RVA: 0x00002A45 File Offset: 0x00000C45
 		private void AddFlexSeparatorAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -167,7 +153,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000027 RID: 39 RVA: 0x00002E0D File Offset: 0x0000100D
 		private void AddContextMenuDropDownAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -176,7 +161,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000018 RID: 24 RVA: 0x00002A07 File Offset: 0x00000C07
 		private void AddFlexMenuAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -185,7 +169,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000028 RID: 40 RVA: 0x00002E28 File Offset: 0x00001028
 		private void AddFlexToolBarAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -194,7 +177,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000017 RID: 23 RVA: 0x000029E8 File Offset: 0x00000BE8
 		private void AddFlexSubMenuAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -203,7 +185,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000029 RID: 41 RVA: 0x00002E43 File Offset: 0x00001043
 		private void AddFlexRibbonMenuAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -212,7 +193,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600002A RID: 42 RVA: 0x00002E5E File Offset: 0x0000105E
 		private void AddFlexRibbonMenuTabAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -221,7 +201,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600002C RID: 44 RVA: 0x00002E94 File Offset: 0x00001094
 		private void AddFlexRibbonPanelAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -230,7 +209,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600002B RID: 43 RVA: 0x00002E79 File Offset: 0x00001079
 		private void AddFlexRibbonCategoryAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -239,7 +217,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600002D RID: 45 RVA: 0x00002EAF File Offset: 0x000010AF
 		private void AddFlexRibbonStripAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -248,7 +225,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600002E RID: 46 RVA: 0x00002ECA File Offset: 0x000010CA
 		private void AddFlexToolBarButtonAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -257,7 +233,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x0600002F RID: 47 RVA: 0x00002EE5 File Offset: 0x000010E5
 		private void AddFlexSliderAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -266,7 +241,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000030 RID: 48 RVA: 0x00002F00 File Offset: 0x00001100
 		private void AddFlexTextBoxAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -275,7 +249,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000031 RID: 49 RVA: 0x00002F1B File Offset: 0x0000111B
 		private void AddFlexComboBoxAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -284,7 +257,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000032 RID: 50 RVA: 0x00002F36 File Offset: 0x00001136
 		private void AddFlexToolBarDropDownButtonAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -293,7 +265,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000033 RID: 51 RVA: 0x00002F51 File Offset: 0x00001151
 		private void AddFlexToolBarSplitButtonAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -302,7 +273,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x06000034 RID: 52 RVA: 0x00002F6C File Offset: 0x0000116C
 		private void AddFlexLabelAttributes(AttributeCallbackBuilder builder)
 		{
 			builder.AddCustomAttributes(new Attribute[]
@@ -311,8 +281,6 @@ namespace TallaTor.Design
 			});
 		}
 
-		// Token: 0x17000012 RID: 18
-		// (get) Token: 0x06000012 RID: 18 RVA: 0x00002634 File Offset: 0x00000834
 		public AttributeTable AttributeTable
 		{
 			get
