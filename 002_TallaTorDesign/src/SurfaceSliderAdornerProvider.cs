@@ -9,15 +9,12 @@ using TallaTor;
 
 namespace TallaTor.Design
 {
-	// Token: 0x02000014 RID: 20
 	internal class SurfaceSliderAdornerProvider : PrimarySelectionAdornerProvider
 	{
-		// Token: 0x0600007E RID: 126 RVA: 0x00003224 File Offset: 0x00001424
 		public SurfaceSliderAdornerProvider()
 		{
 		}
 
-		// Token: 0x0600007F RID: 127 RVA: 0x0000325C File Offset: 0x0000145C
 		protected override void Activate(ModelItem item)
 		{
 			base.Activate(item);
@@ -78,7 +75,6 @@ namespace TallaTor.Design
 			this.m_SurfaceSlider.InvalidateVisual();
 		}
 
-		// Token: 0x06000081 RID: 129 RVA: 0x0000353D File Offset: 0x0000173D
 		protected void DesignView_Unloaded(object sender, RoutedEventArgs e)
 		{
 			DesignerView designerView = this.GetDesignerView();
@@ -92,7 +88,6 @@ namespace TallaTor.Design
 			designerView.SizeChanged -= this.DesignView_SizeChanged;
 		}
 
-		// Token: 0x06000083 RID: 131 RVA: 0x00003590 File Offset: 0x00001790
 		protected void SurfaceSlider_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			// The first size pass grows from 0 x 0 and is ignored, so the initial layout does not
@@ -106,7 +101,6 @@ namespace TallaTor.Design
 			this.TranslateSurfaceSliderToLeftTopCorner();
 		}
 
-		// Token: 0x06000085 RID: 133 RVA: 0x000035EF File Offset: 0x000017EF
 		protected void SurfaceSlider_Unloaded(object sender, RoutedEventArgs e)
 		{
 			if (this.m_AdornedControlModel != null)
@@ -119,13 +113,11 @@ namespace TallaTor.Design
 			}
 		}
 
-		// Token: 0x06000088 RID: 136 RVA: 0x0000362C File Offset: 0x0000182C
 		protected void DesignView_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			this.TranslateSurfaceSliderToLeftTopCorner();
 		}
 
-		// Token: 0x06000089 RID: 137 RVA: 0x00003638 File Offset: 0x00001838
 		protected void DesignView_ZoomLevelChanged(object sender, EventArgs e)
 		{
 			DesignerView designerView = sender as DesignerView;
@@ -139,7 +131,6 @@ namespace TallaTor.Design
 			this.TranslateSurfaceSliderToLeftTopCorner();
 		}
 
-		// Token: 0x0600008A RID: 138 RVA: 0x00003680 File Offset: 0x00001880
 		internal void TranslateSurfaceSliderToLeftTopCorner()
 		{
 			// A slider without a fixed Width and Height cannot be placed, so nothing happens.
@@ -179,7 +170,6 @@ namespace TallaTor.Design
 			designerView.Arrange(new Rect(new Point(-this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.X, -this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.Y), new Size(viewWidth, viewHeight)));
 		}
 
-		// Token: 0x0600008B RID: 139 RVA: 0x000037FC File Offset: 0x000019FC
 		protected override void Deactivate()
 		{
 			if (this.m_SurfaceSlider != null && this.m_SurfaceSlider.Designer != null)
@@ -192,7 +182,6 @@ namespace TallaTor.Design
 			base.Deactivate();
 		}
 
-		// Token: 0x0600008D RID: 141 RVA: 0x00003868 File Offset: 0x00001A68
 		internal DesignerView GetDesignerView()
 		{
 			// Any missing link from the model to the root element gives null, and every caller
@@ -204,7 +193,6 @@ namespace TallaTor.Design
 			return DesignerView.GetDesignerView(this.m_AdornedControlModel.Root.GetCurrentValue() as DependencyObject);
 		}
 
-		// Token: 0x06000095 RID: 149 RVA: 0x00003CF8 File Offset: 0x00001EF8
 		protected void Root_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			// Only size-related changes on the root, including design-time sizes, cause the slider
@@ -215,7 +203,6 @@ namespace TallaTor.Design
 			}
 		}
 
-		// Token: 0x06000096 RID: 150 RVA: 0x00003D50 File Offset: 0x00001F50
 		protected void UpdateWidthAndHeight()
 		{
 			if (this.m_SurfaceSlider == null)
@@ -233,7 +220,6 @@ namespace TallaTor.Design
 			this.m_SurfaceSlider.Height = (bHeightUnset || this.m_SurfaceSlider.Height < dMinHeight) ? dMinHeight : this.m_SurfaceSlider.Height;
 		}
 
-		// Token: 0x06000097 RID: 151 RVA: 0x00003E08 File Offset: 0x00002008
 		protected void DesignView_LayoutUpdated(object sender, EventArgs e)
 		{
 			DesignerView designerView = this.GetDesignerView();
@@ -272,16 +258,12 @@ namespace TallaTor.Design
 			this.TranslateSurfaceSliderToLeftTopCorner();
 		}
 
-		// Token: 0x040000AC RID: 172
 		private ModelItem m_AdornedControlModel;
 
-		// Token: 0x040000AD RID: 173
 		private SurfaceSlider m_SurfaceSlider;
 
-		// Token: 0x040000AE RID: 174
 		private double m_dOffsetX = 50.0;
 
-		// Token: 0x040000AF RID: 175
 		private double m_dOffsetY = 30.0;
 	}
 }
