@@ -97,7 +97,8 @@ namespace TallaTor
             // thickness) counts toward this strip's width.
             foreach (VirtualToolStrip pVirtualToolStrip in m_lsVirtualToolStrips)
             {
-                // Exclude those toolbars that are inside the autohiden bar AND ARE NOT the animating toolbar
+                // A strip whose only toolbar is animating is left out, so the panel width does not
+                // yet count a toolbar that is still moving in or out.
                 if (pVirtualToolStrip.GetToolBarsCount() == 1 && pVirtualToolStrip.GetToolBar(0).IsAnimating)
                     continue;
 
