@@ -375,7 +375,7 @@ namespace TallaTor.Design
                 if (m_AdornedControlModel == value)
                     return;
 
-                m_AdornedControlModel = value as ModelItem;
+                m_AdornedControlModel = value;
             }
         }
 

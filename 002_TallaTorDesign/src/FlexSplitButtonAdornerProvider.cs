@@ -289,7 +289,7 @@ namespace TallaTor.Design
 
             // The combo box entry text is mapped back to an item type. When creation fails, the
             // submenu stays attached but without the new item.
-            string itemName = (string)(m_AddMenuItemComboBox.SelectedItem.ToString());
+            string itemName = m_AddMenuItemComboBox.SelectedItem.ToString();
             ITEM_TYPE_ID nItemType = DesignerUtil.GetItemID(itemName);
             ModelItem pModelItem = DesignerUtil.CreateItem(nItemType, this.Context);
             if (pModelItem == null)
