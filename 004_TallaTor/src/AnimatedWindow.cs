@@ -371,11 +371,11 @@ namespace TallaTor
             // a hide request, so the window cannot flash before it has been positioned. XOR clears
             // the show flag only because it is known to be set.
             WINDOWPOS wndPos = (WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(WINDOWPOS));
-            if (!m_bSourceInitialized && (wndPos.flags & (uint)Win32Functions.SWP_SHOWWINDOW) != 0)
+            if (!m_bSourceInitialized && (wndPos.flags & Win32Functions.SWP_SHOWWINDOW) != 0)
             {
-                wndPos.flags = wndPos.flags ^ (uint)Win32Functions.SWP_SHOWWINDOW;
-                if ((wndPos.flags & (uint)Win32Functions.SWP_HIDEWINDOW) == 0)
-                    wndPos.flags = wndPos.flags | (uint)Win32Functions.SWP_HIDEWINDOW;
+                wndPos.flags = wndPos.flags ^ Win32Functions.SWP_SHOWWINDOW;
+                if ((wndPos.flags & Win32Functions.SWP_HIDEWINDOW) == 0)
+                    wndPos.flags = wndPos.flags | Win32Functions.SWP_HIDEWINDOW;
             }
             // The possibly changed structure is written back into the message buffer so that
             // Windows applies the edited flags.

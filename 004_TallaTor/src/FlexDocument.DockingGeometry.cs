@@ -27,14 +27,14 @@ namespace TallaTor
             if (DocumentState != WindowState.Normal)
                 return false;
 
-            if (HitResult != (int)HitTestValues.HTLEFT &&
-                HitResult != (int)HitTestValues.HTBOTTOM &&
-                HitResult != (int)HitTestValues.HTRIGHT &&
-                HitResult != (int)HitTestValues.HTTOP &&
-                HitResult != (int)HitTestValues.HTTOPLEFT &&
-                HitResult != (int)HitTestValues.HTBOTTOMRIGHT &&
-                HitResult != (int)HitTestValues.HTTOPRIGHT &&
-                HitResult != (int)HitTestValues.HTBOTTOMLEFT)
+            if (HitResult != HitTestValues.HTLEFT &&
+                HitResult != HitTestValues.HTBOTTOM &&
+                HitResult != HitTestValues.HTRIGHT &&
+                HitResult != HitTestValues.HTTOP &&
+                HitResult != HitTestValues.HTTOPLEFT &&
+                HitResult != HitTestValues.HTBOTTOMRIGHT &&
+                HitResult != HitTestValues.HTTOPRIGHT &&
+                HitResult != HitTestValues.HTBOTTOMLEFT)
                 return false;
 
 
@@ -46,7 +46,7 @@ namespace TallaTor
                 case FLEX_DOCKING_ALIGN.LEFT:
                     switch(HitResult)
                     {
-                        case (int)HitTestValues.HTRIGHT:
+                        case HitTestValues.HTRIGHT:
                             // The splitter's vertical span is tested against the mouse Y position
                             // in MDI frame coordinates. If the mouse falls inside it, the resize
                             // is left to the splitter.
@@ -64,7 +64,7 @@ namespace TallaTor
                 case FLEX_DOCKING_ALIGN.RIGHT:
                     switch(HitResult)
                     {
-                        case (int)HitTestValues.HTLEFT:
+                        case HitTestValues.HTLEFT:
                             foreach(FlexSplitter splitter in m_lsLeftDividers)
                             {
                             Rect rectBoundaryed = splitter.BoundsAtMDIFrame;
@@ -79,7 +79,7 @@ namespace TallaTor
                 case FLEX_DOCKING_ALIGN.TOP:
                     switch(HitResult)
                     {
-                        case (int)HitTestValues.HTBOTTOM:
+                        case HitTestValues.HTBOTTOM:
                             // For the top and bottom edges, the splitters' horizontal span is
                             // compared with the mouse X position instead.
                             foreach(FlexSplitter splitter in m_lsBottomDividers)
@@ -96,7 +96,7 @@ namespace TallaTor
                 case FLEX_DOCKING_ALIGN.BOTTOM:
                     switch(HitResult)
                     {
-                        case (int)HitTestValues.HTTOP:
+                        case HitTestValues.HTTOP:
                             foreach(FlexSplitter splitter in m_lsTopDividers)
                             {
                             Rect rectBoundaryed = splitter.BoundsAtMDIFrame;

@@ -775,7 +775,7 @@ namespace TallaTor
             Rect rectLeft = new Rect(0d, dBorderThickness * 2d, dBorderThickness, Height - 4 * dBorderThickness);
             if (rectLeft.Contains(ptHit))
             {
-                HitResult = (int)HitTestValues.HTLEFT;
+                HitResult = HitTestValues.HTLEFT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -791,7 +791,7 @@ namespace TallaTor
             Rect rectRight = new Rect(Width - dBorderThickness, dBorderThickness * 2d, dBorderThickness, Height - 4 * dBorderThickness);
             if (rectRight.Contains(ptHit))
             {
-                HitResult = (int)HitTestValues.HTRIGHT;
+                HitResult = HitTestValues.HTRIGHT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -806,7 +806,7 @@ namespace TallaTor
             Rect rectTop = new Rect(dBorderThickness * 2d, 0d, Width - 4 * dBorderThickness, dBorderThickness);
             if (rectTop.Contains(ptHit))
             {
-                HitResult = (int)HitTestValues.HTTOP;
+                HitResult = HitTestValues.HTTOP;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -821,7 +821,7 @@ namespace TallaTor
             Rect rectBottom = new Rect(dBorderThickness * 2d, Height - dBorderThickness, Width - 4 * dBorderThickness, dBorderThickness);
             if (rectBottom.Contains(ptHit))
             {
-                HitResult = (int)HitTestValues.HTBOTTOM;
+                HitResult = HitTestValues.HTBOTTOM;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -838,7 +838,7 @@ namespace TallaTor
             Rect rectLeftTop = new Rect(0d, 0d, dBorderThickness * 2d, dBorderThickness * 2d);
             if (rectLeftTop.Contains(ptHit))
             {
-                HitResult = (int)HitTestValues.HTTOPLEFT;
+                HitResult = HitTestValues.HTTOPLEFT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -853,7 +853,7 @@ namespace TallaTor
             Rect rectRight_Top = new Rect(Width - dBorderThickness * 2d, 0d, dBorderThickness * 2d, dBorderThickness * 2d);
             if (rectRight_Top.Contains(ptHit))
             {
-                HitResult = (int)HitTestValues.HTTOPRIGHT;
+                HitResult = HitTestValues.HTTOPRIGHT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -868,7 +868,7 @@ namespace TallaTor
             Rect rectLeftBottom = new Rect(0d, Height - dBorderThickness * 2d, dBorderThickness * 2d, dBorderThickness * 2d);
             if (rectLeftBottom.Contains(ptHit))
             {
-                HitResult = (int)HitTestValues.HTBOTTOMLEFT;
+                HitResult = HitTestValues.HTBOTTOMLEFT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -883,7 +883,7 @@ namespace TallaTor
             Rect rectRight_Bottom = new Rect(Width - dBorderThickness * 2d, Height - dBorderThickness * 2d, dBorderThickness * 2d, dBorderThickness * 2d);
             if (rectRight_Bottom.Contains(ptHit))
             {
-                HitResult = (int)HitTestValues.HTBOTTOMRIGHT;
+                HitResult = HitTestValues.HTBOTTOMRIGHT;
                 if (!DoesAllowResize())
                 {
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -911,7 +911,7 @@ namespace TallaTor
                     this.Cursor = System.Windows.Input.Cursors.Arrow;
                 }
 
-                HitResult = (int)HitTestValues.HTCAPTION;
+                HitResult = HitTestValues.HTCAPTION;
                 return;
             }
 
@@ -934,7 +934,7 @@ namespace TallaTor
 
             // Dragging is decided from the zone just computed. A resize continues only while the
             // left button stays down after a press that entered resize mode.
-            if (this.HitResult == (int)HitTestValues.HTCAPTION)
+            if (this.HitResult == HitTestValues.HTCAPTION)
             {
                 if (CanMove(e))
                 {

@@ -941,7 +941,7 @@ namespace TallaTor
             double dYDiff = Math.Abs(ptCur.Y - ptMouseDown.Y);
 
             if (e.LeftButton == MouseButtonState.Pressed &&
-                HitResult == (int)HitTestValues.HTCAPTION &&
+                HitResult == HitTestValues.HTCAPTION &&
                 !bMouseDownInvalid)
             {
                 if (dXDiff >= 5 || dYDiff >= 5)
@@ -963,14 +963,14 @@ namespace TallaTor
         /// </summary>
         internal virtual bool DoesAllowResize()
         {
-            if (HitResult != (int)HitTestValues.HTLEFT &&
-                HitResult != (int)HitTestValues.HTRIGHT &&
-                HitResult != (int)HitTestValues.HTTOP &&
-                HitResult != (int)HitTestValues.HTBOTTOM &&
-                HitResult != (int)HitTestValues.HTBOTTOMLEFT &&
-                HitResult != (int)HitTestValues.HTBOTTOMRIGHT &&
-                HitResult != (int)HitTestValues.HTTOPLEFT &&
-                HitResult != (int)HitTestValues.HTTOPRIGHT
+            if (HitResult != HitTestValues.HTLEFT &&
+                HitResult != HitTestValues.HTRIGHT &&
+                HitResult != HitTestValues.HTTOP &&
+                HitResult != HitTestValues.HTBOTTOM &&
+                HitResult != HitTestValues.HTBOTTOMLEFT &&
+                HitResult != HitTestValues.HTBOTTOMRIGHT &&
+                HitResult != HitTestValues.HTTOPLEFT &&
+                HitResult != HitTestValues.HTTOPRIGHT
                 )
                 return false;
 
@@ -985,7 +985,7 @@ namespace TallaTor
             switch (FlexDock)
             {
                 case FLEX_DOCKING_ALIGN.LEFT:
-                    if (HitResult == (int)HitTestValues.HTRIGHT)
+                    if (HitResult == HitTestValues.HTRIGHT)
                     {
                         foreach (FlexSplitter divider in m_lsRightDividers)
                         {
@@ -1000,7 +1000,7 @@ namespace TallaTor
 
                     break;
                 case FLEX_DOCKING_ALIGN.RIGHT:
-                    if (HitResult == (int)HitTestValues.HTLEFT)
+                    if (HitResult == HitTestValues.HTLEFT)
                     {
                         foreach (FlexSplitter divider in m_lsLeftDividers)
                         {
@@ -1015,7 +1015,7 @@ namespace TallaTor
 
                     break;
                 case FLEX_DOCKING_ALIGN.TOP:
-                    if (HitResult == (int)HitTestValues.HTBOTTOM)
+                    if (HitResult == HitTestValues.HTBOTTOM)
                     {
                         foreach (FlexSplitter divider in m_lsBottomDividers)
                         {
@@ -1030,7 +1030,7 @@ namespace TallaTor
 
                     break;
                 case FLEX_DOCKING_ALIGN.BOTTOM:
-                    if (HitResult == (int)HitTestValues.HTTOP)
+                    if (HitResult == HitTestValues.HTTOP)
                     {
                         foreach (FlexSplitter divider in m_lsTopDividers)
                         {

@@ -47,7 +47,7 @@ namespace TallaTor
                 // This clears every piece of drag state that OnMouseMove and SaveStartInformation
                 // set up. A later press then starts from a clean state and does not continue a
                 // half-finished move.
-                HitResult = (int)HitTestValues.HTNOWHERE;
+                HitResult = HitTestValues.HTNOWHERE;
                 TallaTorDockingManager.ForcedActiveControl = null;
                 TallaTorDockingManager.MovingControl = false;
                 Point emptyPoint = new Point();
@@ -550,7 +550,7 @@ namespace TallaTor
             SaveStartInformation();
             // The mouse is captured only on the title, so dragging the bar keeps its events even
             // when the cursor leaves it. Presses on items are left to the items.
-            if (HitResult == (int)HitTestValues.HTCAPTION) {
+            if (HitResult == HitTestValues.HTCAPTION) {
                 // let the captionarea always get the mouse messages continuely
                 CaptureMouse();
             }

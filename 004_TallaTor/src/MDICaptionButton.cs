@@ -1321,8 +1321,8 @@ namespace TallaTor
                 // The window DC is released right after the DPI is read, so that device contexts
                 // do not leak on repeated state changes.
                 IntPtr hdc = Win32Functions.GetWindowDC(TallaTorDockingManager.MDIParent.Handle);
-                pixel_x = Win32Functions.GetDeviceCaps(hdc, (int)Win32Functions.LOGPIXELSX);
-                pixel_y = Win32Functions.GetDeviceCaps(hdc, (int)Win32Functions.LOGPIXELSY);
+                pixel_x = Win32Functions.GetDeviceCaps(hdc, Win32Functions.LOGPIXELSX);
+                pixel_y = Win32Functions.GetDeviceCaps(hdc, Win32Functions.LOGPIXELSY);
                 Win32Functions.ReleaseDC(TallaTorDockingManager.MDIParent.Handle, hdc);
             }
 

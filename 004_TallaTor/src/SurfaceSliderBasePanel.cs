@@ -229,7 +229,7 @@ namespace TallaTor
 			this.SetCursor();
 			if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
 			{
-				TallaTorDockingManager.MDIParent.HitResult = (int)HitTestValues.HTCAPTION;
+				TallaTorDockingManager.MDIParent.HitResult = HitTestValues.HTCAPTION;
 				if (TallaTorDockingManager.MDIParent.CanMove(e))
 					TallaTorDockingManager.MDIParent.MovingWindow(e);
 			}

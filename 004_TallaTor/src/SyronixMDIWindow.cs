@@ -1597,56 +1597,56 @@ namespace TallaTor
 			Rect rcLeft = new Rect(bounds.Left, bounds.Top + dFrameWidth * 2, dFrameWidth, bounds.Height - 4 * dFrameWidth);
 			if (rcLeft.Contains(pt))
 			{
-				HitResult = (int)HitTestValues.HTLEFT;
+				HitResult = HitTestValues.HTLEFT;
 				return (IntPtr)HitResult;
 			}
 			//On right border
 			Rect rcRight = new Rect(bounds.Right - dFrameWidth, bounds.Top + dFrameWidth * 2, dFrameWidth, bounds.Height - 4 * dFrameWidth);
 			if (rcRight.Contains(pt))
 			{
-				HitResult = (int)HitTestValues.HTRIGHT;
+				HitResult = HitTestValues.HTRIGHT;
 				return (IntPtr)HitResult;
 			}
 			//On top border
 			Rect rcTop = new Rect(bounds.Left + dFrameWidth * 2, bounds.Top, bounds.Width - 4 * dFrameWidth, dFrameWidth);
 			if (rcTop.Contains(pt))
 			{
-				HitResult = (int)HitTestValues.HTTOP;
+				HitResult = HitTestValues.HTTOP;
 				return (IntPtr)HitResult;
 			}
 			//On bottom border
 			Rect rcBottom = new Rect(bounds.Left + dFrameWidth * 2, bounds.Bottom - dFrameWidth, bounds.Width - 4 * dFrameWidth, dFrameWidth);
 			if (rcBottom.Contains(pt))
 			{
-				HitResult = (int)HitTestValues.HTBOTTOM;
+				HitResult = HitTestValues.HTBOTTOM;
 				return (IntPtr)HitResult;
 			}
 			//On Top-left corner
 			Rect rcTopLeft = new Rect(bounds.Left, bounds.Top, dFrameWidth * 2, dFrameWidth * 2);
 			if (rcTopLeft.Contains(pt))
 			{
-				HitResult = (int)HitTestValues.HTTOPLEFT;
+				HitResult = HitTestValues.HTTOPLEFT;
 				return (IntPtr)HitResult;
 			}
 			//On Top-right corner
 			Rect rcTopRight = new Rect(bounds.Right - dFrameWidth * 2, bounds.Top, dFrameWidth * 2, dFrameWidth * 2);
 			if (rcTopRight.Contains(pt))
 			{
-				HitResult = (int)HitTestValues.HTTOPRIGHT;
+				HitResult = HitTestValues.HTTOPRIGHT;
 				return (IntPtr)HitResult;
 			}
 			//On bottom-left corner
 			Rect rcBottomLeft = new Rect(bounds.Left, bounds.Bottom - dFrameWidth * 2, dFrameWidth * 2, dFrameWidth * 2);
 			if (rcBottomLeft.Contains(pt))
 			{
-				HitResult = (int)HitTestValues.HTBOTTOMLEFT;
+				HitResult = HitTestValues.HTBOTTOMLEFT;
 				return (IntPtr)HitResult;
 			}
 			//On bottom-right corner
 			Rect rcBottomRight = new Rect(bounds.Right - dFrameWidth * 2, bounds.Bottom - dFrameWidth * 2, dFrameWidth * 2, dFrameWidth * 2);
 			if (rcBottomRight.Contains(pt))
 			{
-				HitResult = (int)HitTestValues.HTBOTTOMRIGHT;
+				HitResult = HitTestValues.HTBOTTOMRIGHT;
 				return (IntPtr)HitResult;
 			}
 			return (IntPtr)HitTestValues.HTCLIENT;
@@ -1904,7 +1904,7 @@ namespace TallaTor
 				}
 				if (bContains)
 				{
-					HitResult = (int)HitTestValues.HTCAPTION;
+					HitResult = HitTestValues.HTCAPTION;
 				}
 				else
 				{
@@ -2084,7 +2084,7 @@ namespace TallaTor
 			base.OnMouseDoubleClick(e);
 			// A double click on the caption or the top border toggles maximize after the animation
 			// thread finishes. Other double clicks go to the frame.
-			if (HitResult == (int)HitTestValues.HTCAPTION || HitResult == (int)HitTestValues.HTTOP)
+			if (HitResult == HitTestValues.HTCAPTION || HitResult == HitTestValues.HTTOP)
 			{
 				switch(WindowState)
 				{
@@ -2284,7 +2284,7 @@ namespace TallaTor
 				}
 			}
 			HitButtonIDWhenLeftButtonPressed = LastHitButtonID;
-			if (HitResult == (int)HitTestValues.HTCAPTION)
+			if (HitResult == HitTestValues.HTCAPTION)
 			{
 				SaveStartInformation();
 			}
@@ -3954,7 +3954,7 @@ namespace TallaTor
 			Point ptCurrent = TallaTorUtil.ConvertPointToScreenCoord(this, e.GetPosition(this));
 			double dX = Math.Abs(ptCurrent.X - ptLeftButtonDown.X);
 			double dY = Math.Abs(ptCurrent.Y - ptLeftButtonDown.Y);
-			if (e.LeftButton == MouseButtonState.Pressed && HitResult == (int)HitTestValues.HTCAPTION && !bInValidPoint)
+			if (e.LeftButton == MouseButtonState.Pressed && HitResult == HitTestValues.HTCAPTION && !bInValidPoint)
 			{
 				if (dX >= 5 || dY >= 5)
 				{

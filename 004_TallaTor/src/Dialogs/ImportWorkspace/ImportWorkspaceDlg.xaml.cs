@@ -283,9 +283,9 @@ namespace TallaTor.Dialogs.ImportWorkspace
             {
                 // Both the changing and the changed messages fall through to the same handler.
                 // bHandled is left unchanged, so WPF still processes them.
-                case (int)Win32Functions.WM_WINDOWPOSCHANGING:
+                case Win32Functions.WM_WINDOWPOSCHANGING:
 
-                case (int)Win32Functions.WM_WINDOWPOSCHANGED:
+                case Win32Functions.WM_WINDOWPOSCHANGED:
                     OnWindowPosChanging(hwnd, nMsg, wParam, lParam, ref bHandled);
                     break;
             }
