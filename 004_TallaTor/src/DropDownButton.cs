@@ -97,10 +97,10 @@ namespace TallaTor
 
                 // Converts via screen coordinates because the button and the MDI frame may sit in
                 // different visual trees. NaN marks a button whose bounds are not yet valid.
-                Point ptLocationAtScreen = (Point)TallaTorUtil.ConvertPointToScreenCoord(this, new Point(0, 0));
+                Point ptLocationAtScreen = TallaTorUtil.ConvertPointToScreenCoord(this, new Point(0, 0));
 
                 Point ptLocationAtMDIFrame =
-                    (Point)TallaTorUtil.ConvertPointFromScreenCoord(TallaTorDockingManager.MDIParent.MDIFrame, ptLocationAtScreen);
+                    TallaTorUtil.ConvertPointFromScreenCoord(TallaTorDockingManager.MDIParent.MDIFrame, ptLocationAtScreen);
 
                 return ptLocationAtMDIFrame;
             }
@@ -200,14 +200,14 @@ namespace TallaTor
             // point directly.
             if (!DesignMode)
             {
-                topLeftAtScreen = (Point)TallaTorUtil.ConvertPointToScreenCoord(
+                topLeftAtScreen = TallaTorUtil.ConvertPointToScreenCoord(
 					TallaTorDockingManager.MDIParent.MDIFrame, rectNewBoundsAtMDIFrameCoord.TopLeft);
             }
 
             Visual visualParent = this.Parent as Visual;
             // Arrange expects coordinates relative to the visual parent, hence the conversion from
             // screen to parent space.
-            Point newTopLeft = (Point)TallaTorUtil.ConvertPointFromScreenCoord(visualParent, topLeftAtScreen);
+            Point newTopLeft = TallaTorUtil.ConvertPointFromScreenCoord(visualParent, topLeftAtScreen);
 
             this.Width = rectNewBoundsAtMDIFrameCoord.Width;
             this.Height = rectNewBoundsAtMDIFrameCoord.Height;

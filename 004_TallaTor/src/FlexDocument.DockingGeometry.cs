@@ -615,7 +615,7 @@ namespace TallaTor
                 {
                     DocumentSettings.Style              = value;
                 }
-                switch((FLEX_DOCUMENTSTYLE)m_nDocumentStyle)
+                switch(m_nDocumentStyle)
                 {
                     case FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_TABPAGE:
                         {

@@ -473,7 +473,7 @@ namespace TallaTor
 
             // With centered alignment the text is drawn from the horizontal middle of rectText, so
             // FormattedText centers it on that x.
-            ft.TextAlignment = (TextAlignment)(HorizontalTextAlignment == HorizontalAlignment.Left ? TextAlignment.Left : TextAlignment.Center);
+            ft.TextAlignment = HorizontalTextAlignment == HorizontalAlignment.Left ? TextAlignment.Left : TextAlignment.Center;
             ft.Trimming = TextTrimming.WordEllipsis;
 
 

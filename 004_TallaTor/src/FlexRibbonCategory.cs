@@ -2134,7 +2134,7 @@ namespace TallaTor
                         if (weight != null)
                         {
                             if (!bApplyToAll)
-                                return (FontWeight)weight;
+                                return weight;
                         }
                     }
 
@@ -2180,7 +2180,7 @@ namespace TallaTor
                         if (colorVal != null)
                         {
                             if (!bApplyToAll)
-                                return (System.Windows.Media.Color)colorVal;
+                                return colorVal;
                         }
                     }
 
@@ -2269,7 +2269,7 @@ namespace TallaTor
                         if (style != null)
                         {
                             if (!bApplyToAll)
-                                return (FontStyle)style;
+                                return style;
                         }
                     }
 
@@ -2321,7 +2321,7 @@ namespace TallaTor
                     FontFamily fontFamily2 = TorsaVoToolItemManager.GetGlobalCategoryFont(ContainerType.RIBBONMENU);
                     if (fontFamily2 != null)
                     {
-                        return (FontFamily)fontFamily2;
+                        return fontFamily2;
                     }
                 }
 

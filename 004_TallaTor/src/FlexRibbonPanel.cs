@@ -1918,12 +1918,12 @@ namespace TallaTor
 			m_ptPreviousMousePos = Mouse.GetPosition(this);
 			if (m_MouseHoverTimer != null)
 			{
-				m_MouseHoverTimer.Change((int)nPeriod, (int) nPeriod);
+				m_MouseHoverTimer.Change(nPeriod, nPeriod);
 				return;
 			}
 			System.Threading.TimerCallback callBack = MouseHoverTimer_Elapsed;
 			m_MouseHoverTimer = new System.Threading.Timer(callBack);
-			m_MouseHoverTimer.Change((int)nPeriod, (int)nPeriod);
+			m_MouseHoverTimer.Change(nPeriod, nPeriod);
 		}
 
 		private void DestroyMouseHoverTimer()

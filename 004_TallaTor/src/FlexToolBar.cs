@@ -60,7 +60,7 @@ namespace TallaTor
             if (oldParent == null) AllowDrop = TorsaVoToolItemManager.CustomizationMode;
             // A new parent means the host strip has to measure again, so the strip and this
             // toolbar are both flagged as resized and any running button animation is stopped.
-            VirtualToolStrip toolstrip = TallaTorDockingManager.GetVirtualToolStripByID((long)VirtualID);
+            VirtualToolStrip toolstrip = TallaTorDockingManager.GetVirtualToolStripByID(VirtualID);
             if (toolstrip != null) toolstrip.SizeChanged = true;
             m_bSizeChanged = true;
             StopAllButtonAnimation();
@@ -216,10 +216,10 @@ namespace TallaTor
                new PropertyMetadata(SystemManager.FlexParameters.ToolBarFontWeight, new PropertyChangedCallback(FontWeightChangedCallback)));
 
             FontColorProperty = DependencyProperty.Register("FontColor", typeof(Color), typeof(FlexToolBar),
-                         new PropertyMetadata((Color)SystemManager.FlexParameters.ToolBarFontColor, new PropertyChangedCallback(FontColorChangedCallback)));
+                         new PropertyMetadata(SystemManager.FlexParameters.ToolBarFontColor, new PropertyChangedCallback(FontColorChangedCallback)));
 
             FontProperty = DependencyProperty.Register("Font", typeof(FontFamily), typeof(FlexToolBar),
-                        new PropertyMetadata((FontFamily)SystemManager.FlexParameters.ToolBarFont, new PropertyChangedCallback(FontChangedCallback)));
+                        new PropertyMetadata(SystemManager.FlexParameters.ToolBarFont, new PropertyChangedCallback(FontChangedCallback)));
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace TallaTor
         {
             get
             {
-                return ((bool)DesignerProperties.GetIsInDesignMode(this));
+                return DesignerProperties.GetIsInDesignMode(this);
             }
         }
         #endregion

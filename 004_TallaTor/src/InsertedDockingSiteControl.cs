@@ -534,7 +534,7 @@ namespace TallaTor
 						int nNewItemlength = (int)Height;
 						if (nOffset < 0)
 						{
-							nNewItemlength = (int)Height + (int)nOffset;
+							nNewItemlength = (int)Height + nOffset;
 						}
 						rect = new Rect(Math.Max(nOffset, 0), 0, 
 							(double)nNewItemlength, Height);
@@ -559,7 +559,7 @@ namespace TallaTor
 						int nNewItemlength = (int)Width;
 						if (nOffset < 0)
 						{
-							nNewItemlength = (int)Width + (int)nOffset;
+							nNewItemlength = (int)Width + nOffset;
 						}
 						rect = new Rect(0, Math.Max(nOffset, 0),
 							Width, (double)nNewItemlength);

@@ -1401,7 +1401,7 @@ namespace TallaTor
         /// </summary>
         protected void ReorderDropDownMenus(ref List<UIElement> lsSortedChildren)
         {
-            int nCount = (int)lsSortedChildren.Count();
+            int nCount = lsSortedChildren.Count();
             if (nCount == 0)
             {
                 return;

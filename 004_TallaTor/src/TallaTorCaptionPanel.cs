@@ -248,7 +248,7 @@ namespace TallaTor
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         protected internal bool DesignMode
         {
-            get { return (bool)DesignerProperties.GetIsInDesignMode(this); }
+            get { return DesignerProperties.GetIsInDesignMode(this); }
         }
         #endregion Properties
 

@@ -926,7 +926,7 @@ namespace TallaTor
                         // area. bFound becomes false as soon as one panel is still above the
                         // minimum.
                         if (doc.DockedWidth <= TallaTor.SystemManager.FlexParameters.MinimumDocumentWidth + 1)
-                            doc.DockedWidth = (int)TallaTor.SystemManager.FlexParameters.MinimumDocumentWidth;
+                            doc.DockedWidth = TallaTor.SystemManager.FlexParameters.MinimumDocumentWidth;
                         else
                             bFound = false;
                     }
