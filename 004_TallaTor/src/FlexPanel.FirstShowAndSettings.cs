@@ -68,7 +68,7 @@ namespace TallaTor
 			// Settings that are not yet loaded mean first placement comes from PendingLocation and
 			// PendingSize. Each one is used only if valid, and with FullView off the location is
 			// converted from client-area to MDI-frame coordinates through screen space.
-			if (PanelSettings != null && !((PSettings)PanelSettings).Loaded)
+			if (PanelSettings != null && !PanelSettings.Loaded)
 			{
 				bool bPendingLocationIsValid = true;
 				if (MyUtil.IsPointInvalid(PendingLocation))
@@ -421,7 +421,7 @@ namespace TallaTor
 		/// </summary>
 		internal void DoFirstShow()
 		{
-			if (PanelSettings != null && !((PSettings)PanelSettings).Loaded)
+			if (PanelSettings != null && !PanelSettings.Loaded)
 			{
 				bool bPendingLocationIsValid = true;
 				if (MyUtil.IsPointInvalid(PendingLocation))

@@ -481,7 +481,7 @@ namespace TallaTor
 			{
 				// With no content, the last external child found becomes the content; setting it
 				// re-enters this handler.
-				foreach ( UIElement child in (UIElementCollection)Children ) 
+				foreach ( UIElement child in Children ) 
 				{ 
 					if( child != null && IsExternalChild(child) ) 
 						Content = child;

@@ -103,7 +103,7 @@ namespace TallaTor
                                 int nCount = m_DragHitVirtualToolStrip.GetToolBarsCount();
                                 for (int i = 0; i < nCount; ++i)
                                 {//insert into the middle.
-                                    FlexToolBar toolTemp = (FlexToolBar)m_DragHitVirtualToolStrip.GetToolBar(i);
+                                    FlexToolBar toolTemp = m_DragHitVirtualToolStrip.GetToolBar(i);
                                     // The toolbar being moved is skipped so only its neighbours
                                     // get start and end animation bounds.
                                     if (toolTemp == this) continue;
@@ -394,7 +394,7 @@ namespace TallaTor
                         int nCount = virtualStrip.GetToolBarsCount();
                         for (int i = 0; i < nCount; ++i)
                         {//insert into the middle.
-                            FlexToolBar toolTemp = (FlexToolBar)virtualStrip.GetToolBar(i);
+                            FlexToolBar toolTemp = virtualStrip.GetToolBar(i);
                             if (toolTemp == this) continue;
                             m_lsRelatedToolBars.Add(toolTemp);
                             toolTemp.StartAnimationBoundsAtMDIFrame = virtualStrip.GetChildToolBarBoundsAtMDIFrame(toolTemp);

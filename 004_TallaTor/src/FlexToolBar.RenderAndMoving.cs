@@ -447,7 +447,7 @@ namespace TallaTor
                         UpdateParentFloatingPanel(ParentElement);
 
                         TallaTorDockingManager.MDIParent.MDIFrame.Children.Add(this);
-                        ((SyronixMDIFrame)TallaTorDockingManager.MDIParent.MDIFrame).Refresh();
+                        TallaTorDockingManager.MDIParent.MDIFrame.Refresh();
                     }
                     else
                     {
@@ -472,7 +472,7 @@ namespace TallaTor
                                     _ParentDoc.Refresh();
                                     break;
                                 default:
-                                    ((SyronixMDIFrame)TallaTorDockingManager.MDIParent.MDIFrame).Refresh();
+                                    TallaTorDockingManager.MDIParent.MDIFrame.Refresh();
                                     break;
 
                             }

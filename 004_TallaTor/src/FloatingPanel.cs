@@ -357,7 +357,7 @@ namespace TallaTor
                 if( !(uiChild is FlexPanel) )
                     continue;
 
-                FlexPanel panelUI = (FlexPanel)(uiChild as FlexPanel);
+                FlexPanel panelUI = uiChild as FlexPanel;
                 if( panelUI.HitTest( ptMouseDownPos ) )
                 {
                     panelUI.OnMouseDoubleClick( e );

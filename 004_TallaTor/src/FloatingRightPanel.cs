@@ -72,7 +72,7 @@ namespace TallaTor
             List<FlexPanel> listPanel = TallaTorDockingManager.GetNormalDockedPanels();
             for (int i = 0, j = listPanel.Count; i < j; i++)
             {
-                FlexPanel panel = (FlexPanel)listPanel[i];
+                FlexPanel panel = listPanel[i];
                 if (panel.FlexDock != FLEX_DOCKING_ALIGN.RIGHT || !panel.FirstLayoutDone || !panel.IsDocked() || panel.AutoHide ||
                     panel.AutoHidenBar != null || panel.Closing || Double.IsNaN(panel.DockedWidth) || panel.IsAnimating || panel.DuringMoving)
                 {

@@ -115,7 +115,7 @@ namespace TallaTor
                 return;
             }
 
-            string srTest = (string)m_SearchBox.Content;
+            string srTest = m_SearchBox.Content;
             srTest = srTest.Trim();
             if (srTest.Length == 0)
             {
@@ -821,7 +821,7 @@ namespace TallaTor
             btnSize.Height -= 3;
 
             // if normal view, move the system button to the first position
-            MDICaptionButton systemButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
+            MDICaptionButton systemButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
             Rect systemButtonBound = Rect.Empty;
             if (systemButton != null && systemButton.Parent == this)
             {
@@ -834,7 +834,7 @@ namespace TallaTor
             }
 
             // layour fullview button
-            MDICaptionButton fullviewButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
+            MDICaptionButton fullviewButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (fullviewButton != null && fullviewButton.Parent == this)
             {
                 fullviewButton.InvalidateMeasure();
@@ -844,7 +844,7 @@ namespace TallaTor
             }
 
             // layout reduce button
-            MDICaptionButton reduceButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
+            MDICaptionButton reduceButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
             if (reduceButton != null && reduceButton.Parent == this)
             {
                 reduceButton.InvalidateMeasure();
@@ -854,7 +854,7 @@ namespace TallaTor
             }
 
             // layout menu button
-            MDICaptionButton menuButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
+            MDICaptionButton menuButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
             if (menuButton != null && menuButton.Parent == this)
             {
                 menuButton.InvalidateMeasure();
@@ -1021,7 +1021,7 @@ namespace TallaTor
             Size btnSize = SystemInformation.LargeCaptionButtonSize;
             btnSize.Height -= 3;
 
-            MDICaptionButton systemButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
+            MDICaptionButton systemButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_SYSTEM);
             Rect systemButtonBound = Rect.Empty;
             if (systemButton != null && systemButton.Parent == this)
             {
@@ -1039,7 +1039,7 @@ namespace TallaTor
             double dPosX = this.Width;
 
             // arrange fullview button
-            MDICaptionButton fullviewButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
+            MDICaptionButton fullviewButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_CLOSE);
             if (fullviewButton != null && fullviewButton.Parent != null)
             {
                 dPosX -= fullviewButton.Width;
@@ -1048,7 +1048,7 @@ namespace TallaTor
             }
 
             // arrange reduce button
-            MDICaptionButton reduceButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
+            MDICaptionButton reduceButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MINIMIZE);
             if (reduceButton != null && reduceButton.Parent != null)
             {
                 dPosX -= reduceButton.Width;
@@ -1057,7 +1057,7 @@ namespace TallaTor
             }
 
             // arrange menu button
-            MDICaptionButton menuButton = (MDICaptionButton)GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
+            MDICaptionButton menuButton = GetCaptionButton(CAPTION_BUTTONS_ID.CAPTION_BUTTON_MAXIMIZE);
             if (menuButton != null && menuButton.Parent != null)
             {
                 dPosX -= menuButton.Width;

@@ -375,7 +375,7 @@ namespace TallaTor
             int nPanelsCount = m_lsPanels.Count;
             for (int i = nPanelsCount - 1; i >= 0; i--)
             {
-                FlexPanel panelTemp = (FlexPanel)m_lsPanels[i];
+                FlexPanel panelTemp = m_lsPanels[i];
                 if (panelTemp is FlexPanelTabSheet)
                 {
                     FlexPanelTabSheet sheet = (FlexPanelTabSheet)panelTemp;
@@ -499,7 +499,7 @@ namespace TallaTor
             int nPanelsCount = m_lsPanels.Count;
             for (int i = nPanelsCount - 1; i >= 0; i--)
             {
-                FlexPanel panelTemp = (FlexPanel)m_lsPanels[i];
+                FlexPanel panelTemp = m_lsPanels[i];
                 if (panelTemp is VirtualPanelSheet)
                 {
                     VirtualPanelSheet sheet = (VirtualPanelSheet)panelTemp;

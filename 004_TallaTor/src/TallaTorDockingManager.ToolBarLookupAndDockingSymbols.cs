@@ -726,7 +726,7 @@ namespace TallaTor
             DockingID = FLEX_DOCKING_SYMBOL_CONTROL_ID.FLEX_DOCKING_SYMBOL_UNKNOWN;
             foreach (FLEX_DOCKING_SYMBOL_CONTROL_ID symBolID in m_symBolControlIDs)
             {
-                BaseDockingSiteControl control = (BaseDockingSiteControl)GetDockingSymbolControl(symBolID);
+                BaseDockingSiteControl control = GetDockingSymbolControl(symBolID);
                 // Symbols without a parent are hidden and can never be hit.
                 if (control.Parent != null && control.HitTest(ptMousePosAtMDIFrame))
                 {
