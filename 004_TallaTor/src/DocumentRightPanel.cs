@@ -49,7 +49,7 @@ namespace TallaTor
 
             if (ParentDocument != null)
             {
-                FlexDocument doc = ParentDocument as FlexDocument;
+                FlexDocument doc = ParentDocument;
                 doc.Refresh();
             }
         }
@@ -310,7 +310,7 @@ namespace TallaTor
             if (ParentDocument == null)
                 return;
 
-            FlexDocument clientPage = ParentDocument as FlexDocument;
+            FlexDocument clientPage = ParentDocument;
             long nPageID = clientPage.ID;
             int nCount = m_lsVirtualToolStrips.Count;
             for (int i = nCount - 1; i >= 0; i--)
@@ -347,7 +347,7 @@ namespace TallaTor
             long nParentID = -1;
             if (ParentDocument != null)
             {
-                FlexDocument fd = ParentDocument as FlexDocument;
+                FlexDocument fd = ParentDocument;
                 nParentID = fd.ID;
             }
 

@@ -568,7 +568,7 @@ namespace TallaTor
 
                 if (Content is FrameworkElement)
                 {
-                    FrameworkElement fe = (Content as FrameworkElement) as FrameworkElement;
+                    FrameworkElement fe = Content as FrameworkElement;
                     if (double.IsNaN(fe.Width) || double.IsNaN(fe.Height)
                         || Math.Abs(fe.Width - m_dClientWidth) >= FlexParameters.PrecisionTol
                         || Math.Abs(fe.Height - m_dClientHeight) >= FlexParameters.PrecisionTol)

@@ -530,7 +530,7 @@ namespace TallaTor
             {
                 // Only the first data format is inspected; payloads whose first format is not a
                 // DraggedData are refused.
-                object dataObj = e.Data.GetData(formats[0] as string);
+                object dataObj = e.Data.GetData(formats[0]);
 
                 if (dataObj != null && dataObj is DraggedData)
                 {
@@ -677,7 +677,7 @@ namespace TallaTor
 
                 if (formats != null && formats.Length > 0)
                 {
-                    object dataObj = e.Data.GetData(formats[0] as string);
+                    object dataObj = e.Data.GetData(formats[0]);
 
                     if (dataObj != null && dataObj is DraggedData)
                     {
@@ -1143,7 +1143,7 @@ namespace TallaTor
             // Iterates backwards so removals do not shift the indexes still to be visited.
             for( nItem = nCount - 1 ; nItem >= 0; nItem-- )
             {
-                UIElement flexItem = this.Children[ nItem ] as UIElement;
+                UIElement flexItem = this.Children[ nItem ];
 
                 if( flexItem is FlexBaseToolItem && !Items.Contains( flexItem ) )
                 {
@@ -1904,13 +1904,13 @@ namespace TallaTor
 
                 for (i = 0; i < nChildrenCt; i++)
                 {
-                    UIElement test = this.Children[i] as UIElement;
+                    UIElement test = this.Children[i];
 
                     if (test == null || !(test is BaseDropDownButton))
                         continue;
 
                     BaseDropDownButton itemBDD = test as BaseDropDownButton;
-                    FlexDropDownMenu contextMenu = itemBDD.VisibleSubMenu as FlexDropDownMenu;
+                    FlexDropDownMenu contextMenu = itemBDD.VisibleSubMenu;
 
                     if (contextMenu != null)
                         return contextMenu;
@@ -2586,7 +2586,7 @@ namespace TallaTor
         /// </summary>
         private FlexToolBarBaseButton GenerateItem(FlexToolBarBaseButton sourceButton)
         {
-            FlexToolBarBaseButton srcBtn = (sourceButton.OriginalButton == null) ? sourceButton : sourceButton.OriginalButton as FlexToolBarBaseButton;
+            FlexToolBarBaseButton srcBtn = (sourceButton.OriginalButton == null) ? sourceButton : sourceButton.OriginalButton;
             
             if (srcBtn is FlexMenuItem)
             {

@@ -974,7 +974,7 @@ namespace TallaTor
                 {
                     if (virtualToolStrip.Parent is SidePanel)
                     {
-                        SidePanel sidePanel = virtualToolStrip.Parent as SidePanel;
+                        SidePanel sidePanel = virtualToolStrip.Parent;
                         if (sidePanel.Children.Contains(this) == false)
                         {
                             TallaTorUtil.DisConnectFromParent(this);

@@ -181,7 +181,7 @@ namespace TallaTor
                         }
                         // The parent is read before the toolbar is disconnected, so the old
                         // floating panel can still be updated.
-                        UpdateParentFloatingPanel(element as FrameworkElement);
+                        UpdateParentFloatingPanel(element);
                     }
                     TallaTorUtil.DisConnectFromParent(this);
                 }

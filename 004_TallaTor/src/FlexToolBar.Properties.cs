@@ -486,7 +486,7 @@ namespace TallaTor
                 VirtualToolStrip vTool = TallaTorDockingManager.GetVirtualToolStripByID(VirtualID);
                 if (vTool != null && vTool.Parent is SidePanel)
                 {
-                    SidePanel panel = vTool.Parent as SidePanel;
+                    SidePanel panel = vTool.Parent;
                     return panel.Parent;
                 }
 

@@ -375,7 +375,7 @@ namespace TallaTor
                                 // iterating.
                                 for (int i = count - 1; i >= 0; i--)
                                 {
-                                    FlexToolBar _ChildToolBar = m_lsRelatedToolBars[i] as FlexToolBar;
+                                    FlexToolBar _ChildToolBar = m_lsRelatedToolBars[i];
                                     // A sibling whose bounds do not change needs no animation, so
                                     // it is dropped.
                                     if (TallaTorUtil.IsRectEqual(_ChildToolBar.StartAnimationBoundsAtMDIFrame, _ChildToolBar.EndAnimationBoundsAtMDIFrame))

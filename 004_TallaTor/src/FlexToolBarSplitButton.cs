@@ -639,7 +639,7 @@ namespace TallaTor
                 }
             }
 
-            Rect TextArea = (this as FlexToolBarSplitButton).TextArea(dTextAreaWidth, dTextAreaHeight, dIconSize);
+            Rect TextArea = this.TextArea(dTextAreaWidth, dTextAreaHeight, dIconSize);
             if (TextArea.IsEmpty)
             {
                 return;
@@ -698,7 +698,7 @@ namespace TallaTor
 
         protected void DrawIcon(DrawingContext drawingContext, double dTextAreaWidth, double dTextAreaHeight, double dFontSize, double dIconSize)
         {
-            Rect IconArea = (this as FlexToolBarSplitButton).IconArea(dTextAreaWidth, dTextAreaHeight, dIconSize);
+            Rect IconArea = this.IconArea(dTextAreaWidth, dTextAreaHeight, dIconSize);
             if (IconArea.IsEmpty)
             {
                 return;
@@ -1105,7 +1105,7 @@ namespace TallaTor
                 }
             }
 
-            DefaultButton = e.ClickedItem as UIElement;
+            DefaultButton = e.ClickedItem;
         }
 
         internal override void ClickAtItem()

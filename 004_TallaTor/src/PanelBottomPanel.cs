@@ -278,7 +278,7 @@ namespace TallaTor
 
 			if(ParentPanel != null)
 			{
-				FlexPanel panel = ParentPanel as FlexPanel;
+				FlexPanel panel = ParentPanel;
 				nContainerID = panel.ID;
 			}
 

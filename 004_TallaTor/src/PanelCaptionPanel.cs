@@ -111,7 +111,7 @@ namespace TallaTor
             // 先刷新Caption，Caption的尺寸是可以影响Tab页的尺寸的
             if (ParentPanel != null)
             {
-                FlexPanel parentPanel = ParentPanel as FlexPanel;
+                FlexPanel parentPanel = ParentPanel;
                 parentPanel.Refresh();
             }
         }
@@ -739,7 +739,7 @@ namespace TallaTor
 
             for (i = 0; i < this.Children.Count; i++)
             {
-                UIElement child = this.Children[i] as UIElement;
+                UIElement child = this.Children[i];
                 if (Children[i] is FlexRibbonPanel)
                 {
                     FlexRibbonPanel ribbonPanel = child as FlexRibbonPanel;
@@ -763,7 +763,7 @@ namespace TallaTor
             // As children of the caption area, these must always be shown above the title text.
             for (i = 0; i < this.Children.Count; i++)// 作为Caption区域的子元素，一定让它们显示在标题文字的上面
             {
-                UIElement child = this.Children[i] as UIElement;
+                UIElement child = this.Children[i];
                 if (child != null && !(child is FlexRibbonPanel) && !(child is HotKeyLabel) && (child != m_TextPanel))
                 {
                     Panel.SetZIndex(child, nZIndex);
@@ -785,7 +785,7 @@ namespace TallaTor
 
             for (i = 0; i < this.Children.Count; i++)// 5th group:快捷提示
             {
-                UIElement child = this.Children[i] as UIElement;
+                UIElement child = this.Children[i];
                 if (child != null && child is HotKeyLabel)
                 {
                     Panel.SetZIndex(child, nZIndex);

@@ -1469,7 +1469,7 @@ namespace TallaTor
             {
                 if (section != null)
                 {
-                    TaskGroup singleSection = section as TaskGroup;
+                    TaskGroup singleSection = section;
                     if (singleSection != null)
                     {
                         singleSection.SaveDefaultSettings();
@@ -1605,7 +1605,7 @@ namespace TallaTor
             {
                 if (section != null)
                 {
-                    TaskGroup singleSection = section as TaskGroup;
+                    TaskGroup singleSection = section;
                     if (singleSection != null)
                     {
                         lsVisibleItemIDs.Add(singleSection.ID);

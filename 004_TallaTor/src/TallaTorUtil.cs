@@ -191,7 +191,7 @@ namespace TallaTor
 			int i = 0;
 			for (i = 0; i < nCount; i++)
 			{
-				UIElement tmpElement = uiElements[i] as UIElement;
+				UIElement tmpElement = uiElements[i];
 				if (tmpElement != null && tmpElement != elementTop)
 				{
 					SetChildZIndex(tmpElement, nLast);
