@@ -303,8 +303,8 @@ namespace TallaTor
                 //
                 double nTargetWidth = m_dRotation == 0 ? m_rectTargetBoundsAtMDIFrame.Width : m_rectTargetBoundsAtMDIFrame.Height;
                 double nTargetHeight = m_dRotation == 0 ? m_rectTargetBoundsAtMDIFrame.Height : m_rectTargetBoundsAtMDIFrame.Width;
-                double width = m_bNoSizeChanged ? m_rectSourceBoundsAtMDIFrame.Width : m_rectSourceBoundsAtMDIFrame.Width + (nTargetWidth - m_rectSourceBoundsAtMDIFrame.Width) * (double)nProportion;
-                double height = m_bNoSizeChanged ? m_rectSourceBoundsAtMDIFrame.Height : m_rectSourceBoundsAtMDIFrame.Height + (nTargetHeight - m_rectSourceBoundsAtMDIFrame.Height) * (double)nProportion;
+                double width = m_bNoSizeChanged ? m_rectSourceBoundsAtMDIFrame.Width : m_rectSourceBoundsAtMDIFrame.Width + (nTargetWidth - m_rectSourceBoundsAtMDIFrame.Width) * nProportion;
+                double height = m_bNoSizeChanged ? m_rectSourceBoundsAtMDIFrame.Height : m_rectSourceBoundsAtMDIFrame.Height + (nTargetHeight - m_rectSourceBoundsAtMDIFrame.Height) * nProportion;
                 // A negative interpolated size cannot be arranged, so that step leaves the bounds
                 // unchanged.
                 if (width < 0 || height < 0) return;
@@ -315,14 +315,14 @@ namespace TallaTor
                 double nTargetCenterMDIFrameX = m_rectTargetBoundsAtMDIFrame.Left + m_rectTargetBoundsAtMDIFrame.Width / 2;
                 double nTargetCenterMDIFrameY = m_rectTargetBoundsAtMDIFrame.Top + m_rectTargetBoundsAtMDIFrame.Height / 2;
                 //
-                double currentCenterMDIFrameX = nSourceCenterMDIFrameX + (nTargetCenterMDIFrameX - nSourceCenterMDIFrameX) * (double)nProportion;
-                double currentCenterMDIFrameY = nSourceCenterMDIFrameY + (nTargetCenterMDIFrameY - nSourceCenterMDIFrameY) * (double)nProportion;
+                double currentCenterMDIFrameX = nSourceCenterMDIFrameX + (nTargetCenterMDIFrameX - nSourceCenterMDIFrameX) * nProportion;
+                double currentCenterMDIFrameY = nSourceCenterMDIFrameY + (nTargetCenterMDIFrameY - nSourceCenterMDIFrameY) * nProportion;
                 //
                 double left = currentCenterMDIFrameX - width / 2;
                 double top = currentCenterMDIFrameY - height / 2;
                 Point boundsPoint = new Point(left, top);
                 //
-                double angle = m_dRotation * (double)nProportion;
+                double angle = m_dRotation * nProportion;
                 var rotateTransform = new RotateTransform(angle, width / 2, height / 2);
                 this.RenderTransform = rotateTransform;
                 //

@@ -16,7 +16,7 @@ namespace TallaTor
     {
       // Width comes from the shared parameter when the object is constructed; later changes to
       // that parameter do not resize existing separators.
-      this.Width = (double)SystemManager.FlexParameters.RibbonCategorySeparatorWidth;
+      this.Width = SystemManager.FlexParameters.RibbonCategorySeparatorWidth;
       Background = new SolidColorBrush(Colors.DarkGray);
     }
 

@@ -751,7 +751,7 @@ namespace TallaTor
 		/// </summary>
 		internal virtual bool ResizingControls()
 		{
-			double dDocAreaRightLine = (double)TallaTorDockingManager.MDIParent.MDIFrame.Width - SystemManager.FlexParameters.TableStyleRightEdgeMargin;
+			double dDocAreaRightLine = TallaTorDockingManager.MDIParent.MDIFrame.Width - SystemManager.FlexParameters.TableStyleRightEdgeMargin;
 
 			Point ptMouse = TallaTorUtil.GetMousePosAtMDIFrame();
 			// Past the right-edge margin of the frame, a vertical divider is moved even when the

@@ -151,7 +151,7 @@ namespace TallaTor
             // The caption is never shorter than the 18-unit image height. One text line 15 high
             // gives 15 + 2 = 17, so 18 is used; a line 20 high gives 22.
             double nCaptionHeight = Math.Max(
-                                          new FormattedText(Text, System.Globalization.CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight, typeFace, (double)this.FontSize, FontBrush)
+                                          new FormattedText(Text, System.Globalization.CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight, typeFace, this.FontSize, FontBrush)
                                           {
                                               TextAlignment = TextAlignment.Left,
                                               Trimming      = TextTrimming.WordEllipsis,

@@ -234,7 +234,7 @@ namespace TallaTor
             {
                 this.ClipToBounds = true;
                 // Docked without a title, the clip has rounded corners of radius 5.
-                RectangleGeometry clip_geometry1 = new RectangleGeometry(new Rect(new Size((double)Width, (double)Height)), 5, 5);
+                RectangleGeometry clip_geometry1 = new RectangleGeometry(new Rect(new Size(Width, Height)), 5, 5);
                 Rect bounds = this.VisibleArea;
                 if (bounds.IsEmpty)
                 {
@@ -257,7 +257,7 @@ namespace TallaTor
                     if (TorsaVoToolItemManager.CustomizationMode && TorsaVoToolItemManager.InsertedItemSymbol.Parent == this)
                     {
                         this.ClipToBounds = true;
-                        RectangleGeometry clip_geometry1 = new RectangleGeometry(new Rect(new Size((double)Width, (double)Height)), 0, 0);
+                        RectangleGeometry clip_geometry1 = new RectangleGeometry(new Rect(new Size(Width, Height)), 0, 0);
                         Clip = clip_geometry1;
                         this.VisualClip = clip_geometry1;
                     }

@@ -207,7 +207,7 @@ namespace TallaTor
             // Control font properties. Their defaults come from the theme parameters when the type
             // is first used.
             FontSizeProperty = DependencyProperty.Register("FontSize", typeof(double), typeof(FlexToolBar),
-                                       new PropertyMetadata((double)SystemManager.FlexParameters.ToolBarFontSize, new PropertyChangedCallback(FontSizeChangedCallback)));
+                                       new PropertyMetadata(SystemManager.FlexParameters.ToolBarFontSize, new PropertyChangedCallback(FontSizeChangedCallback)));
 
             FontStyleProperty = DependencyProperty.Register("FontStyle", typeof(FontStyle), typeof(FlexToolBar),
                            new PropertyMetadata(SystemManager.FlexParameters.ToolBarFontStyle, new PropertyChangedCallback(FontStyleChangedCallback)));

@@ -439,7 +439,7 @@ namespace TallaTor
                 "ComboBoxLength",
                 typeof(double),
                 typeof(FlexToolBarComboBox),
-                new PropertyMetadata((double)SystemManager.FlexParameters.ComboBoxSize.Width, new PropertyChangedCallback(ComboBoxLengthChangedCallback)));
+                new PropertyMetadata(SystemManager.FlexParameters.ComboBoxSize.Width, new PropertyChangedCallback(ComboBoxLengthChangedCallback)));
         }
 
         #region Events

@@ -217,7 +217,7 @@ namespace TallaTor
                     "SliderLength",
                     typeof(double),
                     typeof(FlexToolBarSlider),
-                    new PropertyMetadata((Double)SystemManager.FlexParameters.SliderSize.Width,
+                    new PropertyMetadata(SystemManager.FlexParameters.SliderSize.Width,
                     new PropertyChangedCallback(SliderLengthChangedEvent))
                 );
         }

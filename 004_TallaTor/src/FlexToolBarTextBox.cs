@@ -421,7 +421,7 @@ namespace TallaTor
 
             // FlexToolBarTextBox
             TextBoxLengthProperty = DependencyProperty.Register( "TextBoxLength", typeof( double ), typeof( FlexToolBarTextBox ),
-                                                                 new PropertyMetadata( (double)SystemManager.FlexParameters.TextBoxSize.Width,
+                                                                 new PropertyMetadata( SystemManager.FlexParameters.TextBoxSize.Width,
                                                                  new PropertyChangedCallback( TextBoxLengthChangedEvent ) ) );
         }
 

@@ -583,7 +583,7 @@ namespace TallaTor
 						int nNewWidth = (int)(BaseDockingSiteControl.m_fCenterRatio * (float)(Width / 2));
 						int nNewHeight = (int)(BaseDockingSiteControl.m_fCenterRatio * (float)(Height / 2));
                         rect = new Rect(nWidth - nNewWidth / 2 - Width / 4, nHeight - nNewHeight / 2 - Height / 4,
-							nNewWidth + Width / 2, nNewHeight + (double)Height / 2);
+							nNewWidth + Width / 2, nNewHeight + Height / 2);
 					}
 					break;
 				default:

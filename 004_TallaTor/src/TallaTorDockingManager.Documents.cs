@@ -28,12 +28,12 @@ namespace TallaTor
             {
                 FlexDocument srcDoc = m_lsDocuments[nNewInsertIndex];
                 if (srcDoc.DocumentStyle == FLEX_DOCUMENTSTYLE.FLEX_DOCUMENT_TABPAGE)
-                    srcDoc.DockedHeight = (int)((double)(srcDoc.DockedHeight) * dYScale);
+                    srcDoc.DockedHeight = (int)(srcDoc.DockedHeight * dYScale);
                 else if ((srcDoc.FlexDock == FLEX_DOCKING_ALIGN.TOP) ||
                     (srcDoc.FlexDock == FLEX_DOCKING_ALIGN.BOTTOM) ||
                     (srcDoc.FlexDock == FLEX_DOCKING_ALIGN.CENTER))
                 {
-                    srcDoc.DockedHeight = (int)((double)(srcDoc.DockedHeight) * dYScale);
+                    srcDoc.DockedHeight = (int)(srcDoc.DockedHeight * dYScale);
                     // The + 1.0 margin also clamps a height just one pixel above the minimum. With
                     // a minimum of 40, 41 becomes 40.
                     if (srcDoc.DockedHeight <=

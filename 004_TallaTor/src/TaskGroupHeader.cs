@@ -62,7 +62,7 @@ namespace TallaTor
             DefaultStyleKeyProperty.OverrideMetadata(typeof(TaskGroupHeader), new FrameworkPropertyMetadata(typeof(TaskGroupHeader)));
             // Default height comes from the theme parameters, and the callback keeps the stored
             // design-time bounds in step with later height changes.
-            HeightProperty.OverrideMetadata(typeof(TaskGroupHeader), new FrameworkPropertyMetadata((double)SystemManager.FlexParameters.TaskGroupHeaderHeight, new PropertyChangedCallback(HeightChangedEvent)));
+            HeightProperty.OverrideMetadata(typeof(TaskGroupHeader), new FrameworkPropertyMetadata(SystemManager.FlexParameters.TaskGroupHeaderHeight, new PropertyChangedCallback(HeightChangedEvent)));
         }
         #region Properties & Indexers
 
