@@ -67,8 +67,7 @@ namespace TallaTor
 
         internal double MeasureSize()
         {
-            double nToolBarAreaHeight = MeasureToolBarAreaHeight();
-            return nToolBarAreaHeight;
+            return MeasureToolBarAreaHeight();
         }
 
         protected override void OnVisualParentChanged(DependencyObject oldParent)

@@ -64,9 +64,7 @@ namespace TallaTor
 
         internal double MeasureSize()
         {
-            double nToolBarAreaWidth = MeasureToolBarAreaWidth();
-            double nTotalWidth = nToolBarAreaWidth;
-            return nTotalWidth;
+            return MeasureToolBarAreaWidth();
         }
 
         protected double MeasureToolBarAreaWidth()

@@ -105,10 +105,7 @@ namespace TallaTor
         /// </summary>
         internal double MeasureSize()
         {
-            double dToolBarAreaWidth = MeasureToolBarAreaWidth();
-            double dWidth = dToolBarAreaWidth;
-
-            return dWidth;
+            return MeasureToolBarAreaWidth();
         }
 
         /// <summary>

@@ -66,11 +66,7 @@ namespace TallaTor
 
 		internal double MeasureSize()
 		{
-			double dToolBarAreaHeight = MeasureToolBarAreaHeight();
-
-			double height = dToolBarAreaHeight;
-
-			return height;
+			return MeasureToolBarAreaHeight();
 		}
 
 		protected override Size MeasureOverride(Size availableSize)

@@ -85,9 +85,7 @@ namespace TallaTor
 
         internal double MeasureSize()
         {
-            double toolBarAreaWidth = MeasureToolBarAreaWidth();
-            double finalSize = toolBarAreaWidth;
-            return finalSize;
+            return MeasureToolBarAreaWidth();
         }
 
         protected double MeasureToolBarAreaWidth()

@@ -87,10 +87,7 @@ namespace TallaTor
 
         internal double MeasureSize()
         {
-            double totalWidthForToolBarArea = MeasureToolBarAreaWidth();
-
-            double totalWidth = totalWidthForToolBarArea;
-            return totalWidth;
+            return MeasureToolBarAreaWidth();
         }
 
         protected double MeasureToolBarAreaWidth()
