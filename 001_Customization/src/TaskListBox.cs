@@ -708,8 +708,6 @@ namespace Customization
                 return;
             }
 
-            double dHeight = Height;
-
             // Rows start at the top border shifted up by the scroll offset; rows entirely above
             // the top border are skipped, but x and y still advance so the later tiles keep their
             // grid positions.
@@ -719,7 +717,6 @@ namespace Customization
             double dVBarWidth = (m_VerticalScrollBar.Parent == null) ? 0 : m_VerticalScrollBar.Width;
 
             double dItemMaxWidth = Math.Max(0.0f, Width - BorderThickness * 2 - dVBarWidth);
-            double dItemMaxHeight = Math.Max(0.0f, Height - BorderThickness * 2);
 
             List<TaskListItem> rgArrangedItems = new List<TaskListItem>();
 
@@ -865,15 +862,12 @@ namespace Customization
                 return;
             }
 
-            double dHeight = Height;
-
             double dY = -VerticalOffset + BorderThickness;
             double dX = BorderThickness + 5;
 
             double dVBarWidth = (m_VerticalScrollBar.Parent == null) ? 0 : m_VerticalScrollBar.Width;
 
             double dItemMaxWidth = Width - BorderThickness * 2 - dVBarWidth;
-            double dItemMaxHeight = Math.Max(0.0f, Height - BorderThickness * 2);
 
             List<TaskListItem> rgArrangedItems = new List<TaskListItem>();
 
@@ -1307,7 +1301,6 @@ namespace Customization
 
             double dItemHeightSum = CaculateTotalHeight();
 
-            double dW = Width;
             double dBorderThickness = BorderThickness;
 
             double dH = Height - 2.0f * dBorderThickness;
@@ -1582,7 +1575,6 @@ namespace Customization
             // already shown. The first total is computed without the bar's width and can count
             // fewer rows than the layout produces once the bar is added.
             double dItemMaxWidth = Width - BorderThickness * 2 - dVBarWidth;
-            double dItemMaxHeight = Math.Max(0.0f, Height - BorderThickness * 2);
 
             // Starts at one row plus the top border rather than 0, so a single partial row already
             // counts as a full row of height.
