@@ -1466,7 +1466,6 @@ namespace TallaTor
                     }
                     button.Margin = new Thickness(0);
 
-                    double dWidth = button.Width;
                     double dHeigth = button.Height;
                     height = dHeigth;
                 }
@@ -1484,7 +1483,6 @@ namespace TallaTor
                     }   
                     item.Margin = new Thickness(0);
 
-                    double dWidth = item.Width;
                     double dHeigth = item.Height;
                     height = dHeigth;
                 }
@@ -3619,7 +3617,6 @@ namespace TallaTor
 
                 // This scrolls right by the widths of the items from just after the last fully
                 // visible one up to the target, so the target ends at the right edge.
-                int nItemCount = Items.Count();
                 for (int i = nLastVisibleItemIndex + 1; i <= nIndex; i++)
                 {
                     FlexToolBarBaseButton theButton = Items[i] as FlexToolBarBaseButton;
@@ -3650,7 +3647,6 @@ namespace TallaTor
                  ***********************************************************************************/           
                 double dOffsetX = 0;
 
-                int nItemCount = Items.Count();
                 // This scrolls left by the widths of the items before the first fully visible one,
                 // down to the target.
                 for (int i = nIndexOfFirstVisibleButton - 1; i >= nIndex; i--)
@@ -4978,12 +4974,9 @@ namespace TallaTor
 
         internal Size GetTitleArea()
         {
-            Rect retRect = Rect.Empty;
             Brush blackBrush = new SolidColorBrush(Colors.Black);
             Typeface typeface = new Typeface(SystemFonts.MenuFontFamily, FontStyles.Normal, 
                 FontWeights.Regular, FontStretches.Normal);
-
-            Brush pinkBrush = new SolidColorBrush(Colors.Pink);
 
             FormattedText formatedText = new FormattedText(Text, CultureInfo.GetCultureInfo("en-us"), 
                 FlowDirection.LeftToRight, typeface, 14, blackBrush);
