@@ -681,7 +681,6 @@ namespace TallaTor
                         m_CaptionPanel.Height + dBorderThickness,
                         m_RightPanel.Width, m_RightPanel.Height);
                     m_RightPanel.Arrange(rc);
-                    double dRightPanelWidth = m_RightPanel.Width;
                     dBottomHeight = m_RightPanel.Height;
                 }
             }

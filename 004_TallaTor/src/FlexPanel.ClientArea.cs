@@ -599,8 +599,6 @@ namespace TallaTor
                     return Rect.Empty;
                 }
 
-                DependencyObject parent = Parent;
-
                 // The inner origin is converted through screen space into MDI frame coordinates.
                 // The size is the panel size minus both margins on each axis.
                 Point origin = new Point(LeftMargin, TopMargin);

@@ -323,7 +323,6 @@ namespace TallaTor
             if (PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_VIRTUALSHEET || m_BottomPanel == null)
                 return;
 
-            double dBorderThickness = BorderThickness;
             double dWidth = Width;
 
             double dHeight = m_BottomPanel.MeasureSize();
@@ -362,7 +361,6 @@ namespace TallaTor
             if (PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_VIRTUALSHEET || m_RightPanel == null)
                 return;
 
-            double dBorderThickness = BorderThickness;
             // An empty Bounds means the caption or bottom panel is not laid out, so its height
             // counts as 0. A missing caption or bottom panel also counts as 0.
             double dCaptionHeight = m_CaptionPanel == null || m_CaptionPanel.Bounds.IsEmpty ? 0 : m_CaptionPanel.Height;
