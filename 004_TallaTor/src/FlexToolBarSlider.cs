@@ -1306,7 +1306,6 @@ namespace TallaTor
                     }
 
                     if (AlignVertical) {
-                        Double sliderHeight = m_Slider.Height;
                         Double sliderWidth = m_Slider.Width;
 
                         switch (Appearence) {
@@ -1361,7 +1360,6 @@ namespace TallaTor
                         Boolean bLeftAligned = (HorizontalTextAlignment == HorizontalAlignment.Left);
 
                         Double sliderHeight = m_Slider.Height;
-                        Double sliderWidth = m_Slider.Width;
 
                         switch (Appearence) {
                         case ToolBarItemDisplayStyle.ImageAndText:

@@ -492,7 +492,6 @@ namespace TallaTor
             }
 
             // ============ push button ============
-            bool bAlignVertical = AlignVertical;
             bool bAlignLeft = (HorizontalTextAlignment == HorizontalAlignment.Left);
             Rect PushButton = new Rect(bAlignLeft ? 5 : (Width - s.Width) / 2, (Height - s.Height) / 2, s.Width, s.Height);
 

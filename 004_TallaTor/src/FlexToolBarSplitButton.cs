@@ -560,8 +560,6 @@ namespace TallaTor
                 }
             }
 
-            bool bAlignVertical = AlignVertical;
-
             if (IsEnabled)
             {
                 // The checked highlight covers the whole border minus the arrow rectangle, so the

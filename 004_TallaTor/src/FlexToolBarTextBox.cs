@@ -970,9 +970,6 @@ namespace TallaTor
             if( bVertical )
                 return new Size( IconSize + 10, IconSize + 10 );
 
-            double width = 0;
-            double height = 0;
-
             double iconWidth = 0;
             double iconHeight = 0;
             if( Icon != null )
@@ -1983,7 +1980,6 @@ namespace TallaTor
 
             Point p = Mouse.GetPosition( this );
             Rect rect = Rect.Empty;
-            Rect visibleArea = VisibleArea;
             if( VisibleArea.IsEmpty )
                 rect = new Rect( 0, 0, Width, Height );
             else
@@ -2009,7 +2005,6 @@ namespace TallaTor
 
             PointHitTestResult result = null;
 
-            Rect visibleArea = VisibleArea;
             if( VisibleArea.IsEmpty || VisibleArea.Contains( hitTestParameters.HitPoint ) )
                 result = new PointHitTestResult( this, hitTestParameters.HitPoint );
 

@@ -232,7 +232,6 @@ namespace TallaTor
             List<KeyValuePair<long, FlexToolBarBaseButton>> tempList = m_lsVisibleToolItems.ToList();
             foreach( KeyValuePair<long, FlexToolBarBaseButton> item in tempList )
             {
-                long lID = item.Key;
                 FlexToolBarBaseButton value = item.Value;
 
                 TallaTorUtil.ExecuteCommand( value, value.CommandID, COMMAND_EVENT.CANEXECUTE, e );
@@ -270,7 +269,6 @@ namespace TallaTor
             List<KeyValuePair<long, FlexToolBarBaseButton>> tempList = m_lsVisibleToolItems.ToList();
             foreach( KeyValuePair<long, FlexToolBarBaseButton> item in tempList )
             {
-                long lID = item.Key;
                 FlexToolBarBaseButton button = item.Value;
                 TorsaVoCommand command;
                 // A label is shown only for a visible item that has a command with a key gesture
