@@ -753,7 +753,6 @@ namespace TallaTor
 
             // The slide position is taken from the current AnimationStep against
             // MaxAnimationSteps. This method only repositions the panel. It keeps the size.
-            double dRatio = (double)this.AnimationStep / (double)this.MaxAnimationSteps;
             double dWidth = this.Width;
             double dHeight = this.Height;
             // dRealWidth is the part of the panel still off screen. With Width 200, 10 steps and

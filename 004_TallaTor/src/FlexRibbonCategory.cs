@@ -938,7 +938,6 @@ namespace TallaTor
             
             bool bDesignMode = DesignMode;
 
-            double dblWidth = Width;
             double dblMinWidth = MeasureSize().Width;
 
             double dblMargin = 3;

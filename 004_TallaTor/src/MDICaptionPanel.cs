@@ -1065,7 +1065,6 @@ namespace TallaTor
                 menuButton.Arrange(btnBound);
             }
 
-            Size sizeSmallBtn = SystemInformation.SmallCaptionButtonSize;
             // The small buttons of a maximized document restart from the right edge and are placed
             // 3 units above the bottom, in the order close, restore, minimize.
             dPosX = this.Width;

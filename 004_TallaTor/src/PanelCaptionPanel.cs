@@ -313,7 +313,6 @@ namespace TallaTor
             if (MainMenu != null && MainMenu.Parent == this && !MainMenu.InsideContainerPreviewer)
             {
                 Size sizeMenu = MainMenu.MeasureSize();
-                double width = Math.Min(sizeMenu.Width, this.Width);
 
                 if (!sizeMenu.IsEmpty)
                 {

@@ -96,9 +96,6 @@ namespace TallaTor
                 return;
 
             bool bIsActiveControl = DesignMode || fltsheet.IsFocused;
-            Pen pen = new Pen(Brushes.Blue, 1);
-            Rect rect = new Rect(0, 0, Width, Height);
-            Point ptOffset = new Point(1, 1), ptLeftTop = new Point(0, 0);
             SolidColorBrush brushXPShadow = new SolidColorBrush(bIsActiveControl ? SystemManager.FlexColors.PanelActiveColor : SystemManager.FlexColors.PanelInactiveColor);
         }
 

@@ -558,8 +558,6 @@ namespace TallaTor
 
             double dCurrentY = szTitle.Height + m_dItemGap;
 
-            double dReservedHorizontalBarWidth = m_VerticalScrollBar.Parent == null ? 0.0d : m_VerticalScrollBar.Width;
-            double dWidth = this.Width;
             double dHeight = this.Height;
 
             double dNextY = -m_dVerticalOffset + dCurrentY;

@@ -1248,7 +1248,6 @@ namespace TallaTor
         internal void ReorderZIndex()
         {
             int nZIndex = 0;
-            int nCount = Children.Count;
 
             nZIndex = 0;
             for (int i = 0; i < Children.Count; i++)

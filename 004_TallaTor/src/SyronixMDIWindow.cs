@@ -2028,7 +2028,6 @@ namespace TallaTor
 				// and restoring to 800 puts the left edge 200 pixels left of the cursor.
 				Rect rcCurRestorePos = MDIWindowSettings.RestoreBounds;
 				Rect rcOldRestorePos = this.Bounds;
-				Rect rcToPos = Rect.Empty;
 				Point ptScreenPos = TallaTorUtil.GetMousePosAtScreen();
 				double dToPosTop = double.NaN;
 				double dToPosLeft = double.NaN;
