@@ -1313,7 +1313,6 @@ namespace Customization
                 {
                     Children.Add(m_VerticalScrollBar);
                 }
-                double dThickness = TallaTor.SystemManager.FlexParameters.ScrollBarThickness;
             }
             else
             {

@@ -291,7 +291,6 @@ namespace TallaTor
             double dBorderThickness = BorderThickness;
 
             double dWidth = Width;
-            double dHeight;
 
             // A null caption panel measures as 0, so it is never allowed.
             double dCaptionHeight = m_CaptionPanel != null ? m_CaptionPanel.MeasureSize() : 0;

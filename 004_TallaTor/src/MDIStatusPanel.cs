@@ -268,10 +268,6 @@ namespace TallaTor
 
 		protected override void OnRender(	DrawingContext			drawingContext )
 		{
-			if (!this.DesignMode)
-			{
-				var mdiParent = TallaTorDockingManager.MDIParent;
-			}
 		}
 
 		internal double MeasureHeight(double dAvailableWidth)
