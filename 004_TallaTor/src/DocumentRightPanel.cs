@@ -49,7 +49,7 @@ namespace TallaTor
 
             if (ParentDocument != null)
             {
-                FlexDocument doc = ParentDocument as FlexDocument;
+                FlexDocument doc = ParentDocument;
                 doc.Refresh();
             }
         }
@@ -105,10 +105,7 @@ namespace TallaTor
         /// </summary>
         internal double MeasureSize()
         {
-            double dToolBarAreaWidth = MeasureToolBarAreaWidth();
-            double dWidth = dToolBarAreaWidth;
-
-            return dWidth;
+            return MeasureToolBarAreaWidth();
         }
 
         /// <summary>
@@ -310,7 +307,7 @@ namespace TallaTor
             if (ParentDocument == null)
                 return;
 
-            FlexDocument clientPage = ParentDocument as FlexDocument;
+            FlexDocument clientPage = ParentDocument;
             long nPageID = clientPage.ID;
             int nCount = m_lsVirtualToolStrips.Count;
             for (int i = nCount - 1; i >= 0; i--)
@@ -347,7 +344,7 @@ namespace TallaTor
             long nParentID = -1;
             if (ParentDocument != null)
             {
-                FlexDocument fd = ParentDocument as FlexDocument;
+                FlexDocument fd = ParentDocument;
                 nParentID = fd.ID;
             }
 

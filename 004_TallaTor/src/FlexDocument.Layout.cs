@@ -568,7 +568,7 @@ namespace TallaTor
 
                 if (Content is FrameworkElement)
                 {
-                    FrameworkElement fe = (Content as FrameworkElement) as FrameworkElement;
+                    FrameworkElement fe = Content as FrameworkElement;
                     if (double.IsNaN(fe.Width) || double.IsNaN(fe.Height)
                         || Math.Abs(fe.Width - m_dClientWidth) >= FlexParameters.PrecisionTol
                         || Math.Abs(fe.Height - m_dClientHeight) >= FlexParameters.PrecisionTol)
@@ -681,7 +681,6 @@ namespace TallaTor
                         m_CaptionPanel.Height + dBorderThickness,
                         m_RightPanel.Width, m_RightPanel.Height);
                     m_RightPanel.Arrange(rc);
-                    double dRightPanelWidth = m_RightPanel.Width;
                     dBottomHeight = m_RightPanel.Height;
                 }
             }

@@ -291,7 +291,6 @@ namespace TallaTor
             double dBorderThickness = BorderThickness;
 
             double dWidth = Width;
-            double dHeight;
 
             // A null caption panel measures as 0, so it is never allowed.
             double dCaptionHeight = m_CaptionPanel != null ? m_CaptionPanel.MeasureSize() : 0;
@@ -323,7 +322,6 @@ namespace TallaTor
             if (PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_VIRTUALSHEET || m_BottomPanel == null)
                 return;
 
-            double dBorderThickness = BorderThickness;
             double dWidth = Width;
 
             double dHeight = m_BottomPanel.MeasureSize();
@@ -362,7 +360,6 @@ namespace TallaTor
             if (PanelStyle == FLEX_PANELSTYLE.FLEX_PANEL_VIRTUALSHEET || m_RightPanel == null)
                 return;
 
-            double dBorderThickness = BorderThickness;
             // An empty Bounds means the caption or bottom panel is not laid out, so its height
             // counts as 0. A missing caption or bottom panel also counts as 0.
             double dCaptionHeight = m_CaptionPanel == null || m_CaptionPanel.Bounds.IsEmpty ? 0 : m_CaptionPanel.Height;
@@ -941,7 +938,7 @@ namespace TallaTor
             double dYDiff = Math.Abs(ptCur.Y - ptMouseDown.Y);
 
             if (e.LeftButton == MouseButtonState.Pressed &&
-                HitResult == (int)HitTestValues.HTCAPTION &&
+                HitResult == HitTestValues.HTCAPTION &&
                 !bMouseDownInvalid)
             {
                 if (dXDiff >= 5 || dYDiff >= 5)
@@ -963,14 +960,14 @@ namespace TallaTor
         /// </summary>
         internal virtual bool DoesAllowResize()
         {
-            if (HitResult != (int)HitTestValues.HTLEFT &&
-                HitResult != (int)HitTestValues.HTRIGHT &&
-                HitResult != (int)HitTestValues.HTTOP &&
-                HitResult != (int)HitTestValues.HTBOTTOM &&
-                HitResult != (int)HitTestValues.HTBOTTOMLEFT &&
-                HitResult != (int)HitTestValues.HTBOTTOMRIGHT &&
-                HitResult != (int)HitTestValues.HTTOPLEFT &&
-                HitResult != (int)HitTestValues.HTTOPRIGHT
+            if (HitResult != HitTestValues.HTLEFT &&
+                HitResult != HitTestValues.HTRIGHT &&
+                HitResult != HitTestValues.HTTOP &&
+                HitResult != HitTestValues.HTBOTTOM &&
+                HitResult != HitTestValues.HTBOTTOMLEFT &&
+                HitResult != HitTestValues.HTBOTTOMRIGHT &&
+                HitResult != HitTestValues.HTTOPLEFT &&
+                HitResult != HitTestValues.HTTOPRIGHT
                 )
                 return false;
 
@@ -985,7 +982,7 @@ namespace TallaTor
             switch (FlexDock)
             {
                 case FLEX_DOCKING_ALIGN.LEFT:
-                    if (HitResult == (int)HitTestValues.HTRIGHT)
+                    if (HitResult == HitTestValues.HTRIGHT)
                     {
                         foreach (FlexSplitter divider in m_lsRightDividers)
                         {
@@ -1000,7 +997,7 @@ namespace TallaTor
 
                     break;
                 case FLEX_DOCKING_ALIGN.RIGHT:
-                    if (HitResult == (int)HitTestValues.HTLEFT)
+                    if (HitResult == HitTestValues.HTLEFT)
                     {
                         foreach (FlexSplitter divider in m_lsLeftDividers)
                         {
@@ -1015,7 +1012,7 @@ namespace TallaTor
 
                     break;
                 case FLEX_DOCKING_ALIGN.TOP:
-                    if (HitResult == (int)HitTestValues.HTBOTTOM)
+                    if (HitResult == HitTestValues.HTBOTTOM)
                     {
                         foreach (FlexSplitter divider in m_lsBottomDividers)
                         {
@@ -1030,7 +1027,7 @@ namespace TallaTor
 
                     break;
                 case FLEX_DOCKING_ALIGN.BOTTOM:
-                    if (HitResult == (int)HitTestValues.HTTOP)
+                    if (HitResult == HitTestValues.HTTOP)
                     {
                         foreach (FlexSplitter divider in m_lsTopDividers)
                         {

@@ -234,7 +234,7 @@ namespace TallaTor
             {
                 this.ClipToBounds = true;
                 // Docked without a title, the clip has rounded corners of radius 5.
-                RectangleGeometry clip_geometry1 = new RectangleGeometry(new Rect(new Size((double)Width, (double)Height)), 5, 5);
+                RectangleGeometry clip_geometry1 = new RectangleGeometry(new Rect(new Size(Width, Height)), 5, 5);
                 Rect bounds = this.VisibleArea;
                 if (bounds.IsEmpty)
                 {
@@ -257,7 +257,7 @@ namespace TallaTor
                     if (TorsaVoToolItemManager.CustomizationMode && TorsaVoToolItemManager.InsertedItemSymbol.Parent == this)
                     {
                         this.ClipToBounds = true;
-                        RectangleGeometry clip_geometry1 = new RectangleGeometry(new Rect(new Size((double)Width, (double)Height)), 0, 0);
+                        RectangleGeometry clip_geometry1 = new RectangleGeometry(new Rect(new Size(Width, Height)), 0, 0);
                         Clip = clip_geometry1;
                         this.VisualClip = clip_geometry1;
                     }
@@ -375,7 +375,7 @@ namespace TallaTor
                                 // iterating.
                                 for (int i = count - 1; i >= 0; i--)
                                 {
-                                    FlexToolBar _ChildToolBar = m_lsRelatedToolBars[i] as FlexToolBar;
+                                    FlexToolBar _ChildToolBar = m_lsRelatedToolBars[i];
                                     // A sibling whose bounds do not change needs no animation, so
                                     // it is dropped.
                                     if (TallaTorUtil.IsRectEqual(_ChildToolBar.StartAnimationBoundsAtMDIFrame, _ChildToolBar.EndAnimationBoundsAtMDIFrame))
@@ -447,7 +447,7 @@ namespace TallaTor
                         UpdateParentFloatingPanel(ParentElement);
 
                         TallaTorDockingManager.MDIParent.MDIFrame.Children.Add(this);
-                        ((SyronixMDIFrame)TallaTorDockingManager.MDIParent.MDIFrame).Refresh();
+                        TallaTorDockingManager.MDIParent.MDIFrame.Refresh();
                     }
                     else
                     {
@@ -472,7 +472,7 @@ namespace TallaTor
                                     _ParentDoc.Refresh();
                                     break;
                                 default:
-                                    ((SyronixMDIFrame)TallaTorDockingManager.MDIParent.MDIFrame).Refresh();
+                                    TallaTorDockingManager.MDIParent.MDIFrame.Refresh();
                                     break;
 
                             }

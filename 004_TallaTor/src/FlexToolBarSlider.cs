@@ -217,7 +217,7 @@ namespace TallaTor
                     "SliderLength",
                     typeof(double),
                     typeof(FlexToolBarSlider),
-                    new PropertyMetadata((Double)SystemManager.FlexParameters.SliderSize.Width,
+                    new PropertyMetadata(SystemManager.FlexParameters.SliderSize.Width,
                     new PropertyChangedCallback(SliderLengthChangedEvent))
                 );
         }
@@ -1306,7 +1306,6 @@ namespace TallaTor
                     }
 
                     if (AlignVertical) {
-                        Double sliderHeight = m_Slider.Height;
                         Double sliderWidth = m_Slider.Width;
 
                         switch (Appearence) {
@@ -1361,7 +1360,6 @@ namespace TallaTor
                         Boolean bLeftAligned = (HorizontalTextAlignment == HorizontalAlignment.Left);
 
                         Double sliderHeight = m_Slider.Height;
-                        Double sliderWidth = m_Slider.Width;
 
                         switch (Appearence) {
                         case ToolBarItemDisplayStyle.ImageAndText:

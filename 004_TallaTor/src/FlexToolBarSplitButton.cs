@@ -560,8 +560,6 @@ namespace TallaTor
                 }
             }
 
-            bool bAlignVertical = AlignVertical;
-
             if (IsEnabled)
             {
                 // The checked highlight covers the whole border minus the arrow rectangle, so the
@@ -639,7 +637,7 @@ namespace TallaTor
                 }
             }
 
-            Rect TextArea = (this as FlexToolBarSplitButton).TextArea(dTextAreaWidth, dTextAreaHeight, dIconSize);
+            Rect TextArea = this.TextArea(dTextAreaWidth, dTextAreaHeight, dIconSize);
             if (TextArea.IsEmpty)
             {
                 return;
@@ -698,7 +696,7 @@ namespace TallaTor
 
         protected void DrawIcon(DrawingContext drawingContext, double dTextAreaWidth, double dTextAreaHeight, double dFontSize, double dIconSize)
         {
-            Rect IconArea = (this as FlexToolBarSplitButton).IconArea(dTextAreaWidth, dTextAreaHeight, dIconSize);
+            Rect IconArea = this.IconArea(dTextAreaWidth, dTextAreaHeight, dIconSize);
             if (IconArea.IsEmpty)
             {
                 return;
@@ -1105,7 +1103,7 @@ namespace TallaTor
                 }
             }
 
-            DefaultButton = e.ClickedItem as UIElement;
+            DefaultButton = e.ClickedItem;
         }
 
         internal override void ClickAtItem()

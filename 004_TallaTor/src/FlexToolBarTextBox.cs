@@ -421,7 +421,7 @@ namespace TallaTor
 
             // FlexToolBarTextBox
             TextBoxLengthProperty = DependencyProperty.Register( "TextBoxLength", typeof( double ), typeof( FlexToolBarTextBox ),
-                                                                 new PropertyMetadata( (double)SystemManager.FlexParameters.TextBoxSize.Width,
+                                                                 new PropertyMetadata( SystemManager.FlexParameters.TextBoxSize.Width,
                                                                  new PropertyChangedCallback( TextBoxLengthChangedEvent ) ) );
         }
 
@@ -969,9 +969,6 @@ namespace TallaTor
             bool bVertical = ( !bDesignMode && ( nDock == FLEX_DOCKING_ALIGN.LEFT || nDock == FLEX_DOCKING_ALIGN.RIGHT ) );
             if( bVertical )
                 return new Size( IconSize + 10, IconSize + 10 );
-
-            double width = 0;
-            double height = 0;
 
             double iconWidth = 0;
             double iconHeight = 0;
@@ -1983,7 +1980,6 @@ namespace TallaTor
 
             Point p = Mouse.GetPosition( this );
             Rect rect = Rect.Empty;
-            Rect visibleArea = VisibleArea;
             if( VisibleArea.IsEmpty )
                 rect = new Rect( 0, 0, Width, Height );
             else
@@ -2009,7 +2005,6 @@ namespace TallaTor
 
             PointHitTestResult result = null;
 
-            Rect visibleArea = VisibleArea;
             if( VisibleArea.IsEmpty || VisibleArea.Contains( hitTestParameters.HitPoint ) )
                 result = new PointHitTestResult( this, hitTestParameters.HitPoint );
 

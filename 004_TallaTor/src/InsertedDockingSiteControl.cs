@@ -534,7 +534,7 @@ namespace TallaTor
 						int nNewItemlength = (int)Height;
 						if (nOffset < 0)
 						{
-							nNewItemlength = (int)Height + (int)nOffset;
+							nNewItemlength = (int)Height + nOffset;
 						}
 						rect = new Rect(Math.Max(nOffset, 0), 0, 
 							(double)nNewItemlength, Height);
@@ -559,7 +559,7 @@ namespace TallaTor
 						int nNewItemlength = (int)Width;
 						if (nOffset < 0)
 						{
-							nNewItemlength = (int)Width + (int)nOffset;
+							nNewItemlength = (int)Width + nOffset;
 						}
 						rect = new Rect(0, Math.Max(nOffset, 0),
 							Width, (double)nNewItemlength);
@@ -583,7 +583,7 @@ namespace TallaTor
 						int nNewWidth = (int)(BaseDockingSiteControl.m_fCenterRatio * (float)(Width / 2));
 						int nNewHeight = (int)(BaseDockingSiteControl.m_fCenterRatio * (float)(Height / 2));
                         rect = new Rect(nWidth - nNewWidth / 2 - Width / 4, nHeight - nNewHeight / 2 - Height / 4,
-							nNewWidth + Width / 2, nNewHeight + (double)Height / 2);
+							nNewWidth + Width / 2, nNewHeight + Height / 2);
 					}
 					break;
 				default:

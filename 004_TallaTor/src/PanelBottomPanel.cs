@@ -66,11 +66,7 @@ namespace TallaTor
 
 		internal double MeasureSize()
 		{
-			double dToolBarAreaHeight = MeasureToolBarAreaHeight();
-
-			double height = dToolBarAreaHeight;
-
-			return height;
+			return MeasureToolBarAreaHeight();
 		}
 
 		protected override Size MeasureOverride(Size availableSize)
@@ -278,7 +274,7 @@ namespace TallaTor
 
 			if(ParentPanel != null)
 			{
-				FlexPanel panel = ParentPanel as FlexPanel;
+				FlexPanel panel = ParentPanel;
 				nContainerID = panel.ID;
 			}
 

@@ -1248,7 +1248,6 @@ namespace TallaTor
         internal void ReorderZIndex()
         {
             int nZIndex = 0;
-            int nCount = Children.Count;
 
             nZIndex = 0;
             for (int i = 0; i < Children.Count; i++)
@@ -1469,7 +1468,7 @@ namespace TallaTor
             {
                 if (section != null)
                 {
-                    TaskGroup singleSection = section as TaskGroup;
+                    TaskGroup singleSection = section;
                     if (singleSection != null)
                     {
                         singleSection.SaveDefaultSettings();
@@ -1605,7 +1604,7 @@ namespace TallaTor
             {
                 if (section != null)
                 {
-                    TaskGroup singleSection = section as TaskGroup;
+                    TaskGroup singleSection = section;
                     if (singleSection != null)
                     {
                         lsVisibleItemIDs.Add(singleSection.ID);
