@@ -685,8 +685,8 @@ namespace TallaTor
                 // The mouse is converted into the hit item's own coordinates to decide which half
                 // it is in. On a TOP bar, for a 24-pixel-wide item, x <= 12 puts the marker on the
                 // left edge, otherwise on the right.
-                Point ptLTMDIFrame = TallaTorUtil.ConvertPointToScreenCoord(TallaTorDockingManager.MDIParent.MDIFrame, ptMousePosAtMDIFrame);
-                Point ptLTHitItem = TallaTorUtil.ConvertPointFromScreenCoord(hitItem, ptLTMDIFrame);
+                Point ptMouseAtScreen = TallaTorUtil.ConvertPointToScreenCoord(TallaTorDockingManager.MDIParent.MDIFrame, ptMousePosAtMDIFrame);
+                Point ptMouseAtHitItem = TallaTorUtil.ConvertPointFromScreenCoord(hitItem, ptMouseAtScreen);
                 Rect hitBounds = TallaTorUtil.GetBoundsAtMDIFrame((FrameworkElement)hitItem, DesignMode);
                 // If the item has no bounds in the frame, the marker is left as it was.
                 if (hitBounds.IsEmpty)
@@ -697,7 +697,7 @@ namespace TallaTor
                         TorsaVoToolItemManager.InsertedItemSymbol.SymbolHeight = hitBounds.Width;
                         TorsaVoToolItemManager.InsertedItemSymbol.RotationAngle = 90;
                         centerX = hitBounds.Left + hitBounds.Width / 2;
-                        if (ptLTHitItem.Y <= hitBounds.Height / 2)
+                        if (ptMouseAtHitItem.Y <= hitBounds.Height / 2)
                             centerY = hitBounds.Top;
                         else
                             centerY = hitBounds.Bottom;
@@ -706,7 +706,7 @@ namespace TallaTor
                         TorsaVoToolItemManager.InsertedItemSymbol.SymbolHeight = hitBounds.Height;
                         TorsaVoToolItemManager.InsertedItemSymbol.RotationAngle = 0;
                         centerY = hitBounds.Top + hitBounds.Height / 2;
-                        if (ptLTHitItem.X <= hitBounds.Width / 2)
+                        if (ptMouseAtHitItem.X <= hitBounds.Width / 2)
                             centerX = hitBounds.Left;
                         else
                             centerX = hitBounds.Right;
