@@ -92,7 +92,7 @@ namespace TallaTor
         {
             double usedWidth = 0;
             // The strips are stacked across the width, so each strip's MeasureHeight (its
-            // thickness) counts toward this strip's width.
+            // thickness) counts toward this panel's width.
             foreach (VirtualToolStrip pVirtualToolStrip in m_lsVirtualToolStrips)
             {
                 // A strip whose only toolbar is animating is left out, so the panel width does not
