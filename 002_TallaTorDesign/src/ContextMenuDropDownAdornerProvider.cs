@@ -309,9 +309,8 @@ namespace TallaTor.Design
 
             // Zero sizes mean layout has not run yet; arranging then would use a meaningless
             // origin.
-            double dViewWidth = Double.IsNaN(dv.Width) ? dv.ActualWidth : dv.Width;
-            double dViewHeight = Double.IsNaN(dv.Height) ? dv.ActualHeight : dv.Height;
-            if ((dViewWidth == 0) || (dViewHeight == 0) || (dMenuWidth == 0) || (dMenuHeight == 0))
+            Size szView = DesignerUtil.GetViewArrangeSize(dv);
+            if ((szView.Width == 0) || (szView.Height == 0) || (dMenuWidth == 0) || (dMenuHeight == 0))
             {
                 // We aren't ready to translate yet
                 return;
@@ -328,7 +327,7 @@ namespace TallaTor.Design
             // appears at the stored top-left. For example, an origin of (120, 80) arranges at
             // (-120, -80).
             dv.Arrange(new Rect(new Point(-m_Menu.InitMenuTopLeft_AtDesignTime.X, -m_Menu.InitMenuTopLeft_AtDesignTime.Y), 
-                                new Size(dViewWidth, dViewHeight)));
+                                szView));
         }
 
         protected override void Deactivate()

@@ -744,6 +744,16 @@ namespace TallaTor.Design
 
         }
 
+        /// <summary>
+        /// The size a designer view is arranged with: its explicit Width and Height, or its
+        /// rendered size where a size is not set (NaN).
+        /// </summary>
+        internal static Size GetViewArrangeSize( FrameworkElement view )
+        {
+            return new Size( Double.IsNaN( view.Width ) ? view.ActualWidth : view.Width,
+                             Double.IsNaN( view.Height ) ? view.ActualHeight : view.Height );
+        }
+
 
     }
 }

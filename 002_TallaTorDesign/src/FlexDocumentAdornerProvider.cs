@@ -128,9 +128,8 @@ namespace TallaTor.Design
             double dWidth = (double)m_AdornedControlModel.Properties["Width"].ComputedValue;
             double dHeight = (double)m_AdornedControlModel.Properties["Height"].ComputedValue;
 
-            double dViewWidth = double.IsNaN(designerView.Width) ? designerView.ActualWidth : designerView.Width;
-            double dViewHeight = double.IsNaN(designerView.Height) ? designerView.ActualHeight : designerView.Height;
-            if (dViewWidth == 0 || dViewHeight == 0 || dWidth == 0 || dHeight == 0)
+            System.Windows.Size szView = DesignerUtil.GetViewArrangeSize(designerView);
+            if (szView.Width == 0 || szView.Height == 0 || dWidth == 0 || dHeight == 0)
                 return;
 
             if(double.IsNaN(m_Document.InitMenuTopLeft_AtDesignTime.X) || double.IsNaN(m_Document.InitMenuTopLeft_AtDesignTime.Y))
@@ -138,7 +137,7 @@ namespace TallaTor.Design
 
             designerView.InvalidateArrange();
             designerView.InvalidateVisual();
-            designerView.Arrange(new Rect(new System.Windows.Point(-m_Document.InitMenuTopLeft_AtDesignTime.X, -m_Document.InitMenuTopLeft_AtDesignTime.Y), new System.Windows.Size(dViewWidth, dViewHeight)));
+            designerView.Arrange(new Rect(new System.Windows.Point(-m_Document.InitMenuTopLeft_AtDesignTime.X, -m_Document.InitMenuTopLeft_AtDesignTime.Y), szView));
         }
 
         protected override void Deactivate()

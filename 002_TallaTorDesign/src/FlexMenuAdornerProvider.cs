@@ -285,9 +285,8 @@ namespace TallaTor.Design
             Double Height = (Double)m_AdornedControlModel.Properties["ActualHeight"].ComputedValue;
             // Before first layout these sizes are 0, and arranging at that point would use a
             // meaningless offset.
-            Double ViewWidth = Double.IsNaN(DesView.Width) ? DesView.ActualWidth : DesView.Width;
-            Double ViewHeight = Double.IsNaN(DesView.Height) ? DesView.ActualHeight : DesView.Height;
-            if (ViewWidth == 0 || ViewHeight == 0 || Width == 0 || Height == 0) return;
+            Size szView = DesignerUtil.GetViewArrangeSize(DesView);
+            if (szView.Width == 0 || szView.Height == 0 || Width == 0 || Height == 0) return;
 
             if (Double.IsNaN(m_Menu.InitMenuTopLeft_AtDesignTime.X) ||
                 Double.IsNaN(m_Menu.InitMenuTopLeft_AtDesignTime.Y))
@@ -302,7 +301,7 @@ namespace TallaTor.Design
             // (120, 40) arranges it at (-120, -40), pulling the menu to the corner.
             DesView.Arrange(new Rect(new Point(-m_Menu.InitMenuTopLeft_AtDesignTime.X,
                                                -m_Menu.InitMenuTopLeft_AtDesignTime.Y),
-                                               new Size(ViewWidth, ViewHeight)));
+                                               szView));
         }
 
         protected override void Deactivate()

@@ -144,16 +144,15 @@ namespace TallaTor.Design
             var currAcutalWidth = (double)m_AdornedControlModel.Properties["ActualWidth"].ComputedValue;
             var currAcutalHeight = (double)m_AdornedControlModel.Properties["ActualHeight"].ComputedValue;
             // Zero sizes mean layout has not run yet, so an arrange now would use a wrong offset.
-            var viewWidth = Double.IsNaN(view.Width) ? view.ActualWidth : view.Width;
-            var viewHeight = Double.IsNaN(view.Height) ? view.ActualHeight : view.Height;
-            if(viewWidth == 0 || viewHeight == 0 || currAcutalWidth == 0 || currAcutalHeight == 0)
+            Size szView = DesignerUtil.GetViewArrangeSize(view);
+            if(szView.Width == 0 || szView.Height == 0 || currAcutalWidth == 0 || currAcutalHeight == 0)
                 return;
             if (Double.IsNaN(m_Panel.InitMenuTopLeft_AtDesignTime.X) || Double.IsNaN(m_Panel.InitMenuTopLeft_AtDesignTime.Y))
                 return;
             view.InvalidateArrange();
             view.InvalidateVisual();
             view.Arrange(new Rect(new Point(-m_Panel.InitMenuTopLeft_AtDesignTime.X, -m_Panel.InitMenuTopLeft_AtDesignTime.Y),
-                                            new Size(viewWidth, viewHeight)));
+                                            szView));
         }
 
         protected override void Deactivate()

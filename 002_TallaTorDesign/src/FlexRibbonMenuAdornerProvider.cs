@@ -192,9 +192,8 @@ namespace TallaTor.Design
 
             // Zero sizes mean layout hasn't run yet; arranging then would place the view against
             // meaningless bounds.
-            double dViewWidth = Double.IsNaN(View.Width) ? View.ActualWidth : View.Width;
-            double dViewHeight = Double.IsNaN(View.Height) ? View.ActualHeight : View.Height;
-            if (dViewWidth == 0 || dViewHeight == 0 || dActualWidth == 0 || dActualHeight == 0)
+            Size szView = DesignerUtil.GetViewArrangeSize(View);
+            if (szView.Width == 0 || szView.Height == 0 || dActualWidth == 0 || dActualHeight == 0)
                 return;
 
             // 모델에서 위치를 얻어오고,
@@ -207,7 +206,7 @@ namespace TallaTor.Design
 
             // Arranging the whole designer view at the negated recorded point moves the design
             // surface so the menu lands at the top-left corner. The view keeps its own size.
-            View.Arrange(new Rect(new Point(-m_Menu.InitMenuTopLeft_AtDesignTime.X, -m_Menu.InitMenuTopLeft_AtDesignTime.Y), new Size(dViewWidth, dViewHeight)));
+            View.Arrange(new Rect(new Point(-m_Menu.InitMenuTopLeft_AtDesignTime.X, -m_Menu.InitMenuTopLeft_AtDesignTime.Y), szView));
         }
 
         protected override void Deactivate()

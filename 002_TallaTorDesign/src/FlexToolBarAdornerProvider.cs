@@ -196,9 +196,8 @@ namespace TallaTor.Design
             double actualWidth = (double)m_AdornedControlModel.Properties["ActualWidth"].ComputedValue;
             double actualHeight = (double)m_AdornedControlModel.Properties["ActualHeight"].ComputedValue;
 
-            double viewWidth = double.IsNaN(designerView.Width) ? designerView.ActualWidth : designerView.Width;
-            double viewHeight = double.IsNaN(designerView.Height) ? designerView.ActualHeight : designerView.Height;
-            if (viewWidth == 0 || viewHeight == 0 || actualWidth == 0 || actualHeight == 0)
+            Size szView = DesignerUtil.GetViewArrangeSize(designerView);
+            if (szView.Width == 0 || szView.Height == 0 || actualWidth == 0 || actualHeight == 0)
                 return;
 
             if (double.IsNaN(m_ToolBar.InitMenuTopLeft_AtDesignTime.X) || double.IsNaN(m_ToolBar.InitMenuTopLeft_AtDesignTime.Y))
@@ -208,7 +207,7 @@ namespace TallaTor.Design
             designerView.InvalidateVisual();
             // The view is arranged at the negated offset. For example, an offset of (120, 80) puts
             // the view's origin at (-120, -80), so the toolbar lands near the top-left corner.
-            designerView.Arrange(new Rect(new Point(-m_ToolBar.InitMenuTopLeft_AtDesignTime.X, -m_ToolBar.InitMenuTopLeft_AtDesignTime.Y), new Size(viewWidth, viewHeight)));
+            designerView.Arrange(new Rect(new Point(-m_ToolBar.InitMenuTopLeft_AtDesignTime.X, -m_ToolBar.InitMenuTopLeft_AtDesignTime.Y), szView));
         }
         //================================================================
         protected override void Deactivate()

@@ -150,9 +150,8 @@ namespace TallaTor.Design
 			double width = (double)this.m_AdornedControlModel.Properties["ActualWidth"].ComputedValue;
 			double height = (double)this.m_AdornedControlModel.Properties["ActualHeight"].ComputedValue;
 			// Zero sizes mean layout has not run yet. Arranging then would use meaningless bounds.
-			double viewWidth = double.IsNaN(designerView.Width) ? designerView.ActualWidth : designerView.Width;
-			double viewHeight = double.IsNaN(designerView.Height) ? designerView.ActualHeight : designerView.Height;
-			if (viewWidth == 0.0 || viewHeight == 0.0 || width == 0.0 || height == 0.0)
+			Size szView = DesignerUtil.GetViewArrangeSize(designerView);
+			if (szView.Width == 0.0 || szView.Height == 0.0 || width == 0.0 || height == 0.0)
 			{
 				return;
 			}
@@ -167,7 +166,7 @@ namespace TallaTor.Design
 			// The view is arranged at the negated offset, which moves its content up and left so
 			// the slider sits near the view's top-left corner. Example: an offset of (150, 80)
 			// arranges the view at (-150, -80).
-			designerView.Arrange(new Rect(new Point(-this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.X, -this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.Y), new Size(viewWidth, viewHeight)));
+			designerView.Arrange(new Rect(new Point(-this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.X, -this.m_SurfaceSlider.InitMenuTopLeft_AtDesignTime.Y), szView));
 		}
 
 		protected override void Deactivate()
