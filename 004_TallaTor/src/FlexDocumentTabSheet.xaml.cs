@@ -2180,8 +2180,7 @@ namespace TallaTor
                 }
             }
             aEvents[nAddingInfos * 2] = FirstLayoutDoneEvent;
-            foreach (ManualResetEvent ev in aEvents)
-                ev.WaitOne();
+            TallaTorUtil.WaitAll(aEvents);
 
             Thread CurThread = Thread.CurrentThread;
             lock (m_LockRemoveThread)
@@ -2525,8 +2524,7 @@ namespace TallaTor
                 }
             }
             aEvents[nAddingInfos * 2] = FirstLayoutDoneEvent;
-            foreach (ManualResetEvent ev in aEvents)
-                ev.WaitOne();
+            TallaTorUtil.WaitAll(aEvents);
 
             Thread CurThread = Thread.CurrentThread;
             lock (m_LockRemoveThread)
@@ -3379,8 +3377,7 @@ namespace TallaTor
                 }
             }
             aEvents[nAddingInfos * 3] = FirstLayoutDoneEvent;
-            foreach (ManualResetEvent ev in aEvents)
-                ev.WaitOne();
+            TallaTorUtil.WaitAll(aEvents);
 
             Thread CurThread = Thread.CurrentThread;
             lock (m_LockRemoveThread)

@@ -970,8 +970,7 @@ namespace TallaTor
             // Blocks this worker thread until every pending page has finished animating and laid
             // out. ReleaseAllThreads sets these events, which is how a close or a merge unblocks a
             // waiting thread.
-            foreach (ManualResetEvent ev in hs)
-                ev.WaitOne();
+            TallaTorUtil.WaitAll(hs);
 
             Thread thread = Thread.CurrentThread;
             lock (m_LockRemoveThread)
@@ -1373,8 +1372,7 @@ namespace TallaTor
             }
 
             hs[nCount * 2] = FirstLayoutDoneEvent;
-            foreach (ManualResetEvent ev in hs)
-                ev.WaitOne();
+            TallaTorUtil.WaitAll(hs);
 
             Thread thread = Thread.CurrentThread;
 
@@ -2534,8 +2532,7 @@ namespace TallaTor
                 i++;
             }
 
-            foreach (ManualResetEvent ev in hs)
-                ev.WaitOne();
+            TallaTorUtil.WaitAll(hs);
 
             Thread thread = Thread.CurrentThread;
             lock (m_LockRemoveThread)
@@ -3198,8 +3195,7 @@ namespace TallaTor
                 }
             }
             hs[nCount * 2] = FirstLayoutDoneEvent;
-            foreach (ManualResetEvent ev in hs)
-                ev.WaitOne();
+            TallaTorUtil.WaitAll(hs);
         }
         protected override void TranslateAnimatingPages(double dTranslation)
         {
@@ -3663,8 +3659,7 @@ namespace TallaTor
                 }
             }
             hs[nCount * 3] = FirstLayoutDoneEvent;
-            foreach (ManualResetEvent ev in hs)
-                ev.WaitOne();
+            TallaTorUtil.WaitAll(hs);
 
             Thread thread = Thread.CurrentThread;
             lock (m_LockRemoveThread)

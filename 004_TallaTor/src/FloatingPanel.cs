@@ -1119,8 +1119,7 @@ namespace TallaTor
                 arrEvents[i++] = panel.ContentLoadedEvent;
             }
 
-            foreach( ManualResetEvent ev in arrEvents )
-                ev.WaitOne();
+            TallaTorUtil.WaitAll( arrEvents );
         }
 
 

@@ -4167,10 +4167,8 @@ namespace TallaTor
 
 
             // This blocks the worker thread until every collected event is set, with no timeout.
-            // An event that is never set keeps the switch from ever starting. The events are
-            // waited on one at a time, so any number of them can be waited on.
-            foreach (ManualResetEvent ev in arResetEvents)
-                ev.WaitOne();
+            // An event that is never set keeps the switch from ever starting.
+            TallaTorUtil.WaitAll(arResetEvents);
         }
 
         internal void CreateSwitchScreenAnimationTimer()

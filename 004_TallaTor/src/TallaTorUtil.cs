@@ -1049,6 +1049,16 @@ namespace TallaTor
 			return new DropShadowEffect() { Opacity = 0.5, ShadowDepth = 25, Direction = 330, BlurRadius = 25, Color = color };
 		}
 
+        /// <summary>
+        /// Blocks until every event is set. The events are waited on one at a time, because
+        /// WaitHandle.WaitAll takes at most 64 handles and cannot run on an STA thread.
+        /// </summary>
+        internal static void WaitAll(System.Threading.ManualResetEvent[] events)
+        {
+            foreach (System.Threading.ManualResetEvent ev in events)
+                ev.WaitOne();
+        }
+
         public static Point ConvertPointToScreenCoord(Visual visual, Point ptDevice)
 		{
 			// PointToScreen needs the visual to be connected to a presentation source. Otherwise

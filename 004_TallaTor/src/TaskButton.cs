@@ -688,8 +688,6 @@ namespace TallaTor
                 return;
 
             // Two handles for each element. For example, 1 panel and 3 documents give 8 handles.
-            // The handles are waited on one at a time, so any number of them can be waited on
-            // from a thread of either apartment.
             ManualResetEvent[] arrEvent = new ManualResetEvent[panelList.Count * 2 + documentList.Count * 2];
             int n = 0;
             foreach (FlexPanel panel in panelList)
@@ -703,8 +701,7 @@ namespace TallaTor
                 arrEvent[n++] = document.FirstLayoutDoneEvent;
             }
 
-            foreach (ManualResetEvent ev in arrEvent)
-                ev.WaitOne();
+            TallaTorUtil.WaitAll(arrEvent);
         }
 
         /// <summary>

@@ -907,8 +907,7 @@ namespace TallaTor
                 }
 
                 // Blocks until every handle is signalled.
-                foreach (ManualResetEvent ev in events)
-                    ev.WaitOne();
+                TallaTorUtil.WaitAll(events);
                 Thread thisThread = System.Threading.Thread.CurrentThread;
                 lock (m_LockRemoveThread)
                 {
