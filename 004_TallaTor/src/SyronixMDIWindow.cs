@@ -1587,7 +1587,7 @@ namespace TallaTor
 			double dFrameWidth = SystemInformation.FrameBorderSize.Width;
 
 			//Transform screen coordinate to client coordinate
-			int lValue = lParam.ToInt32();
+			int lValue = unchecked((int)lParam.ToInt64());
 			double dX = Win32Functions.LoWord(lValue);
 			double dY = Win32Functions.HiWord(lValue);
 			Point pt = new Point(dX, dY);
@@ -2261,7 +2261,7 @@ namespace TallaTor
 					FlexDropDownMenu rootMenu = TallaTorDockingManager.ActiveDropDownMenu.RootDropDownMenu();
 					if (rootMenu != null)
 					{
-						if (!rootMenu.Contains(result.VisualHit))
+						if (result == null || !rootMenu.Contains(result.VisualHit))
 						{
 							rootMenu.Close(false);
 							TallaTorDockingManager.ActiveDropDownMenu = null;
