@@ -50,9 +50,8 @@ namespace TallaTor
                 string strPath = Path.Combine(csPath, csFileName);
                 if (File.Exists(strPath))
                 {
-                    // The file is read as ASCII to match the encoding Save writes. Characters
-                    // outside ASCII do not survive a save and load round trip.
-                    StreamReader sr = new StreamReader(strPath, Encoding.ASCII);
+                    // The file is read as UTF-8, the encoding Save writes; older ASCII files read the same.
+                    StreamReader sr = new StreamReader(strPath, Encoding.UTF8);
                     XmlSerializer xs = XmlSerializer.FromTypes(new Type[] { typeof(CustomizationSettings) })[0];                    
 
                     csSettings = ( CustomizationSettings)xs.Deserialize(sr);
@@ -160,7 +159,7 @@ namespace TallaTor
             string strPath = Path.Combine(csPath, csFileName);
 
             // Passing false overwrites the whole file on each save instead of appending to it.
-            StreamWriter sw = new StreamWriter(strPath, false, Encoding.ASCII);
+            StreamWriter sw = new StreamWriter(strPath, false, Encoding.UTF8);
             sw.AutoFlush = true;
             xs.Serialize(sw, this);
             sw.Flush();
