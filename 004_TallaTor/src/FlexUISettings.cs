@@ -2494,8 +2494,8 @@ namespace TallaTor
                 string strDocName = Path.Combine(csPath, csFileName);
                 if (File.Exists(strDocName))
                 {
-                    // ASCII is the same encoding Save writes with.
-                    StreamReader srXML = new StreamReader(strDocName, System.Text.Encoding.ASCII);
+                    // UTF-8 is the same encoding Save writes with; older ASCII files read the same.
+                    StreamReader srXML = new StreamReader(strDocName, System.Text.Encoding.UTF8);
                     // You have to make sure that you have corresponding ".dll" file.
                     Type typeSettings = typeof (FlexUISettings);
                     // FromTypes builds a serializer for the plain type mapping, without the
@@ -2587,10 +2587,9 @@ namespace TallaTor
                 }
             }
             String path = Path.Combine(csPath, csFileName);
-            // The second argument, false, truncates the existing file rather than appending. ASCII
-            // matches the encoding Load reads with, so text outside ASCII does not survive a round
-            // trip.
-            StreamWriter writer = new StreamWriter(path, false, System.Text.Encoding.ASCII);
+            // The second argument, false, truncates the existing file rather than appending. UTF-8
+            // matches the encoding Load reads with, so titles in any language survive a round trip.
+            StreamWriter writer = new StreamWriter(path, false, System.Text.Encoding.UTF8);
             writer.AutoFlush = true;
             serializer.Serialize(writer, this);
             writer.Flush();

@@ -9,7 +9,7 @@ namespace TallaTor.Tests
 {
     // FlexUISettings itself cannot load under Mono (its Color field is a PresentationCore type), so
     // its panel and virtual tool strip entries are written and read back here as its Save and Load
-    // do: an ASCII StreamWriter, and XmlSerializer.FromTypes with an ASCII StreamReader.
+    // do: a UTF-8 StreamWriter, and XmlSerializer.FromTypes with a UTF-8 StreamReader.
     public class LayoutSettingsTests
     {
         static T SaveAndLoad<T>(T settings)
@@ -17,11 +17,11 @@ namespace TallaTor.Tests
             string path = Path.Combine(Path.GetTempPath(), "TallaTor.Tests." + Guid.NewGuid().ToString("N") + ".xml");
             try
             {
-                using (StreamWriter writer = new StreamWriter(path, false, Encoding.ASCII))
+                using (StreamWriter writer = new StreamWriter(path, false, Encoding.UTF8))
                 {
                     new XmlSerializer(typeof(T)).Serialize(writer, settings);
                 }
-                using (StreamReader reader = new StreamReader(path, Encoding.ASCII))
+                using (StreamReader reader = new StreamReader(path, Encoding.UTF8))
                 {
                     return (T)XmlSerializer.FromTypes(new Type[] { typeof(T) })[0].Deserialize(reader);
                 }
@@ -36,7 +36,7 @@ namespace TallaTor.Tests
         public void PanelSheetAndToolStripLayoutIsRestoredAfterSave()
         {
             PSettings panel = new PSettings { ID = 7, PID = 9, Dock = FLEX_DOCKING_ALIGN.LEFT, AH = true, Hidden = false,
-                Title = "Output", DWidthRatio = 0.25, UDLocRatio = new Point(0.5, 0.75), HistVIDs_T = new long[] { 3, 4 } };
+                Title = "Ausgabe – Übersicht", DWidthRatio = 0.25, UDLocRatio = new Point(0.5, 0.75), HistVIDs_T = new long[] { 3, 4 } };
             PSSettings tabSheet = new PSSettings { ID = 9, CIDs = new long[] { 7, 8 }, VID = new long[] { 8 }, SIndex = 1 };
             VPSSettings virtualSheet = new VPSSettings { ID = 11, CIDs = new long[] { 9 } };
             VTSSettings strip = new VTSSettings { ID = 5, PID = 11, Dock = FLEX_DOCKING_ALIGN.BOTTOM, Offset = 12.5,
@@ -47,7 +47,7 @@ namespace TallaTor.Tests
 
             Assert.Equal(3, panels.Length);
             Assert.Equal(typeof(PSettings), panels[0].GetType());
-            Assert.Equal(new object[] { 7L, 9L, FLEX_DOCKING_ALIGN.LEFT, true, false, "Output", 0.25, new Point(0.5, 0.75) },
+            Assert.Equal(new object[] { 7L, 9L, FLEX_DOCKING_ALIGN.LEFT, true, false, "Ausgabe – Übersicht", 0.25, new Point(0.5, 0.75) },
                 new object[] { panels[0].ID, panels[0].PID, panels[0].Dock, panels[0].AH, panels[0].Hidden, panels[0].Title,
                     panels[0].DWidthRatio, panels[0].UDLocRatio });
             Assert.True(double.IsNaN(panels[0].UDWidthRatio));
