@@ -322,8 +322,12 @@ namespace Customization
                     firstButton = null;
                     // The first child decides the kind of composite button. Its original button is
                     // looked up so the composite copies the original's type and defaults, not a
-                    // copy's.
-                    TorsaVoToolItemManager.GetToolItem(settings.ChildIDs[0], out firstButton);
+                    // copy's. A composite whose first child matches no registered tool item is
+                    // skipped, as it has no kind to take.
+                    if (!TorsaVoToolItemManager.GetToolItem(settings.ChildIDs[0], out firstButton))
+                    {
+                        continue;
+                    }
                     orignalButton = TorsaVoToolItemManager.GetOriginalButton(firstButton);
                     lsChildItems = new List<long>();
                     lsChildItems.AddRange(settings.ChildIDs);
