@@ -176,11 +176,14 @@ namespace Customization.Models
             m_szFontColor = TallaTorUtil.GetNameByColor(button.FontColor);
             m_dIconSize = button.IconSize;
             m_Icon = button.Icon;
-            // When no stored settings exist, the icon file name keeps its earlier value rather
-            // than being cleared.
+            // An item with no stored settings has no custom icon file, so the name is cleared.
             if (toolItemCustomizationSettings != null)
             {
                 m_szIconFileName = toolItemCustomizationSettings.IconFileName;
+            }
+            else
+            {
+                m_szIconFileName = null;
             }
 
             m_Appearence = button.Appearence;
