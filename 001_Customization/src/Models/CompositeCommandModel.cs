@@ -86,12 +86,13 @@ namespace Customization.Models
             // saved settings.
             Icon = firstButton.Icon;
 
-            // With neither saved settings nor first-child settings, IconFileName keeps whatever
-            // value it had before this call.
+            // With neither saved settings nor first-child settings, IconFileName is cleared.
             if (s != null && s.IconFileName != null)
                 IconFileName = s.IconFileName;
             else if (system_settings != null)
                 IconFileName = system_settings.IconFileName;
+            else
+                IconFileName = null;
 
             if (s != null && s.Appearence != null)
                 Appearence = s.Appearence;
