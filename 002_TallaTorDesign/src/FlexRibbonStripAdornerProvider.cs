@@ -361,13 +361,15 @@ namespace TallaTor.Design
             //Update FlexRibbonMenu tool item align
             UpdateAddMenuItemComboBox();
 
-            // Assumes the strip sits at tab, then panel, then category, then strip.
-            // GetParentPanelModelItem returns null for shallower trees, and the tab is then used
-            // without a check.
+            // The tab is found where the strip sits at tab, then panel, then category, then strip.
+            // A strip elsewhere, e.g. in a drop-down menu, has no such tab, and none is refreshed.
             ModelItem oParentPanelModelItem = GetParentPanelModelItem();
-            ModelItem oMenuModelItem = oParentPanelModelItem.Parent;
-            FlexRibbonMenuTab oMenu = oMenuModelItem.GetCurrentValue() as FlexRibbonMenuTab;
-            oMenu.Refresh();
+            ModelItem oMenuModelItem = (null == oParentPanelModelItem) ? null : oParentPanelModelItem.Parent;
+            FlexRibbonMenuTab oMenu = (null == oMenuModelItem) ? null : oMenuModelItem.GetCurrentValue() as FlexRibbonMenuTab;
+            if (null != oMenu)
+            {
+                oMenu.Refresh();
+            }
         }
 
         /// <summary>
