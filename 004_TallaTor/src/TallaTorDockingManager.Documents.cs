@@ -165,14 +165,14 @@ namespace TallaTor
                     }
                     if (bFound)
                         break;
-                    nAdjusted--;
-                    // When the lower bound is passed without a match, the hit document's position
-                    // is used.
-                    if (nAdjusted < nStartIndex)
-                    {
-                        nAdjusted = nTotalDocCount;
-                        break;
-                    }
+                }
+                nAdjusted--;
+                // When the lower bound is passed without a match, the hit document's position
+                // is used.
+                if (nAdjusted < nStartIndex)
+                {
+                    nAdjusted = nTotalDocCount;
+                    break;
                 }
             }
             while (nAdjusted != InsertIndex);
