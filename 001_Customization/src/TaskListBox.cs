@@ -1220,7 +1220,7 @@ namespace Customization
         public void RemoveAllItems()
         {
             // Setting ItemsSource to null is ignored by ItemsSourceChangedEvent because null is
-            // not an IEnumerable<TaskListItem>, so this call leaves Items unchanged.
+            // not a FlexCollection<TaskListItem>, so this call leaves Items unchanged.
             this.ItemsSource = null;
             return;
         }
@@ -1461,11 +1461,10 @@ namespace Customization
         protected virtual void ItemsSourceChangedEvent()
         {
             // Adopts ItemsSource as the Items collection only when it is a different object and is
-            // an IEnumerable<TaskListItem>; any other value, including null, leaves Items
-            // unchanged. The cast inside SetValue still requires the value to be a
-            // FlexCollection<TaskListItem>.
+            // a FlexCollection<TaskListItem>, the type of Items; any other value, including null
+            // or a plain list of TaskListItem, leaves Items unchanged.
             if (ItemsSource == Items
-                || (ItemsSource is IEnumerable<TaskListItem>) == false)
+                || (ItemsSource is FlexCollection<TaskListItem>) == false)
             {
                 return;
             }
