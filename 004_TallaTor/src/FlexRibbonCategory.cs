@@ -299,7 +299,7 @@ namespace TallaTor
                 }
             }
             
-            if (hitStrip == null || draggedStrip == null)
+            if ((hitStrip == null && Items.Count() > 0) || draggedStrip == null)
             {
                 TorsaVoToolItemManager.InsertedItemSymbol.SetParent(null);
                 
