@@ -461,8 +461,8 @@ namespace TallaTor
 		}
 		/// <summary>
 		/// Reordering or moving an existing category. The dragged category is skipped, so hovering
-		/// over its own slot gives no target. Without both a hit category and a dragged category,
-		/// the insert marker is removed and the drop is refused.
+		/// over its own slot gives no target. Without a dragged category, or without a hit category
+		/// on a panel that has categories, the insert marker is removed and the drop is refused.
 		/// </summary>
 		private UIElement DragOver_Regular(DragEventArgs e, DraggedData draggedData)
 		{
@@ -481,7 +481,7 @@ namespace TallaTor
 					}
 				}
 			}
-			if (hitCategory == null || draggedCategory == null)
+			if ((hitCategory == null && Items.Count() > 0) || draggedCategory == null)
 			{
 				TorsaVoToolItemManager.InsertedItemSymbol.SetParent(null);
 				e.Effects = DragDropEffects.None;
@@ -569,8 +569,8 @@ namespace TallaTor
 			{
 				hitItem = DragOver_Regular(e, draggedData);
 			}
-			// A null hit item with a Copy effect is the empty-panel case. It still gets a marker,
-			// centered on the whole panel by UpdateInsertedItemSymbol.
+			// A null hit item with an effect other than None is the empty-panel case. It still gets
+			// a marker, centered on the whole panel by UpdateInsertedItemSymbol.
 			if (hitItem == null && e.Effects == DragDropEffects.None)
 				return;
 
@@ -2132,6 +2132,7 @@ namespace TallaTor
 
 			FlexRibbonCategory category = new FlexRibbonCategory();
 			category.Text = csCategory;
+			Items.Add(category);
 			Refresh();
 		}
 		[Browsable(false)]	
