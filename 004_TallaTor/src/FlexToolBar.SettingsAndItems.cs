@@ -652,9 +652,9 @@ namespace TallaTor
             if (m_lsDefaultVisibleItemIDs == null || m_lsDefaultItemIDs == null)
                 return;
 
-            // Items are rebuilt from the default visible IDs, and then only those are shown again
-            // as children.
-            LoadItems(m_lsDefaultVisibleItemIDs);
+            // Items are rebuilt from all the default IDs, and then only the default visible ones
+            // are shown again as children.
+            LoadItems(m_lsDefaultItemIDs);
 
             for (int i = this.Children.Count - 1; i >= 0; i--)
             {
