@@ -1864,9 +1864,14 @@ namespace TallaTor
                         dMaxHeight = size.Height;
                     }
                 }
+                else if (item is FrameworkElement)
+                {
+                    // Separators and other items are laid out at their own width, which
+                    // ReCalculateSize sets to the default button width when none is given.
+                    double dWidth = (item as FrameworkElement).Width;
+                    dMaxWidth = double.IsNaN(dWidth) ? SystemManager.FlexParameters.DefaultToolBarButtonSize.Width : dWidth;
+                }
 
-                // Items that are not FlexToolBarBaseButton add no width here, though they still
-                // count in nMenuItemCount.
                 dTotalWidth += dMaxWidth;
                 dMaxButtonHeight = Math.Max(dMaxButtonHeight, dMaxHeight);
             }
@@ -3620,6 +3625,14 @@ namespace TallaTor
                 for (int i = nLastVisibleItemIndex + 1; i <= nIndex; i++)
                 {
                     FlexToolBarBaseButton theButton = Items[i] as FlexToolBarBaseButton;
+                    if (theButton == null)
+                    {
+                        // A separator or other item moves the row by its own width, as in
+                        // ReLayoutMenuItems, which skips it while hidden.
+                        FrameworkElement element = Items[i] as FrameworkElement;
+                        dOffsetX += (element.Visibility == Visibility.Visible) ? element.Width : 0;
+                        continue;
+                    }
                     Size size = theButton.MeasureSize(false, FLEX_DOCKING_ALIGN.NONE);
                     dOffsetX += size.Width;
                 }
@@ -3652,6 +3665,14 @@ namespace TallaTor
                 for (int i = nIndexOfFirstVisibleButton - 1; i >= nIndex; i--)
                 {
                     FlexToolBarBaseButton theButton = Items[i] as FlexToolBarBaseButton;
+                    if (theButton == null)
+                    {
+                        // A separator or other item moves the row by its own width, as in
+                        // ReLayoutMenuItems, which skips it while hidden.
+                        FrameworkElement element = Items[i] as FrameworkElement;
+                        dOffsetX += (element.Visibility == Visibility.Visible) ? element.Width : 0;
+                        continue;
+                    }
                     Size size = theButton.MeasureSize(false, FLEX_DOCKING_ALIGN.NONE);
                     dOffsetX += size.Width;
                 }
