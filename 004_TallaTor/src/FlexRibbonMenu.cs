@@ -276,7 +276,8 @@ namespace TallaTor {
 			else if (Pinned && MenuSettings != null && MenuSettings.SINDEX != -1 && MenuSettings.SINDEX >= 0 && MenuSettings.SINDEX < Items.Count()) {
 				// The cast gives null when the stored index points at a non-tab item.
 				FlexRibbonMenuTab tab = Items[MenuSettings.SINDEX] as FlexRibbonMenuTab;
-				tab.ShowRibbonPanel(false);
+				if (tab != null)
+					tab.ShowRibbonPanel(false);
 			}
 						
 			if (Parent == null)
@@ -2655,7 +2656,7 @@ namespace TallaTor {
 		}
 
 		/// <summary>
-		/// Scrolls by the widths of the buttons between the fully shown range and the target so the
+		/// Scrolls by the widths of the items between the fully shown range and the target so the
 		/// target comes into view. Does nothing when the button is already shown whole or is not in
 		/// Items.
 		/// </summary>
@@ -2681,6 +2682,13 @@ namespace TallaTor {
 				// up to and including the target are added.
 				for (int j = nLastVisible + 1; j <= nIndex; j++) {
 					FlexToolBarBaseButton button = Items[j] as FlexToolBarBaseButton;
+					if (button == null) {
+						// A separator or other item moves the row by its own width, as in
+						// ReLayoutMenuItems, which skips it while hidden.
+						FrameworkElement item = Items[j] as FrameworkElement;
+						dOffset += (byte)item.Visibility == (byte)Visibility.Visible ? item.Width : 0;
+						continue;
+					}
 					Size size = button.MeasureSize(false, FLEX_DOCKING_ALIGN.NONE);
 					dOffset += size.Width;
 				}
@@ -2696,6 +2704,13 @@ namespace TallaTor {
 				for (int j = nFirstVisible - 1; j >= nIndex; j--) {
 
 					FlexToolBarBaseButton button = Items[j] as FlexToolBarBaseButton;
+					if (button == null) {
+						// A separator or other item moves the row by its own width, as in
+						// ReLayoutMenuItems, which skips it while hidden.
+						FrameworkElement item = Items[j] as FrameworkElement;
+						dOffset += (byte)item.Visibility == (byte)Visibility.Visible ? item.Width : 0;
+						continue;
+					}
 					Size size = button.MeasureSize(false, FLEX_DOCKING_ALIGN.NONE);
 					dOffset += size.Width;
 				}
@@ -2966,6 +2981,13 @@ namespace TallaTor {
 					w = s2.Width;
 					h = s2.Height;
 				}
+				else if (element is FrameworkElement) {
+					// Separators and other items are laid out at their own width, which
+					// ReCalculateSize sets to the default button width when none is given.
+					w = (element as FrameworkElement).Width;
+					if (Double.IsNaN(w))
+						w = SystemManager.FlexParameters.DefaultToolBarButtonSize.Width;
+				}
 				width += w;
 				height = Math.Max(height, h);
 			}
@@ -3004,8 +3026,9 @@ namespace TallaTor {
 			n = 0;
 
 			foreach (UIElement element in Items) {
-				FlexToolBarBaseButton button = element as FlexToolBarBaseButton;
-				// Non-button items give a null button here.
+				// Items holds separators as well as buttons, so each entry is taken as a
+				// FrameworkElement.
+				FrameworkElement button = element as FrameworkElement;
 				if (!DesignMode && (byte)button.Visibility != (byte)Visibility.Visible) {
 					if (button.Parent != null) {
 						TallaTorUtil.DisConnectFromParent(button);
